@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when an actor moves.
+/// </summary>
+public class ActorMovesEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when an actor stops.
+/// </summary>
+public class ActorStopsEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when an actor's turn begins.
+/// </summary>
+public class ActorTurnBeginsEvent : EventBase
+{
+}

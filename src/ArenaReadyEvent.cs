@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when the arena is ready.
+/// </summary>
+public class ArenaReadyEvent : EventBase
+{
+}

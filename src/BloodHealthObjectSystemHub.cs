@@ -1,0 +1,19 @@
+using ES2Types;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.Assertions;
+using UnityEngine.SocialPlatforms;
+using UnityEngine.UI;
+
+/// <summary>
+/// Passes battle and respawn events on to the pickups under this hub.
+/// </summary>
+public class BloodHealthObjectSystemHub : SystemHubBase
+{
+    protected override void SubscribeForEvents()
+    {
+        base.SubscribeForEvents();
+        ForwardEventToChildren<BattleEnteredEvent>();
+        ForwardEventToChildren<RespawnStartsEvent>();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when blood is received.
+/// </summary>
+public class BloodRecievedEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message that starts a bloodsuck.
+/// </summary>
+public class BloodsuckInitiateEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message for the bloodsuck sound.
+/// </summary>
+public class BloodsuckSoundEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message requesting a bone.
+/// </summary>
+public class BoneRequestEvent : EventBase
+{
+}

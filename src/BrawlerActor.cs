@@ -1,0 +1,13 @@
+/// <summary>
+/// Brawler enemies never use cover.
+/// </summary>
+public class BrawlerActor : EnemyActor
+{
+    public override bool CanUseCover
+    {
+        get
+        {
+            return false;
+        }
+    }
+}

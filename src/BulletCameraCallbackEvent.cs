@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message for bullet camera callbacks.
+/// </summary>
+public class BulletCameraCallbackEvent : EventBase
+{
+}

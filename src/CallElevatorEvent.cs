@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries no fields; the floor travels in CallElevatorEventContext.
+/// </summary>
+public class CallElevatorEvent : EventBase {
+    public CallElevatorEvent() {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to focus the camera on one target.
+/// </summary>
+public class CameraFocusTargetEvent : EventBase
+{
+}

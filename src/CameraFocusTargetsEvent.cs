@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to focus the camera on several targets.
+/// </summary>
+public class CameraFocusTargetsEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to remove a camera target.
+/// </summary>
+public class CameraRemoveTargetEvent : EventBase
+{
+}

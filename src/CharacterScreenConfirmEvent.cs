@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Event raised on pressing a key in the CharacterScreen.
+/// </summary>
+public class CharacterScreenConfirmEvent : EventBase
+{
+
+}

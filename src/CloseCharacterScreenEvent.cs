@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Event raised on closing the CharacterScreen.
+/// </summary>
+public class CloseCharacterScreenEvent : EventBase
+{
+
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Marker type. It only serves as a key in EventManager.
+/// </summary>
+public class EnemyHitPlayerEvent : EventBase
+{
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Δεν χρησιμοποιείται πλέον.
+/// </summary>
+public class EntryTextDisappearedEvent : EventBase
+{
+}

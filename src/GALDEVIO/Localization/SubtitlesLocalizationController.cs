@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GALDEVIO.Localization
+{
+	/// <summary>
+	/// Holds no members or behavior.
+	/// </summary>
+	public class SubtitlesLocalizationController : MonoBehaviour
+	{
+	}
+}

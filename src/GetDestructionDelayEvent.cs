@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Message requesting a destruction delay.
+/// </summary>
+public class GetDestructionDelayEvent : EventBase
+{
+	
+}

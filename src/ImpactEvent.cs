@@ -1,0 +1,5 @@
+/// <summary>
+/// Carries no fields; the type alone identifies the message.
+/// </summary>
+public class ImpactEvent : EventBase {
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// KEYBOARD is 0, so it is the default for an unset field.
+/// </summary>
+public enum InputMethod { KEYBOARD, CONTROLLER }

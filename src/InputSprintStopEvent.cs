@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries no fields; the type alone identifies the message.
+/// </summary>
+public class InputSprintStopEvent : EventBase {
+    public InputSprintStopEvent() {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message sent when an item breaks.
+/// </summary>
+public class ItemBrokenEvent : EventBase
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+
+/// <summary>
+/// Marker type. It only serves as a key in EventManager.
+/// </summary>
+public class MarshallShotgunEvent : EventBase
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to SystemHubBase.
+/// </summary>
+public class MasterSystemHub:SystemHubBase {
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Notification event, triggered on Memento / Inventory screen enable request.
+/// </summary>
+public class OnEnableMementoScreenEvent : EventBase { }

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker type, marked obsolete.
+/// </summary>
+[System.Obsolete]
+public class PlayerExitsGatlingEvent : EventBase
+{
+
+}

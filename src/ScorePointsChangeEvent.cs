@@ -1,0 +1,2 @@
+public class ScorePointsChangeEvent : EventBase {
+}

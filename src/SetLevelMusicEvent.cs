@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to change the level music.
+/// </summary>
+public class SetLevelMusicEvent : EventBase
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to MyBehaviour.
+/// </summary>
+public class ShotCollisionDetector : MyBehaviour
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to show the defeat screen.
+/// </summary>
+public class ShowDefeatScreenEvent : EventBase
+{
+}

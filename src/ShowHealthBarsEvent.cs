@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to show health bars.
+/// </summary>
+public class ShowHealthBarsEvent : EventBase
+{
+}

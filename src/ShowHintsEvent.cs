@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Message to show hints.
+/// </summary>
+public class ShowHintsEvent : EventBase
+{
+}
