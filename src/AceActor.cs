@@ -206,7 +206,7 @@ public class AceActor : PlayerActor
                 actions += (int)skills[i].SkillID;
         }
         //Complete
-        actions += (int)SkillBase.PassiveSkillID.CompleteLight;
+        actions += (int)TurnBasedControlComponent.ActionType.PassiveSkill;
 
         return actions;
     }

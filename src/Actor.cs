@@ -52,7 +52,7 @@ public class Actor : MyBehaviour {
 			NavigationMesh2D.LinkDirectionData directionData =
 				posDir ? link.Setting.PositiveDirectionData : link.Setting.NegativeDirectionData;
 
-			if (link.Setting.Type == NavigationMesh2D.WaypointLink.LinkType.Flat)
+			if (link.Setting.Type == NavigationMesh2D.LinkType.Normal)
 				return true;
 
 			// A jump that also needs a ledge grab counts only through LedgeGrab, and Flight alone
@@ -76,7 +76,7 @@ public class Actor : MyBehaviour {
 			if (!link.Setting.Enabled)
 				return false;
 
-			if (link.Setting.Type == NavigationMesh2D.WaypointLink.LinkType.Flat)
+			if (link.Setting.Type == NavigationMesh2D.LinkType.Normal)
 				return true;
 
 			NavigationMesh2D.LinkDirectionData posDirectionData = link.Setting.PositiveDirectionData;

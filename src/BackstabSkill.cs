@@ -248,18 +248,18 @@ public class BackstabSkill : SkillBase
 
         // Only generated links count. The waypoint right next to the actor is skipped, so the dash
         // lands at least two steps away.
-        if (actor.CurrentWaypoint.RightLink != null && actor.CurrentWaypoint.RightLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+        if (actor.CurrentWaypoint.RightLink != null && actor.CurrentWaypoint.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
         {
             NavigationMesh2D.Waypoint start = actor.CurrentWaypoint.RightLink.Other(actor.CurrentWaypoint);
-            if (start.RightLink != null && start.RightLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+            if (start.RightLink != null && start.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
                 RightWays = SearchWaypointsToSide(start.RightLink.Other(start), true, actor.MoveSpeed-2);
         }
 
 
-        if (actor.CurrentWaypoint.LeftLink != null && actor.CurrentWaypoint.LeftLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+        if (actor.CurrentWaypoint.LeftLink != null && actor.CurrentWaypoint.LeftLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
         {
             NavigationMesh2D.Waypoint start = actor.CurrentWaypoint.LeftLink.Other(actor.CurrentWaypoint);
-            if (start.LeftLink != null && start.LeftLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+            if (start.LeftLink != null && start.LeftLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
                 LeftWays = SearchWaypointsToSide(start.LeftLink.Other(start), false, actor.MoveSpeed - 2);
         }
 
@@ -302,14 +302,14 @@ public class BackstabSkill : SkillBase
 
             if (right)
             {
-                if (curr.RightLink != null && curr.RightLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+                if (curr.RightLink != null && curr.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
                     curr = curr.RightLink.Other(curr);
                 else
                     curr = null;
             }
             else
             {
-                if (curr.LeftLink != null && curr.LeftLink.Setting.Type == NavigationMesh2D.LinkTypes.Generated)
+                if (curr.LeftLink != null && curr.LeftLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
                     curr = curr.LeftLink.Other(curr);
                 else
                     curr = null;

@@ -1,9 +1,7 @@
-using Game;
 using Pathfinding;
 using Spine.Unity;
 using System.Collections;
 using System.Collections.Generic;
-using Tyrant.Characters;
 using UnityEngine;
 using UnityEngine.UI;
 

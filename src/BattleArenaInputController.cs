@@ -19,6 +19,8 @@ public class BattleArenaInputController : SystemHubBase
 		EntryText,
 		EnemyTurn,
 		NoActionSelected,
+		// Never set: InputManager compares ArenaState with it by order (up to here Escape pauses).
+		VictoryBoxOpen,
 		RadialMenuOpen,
 		MoveSelected,
 		ShootSelected,
@@ -29,6 +31,11 @@ public class BattleArenaInputController : SystemHubBase
 		HealSelected,
 		ReloadSelected,
 		InteractSelected,
+		// Never set: order bounds of the player's action states, read by SelectedActionButtonTipsController
+		// (end-turn hold), BattleBannersManager (your-turn banner) and InputManager (Escape closes popups).
+		ShowingConstraints,
+		StartBattle,
+		PlayerSelectBountyBoard,
 		DynamiteTicking,
 		AirStrikeTicking,
 		ReinforcementsComing,

@@ -205,8 +205,8 @@ public class BattleArenaSlowControl : MyBehaviour
 
 			// A neighbour counts only if it exists (key >= 0), is a Regular link, is also in
 			// progress and has a sprite. The sprite faces the side where no such neighbour is.
-			bool leftEnough = link.LeftWay.LeftKey >= 0 && link.LeftWay.LeftLink.Setting.Type == NavigationMesh2D.NavigationType.Regular && InProgress.Contains (link.LeftWay.LeftLink) && ActiveSlows[link.LeftWay.LeftLink].SlowVisuals != null;
-			bool rightEnough = link.RightWay.RightKey >= 0 && link.RightWay.RightLink.Setting.Type == NavigationMesh2D.NavigationType.Regular && InProgress.Contains (link.RightWay.RightLink) && ActiveSlows[link.RightWay.RightLink].SlowVisuals != null;
+			bool leftEnough = link.LeftWay.LeftKey >= 0 && link.LeftWay.LeftLink.Setting.Type == NavigationMesh2D.LinkType.Normal && InProgress.Contains (link.LeftWay.LeftLink) && ActiveSlows[link.LeftWay.LeftLink].SlowVisuals != null;
+			bool rightEnough = link.RightWay.RightKey >= 0 && link.RightWay.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal && InProgress.Contains (link.RightWay.RightLink) && ActiveSlows[link.RightWay.RightLink].SlowVisuals != null;
 			if (leftEnough && !rightEnough)
 				{
 				visual.sprite = SpriteManager.Instance.HoneyRight;
@@ -237,8 +237,8 @@ public class BattleArenaSlowControl : MyBehaviour
 				continue;
 				}
 
-			bool leftEnough = link.LeftWay.LeftKey >= 0 && link.LeftWay.LeftLink.Setting.Type == NavigationMesh2D.NavigationType.Regular && ActiveSlows.ContainsKey (link.LeftWay.LeftLink) && ActiveSlows[link.LeftWay.LeftLink].SlowVisuals != null;
-			bool rightEnough = link.RightWay.RightKey >= 0 && link.RightWay.RightLink.Setting.Type == NavigationMesh2D.NavigationType.Regular && ActiveSlows.ContainsKey (link.RightWay.RightLink) && ActiveSlows[link.RightWay.RightLink].SlowVisuals != null;
+			bool leftEnough = link.LeftWay.LeftKey >= 0 && link.LeftWay.LeftLink.Setting.Type == NavigationMesh2D.LinkType.Normal && ActiveSlows.ContainsKey (link.LeftWay.LeftLink) && ActiveSlows[link.LeftWay.LeftLink].SlowVisuals != null;
+			bool rightEnough = link.RightWay.RightKey >= 0 && link.RightWay.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal && ActiveSlows.ContainsKey (link.RightWay.RightLink) && ActiveSlows[link.RightWay.RightLink].SlowVisuals != null;
 			if (leftEnough && !rightEnough)
 				{
 				visual.sprite = SpriteManager.Instance.HoneyRight;

@@ -678,14 +678,14 @@ public class BattleSystemHub : SystemHub, ISerializeLevelObject
 
         if (skillContext.SkillInfo.AimingType == SkillBase.SkillAimingType.SelectEnemy)
         {
-            Actor[] startTargets = skillContext.SkillInfo.TargetSelect(player);
+            Actor[] startTargets = skillContext.SkillInfo.TargetSelect(player, 0f);
             bool right = TargetsOnTheRight(player, startTargets);
             player.SetFacing(right);
         }
 
         if (skillContext.SkillInfo.AimingType == SkillBase.SkillAimingType.ConfirmInstant)
         {
-            Actor[] startTargets = skillContext.SkillInfo.TargetSelect(player);
+            Actor[] startTargets = skillContext.SkillInfo.TargetSelect(player, 0f);
         }
     }
 

@@ -110,7 +110,7 @@ public class Bullet : Ammo
             int healthResult = hitReciever.OnShotHit(Damage, transform.position, ammoType);
             // Only damage from the player team counts toward achievements, using the health result
             // returned by the receiver.
-            if (SourceDamager == BattleSystemHub.CurrentDamager.PlayerTeam)
+            if (SourceDamager == BattleSystemHub.CurrentDamager.Player)
                 AchievementTracker.Instance.RegisterOverallDamage(healthResult);
 
             this.Notify<SpawnPenetrationEffectEvent>(

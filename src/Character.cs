@@ -20,5 +20,7 @@ public enum Character
 	LEEROY,
 	ACE,
 	BEE,
-	SHORTY
+	SHORTY,
+	// No one talks (a narrated line); last so the values above keep their numbers.
+	None
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SoundMasterControl;
+using static SoundMasterControl;
 
 public class CharacterFootsteps : MyBehaviour
 {

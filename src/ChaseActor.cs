@@ -80,7 +80,7 @@ public class ChaseActor : EnemyActor
         // Paths start from the last waypoint the actor was sent to rather than its transform, once
         // one has been set.
         Vector2 origin = CurrentWaypoint == null ? transform.position : CurrentWaypoint.Position;
-        List<NavigationMesh2D.NavigationInstruction> i = navMesh.FindPath(origin, dest.Position, Motion);
+        List<NavigationMesh2D.NavigationInstruction> i = navMesh.FindPath(origin, dest.Position, Motion, null);
         if (i == null || i.Count == 0)
         {
             Debug.Log("No path found for " + this.gameObject.name + " to " + dest.Name);

@@ -370,7 +370,7 @@ public class ComparisonNode : NodeBase, IVariableInput, IVariableOutput, IFlowIn
 		// The chosen test is saved so loading restores the same branch logic.
 		lSerialized.ComparisonType = Comparison;
 
-		lSerialized.ClassType = BehaviourTreeScriptableObject.BT_NodeTypes.Comparison;
+		lSerialized.ClassType = (int)BehaviourTreeScriptableObject.NodeType.ComparisonNode;
 
 		return lSerialized;
 	}

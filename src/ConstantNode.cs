@@ -219,7 +219,7 @@ public class ConstantNode : NodeBase, IVariableOutput, IFlowInput
                     Output.Successors[i].ConnectionType,
                     Output.Successors[i].Index));
         }
-        returnVal.ClassType = (int)NodeClass.Constant;
+        returnVal.ClassType = (int)BehaviourTreeScriptableObject.NodeType.ConstantNode;
         // Every value field is saved whatever the type, so switching the type later keeps the
         // other values.
         returnVal.Values = new EnemyActor.VarBase(ConstantType);

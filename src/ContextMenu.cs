@@ -1,5 +1,4 @@
 using UnityEngine;
-using Interactions;
 
 public class ContextMenu : MyBehaviour
 {

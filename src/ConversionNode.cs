@@ -221,7 +221,7 @@ public class ConversionNode : NodeBase, IVariableInput, IVariableOutput
                     Output.Successors[i].ConnectionType,
                     Output.Successors[i].Index));
         }
-        returnVal.ClassType = (int)NodeClass.Conversion;
+        returnVal.ClassType = (int)BehaviourTreeScriptableObject.NodeType.ConversionNode;
         return returnVal;
     }
 

@@ -149,7 +149,7 @@ public class CurrentActorVariableNode : NodeBase,IVariableOutput
                         varOut.Successors[j].Index));
             }
         }
-        returnVal.ClassType = (int)NodeClass.CurrentActor;
+        returnVal.ClassType = (int)BehaviourTreeScriptableObject.NodeType.CurrentActorVariableNode;
         return returnVal;
     }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using NavigationMesh2D;
+using static NavigationMesh2D;
 
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections;
-using Tyrant.Audio;
 using UnityEngine;
 using UnityEngine.UI;
 

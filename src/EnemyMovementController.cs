@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NavigationMesh2D;
+using static NavigationMesh2D;
 
 /// <summary>
 /// Drives an enemy along a list of navigation instructions, one link at a time, choosing walk,
@@ -421,7 +421,7 @@ public class EnemyMovementController : MyBehaviour
     void FollowInstruction_Normal()
     {
         // Only walks in Walk or None states; any other state holds the enemy still.
-        if(CurrentState != EnemyStateMachine.EnemyStates.Walk && CurrentState != EnemyStateMachine.EnemyStates.None)
+        if(CurrentState != EnemyStateMachine.EnemyStates.Walk && CurrentState != EnemyStateMachine.EnemyStates.Idle)
         {
             Velocity.x = 0;
             return;
@@ -736,7 +736,7 @@ public class EnemyMovementController : MyBehaviour
 
         // The first matching link capability wins, in this order. A link that no mode fits leaves
         // InstructType unchanged.
-        if (instruct.TargetLink.Setting.Type == NavigationMesh2D.LinkType.Standard)
+        if (instruct.TargetLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
             InstructType = PlayerControllerMovement.InstructionType.Normal;
         else if (LinkData.MiteJump && Actor.Motion.MiteJump)
             InstructType = PlayerControllerMovement.InstructionType.Jump;

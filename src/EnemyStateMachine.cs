@@ -435,7 +435,7 @@ public class EnemyStateMachine : MyBehaviour
 		{
 			StateController.SetFloat("SpeedX", physicsContext.RigidbodyVelocity.x);
 		}
-		if (physicsContext.CurrentVerticalState == Gravity.VerticalState.Stable)
+		if (physicsContext.CurrentVerticalState == PhysicsSensors.VerticalStates.ON_THE_GROUND)
 		{
 			StateController.SetBool("Grounded", true);
 		}

@@ -299,7 +299,7 @@ public class EvaluatePathNode : NodeBase, IVariableInput, IVariableOutput
         // EvaluationType changes how saved trees load.
         res.SelectedPopup = (int)EvalType;
 
-        res.ClassType = (int)TreeEditor.NodeTypes.EvaluatePathNode;
+        res.ClassType = (int)BehaviourTreeScriptableObject.NodeType.EvaluatePathNode;
 
         return res;
     }

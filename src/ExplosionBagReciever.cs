@@ -53,7 +53,7 @@ public class ExplosionBagReciever : HitReciever
             }
         }
 
-        ObjectTouchesKillerContext newContext = new ObjectTouchesKillerContext(this, ParentSystemHub);
+        ObjectTouchesKillerContext newContext = new ObjectTouchesKillerContext(this, ParentSystemHub as SystemHub, false);
         
         newContext.DmgType = type;
 

@@ -212,7 +212,7 @@ public class FlowUnifiyNode : NodeBase, IFlowInput, IFlowOutput
                 Output.Successors[i].Node.SerializationIndex, Output.Successors[i].ConnectionType, Output.Successors[i].Index));
         }
 
-        output.ClassType = (int)BehaviourTreeScriptableObject.Node_Serialized.SerializationType.FlowUnificationNode;
+        output.ClassType = (int)BehaviourTreeScriptableObject.NodeType.FlowUnifiyNode;
         return output;
     }
 

@@ -360,7 +360,7 @@ public class FlyerSearchNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
             }
         }
         // Serialize the class type
-        result.ClassType = NodeTypes.FlyerSearchNode;
+        result.ClassType = (int)BehaviourTreeScriptableObject.NodeType.FlyerSearchNode;
         return result;
     }
     public override void DeserializeClass( BehaviourTreeScriptableObject.Node_Serialized data, List<NodeBase> nodes )

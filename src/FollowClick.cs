@@ -62,7 +62,7 @@ public class FollowClick : MyBehaviour
         {
             StopCoroutine(NavigationCoroutine);
         }
-        MovementInstructions = NavMesh2D.FindPath(transform.position, Target, parentType:NavigationMesh2D.WaypointType.Regular);
+        MovementInstructions = NavMesh2D.FindPath(transform.position, Target, new Actor.MotionCapabilities(true, false, false, false), null, gridType:NavigationMesh2D.WaypointType.Regular);
         if (MovementInstructions != null)
         {
             Progress = 0;

@@ -18,7 +18,7 @@ public class ForAFewDollars : SkillBase {
 
     private float CurrentRange { get {
             // Range is indexed by level: Level0 has range 0, so no enemy ever qualifies.
-            return CurrentLevel == SkillLevel.Level0 ? 0: (CurrentLevel == SkillLevel.LevelOne ? Range[0] : Range[1]);
+            return CurrentLevel == SkillLevel.NotLearned ? 0: (CurrentLevel == SkillLevel.LevelOne ? Range[0] : Range[1]);
     } }
 
     public override void OnSkillSelect()

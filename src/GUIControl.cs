@@ -249,7 +249,7 @@ public class GUIControl : SystemHub
         else
         {
             // Closing the wheel with an action still chosen keeps BattleActionSelected true.
-            if (TurnBasedControl.ActiveAction == ActionType.NoAction)
+            if (TurnBasedControl.ActiveAction == TurnBasedControlComponent.ActionType.None)
             {
                 BattleActionSelected = false;
             }

@@ -748,8 +748,8 @@ public class GameControl : SystemHub
 
     public void SetupScene()
     {
-        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.HudEnabled, (int)ToggleComponents.GameUI));
-        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.QuestTipsEnabled, (int)ToggleComponents.QuestTips));
+        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.HudEnabled, (int)GUIControl.UIComponentTypes.HUD));
+        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.QuestTipsEnabled, (int)GUIControl.UIComponentTypes.QuestTip));
         Notify<QuestTipToggleVisibilityEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.QuestTipsEnabled));
         Notify<ToggleFightingEvent>(new ToggleEventContext(this, InfoAboutCurrentLevel.FightingEnabled));
 

@@ -511,7 +511,7 @@ public class GetDemolisherActionsNode : NodeBase, IFlowInput, IVariableInput, IV
 			}
 		}
 
-		output.ClassType = BehaviourTreeScriptableObject.Node_Serialized.NodeType.IsDemolisher;
+		output.ClassType = (int)BehaviourTreeScriptableObject.NodeType.GetDemolisherActionsNode;
 
 		return output;
 	}

@@ -255,7 +255,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
             }
         }
         saveData.SelectedPopup = (int)EvalType;
-        saveData.ClassType = NodeClasses.GetInRange;
+        saveData.ClassType = (int)BehaviourTreeScriptableObject.NodeType.GetInRangeNode;
         return saveData;
     }
     

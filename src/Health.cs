@@ -258,7 +258,7 @@ public class Health : MyBehaviour
         // Only the player, melee and skill damage types raise OnHitByShotEvent.
         bool sendEvent = (
                 sourceOfChange == Ammo.DamageType.MeleeWeapon ||
-                sourceOfChange == Ammo.DamageType.FromPlayer ||
+                sourceOfChange == Ammo.DamageType.PrimaryWeapon ||
                 sourceOfChange == Ammo.DamageType.SkillMelee ||
                 sourceOfChange == Ammo.DamageType.SkillWeapon);
         Damage(damageAmount, positionOfDamager, ParentSystemHub.transform.position.DirectionTo(positionOfDamager), sourceOfChange, sendEvent, smallDeath);

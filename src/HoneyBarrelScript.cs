@@ -52,7 +52,7 @@ public class HoneyBarrelScript : MyBehaviour, ISerializeLevelObject {
 		}
 		for (int i = 0; i < wayPoints.Count; i++) {
 			for (int j = 0; j < wayPoints[i].Links.Count; j++) {
-				if (wayPoints[i].Links[j].Setting.Type != NavigationMesh2D.WaypointLink.LinkType.FLOOR) {
+				if (wayPoints[i].Links[j].Setting.Type != NavigationMesh2D.LinkType.Normal) {
 					continue;
 				}
 				NavigationMesh2D.Waypoint other = wayPoints[i].Links[j].Other(wayPoints[i]);
@@ -112,7 +112,7 @@ public class HoneyBarrelScript : MyBehaviour, ISerializeLevelObject {
 		}
 		for (int i = 0; i < wayPoints.Count; i++) {
 			for (int j = 0; j < wayPoints[i].Links.Count; j++) {
-				if (wayPoints[i].Links[j].Setting.Type != NavigationMesh2D.WaypointLink.LinkType.FLOOR) {
+				if (wayPoints[i].Links[j].Setting.Type != NavigationMesh2D.LinkType.Normal) {
 					continue;
 				}
 				// A link is slowed only when both its ends are inside the circle; the link is met

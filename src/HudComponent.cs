@@ -1,5 +1,4 @@
 using System.Collections;
-using Tyrant;
 using UnityEngine;
 using UnityEngine.UI;
 

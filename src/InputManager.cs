@@ -1187,7 +1187,7 @@ public class InputManager : MyBehaviour
 		CheckCameraPanController();
 
 		// Tutorial it's handled separately.
-		if (TutorialState > BattleArenaInputController.BattleArenaTutorialState.None && TutorialState < BattleArenaInputController.BattleArenaTutorialState.Off)
+		if (TutorialState > BattleArenaInputController.BattleArenaTutorialState.Empty && TutorialState < BattleArenaInputController.BattleArenaTutorialState.TutorialEnd)
 		{
 			ProcessCombatTutorialControllerControls();
 			return;
@@ -1334,7 +1334,7 @@ public class InputManager : MyBehaviour
 		CheckCameraPanMouse();
 
 		// Tutorial it's handled separately.
-		if (TutorialState > BattleArenaInputController.BattleArenaTutorialState.None && TutorialState < BattleArenaInputController.BattleArenaTutorialState.Off)
+		if (TutorialState > BattleArenaInputController.BattleArenaTutorialState.Empty && TutorialState < BattleArenaInputController.BattleArenaTutorialState.TutorialEnd)
 		{
 			// The tutorial returns before the mouse position and movement events below. Only the
 			// steps that resend the mouse position let the cursor select anything.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using NavigationMesh2D;
+using static NavigationMesh2D;
 public class LadderBattleEnabler : MyBehaviour
 {
     public LadderSystemHub TargetLadder;

@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using static RespawnPointSystemHub;
-using static RespawnSystem;
 
 public class LevelCheckpointSystemHub : SystemHubBase
 {

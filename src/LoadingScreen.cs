@@ -88,7 +88,7 @@ public class LoadingScreen : ScreenBase
         yield return null;
         DataPersistanceManager.Instance.LoadLevelData(GameControl.Instance.CurrentProfile);
         // The screen is deactivated by NotifyLoadedLevel only after the fade-out finishes.
-        Notify<FadeOutRequestEvent>(new FadingEventContext(this, true, 0f, 1f, callback: NotifyLoadedLevel));
+        Notify<FadeOutRequestEvent>(new FadingEventContext(this, true, 0f, 1f, fadeOutFinishAction: NotifyLoadedLevel));
 
     }
 }

@@ -86,16 +86,16 @@ public class MainMenuScreen : ScreenBase
 
     public void OnNewGameButtonClick()
     {
-        Notify<NewGameClickedEvent>(new ProfileSelectedEventContext(this));
+        Notify<NewGameClickedEvent>(new ProfileSelectedEventContext(this, 0));
     }
 
     public void OnControlsButtonClick()
     {
-        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, true, GUIWindowAbstract.WindowType.HandlingInfo));
+        Notify<ToggleUIComponentEvent>(new ToggleEventContext(this, true, (int)GUIControl.UIComponentTypes.Controls));
     }
 
     public void OnExitClick()
     {
-        StartCoroutine(GameControl.Instance.QuitGame());
+        StartCoroutine(GameControl.Instance.QuitGame(0f));
     }
 }

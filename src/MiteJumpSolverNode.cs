@@ -723,6 +723,22 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 		this.BiteOriginDistanceOutput.Type = NodeBase.VarTypes.Int;
 	}
 
+	// MaxDistJumpInput is read from its ancestor in GetInstructions, so pushed values are not needed.
+	public void SetInput(int ind, bool inp, EnemyActor act) { }
+	public void SetInput(int ind, int inp, EnemyActor act) { }
+	public void SetInput(int ind, float inp, EnemyActor act) { }
+	public void SetInput(int ind, Vector2 inp, EnemyActor act) { }
+	public void SetInput(int ind, string inp, EnemyActor act) { }
+	public void SetInput(int ind, GameObject inp, EnemyActor act) { }
+
+	// Pulled outputs give the last solved values, by the VariableOutputs order.
+	public string GetString(int index, EnemyActor actor) { return index == 0 ? this.JumpTargetPoint : index == 1 ? this.JumpOriginPoint : index == 3 ? this.BiteOriginPoint : null; }
+	public GameObject GetObject(int index, EnemyActor actor) { return index == 2 ? this.BiteTarget : null; }
+	public int GetInt(int index, EnemyActor actor) { return index == 4 ? this.JumpOriginDistance : index == 5 ? this.BiteOriginDistance : 0; }
+	public bool GetBool(int index, EnemyActor actor) { return false; }
+	public float GetFloat(int index, EnemyActor actor) { return 0f; }
+	public Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
+
 	/// <summary>
 	/// One waypoint in a target's left or right chain. Only enabled VerticalJump links are
 	/// followed, so a chain stops at any other link type.
@@ -764,7 +780,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 			}
 			// The root always builds its first neighbours without checking maxDist, so each side
 			// has at least one entry when a link exists, even for maxDist <= 0.
-			if (way.LeftKey >= 0 && way.Links[way.LeftKey].Setting.Type == NavigationMesh2D.WaypointLinkType.VerticalJump && way.Links[way.LeftKey].Setting.Enabled)
+			if (way.LeftKey >= 0 && way.Links[way.LeftKey].Setting.Type == NavigationMesh2D.LinkType.Normal && way.Links[way.LeftKey].Setting.Enabled)
 			{
 				NavigationMesh2D.Waypoint way2 = way.Links[way.LeftKey].Other(way);
 				this.Left = new MiteJumpSolverNode.WaypointInfo(way2, act, this, false, maxDist, owner);
@@ -773,7 +789,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 			{
 				this.Left = null;
 			}
-			if (way.RightKey >= 0 && way.Links[way.RightKey].Setting.Type == NavigationMesh2D.WaypointLinkType.VerticalJump && way.Links[way.RightKey].Setting.Enabled)
+			if (way.RightKey >= 0 && way.Links[way.RightKey].Setting.Type == NavigationMesh2D.LinkType.Normal && way.Links[way.RightKey].Setting.Enabled)
 			{
 				NavigationMesh2D.Waypoint way3 = way.Links[way.RightKey].Other(way);
 				this.Right = new MiteJumpSolverNode.WaypointInfo(way3, act, this, true, maxDist, owner);
@@ -806,7 +822,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 			if (isRight)
 			{
 				this.Left = info;
-				if (this.DistFromTarget < maxDist && way.RightKey >= 0 && way.Links[way.RightKey].Setting.Type == NavigationMesh2D.WaypointLinkType.VerticalJump && way.Links[way.RightKey].Setting.Enabled)
+				if (this.DistFromTarget < maxDist && way.RightKey >= 0 && way.Links[way.RightKey].Setting.Type == NavigationMesh2D.LinkType.Normal && way.Links[way.RightKey].Setting.Enabled)
 				{
 					NavigationMesh2D.Waypoint way2 = way.Links[way.RightKey].Other(way);
 					this.Right = new MiteJumpSolverNode.WaypointInfo(way2, act, this, true, maxDist, owner);
@@ -819,7 +835,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 			else
 			{
 				this.Right = info;
-				if (this.DistFromTarget < maxDist && way.LeftKey >= 0 && way.Links[way.LeftKey].Setting.Type == NavigationMesh2D.WaypointLinkType.VerticalJump && way.Links[way.LeftKey].Setting.Enabled)
+				if (this.DistFromTarget < maxDist && way.LeftKey >= 0 && way.Links[way.LeftKey].Setting.Type == NavigationMesh2D.LinkType.Normal && way.Links[way.LeftKey].Setting.Enabled)
 				{
 					NavigationMesh2D.Waypoint way3 = way.Links[way.LeftKey].Other(way);
 					this.Left = new MiteJumpSolverNode.WaypointInfo(way3, act, this, false, maxDist, owner);

@@ -249,6 +249,8 @@ public class MyBehaviour : MonoBehaviour
         EventManager.Notify<T>(context, ParentSystemHub, suppressLog);
     }
 
+    public void Notify<T>() where T : EventBase { Notify<T>(new EventContextBase(this)); } // no payload: a plain context from this
+
     protected virtual void Subscribe<T>(EventManager.Subscriber callback, bool suppressLog = false) where T : EventBase
     {
         AddSubscription<T>(callback, ParentSystemHub, suppressLog);

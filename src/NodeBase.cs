@@ -86,7 +86,7 @@ public class NodeBase
         public ClickedKnobType ConnectionType;
         public int Index;
         public NodeBase Node;
-        public ConnectionInfo(ClickedKnobType type, int ind, NodeBase node)
+        public ConnectionInfo(ClickedKnobType type, int ind = 0, NodeBase node = null)
         {
             ConnectionType = type;
             Index = ind;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Framework.Managers;
 using UnityEngine;
 
 /// <summary>

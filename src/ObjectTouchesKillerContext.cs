@@ -1,4 +1,4 @@
-using Ammo;
+using static Ammo;
 using UnityEngine;
 
 /// <summary>

@@ -134,7 +134,7 @@ public class PCAimingControl : MyBehaviour
                     TargetingLine.gameObject.SetActive(true);
                     this.Subscribe<InputAimingEvent>(OnSkillAim);
                     break;
-                case SkillBase.SkillAimingType.ReticuleCenter:
+                case SkillBase.SkillAimingType.TargetingSprite:
                     break;
             }
         }
@@ -306,7 +306,7 @@ public class PCAimingControl : MyBehaviour
         else
         {
             // Cancelling undoes whatever the skill's aiming type set up and then clears the skill.
-            // ReticuleCenter set nothing up.
+            // TargetingSprite (the reticule) set nothing up.
             if(ActiveSkill != null)
             {
                 switch (ActiveSkill.AimingType)
@@ -319,7 +319,7 @@ public class PCAimingControl : MyBehaviour
                         SetupCardBones(false);
                         this.Unsubscribe<InputAimingEvent>(OnSkillAimBone);
                         break;
-                    case SkillBase.SkillAimingType.ReticuleCenter:
+                    case SkillBase.SkillAimingType.TargetingSprite:
                         break;
                 }
                 ActiveSkill = null;

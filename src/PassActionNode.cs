@@ -136,7 +136,7 @@ public class PassActionNode : NodeBase, IFlowInput
         }
 
         // ClassType tells the loader which node class to rebuild.
-        res.ClassType = NodeTypes.PassActionNode;
+        res.ClassType = (int)BehaviourTreeScriptableObject.NodeType.PassActionNode;
 
         return res;
     }

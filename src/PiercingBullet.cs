@@ -99,7 +99,7 @@ public class PiercingBullet : Ammo
         var hitReciever = otherCollider.GetComponent<HitReciever>();
         if (hitReciever != null) {
             int healthResult = hitReciever.OnShotHit(Damage, transform.position, ammoType);
-            if(SourceDamager == BattleSystemHub.CurrentDamager.PlayerTeam)
+            if(SourceDamager == BattleSystemHub.CurrentDamager.Player)
                 AchievementTracker.Instance.RegisterOverallDamage(healthResult);
             
             this.Notify<SpawnPenetrationEffectEvent>(

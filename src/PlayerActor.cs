@@ -660,7 +660,7 @@ public class PlayerActor : Actor
 	/// </summary>
 	public override int GetAllowedActions()
 	{
-		int result = (int)TurnBasedControlComponent.ActionType.Stand;
+		int result = (int)TurnBasedControlComponent.ActionType.Move;
 		result += (int)MeleeOrBloodsuck();
 
 		if (HealthPotionAmount > 0)
@@ -674,7 +674,7 @@ public class PlayerActor : Actor
 		// This assumes a primary weapon is always present; req.Primary is dereferenced without a
 		// null check.
 		if (req.Primary.Weapon.HasSecondaryAttack)
-			result += (int)TurnBasedControlComponent.ActionType.SecondaryAction;
+			result += (int)TurnBasedControlComponent.ActionType.SecondaryShoot;
 
 		SkillBase[] skills = GetSkills();
 		if (skills != null)
@@ -965,7 +965,7 @@ public class PlayerActor : Actor
 	/// </summary>
 	public virtual TurnBasedControlComponent.ActionType MeleeOrBloodsuck()
 	{
-		TurnBasedControlComponent.ActionType result = ArenaInteractableObject != null && ArenaInteractableObject.CanUse(this) ? TurnBasedControlComponent.ActionType.SpecialInteractable : TurnBasedControlComponent.ActionType.Melee;
+		TurnBasedControlComponent.ActionType result = ArenaInteractableObject != null && ArenaInteractableObject.CanUse(this) ? TurnBasedControlComponent.ActionType.InteractObject : TurnBasedControlComponent.ActionType.Melee;
 		for (int i = 0; i < BattleArena.ActorManager.Actors.Count; i++)
 		{
 			if (!(BattleArena.ActorManager[i] is EnemyActor))

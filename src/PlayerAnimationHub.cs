@@ -628,7 +628,7 @@ public class PlayerAnimationHub : MyBehaviour
     {
         // The alternate name is used only when the track type is not Random, the hub is not
         // Oriented, and a second name exists. Effect slots always use the first name.
-        bool random = (state.StateAnimationType == PlayerStateBase.AnimationTrackType.Random) || Oriented || animation.AnimationName2 == String.Empty;
+        bool random = (state.StateAnimationType == PlayerStateBase.AnimationType.Single) || Oriented || animation.AnimationName2 == String.Empty;
         switch (animation.AnimationType)
         {
             case AnimationSlotType.Body:

@@ -353,7 +353,7 @@ public class PlayerControllerMovement : MyBehaviour
 	{
 		PhysicsStateChangesContext Context = context as PhysicsStateChangesContext;
 		ContactPoint = Context.ContactPoint;
-		if (Context.CurrentVerticalState == PhysicsStateChangesContext.VerticalBehaviour.Grounded)
+		if (Context.CurrentVerticalState == PhysicsSensors.VerticalStates.ON_THE_GROUND)
 		{
 			isGrounded = true;
 		}
@@ -956,7 +956,7 @@ public class PlayerControllerMovement : MyBehaviour
 		{
 			// Send notify here to reposition player if decition to use ledge grab was made
 
-			this.Notify<BlockLedgeGrabToggleEvent>(new ToggleEventContext(this));
+			this.Notify<BlockLedgeGrabToggleEvent>(new ToggleEventContext(this, false));
 
 			// On arrival the position is snapped to the destination, so errors don't carry into
 			// the next step.
@@ -1217,7 +1217,7 @@ public class PlayerControllerMovement : MyBehaviour
 			}
 
 			// Disable ledge grabbing on jump  
-			this.Notify<BlockLedgeGrabToggleEvent>(new ToggleEventContext(this));
+			this.Notify<BlockLedgeGrabToggleEvent>(new ToggleEventContext(this, true));
 
 			PlayerSystemHub ThisPlayer = ParentSystemHub as PlayerSystemHub;
 
@@ -1365,7 +1365,7 @@ public class PlayerControllerMovement : MyBehaviour
 
 			NavigationMesh2D.LinkDirectionData DirectionData = Instruction.Direction > 0 ? Instruction.TargetLink.Setting.PositiveDirectionData : Instruction.TargetLink.Setting.NegativeDirectionData;
 
-			if (Instruction.TargetLink.Setting.Type == NavigationMesh2D.WaypointLink.LinkType.Hop)
+			if (Instruction.TargetLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
 			{
 				InstructType = InstructionType.Normal;
 			}

@@ -1,4 +1,4 @@
-using Ammo;
+using static Ammo;
 
 public class PlayerHealthChangesContext : EventContextBase {
     /// <summary>

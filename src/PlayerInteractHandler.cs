@@ -77,8 +77,8 @@ public class PlayerInteractHandler : MyBehaviour
         if(prevState != null && prevState.Length > 0)
         {
             //We changed from some combat state into out
-            if(CurrentState[1] == PlayerStateSystemHub.StateNames.Out
-                && prevState[1] != PlayerStateSystemHub.StateNames.Out)
+            if(CurrentState[1] == PlayerStateSystemHub.StateNames.Idle
+                && prevState[1] != PlayerStateSystemHub.StateNames.Idle)
             {
                 StopAllCoroutines();
                 StartCoroutine(BlockForStateRefresh());
@@ -201,7 +201,7 @@ public class PlayerInteractHandler : MyBehaviour
         }
         // Both starting and exiting are refused while out of the Out combat state or during the
         // post-combat lockout.
-        if (CurrentState[1] != PlayerStateSystemHub.StateNames.Out || StateBlock)
+        if (CurrentState[1] != PlayerStateSystemHub.StateNames.Idle || StateBlock)
             return;
         if (BlockInteract)
             return;

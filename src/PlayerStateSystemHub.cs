@@ -76,7 +76,7 @@ public class PlayerStateSystemHub : StateMachineSystemHub
         {
             // While PreJumpSequence is set, "Ascending" is left alone. Otherwise a Grounded report
             // arriving just after OnJump would clear the Ascending = true that OnJump set.
-            if (value == PhysicsSensors.VerticalStates.Grounded)
+            if (value == PhysicsSensors.VerticalStates.ON_THE_GROUND)
             {
                 Animator.SetBool("Grounded", true);
                 if (!PreJumpSequence)

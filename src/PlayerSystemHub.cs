@@ -171,7 +171,7 @@ public class PlayerSystemHub : SystemHub
         // Fills the HUD when outside an arena, when this is the current actor and the request
         // targets no specific HUD, or when the request targets this player's HUD. Otherwise the
         // context is left untouched for another player to fill.
-        if (!InBattleArena || (currentActorContext.IsCurrentActor && HUDContext.HUD == RealHUDs.None) || currentActorContext.Player.RealHUD == HUDContext.HUD)
+        if (!InBattleArena || (currentActorContext.IsCurrentActor && HUDContext.HUD == PlayerActor.HUDType.None) || currentActorContext.Player.RealHUD == HUDContext.HUD)
         {
             HUDContext.CurrentHealth = this.PlayerHealth.currentHealth;
             HUDContext.CurrentMana = this.BloodManager.CurrentBlood;

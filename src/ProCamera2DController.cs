@@ -245,7 +245,7 @@ public class ProCamera2DController : MyBehaviour
     private void OnActionChange(EventContextBase context)
     {
         ActionChangedEventContext cont = context as ActionChangedEventContext;
-        if (cont.NewAction != UserActionType.Monitor)
+        if (cont.NewAction != TurnBasedControlComponent.ActionType.None)
         {
             Mode = CameraMode.FocusFixed;
             CameraTargets.Clear();

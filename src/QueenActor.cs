@@ -247,21 +247,21 @@ public class QueenActor : PlayerActor
     }
 
     /// <summary>
-    /// Builds a bit-flag style sum of Action_Allowed values. Move, Finisher and Items are always
+    /// Builds a bit-flag style sum of ActionType values. Move, Finisher (Shoot) and Items (Heal) are always
     /// present. Secondary fire and each learned skill, meaning a skill with level above 0, are
     /// added by their enum value.
     /// </summary>
     public override int GetAllowedActions()
     {
-        int val = (int)Action_Allowed.Move;
-        val += (int)Action_Allowed.Finisher;
+        int val = (int)TurnBasedControlComponent.ActionType.Move;
+        val += (int)TurnBasedControlComponent.ActionType.Shoot;
 
         WeaponInfoRequestEventContext wirec = new WeaponInfoRequestEventContext(this);
         Notify<WeaponInfoRequestEvent>(wirec);
 
         if (wirec.Primary.Weapon.HasSecondaryAttack)
         {
-            val += (int)Action_Allowed.SecondaryWeapon;
+            val += (int)TurnBasedControlComponent.ActionType.SecondaryShoot;
         }
 
         SkillBase[] skills = GetSkills();
@@ -273,7 +273,7 @@ public class QueenActor : PlayerActor
             }
         }
 
-        val += (int)Action_Allowed.Items;
+        val += (int)TurnBasedControlComponent.ActionType.Heal;
 
         return val;
     }

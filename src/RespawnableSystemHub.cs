@@ -1,4 +1,3 @@
-using Framework.Managers;
 using Spine.Unity;
 using UnityEngine;
 

@@ -63,7 +63,7 @@ public class RicochetBullet : Ammo
         var hitReciever = otherCollider.GetComponent<HitReciever>();
         if (hitReciever != null) {
             int healthResult = hitReciever.OnShotHit(Damage, transform.position, ammoType);
-            if (SourceDamager == BattleSystemHub.CurrentDamager.PlayerTeam)
+            if (SourceDamager == BattleSystemHub.CurrentDamager.Player)
                 AchievementTracker.Instance.RegisterOverallDamage(healthResult);
             this.Notify<SpawnPenetrationEffectEvent>(
                         new PenetrationEffectEventContext(this, otherCollider, transform.position, transform.rotation, PenetrationEffectEventContext.EffectType.Entry));

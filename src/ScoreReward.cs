@@ -55,7 +55,7 @@ public class ScoreReward : MyBehaviour {
 
         // Only bullet and melee kills score; any other damage source falls through and still sets
         // awarded, so that death never scores.
-        if (dieEventContext.sourceOfLastHealthChange == Ammo.DamageType.Bullet)
+        if (dieEventContext.sourceOfLastHealthChange == Ammo.DamageType.PrimaryWeapon)
         {
             int score = GetConditionValue(ScoringTypes.OnKill);
             GameControl.Instance.InfoAboutCurrentLevel.CurrentScore += score;

@@ -277,7 +277,7 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
             }
         }
         // This type tag selects which node class is rebuilt when loading.
-        Result.ClassType = (int)NodeType.MeleeTargetSearch;
+        Result.ClassType = (int)BehaviourTreeScriptableObject.NodeType.SearchForMeleeTargetNode;
         return (Result);
     }
 
@@ -414,7 +414,7 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
                 for (int j = 0; j < other.CurrentWaypoint.Links.Count; j++)
                 {
                     // Only links of type Both are tried as approach waypoints next to the target.
-                    if (other.CurrentWaypoint.Links[j].Setting.Type != LinkTypes.Both)
+                    if (other.CurrentWaypoint.Links[j].Setting.Type != NavigationMesh2D.LinkType.Normal)
                     {
                         continue;
                     }
@@ -455,7 +455,7 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
 
             for (int j = 0; j < other.CurrentWaypoint.Links.Count; j++)
             {
-                if (other.CurrentWaypoint.Links[j].Setting.Type != LinkTypes.Both)
+                if (other.CurrentWaypoint.Links[j].Setting.Type != NavigationMesh2D.LinkType.Normal)
                 {
                     continue;
                 }
@@ -512,4 +512,12 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
             }
         }
     }
+
+    // The only output (index 0) is the target chosen by the last evaluation.
+    public GameObject GetObject(int index, EnemyActor actor) { return Target == null ? null : Target.gameObject; }
+    public bool GetBool(int index, EnemyActor actor) { return false; }
+    public int GetInt(int index, EnemyActor actor) { return 0; }
+    public float GetFloat(int index, EnemyActor actor) { return 0f; }
+    public Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
+    public string GetString(int index, EnemyActor actor) { return null; }
 }

@@ -100,7 +100,7 @@ public class SecondaryPCMovementController : MyBehaviour
     {
         PhysicsStateChangesContext psc = context as PhysicsStateChangesContext;
 
-        if (psc.CurrentVerticalState == Prime31.Platform2DVerticalMovementState.Grounded)
+        if (psc.CurrentVerticalState == PhysicsSensors.VerticalStates.ON_THE_GROUND)
         {
             isGrounded = true;
         }
@@ -360,7 +360,7 @@ public class SecondaryPCMovementController : MyBehaviour
 
         NavigationMesh2D.LinkDirectionData set = (instruct.Direction > 0) ? instruct.TargetLink.Setting.PositiveDirectionData : instruct.TargetLink.Setting.NegativeDirectionData;
 
-        if (instruct.TargetLink.Setting.Type == NavigationMesh2D.LinkType.Platform)
+        if (instruct.TargetLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
         {
             InstructType = PlayerControllerMovement.InstructionType.Normal;
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using PhysicsStateChangesContext = Controller2DPhysics.PhysicsStateChangesContext;
 using Spine;
 
 /// <summary>

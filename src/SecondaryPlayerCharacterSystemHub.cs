@@ -1,5 +1,4 @@
 using UnityEngine;
-using LevelDesignUtilities;
 using System.Linq;
 using GALDEVIO;
 using GALDEVIO.Localization;

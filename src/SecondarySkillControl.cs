@@ -116,7 +116,7 @@ public class SecondarySkillControl : MyBehaviour
 
         OnBloodUse(skillContext.Skill.BloodCost);
 
-        DirectionEventContext direction = new DirectionEventContext(this);
+        DirectionEventContext direction = new DirectionEventContext(this, Vector2.zero);
 
         Notify<RequestAimDirectionEvent>(direction);
         ActiveSkill.OnActivation(skillContext.TargetPosition, direction.Direction, this);
@@ -132,7 +132,7 @@ public class SecondarySkillControl : MyBehaviour
         SkillUsedEventContext skillContext = new SkillUsedEventContext(this, ActiveSkill, SkillManager.Instance.SelectedPath, false);
         Notify<PlayerStopsUsingSkillEvent>(skillContext);
 
-        if (ActiveSkill.AimingType == SkillBase.SkillAimingType.Directional || 
+        if (ActiveSkill.AimingType == SkillBase.SkillAimingType.TargetingLine || 
             ActiveSkill.AimingType == SkillBase.SkillAimingType.TargetingSprite ||
             ActiveSkill.AimingType == SkillBase.SkillAimingType.BombTargetingLine)
         {
@@ -283,7 +283,7 @@ public class SecondarySkillControl : MyBehaviour
         
         Notify<PlayerStartsUsingSkillEvent>(skillContext);
 
-        if (skill.AimingType == SkillBase.SkillAimingType.Directional ||
+        if (skill.AimingType == SkillBase.SkillAimingType.TargetingLine ||
             skill.AimingType == SkillBase.SkillAimingType.TargetingSprite ||
             skill.AimingType == SkillBase.SkillAimingType.BombTargetingLine)
         {
@@ -308,7 +308,7 @@ public class SecondarySkillControl : MyBehaviour
             SkillUsedEventContext skillContext = new SkillUsedEventContext(this, skill, SkillManager.Instance.SelectedPath, false);
             Notify<PlayerStopsUsingSkillEvent>(skillContext);
 
-            if (skill.AimingType == SkillBase.SkillAimingType.Directional ||
+            if (skill.AimingType == SkillBase.SkillAimingType.TargetingLine ||
                 skill.AimingType == SkillBase.SkillAimingType.TargetingSprite ||
                 skill.AimingType == SkillBase.SkillAimingType.BombTargetingLine)
             {

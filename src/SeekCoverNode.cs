@@ -390,7 +390,7 @@ public class SeekCoverNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutput,
                 PositionOutput.Successors[i].Index));
         }
 
-        nodeData.ClassType = BehaviourTreeScriptableObject.NodeType.SeekCoverNode;
+        nodeData.ClassType = (int)BehaviourTreeScriptableObject.NodeType.SeekCoverNode;
         // The search mode is stored in the shared SelectedPopup int, so reordering CoverSearchType
         // changes saved trees.
         nodeData.SelectedPopup = (int)SearchType;

@@ -383,7 +383,7 @@ public class SequencerMobility : MyBehaviour // : SystemHubBase
         // a curve.
         while (MoveIndex < CurrentTransition.NavMeshData.Count)
         {
-            if (CurrentTransition.NavMeshData[MoveIndex].TargetLink.Setting.Type == NavigationMesh2D.LinkType.Straight)
+            if (CurrentTransition.NavMeshData[MoveIndex].TargetLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
             {
                 MoveStraight();
             }
@@ -443,7 +443,7 @@ public class SequencerMobility : MyBehaviour // : SystemHubBase
                 }
                 while (MoveIndex < CurrentTransition.NavMeshData.Count)
                 {
-                    if (CurrentTransition.NavMeshData[MoveIndex].TargetLink.Setting.Type == NavigationMesh2D.LinkType.Straight)
+                    if (CurrentTransition.NavMeshData[MoveIndex].TargetLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
                     {
                         MoveStraight();
                     }

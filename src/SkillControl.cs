@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using ProCamera2D;
 using System.Collections.Generic;
 using GALDEVIO.Localization;
 using System.Linq;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using AudioSystem;
+using static AudioSystem;
 
 [System.Obsolete]
 public class SomePlayerSoundEffects : MyBehaviour {
@@ -23,7 +23,7 @@ public class SomePlayerSoundEffects : MyBehaviour {
             // Leaving the falling state destroys the gliding sound source.
             if (stateChangesContext.CurrentVerticalState != PhysicsSensors.VerticalStates.IN_THE_AIR_MOVING_DOWN
                 && stateChangesContext.PreviousVerticalState == PhysicsSensors.VerticalStates.IN_THE_AIR_MOVING_DOWN)
-                AudioSystem.AudioSystem.Instance.DestroyDynamicAudioSource(GlidingDynamicAudioSource);
+                AudioSystem.Instance.DestroyDynamicAudioSource(GlidingDynamicAudioSource);
         }
         CurrentVerticalState = stateChangesContext.CurrentVerticalState;
     }

@@ -242,7 +242,7 @@ public class SpecialActionNode : NodeBase, IFlowInput, IFlowOutput, IVariableInp
         }
         // The class tag picks the node type on load; changing it breaks trees already saved with
         // this node.
-        a.ClassType = (int)NodeClass.SpecialAction;
+        a.ClassType = (int)BehaviourTreeScriptableObject.NodeType.SpecialActionNode;
         return a;
     }
     /// <summary>Overriding the method deserialize node data</summary>

@@ -288,7 +288,7 @@ public class StandingNextToPlayerNode : NodeBase, IVariableOutput, IFlowInput, I
         }
         // The class tag picks the node type on load; changing it breaks trees already saved with
         // this node.
-        a.ClassType = (int)NodeClass.StandingNextTo;
+        a.ClassType = (int)BehaviourTreeScriptableObject.NodeType.StandingNextToPlayerNode;
         return a;
     }
     /// <summary>Overriding the method deserialize node data</summary>

@@ -85,7 +85,7 @@ public class SullivanActor : EnemyActor {
                 {
                     // Waypoints joined by an instant transition to a chosen one are dropped, so
                     // two charges never land on linked spots.
-                    if (currentTarget.Links[j].Setting.Type == NavigationMesh2D.LinkType.InstantTransition)
+                    if (currentTarget.Links[j].Setting.Type == NavigationMesh2D.LinkType.Normal)
                     {
                         targets.Remove(currentTarget.Links[j].Other(currentTarget));
                     }

@@ -135,7 +135,7 @@ public class ThrowableKnife : Ammo
             Debug.Log("Giving Damage");
 
             // Only damage from player-sourced knives counts toward achievements.
-            if (SourceDamager == Ammo.DamagerSourceType.Player)
+            if (SourceDamager == BattleSystemHub.CurrentDamager.Player)
                 AchievementTracker.Instance.RegisterOverallDamage(totalDamage);
 
             // Poison is applied only when both damage and duration are positive.

@@ -46,6 +46,8 @@ public class TurnBasedControlComponent : UIComponentBase
         PassiveSkill = 2048,
         InteractObject = 4096,
         SecondaryShoot = 8192,
+        // The weapon actions as one mask entry (PlayerActor.GetAllowedActions): shoot and reload.
+        Aim = Shoot | Reload,
     }
 
     public List<WheelMenuOptions> ActionIcons;

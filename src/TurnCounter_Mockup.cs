@@ -492,7 +492,7 @@ public class TurnCounter_Mockup: MonoBehaviour
             for (int i = 0; i < pt.Current.Links.Count; i++)
             {
                 // If its a ground link, highlight waypoint and push on top of stack
-                if (pt.Current.Links[i].Setting.Type == NavigationMesh2D.LinkType.Ground)
+                if (pt.Current.Links[i].Setting.Type == NavigationMesh2D.LinkType.Normal)
                 {
                     SpriteNavMesh<NavigationMesh2D.WaypointLink> sprite = GetSprite(pt.Current.Links[i]);
                     if (sprite != null && sprite.Renderer != null)
@@ -538,7 +538,7 @@ public class TurnCounter_Mockup: MonoBehaviour
                 // Code that draws sprites checks Renderer for null because of this.
                 LinkSprites.Add(new SpriteNavMesh<NavigationMesh2D.WaypointLink>() { DataBlock = NavMesh.NavigationLinks[i] });
             }
-            if(NavMesh.NavigationLinks[i].Setting.Type != NavigationMesh2D.LinkType.Ground)
+            if(NavMesh.NavigationLinks[i].Setting.Type != NavigationMesh2D.LinkType.Normal)
             {
                 continue;
             }

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using NavigationMesh2D;
+using static NavigationMesh2D;
 
 public class VanessaActor : FlyerActor
 {

@@ -22,7 +22,7 @@ public class VanessaFanTargetingNode : NodeBaseIO
         this.FlowOutput[0] = this.FlowOutputSingle;
 
 		this.VarTargetInput = new InputVariableKnob();
-		this.VarTargetInput.VarPossibility = InputVariableKnob.VarKnobPossibilities.Vector | InputVariableKnob.VarKnobPossibilities.String | InputVariableKnob.VarKnobPossibilities.GameObject;
+		this.VarTargetInput.VarPossibility = (int)(VarTypes.Vector | VarTypes.String | VarTypes.GameObject);
         this.InputVariables = new InputVariableKnob[1];
         this.InputVariables[0] = this.VarTargetInput;
 

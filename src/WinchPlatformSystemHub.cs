@@ -1,6 +1,5 @@
 using Rewired;
 using UnityEngine;
-using Framework.Managers;
 
 public class WinchPlatformSystemHub : SystemHubBase
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
-using TurnBasedControlComponent;
-using BodyPartSystem;
+using static TurnBasedControlComponent;
 using GALDEVIO.Localization;
 using GALDEVIO.UI;
 

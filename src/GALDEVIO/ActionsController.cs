@@ -1,5 +1,4 @@
 using UnityEngine;
-using BodyPartSystem;
 using GALDEVIO.UI;
 using GALDEVIO.Localization;
 using System.Linq;

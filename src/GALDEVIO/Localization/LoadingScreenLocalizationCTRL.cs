@@ -1,4 +1,3 @@
-using GALDEVIO.UI.Loading;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using GALDEVIO.UI;
 using GALDEVIO.UI.DeadOrAlive;
-using GALDEVIO.UI.Spendable;
-using GALDEVIO.UI.Subtitles;
 using UnityEngine;
 
 namespace GALDEVIO.Localization

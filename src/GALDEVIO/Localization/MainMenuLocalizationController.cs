@@ -1,5 +1,4 @@
 using TMPro;
-using GALDEVIO.UI.MainMenu;
 
 namespace GALDEVIO.Localization
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TMPro;
-using GALDEVIO.UI.HUD;
 
 namespace GALDEVIO.Localization
 {

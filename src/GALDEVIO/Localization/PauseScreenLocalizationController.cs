@@ -1,5 +1,4 @@
 using TMPro;
-using GALDEVIO.UI.Pause;
 
 namespace GALDEVIO.Localization
 {

@@ -39,7 +39,7 @@ namespace GALDEVIO.UI
                 Debug.LogWarning("Bar fill not cached properly!!");
         }
 
-        [ContextMenu("SetRand")]
+        [UnityEngine.ContextMenu("SetRand")]
         public void SetBarFillRandom()
         {
             // The upper bound is exclusive, so the random value is 0 to 9.

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using CanvasGroupExtension;
 
-using GALDEVIO.UI.AnimatedMenuExtension;
 
 namespace GALDEVIO.UI
 {

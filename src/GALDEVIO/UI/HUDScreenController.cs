@@ -1,6 +1,6 @@
 using UnityEngine;
 using CanvasGroupExtension;
-using GUIControl;
+using static GUIControl;
 
 namespace GALDEVIO.UI
 {

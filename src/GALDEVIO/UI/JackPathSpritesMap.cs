@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using SkillControl;
+using static SkillControl;
 
 namespace GALDEVIO.UI
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
-using GUIControl;
-using GALDEVIO.CanvasGroupExtension;
+using static GUIControl;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using GALDEVIO.UI.PreLevel;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI
 {

@@ -1,12 +1,8 @@
 using System;
-using GALDEVIO.UI.ScreenButtonEvents;
 using GALDEVIO.UI.TriumphScreen;
 using CanvasGroupExtension;
-using Events;
-using InputUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Stopwatch;
 using UnityEngine.UI;
 using TMPro;
 

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using GALDEVIO.Events;
 using GALDEVIO.UI.TriumphScreen;
-using Events;
-using InputUtils;
 using UnityEngine;
-using static BattleArenaGameController;
 using static BattleArenaInputController;
 
 namespace GALDEVIO.UI

@@ -1,7 +1,5 @@
-using GUIControl;
+using static GUIControl;
 using UnityEngine;
-using GALDEVIO.Generic;
-using GALDEVIO.Models;
 
 namespace GALDEVIO.UI
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GALDEVIO.CanvasGroupExtension;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI.Memento
 {

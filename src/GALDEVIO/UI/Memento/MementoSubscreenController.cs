@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GALDEVIO.CanvasGroupExtension;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI.Memento
 {

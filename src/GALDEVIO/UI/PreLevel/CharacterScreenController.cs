@@ -4,7 +4,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GALDEVIO.CanvasGroupExtension;
+using CanvasGroupExtension;
 
 using GALDEVIO.UI.PreLevel.CharacterScreen;
 

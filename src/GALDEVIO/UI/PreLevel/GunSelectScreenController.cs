@@ -4,7 +4,7 @@ using System.Collections;
 using UnityEngine;
 
 using GALDEVIO.UI.PreLevel.GunSelect;
-using GALDEVIO.CanvasGroupExtension;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI.PreLevel
 {

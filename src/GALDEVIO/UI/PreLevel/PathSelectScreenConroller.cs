@@ -2,9 +2,10 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using GALDEVIO.UI.PreLevel.PathSelect;
-using SkillControl;
+using static SkillControl;
 using GALDEVIO.Localization;
 using UnityEngine.EventSystems;
+using CanvasGroupExtension;
 
 namespace GALDEVIO.UI.PreLevel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Events;
 using UnityEngine;
 
 namespace GALDEVIO.UI.TriumphScreen
@@ -32,8 +31,8 @@ namespace GALDEVIO.UI.TriumphScreen
 
         private IEnumerator animatingBackground(Action onFinished)
         {
-            // Asks for the blur visual to be switched on before the first blur value is applied.
-            parentBehaviour.Notify<ToggleUIComponentEvent>(new ToggleEventContext(parentBehaviour, false, (int)EGameVisual.BLUR, true, timeToAnimateBackground));
+            // Fades the main HUD out over the same time as the blur comes in.
+            parentBehaviour.Notify<ToggleUIComponentEvent>(new ToggleEventContext(parentBehaviour, false, ToggleEventContext.ToggleInfo.MainHUD, true, timeToAnimateBackground));
             float currentTime = 0f;
             // A zero duration is replaced to avoid dividing by zero. The blur then reaches 1 on
             // the first frame.

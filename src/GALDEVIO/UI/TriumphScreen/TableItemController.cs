@@ -1,4 +1,3 @@
-using GALDEVIO.Tasks;
 using TMPro;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GALDEVIO.Tasks;
 using CanvasGroupExtension;
-using CoroutineUtils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
-using Effects;
 
 namespace GALDEVIO.UI.TriumphScreen
 {    

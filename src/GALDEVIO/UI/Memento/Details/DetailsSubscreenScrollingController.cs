@@ -1,4 +1,4 @@
-using GALDEVIO.Localization.MementoTextResources;
+using static GALDEVIO.Localization.MementoTextResources;
 using System.Collections;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using GALDEVIO.Localization;
-using GALDEVIO.SkillControl;
+using static SkillControl;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using SkillControl;
+using static SkillControl;
 
 namespace GALDEVIO.UI.PreLevel.PathSelect
 {

@@ -1,4 +1,4 @@
-using SkillControl;
+using static SkillControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

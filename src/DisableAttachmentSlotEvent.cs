@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker type. It only serves as a key in EventManager.
+/// </summary>
+public class DisableAttachmentSlotEvent : EventBase
+{
+}

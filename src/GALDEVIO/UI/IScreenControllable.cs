@@ -1,0 +1,15 @@
+using System;
+
+namespace GALDEVIO.UI
+{
+    // A menu screen that ScreensManager can open, close, shut down and turn back on.
+    public interface IScreenControllable
+    {
+        bool IsScreenDisabled { get; }
+        void EnableScreen(EventContextBase extraOpeningContext);
+        void DisableScreen(Action onScreenDisabled);
+        void ShutDownScreen();
+        void TurnOnScreen();
+        void DisableFocus();
+    }
+}

@@ -1,0 +1,10 @@
+namespace GALDEVIO.UI
+{
+    // A listable option of the settings screen: a count of values, their labels and what a change does.
+    public interface ISetting
+    {
+        int GetSettingItemsCount();
+        string GetStringValue(int valueID);
+        void OnSettingChanged(int newValueID);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Sent when the game pauses.
+/// </summary>
+public class GamePausesContext : EventContextBase
+{
+    public GamePausesContext(MyBehaviour source) : base(source)
+    {
+    }
+}

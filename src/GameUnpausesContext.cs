@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Sent when the game unpauses.
+/// </summary>
+public class GameUnpausesContext : EventContextBase
+{
+    public GameUnpausesContext(MyBehaviour source) : base(source)
+    {
+    }
+}

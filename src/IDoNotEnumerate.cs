@@ -1,0 +1,4 @@
+// Marker: UI components that GUIControl leaves out of its component list (Hide and Show skip them).
+public interface IDoNotEnumerate
+{
+}

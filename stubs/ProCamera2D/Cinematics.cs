@@ -1,0 +1,171 @@
+// Stand-in for ProCamera2D's ProCamera2DCinematics and ProCamera2DTransitionsFX (not ProCamera2D): a cinematic holds the camera on
+// each target for its ease-in and hold durations, then EndDuration, and ends by itself; a transition completes after its delay and
+// duration and calls its callbacks. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    [Serializable]
+    public class CinematicTarget
+    {
+        public Transform TargetTransform;
+        public float EaseInDuration = 1f;
+        // A negative hold waits for GoToNextTarget.
+        public float HoldDuration = 1f;
+        public float Zoom = 1f;
+        public string SendMessageName;
+        public string SendMessageParam;
+    }
+
+    public class ProCamera2DCinematics : BasePC2D, IPositionOverrider, ISizeOverrider
+    {
+        public List<CinematicTarget> CinematicTargets = new List<CinematicTarget>();
+        public float EndDuration = 1f;
+        public UnityEvent OnCinematicStarted = new UnityEvent();
+        public UnityEvent OnCinematicFinished = new UnityEvent();
+
+        int index;
+        float time;
+        ProCamera2D playingOn;
+
+        public bool IsPlaying { get; private set; }
+        public int CurrentTargetIndex { get { return index; } }
+        public int POOrder { get; set; } = 1000;
+        public int SOOrder { get; set; } = 3000;
+
+        public void Play()
+        {
+            if (IsPlaying) return;
+            IsPlaying = true;
+            index = 0;
+            time = 0f;
+            playingOn = Cam;
+            if (playingOn != null)
+            {
+                playingOn.AddPositionOverrider(this);
+                playingOn.AddSizeOverrider(this);
+            }
+            OnCinematicStarted.Invoke();
+        }
+
+        // Skips the remaining targets; the cinematic ends after EndDuration.
+        public void Stop()
+        {
+            if (!IsPlaying || index >= CinematicTargets.Count) return;
+            index = CinematicTargets.Count;
+            time = 0f;
+        }
+
+        public void GoToNextTarget()
+        {
+            if (!IsPlaying || index >= CinematicTargets.Count) return;
+            index++;
+            time = 0f;
+        }
+
+        internal override void EngineUpdate(float deltaTime)
+        {
+            if (!IsPlaying) return;
+            time += deltaTime;
+            while (index < CinematicTargets.Count)
+            {
+                CinematicTarget t = CinematicTargets[index];
+                if (t.HoldDuration < 0f || time < t.EaseInDuration + t.HoldDuration) return;
+                time -= t.EaseInDuration + t.HoldDuration;
+                if (!string.IsNullOrEmpty(t.SendMessageName) && t.TargetTransform != null)
+                    t.TargetTransform.SendMessage(t.SendMessageName, t.SendMessageParam, SendMessageOptions.DontRequireReceiver);
+                index++;
+            }
+            if (time < EndDuration) return;
+            IsPlaying = false;
+            if (playingOn != null)
+            {
+                playingOn.RemovePositionOverrider(this);
+                playingOn.RemoveSizeOverrider(this);
+            }
+            OnCinematicFinished.Invoke();
+        }
+
+        public Vector3 OverridePosition(float deltaTime, Vector3 originalPosition)
+        {
+            if (!IsPlaying || index >= CinematicTargets.Count || CinematicTargets[index].TargetTransform == null) return originalPosition;
+            Vector3 p = CinematicTargets[index].TargetTransform.position;
+            return new Vector3(p.x, p.y, originalPosition.z);
+        }
+
+        public float OverrideSize(float deltaTime, float originalSize) { return originalSize; }
+    }
+
+    public class ProCamera2DTransitionsFX : BasePC2D
+    {
+        static ProCamera2DTransitionsFX _instance;
+
+        public static ProCamera2DTransitionsFX Instance
+        {
+            get
+            {
+                if (_instance == null) _instance = FindObjectOfType<ProCamera2DTransitionsFX>();
+                return _instance;
+            }
+        }
+
+        public float DurationEnter = .5f, DelayEnter;
+        public float DurationExit = .5f, DelayExit;
+        public Action OnTransitionStarted, OnTransitionEnded;
+        public Action OnTransitionEnterStarted, OnTransitionEnterEnded;
+        public Action OnTransitionExitStarted, OnTransitionExitEnded;
+
+        bool running, entering, started;
+        float time;
+
+        // 1 while the screen is covered (after an exit), 0 when the scene shows (after an enter).
+        public float Step { get; private set; }
+        public bool IsTransitioning { get { return running; } }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            _instance = this;
+        }
+
+        public void TransitionEnter() { Begin(true); }
+        public void TransitionExit() { Begin(false); }
+
+        void Begin(bool enter)
+        {
+            running = true;
+            entering = enter;
+            started = false;
+            time = 0f;
+            Advance(0f);
+        }
+
+        internal override void EngineUpdate(float deltaTime)
+        {
+            if (running) Advance(deltaTime);
+        }
+
+        void Advance(float deltaTime)
+        {
+            time += deltaTime;
+            float delay = entering ? DelayEnter : DelayExit;
+            float duration = entering ? DurationEnter : DurationExit;
+            if (!started && time >= delay)
+            {
+                started = true;
+                OnTransitionStarted?.Invoke();
+                if (entering) OnTransitionEnterStarted?.Invoke(); else OnTransitionExitStarted?.Invoke();
+            }
+            if (!started) return;
+            float k = duration > 0f ? Mathf.Clamp01((time - delay) / duration) : 1f;
+            Step = entering ? 1f - k : k;
+            if (k < 1f) return;
+            running = false;
+            if (entering) OnTransitionEnterEnded?.Invoke(); else OnTransitionExitEnded?.Invoke();
+            OnTransitionEnded?.Invoke();
+        }
+    }
+}

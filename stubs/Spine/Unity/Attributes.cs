@@ -1,0 +1,35 @@
+// Stand-in for Spine-Unity's inspector attributes (not the Spine runtime), plus placeholders for namespaces the game imports
+// without using anything from them (an empty namespace does not cross an assembly boundary).
+using UnityEngine;
+
+namespace Spine.Unity
+{
+    public abstract class SpineAttributeBase : PropertyAttribute
+    {
+        public string dataField = "";
+        public string startsWith = "";
+        public bool includeNone = true;
+        public bool fallbackToTextField;
+    }
+
+    public class SpineAnimation : SpineAttributeBase
+    {
+        public SpineAnimation(string startsWith = "", string dataField = "", bool includeNone = true, bool fallbackToTextField = false)
+        {
+            this.startsWith = startsWith;
+            this.dataField = dataField;
+            this.includeNone = includeNone;
+            this.fallbackToTextField = fallbackToTextField;
+        }
+    }
+}
+
+namespace Spine.Unity.Examples
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Spine.Unity.Modules.AttachmentTools
+{
+    internal static class NamespacePlaceholder { }
+}

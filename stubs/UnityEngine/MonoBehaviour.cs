@@ -1,0 +1,68 @@
+// Stand-in for Unity's UnityEngine.MonoBehaviour and ScriptableObject (not Unity): coroutines, Invoke timers, print.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool m_awoken, m_started, m_startQueued;
+        public bool useGUILayout { get; set; } = true;
+        public bool runInEditMode { get; set; }
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            return Coroutines.Start(this, routine, null);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = Messages.FindMethod(GetType(), methodName, value);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            var routine = (IEnumerator)Messages.Invoke(this, m, value);
+            return routine == null ? null : Coroutines.Start(this, routine, methodName);
+        }
+        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public void Invoke(string methodName, float time) => Coroutines.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Coroutines.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => Coroutines.CancelInvoke(this, methodName);
+        public bool IsInvoking() => Coroutines.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => Coroutines.IsInvoking(this, methodName);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public class ScriptableObject : Object
+    {
+        public ScriptableObject() { Engine.RegisterAsset(this); }
+        public static ScriptableObject CreateInstance(string className)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var t = asm.GetType(className);
+                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
+            }
+            Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
+            return null;
+        }
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.AwakeAsset(so);
+            return so;
+        }
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+    }
+}

@@ -1,0 +1,108 @@
+// Stand-in for Unity's UnityEngine.Rigidbody2D (not Unity): a body integrated each fixed step by Physics2D
+// (velocity, gravity, forces, drag); no collision response.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode2D { Force = 0, Impulse = 1 }
+    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+    [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
+    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
+
+    public sealed class Rigidbody2D : Component
+    {
+        internal static readonly List<Rigidbody2D> s_All = new List<Rigidbody2D>();
+
+        Vector2 m_Velocity, m_Force;
+        float m_AngularVelocity, m_Torque;
+        bool m_Sleeping;
+        bool m_HasMovePosition, m_HasMoveRotation;
+        Vector2 m_MovePosition;
+        float m_MoveRotation;
+
+        public Rigidbody2D() { s_All.Add(this); }
+
+        public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
+        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+        public bool simulated { get; set; } = true;
+        public bool useFullKinematicContacts { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public float gravityScale { get; set; } = 1f;
+        public RigidbodyConstraints2D constraints { get; set; }
+        public bool freezeRotation
+        {
+            get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0;
+            set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation;
+        }
+        public RigidbodyInterpolation2D interpolation { get; set; }
+
+        public Vector2 velocity { get => m_Velocity; set { m_Velocity = value; if (value != Vector2.zero) m_Sleeping = false; } }
+        public float angularVelocity { get => m_AngularVelocity; set { m_AngularVelocity = value; if (value != 0f) m_Sleeping = false; } }
+
+        public Vector2 position
+        {
+            get => transform.position;
+            set => transform.position = new Vector3(value.x, value.y, transform.position.z);
+        }
+        public float rotation
+        {
+            get => transform.eulerAngles.z;
+            set { Vector3 e = transform.eulerAngles; transform.rotation = Quaternion.Euler(e.x, e.y, value); }
+        }
+
+        public void MovePosition(Vector2 position) { m_MovePosition = position; m_HasMovePosition = true; m_Sleeping = false; }
+        public void MoveRotation(float angle) { m_MoveRotation = angle; m_HasMoveRotation = true; m_Sleeping = false; }
+
+        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
+        public void AddForce(Vector2 force, ForceMode2D mode)
+        {
+            if (bodyType != RigidbodyType2D.Dynamic) return;
+            if (mode == ForceMode2D.Impulse) m_Velocity += force / mass; else m_Force += force;
+            m_Sleeping = false;
+        }
+        public void AddTorque(float torque) => AddTorque(torque, ForceMode2D.Force);
+        public void AddTorque(float torque, ForceMode2D mode)
+        {
+            if (bodyType != RigidbodyType2D.Dynamic) return;
+            if (mode == ForceMode2D.Impulse) m_AngularVelocity += torque / mass * Mathf.Rad2Deg; else m_Torque += torque;
+            m_Sleeping = false;
+        }
+
+        public void Sleep() => m_Sleeping = true;
+        public void WakeUp() => m_Sleeping = false;
+        public bool IsSleeping() => m_Sleeping;
+        public bool IsAwake() => !m_Sleeping;
+
+        internal bool InWorld => IsAlive(this) && m_gameObject != null && simulated && !m_gameObject.IsAsset && m_gameObject.activeInHierarchy;
+
+        // One fixed step: moves requested by MovePosition, else velocity (with gravity, forces, drag for dynamic bodies).
+        internal void Step(float dt, Vector2 gravity)
+        {
+            if (bodyType == RigidbodyType2D.Static) { m_Force = Vector2.zero; m_Torque = 0f; m_HasMovePosition = m_HasMoveRotation = false; return; }
+            if (bodyType == RigidbodyType2D.Dynamic && !m_Sleeping)
+            {
+                float invMass = mass > 0f ? 1f / mass : 0f;
+                m_Velocity += dt * (gravity * gravityScale + m_Force * invMass);
+                m_Velocity *= 1f / (1f + dt * drag);
+                m_AngularVelocity += dt * invMass * m_Torque * Mathf.Rad2Deg;
+                m_AngularVelocity *= 1f / (1f + dt * angularDrag);
+            }
+            m_Force = Vector2.zero; m_Torque = 0f;
+            if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) m_Velocity.x = 0f;
+            if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) m_Velocity.y = 0f;
+            if ((constraints & RigidbodyConstraints2D.FreezeRotation) != 0) m_AngularVelocity = 0f;
+            if (m_Sleeping && !m_HasMovePosition && !m_HasMoveRotation) return;
+
+            if (m_HasMovePosition) position = m_MovePosition;
+            else if (m_Velocity.x != 0f || m_Velocity.y != 0f) position = position + m_Velocity * dt;
+            if (m_HasMoveRotation) rotation = m_MoveRotation;
+            else if (m_AngularVelocity != 0f) rotation = rotation + m_AngularVelocity * dt;
+            m_HasMovePosition = m_HasMoveRotation = false;
+        }
+
+        internal override void OnEngineDestroy() { base.OnEngineDestroy(); s_All.Remove(this); }
+    }
+}
