@@ -48,15 +48,11 @@ namespace Colorful
 
     public class GaussianBlur : BaseEffect
     {
-        public int Passes = 1;
-        public float Downscaling = 1f;
         public float Amount = 1f;
     }
 
     public class BilateralGaussianBlur : BaseEffect
     {
-        public int Passes = 1;
-        public float Threshold = .05f;
         public float Amount = 1f;
     }
 }

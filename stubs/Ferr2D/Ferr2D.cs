@@ -9,8 +9,6 @@ public class Ferr2D_Path : MonoBehaviour
     public bool closed;
     public List<Vector2> pathVerts = new List<Vector2>();
 
-    public int Count { get { return pathVerts.Count; } }
-
     // Rebuilds the terrains that use this path.
     public void UpdateDependants(bool aSkipPrefabs)
     {
@@ -45,8 +43,6 @@ public class Ferr2DT_PathTerrain : MonoBehaviour
     public float[] surfaceOffset = new float[] { 0f, 0f, 0f, 0f };
     public Vector2 uvOffset;
 
-    public Ferr2D_Path Path { get { return GetComponent<Ferr2D_Path>(); } }
-
     // Nothing is meshed; kept for callers that rebuild after a change.
     public void Build(bool aFullBuild) { }
 
@@ -63,7 +59,7 @@ public class Ferr2DT_PathTerrain : MonoBehaviour
     public List<List<Vector2>> GetColliderVerts()
     {
         var result = new List<List<Vector2>>();
-        Ferr2D_Path path = Path;
+        Ferr2D_Path path = GetComponent<Ferr2D_Path>();
         if (path == null || path.pathVerts.Count < 2) return result;
         List<Vector2> v = path.pathVerts;
         int n = v.Count, edges = path.closed ? n : n - 1;

@@ -1,10 +1,9 @@
 // Stand-in for ProCamera2D's ProCamera2DCinematics and ProCamera2DTransitionsFX (not ProCamera2D): a cinematic holds the camera on
-// each target for its ease-in and hold durations, then EndDuration, and ends by itself; a transition completes after its delay and
-// duration and calls its callbacks. Nothing is drawn.
+// each target for its ease-in and hold durations, then EndDuration, and ends by itself; a transition covers (exit) or uncovers
+// (enter) the screen over its duration. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace Com.LuisPedroFonseca.ProCamera2D
 {
@@ -13,26 +12,19 @@ namespace Com.LuisPedroFonseca.ProCamera2D
     {
         public Transform TargetTransform;
         public float EaseInDuration = 1f;
-        // A negative hold waits for GoToNextTarget.
         public float HoldDuration = 1f;
-        public float Zoom = 1f;
-        public string SendMessageName;
-        public string SendMessageParam;
     }
 
     public class ProCamera2DCinematics : BasePC2D, IPositionOverrider, ISizeOverrider
     {
         public List<CinematicTarget> CinematicTargets = new List<CinematicTarget>();
         public float EndDuration = 1f;
-        public UnityEvent OnCinematicStarted = new UnityEvent();
-        public UnityEvent OnCinematicFinished = new UnityEvent();
 
         int index;
         float time;
         ProCamera2D playingOn;
 
         public bool IsPlaying { get; private set; }
-        public int CurrentTargetIndex { get { return index; } }
         public int POOrder { get; set; } = 1000;
         public int SOOrder { get; set; } = 3000;
 
@@ -48,7 +40,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
                 playingOn.AddPositionOverrider(this);
                 playingOn.AddSizeOverrider(this);
             }
-            OnCinematicStarted.Invoke();
         }
 
         // Skips the remaining targets; the cinematic ends after EndDuration.
@@ -59,13 +50,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             time = 0f;
         }
 
-        public void GoToNextTarget()
-        {
-            if (!IsPlaying || index >= CinematicTargets.Count) return;
-            index++;
-            time = 0f;
-        }
-
         internal override void EngineUpdate(float deltaTime)
         {
             if (!IsPlaying) return;
@@ -73,10 +57,8 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             while (index < CinematicTargets.Count)
             {
                 CinematicTarget t = CinematicTargets[index];
-                if (t.HoldDuration < 0f || time < t.EaseInDuration + t.HoldDuration) return;
+                if (time < t.EaseInDuration + t.HoldDuration) return;
                 time -= t.EaseInDuration + t.HoldDuration;
-                if (!string.IsNullOrEmpty(t.SendMessageName) && t.TargetTransform != null)
-                    t.TargetTransform.SendMessage(t.SendMessageName, t.SendMessageParam, SendMessageOptions.DontRequireReceiver);
                 index++;
             }
             if (time < EndDuration) return;
@@ -86,7 +68,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
                 playingOn.RemovePositionOverrider(this);
                 playingOn.RemoveSizeOverrider(this);
             }
-            OnCinematicFinished.Invoke();
         }
 
         public Vector3 OverridePosition(float deltaTime, Vector3 originalPosition)
@@ -112,13 +93,10 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             }
         }
 
-        public float DurationEnter = .5f, DelayEnter;
-        public float DurationExit = .5f, DelayExit;
-        public Action OnTransitionStarted, OnTransitionEnded;
-        public Action OnTransitionEnterStarted, OnTransitionEnterEnded;
-        public Action OnTransitionExitStarted, OnTransitionExitEnded;
+        public float DurationEnter = .5f;
+        public float DurationExit = .5f;
 
-        bool running, entering, started;
+        bool running, entering;
         float time;
 
         // 1 while the screen is covered (after an exit), 0 when the scene shows (after an enter).
@@ -138,7 +116,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         {
             running = true;
             entering = enter;
-            started = false;
             time = 0f;
             Advance(0f);
         }
@@ -151,21 +128,10 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         void Advance(float deltaTime)
         {
             time += deltaTime;
-            float delay = entering ? DelayEnter : DelayExit;
             float duration = entering ? DurationEnter : DurationExit;
-            if (!started && time >= delay)
-            {
-                started = true;
-                OnTransitionStarted?.Invoke();
-                if (entering) OnTransitionEnterStarted?.Invoke(); else OnTransitionExitStarted?.Invoke();
-            }
-            if (!started) return;
-            float k = duration > 0f ? Mathf.Clamp01((time - delay) / duration) : 1f;
+            float k = duration > 0f ? Mathf.Clamp01(time / duration) : 1f;
             Step = entering ? 1f - k : k;
-            if (k < 1f) return;
-            running = false;
-            if (entering) OnTransitionEnterEnded?.Invoke(); else OnTransitionExitEnded?.Invoke();
-            OnTransitionEnded?.Invoke();
+            if (k >= 1f) running = false;
         }
     }
 }

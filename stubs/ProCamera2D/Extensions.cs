@@ -34,12 +34,10 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         }
 
         public List<ShakePreset> ShakePresets = new List<ShakePreset>();
-        public Action OnShakeCompleted;
 
         readonly List<float> remaining = new List<float>();
 
         public bool IsShaking { get { return remaining.Count > 0; } }
-        public Vector2 LastStrength { get; private set; }
 
         protected override void Awake()
         {
@@ -50,7 +48,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public void Shake(float duration, Vector2 strength, int vibrato = 10, float randomness = .1f, float initialAngle = -1f,
             Vector3 rotation = default(Vector3), float smoothness = .1f, bool ignoreTimeScale = false)
         {
-            LastStrength = strength;
             remaining.Add(Mathf.Max(0f, duration));
         }
 
@@ -76,13 +73,11 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
         internal override void EngineUpdate(float deltaTime)
         {
-            if (remaining.Count == 0) return;
             for (int i = remaining.Count - 1; i >= 0; i--)
             {
                 remaining[i] -= deltaTime;
                 if (remaining[i] <= 0f) remaining.RemoveAt(i);
             }
-            if (remaining.Count == 0 && OnShakeCompleted != null) OnShakeCompleted();
         }
     }
 
@@ -100,7 +95,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
     public class ProCamera2DNumericBoundaries : BasePC2D
     {
-        public bool UseNumericBoundaries = true;
         public bool UseTopBoundary, UseBottomBoundary, UseLeftBoundary, UseRightBoundary;
         public float TopBoundary = 10f, BottomBoundary = -10f, LeftBoundary = -10f, RightBoundary = 10f;
 

@@ -84,19 +84,11 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             return target;
         }
 
-        public CameraTarget GetCameraTarget(Transform targetTransform)
-        {
-            for (int i = 0; i < CameraTargets.Count; i++) if (CameraTargets[i].TargetTransform == targetTransform) return CameraTargets[i];
-            return null;
-        }
-
         public void RemoveCameraTarget(Transform targetTransform, float duration = 0f)
         {
             for (int i = 0; i < CameraTargets.Count; i++)
                 if (CameraTargets[i].TargetTransform == targetTransform) { CameraTargets.RemoveAt(i); return; }
         }
-
-        public void RemoveAllCameraTargets(float duration = 0f) { CameraTargets.Clear(); }
 
         public void AddPositionOverrider(IPositionOverrider overrider)
         {
@@ -130,8 +122,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             return hasX || hasY;
         }
 
-        public void CenterOnTargets() { Move(0f); }
-
         internal override void EngineUpdate(float deltaTime) { Move(deltaTime); }
 
         void Move(float deltaTime)
@@ -157,7 +147,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
                 GameCamera.orthographicSize = size;
             }
             var bounds = GetComponent<ProCamera2DNumericBoundaries>();
-            if (bounds != null && bounds.enabled && bounds.UseNumericBoundaries)
+            if (bounds != null && bounds.enabled)
             {
                 float hh = GameCamera != null ? GameCamera.orthographicSize : 0f;
                 float hw = GameCamera != null ? hh * GameCamera.aspect : 0f;

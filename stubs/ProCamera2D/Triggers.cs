@@ -1,20 +1,13 @@
 // Stand-in for ProCamera2D's BaseTrigger and ProCamera2DTriggerBoundaries (not ProCamera2D): each frame a trigger checks whether its
-// TriggerTarget (else the camera targets' mid-point) is inside its collider's bounds (else the rectangle or circle its transform
-// spans) and calls EnteredTrigger/ExitedTrigger on the change.
-using System;
+// TriggerTarget (else the camera targets' mid-point) is inside its collider's bounds (else the rectangle its transform spans)
+// and calls EnteredTrigger/ExitedTrigger on the change.
 using UnityEngine;
 
 namespace Com.LuisPedroFonseca.ProCamera2D
 {
-    public enum TriggerShape { CIRCLE, RECTANGLE }
-
     public class BaseTrigger : BasePC2D
     {
-        public float UpdateInterval = .1f;
-        public TriggerShape TriggerShape = TriggerShape.RECTANGLE;
-        public bool UseTargetsMidPoint = true;
         public Transform TriggerTarget;
-        public Action OnEnteredTrigger, OnExitedTrigger;
 
         protected bool _insideTrigger;
 
@@ -23,15 +16,9 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             base.Awake();
         }
 
-        protected virtual void EnteredTrigger()
-        {
-            OnEnteredTrigger?.Invoke();
-        }
+        protected virtual void EnteredTrigger() { }
 
-        protected virtual void ExitedTrigger()
-        {
-            OnExitedTrigger?.Invoke();
-        }
+        protected virtual void ExitedTrigger() { }
 
         internal override void EngineUpdate(float deltaTime)
         {
@@ -56,7 +43,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             if (TriggerTarget != null) { point = TriggerTarget.position; return true; }
             ProCamera2D cam = Cam;
             if (cam == null) return false;
-            if (!UseTargetsMidPoint) { point = cam.transform.position; return true; }
             bool hasX, hasY;
             if (!cam.TargetsMidPoint(out point, out hasX, out hasY)) return false;
             if (!hasX) point.x = cam.transform.position.x;
@@ -73,17 +59,13 @@ namespace Com.LuisPedroFonseca.ProCamera2D
                 return p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y;
             }
             Vector3 c = transform.position, s = transform.localScale;
-            if (TriggerShape == TriggerShape.CIRCLE)
-                return (p - (Vector2)c).magnitude <= Mathf.Abs(s.x) * .5f;
             return Mathf.Abs(p.x - c.x) <= Mathf.Abs(s.x) * .5f && Mathf.Abs(p.y - c.y) <= Mathf.Abs(s.y) * .5f;
         }
     }
 
     public class ProCamera2DTriggerBoundaries : BaseTrigger, IPositionOverrider
     {
-        public ProCamera2DNumericBoundaries NumericBoundaries;
         public bool AreBoundariesRelative = true;
-        public bool SetAsStartingBoundaries;
         public bool UseTopBoundary = true, UseBottomBoundary = true, UseLeftBoundary = true, UseRightBoundary = true;
         public float TopBoundary = 10f, BottomBoundary = -10f, LeftBoundary = -10f, RightBoundary = 10f;
 
@@ -93,11 +75,9 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         protected override void EnteredTrigger()
         {
             base.EnteredTrigger();
-            ProCamera2DNumericBoundaries nb = NumericBoundaries;
-            if (nb == null && Cam != null) nb = Cam.GetComponent<ProCamera2DNumericBoundaries>();
+            ProCamera2DNumericBoundaries nb = Cam != null ? Cam.GetComponent<ProCamera2DNumericBoundaries>() : null;
             if (nb == null) return;
             Vector3 o = AreBoundariesRelative ? transform.position : Vector3.zero;
-            nb.UseNumericBoundaries = true;
             nb.UseTopBoundary = UseTopBoundary; nb.TopBoundary = TopBoundary + o.y;
             nb.UseBottomBoundary = UseBottomBoundary; nb.BottomBoundary = BottomBoundary + o.y;
             nb.UseLeftBoundary = UseLeftBoundary; nb.LeftBoundary = LeftBoundary + o.x;

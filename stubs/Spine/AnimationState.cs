@@ -1,5 +1,5 @@
 // Stand-in for Spine's AnimationState, AnimationStateData and TrackEntry (not the Spine runtime): keeps tracks of named
-// animations, advances their time and raises start, interrupt, end, dispose, complete and the animations' events. Nothing is posed.
+// animations, advances their time and raises start, end, complete and the animations' events. Nothing is posed.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +8,6 @@ namespace Spine
     public class AnimationStateData
     {
         public SkeletonData SkeletonData { get; private set; }
-        public float DefaultMix { get; set; }
 
         public AnimationStateData(SkeletonData skeletonData)
         {
@@ -18,7 +17,6 @@ namespace Spine
 
     public class TrackEntry
     {
-        internal AnimationState state;
         internal float lastTime = -1f;   // track time already applied; -1 until the first update
         internal bool disposed;
 
@@ -29,38 +27,9 @@ namespace Spine
         public float Delay { get; set; }
         public float TrackTime { get; set; }
         public float TimeScale { get; set; } = 1f;
-        public float MixDuration { get; set; }
-        public float Alpha { get; set; } = 1f;
         public TrackEntry Next { get; internal set; }
 
-        public float AnimationEnd { get { return Animation != null ? Animation.Duration : 0f; } }
-        public bool IsComplete { get { return TrackTime >= AnimationEnd; } }
-        // Time within the animation, wrapped for looping entries.
-        public float AnimationTime
-        {
-            get
-            {
-                float d = AnimationEnd;
-                if (d <= 0f) return 0f;
-                return Loop ? TrackTime % d : Math.Min(TrackTime, d);
-            }
-        }
-
-        public event AnimationState.TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
-        public event AnimationState.TrackEntryEventDelegate Event;
-
-        internal void Raise(int kind, Spine.Event e)
-        {
-            switch (kind)
-            {
-                case AnimationState.KStart: Start?.Invoke(this); break;
-                case AnimationState.KInterrupt: Interrupt?.Invoke(this); break;
-                case AnimationState.KEnd: End?.Invoke(this); break;
-                case AnimationState.KDispose: Dispose?.Invoke(this); break;
-                case AnimationState.KComplete: Complete?.Invoke(this); break;
-                case AnimationState.KEvent: Event?.Invoke(this, e); break;
-            }
-        }
+        internal float AnimationEnd { get { return Animation != null ? Animation.Duration : 0f; } }
 
         public override string ToString() { return Animation == null ? "<none>" : Animation.Name; }
     }
@@ -70,9 +39,9 @@ namespace Spine
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
         public delegate void TrackEntryEventDelegate(TrackEntry trackEntry, Event e);
 
-        internal const int KStart = 0, KInterrupt = 1, KEnd = 2, KDispose = 3, KComplete = 4, KEvent = 5;
+        internal const int KStart = 0, KEnd = 1, KDispose = 2, KComplete = 3, KEvent = 4;
 
-        public event TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
+        public event TrackEntryDelegate Start, End, Complete;
         public event TrackEntryEventDelegate Event;
 
         struct Queued { public int Kind; public TrackEntry Entry; public Spine.Event Evt; }
@@ -99,12 +68,12 @@ namespace Spine
             return SetAnimation(trackIndex, Data.SkeletonData.FindAnimationOrDefault(animationName), loop);
         }
 
-        // Replaces the track's current entry (which is interrupted and ended) and drops its queue.
+        // Replaces the track's current entry (which ends) and drops its queue.
         public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
         {
             if (animation == null) throw new ArgumentNullException("animation");
             TrackEntry current = ExpandToIndex(trackIndex);
-            if (current != null) EndEntry(current, true);
+            if (current != null) EndEntry(current);
             TrackEntry entry = NewEntry(trackIndex, animation, loop);
             tracks.Items[trackIndex] = entry;
             Enqueue(KStart, entry, null);
@@ -151,7 +120,7 @@ namespace Spine
             TrackEntry current = GetCurrent(trackIndex);
             if (current == null) return;
             tracks.Items[trackIndex] = null;
-            EndEntry(current, false);
+            EndEntry(current);
             Drain();
         }
 
@@ -185,7 +154,7 @@ namespace Spine
                     float leftover = current.TrackTime - next.Delay;
                     current.Next = null;
                     tracks.Items[i] = next;
-                    EndEntry(current, true);
+                    EndEntry(current);
                     Enqueue(KStart, next, null);
                     next.TrackTime = leftover;
                     from = -1f;
@@ -200,7 +169,7 @@ namespace Spine
 
         TrackEntry NewEntry(int trackIndex, Animation animation, bool loop)
         {
-            return new TrackEntry { state = this, trackIndex = trackIndex, Animation = animation, Loop = loop, MixDuration = Data.DefaultMix };
+            return new TrackEntry { trackIndex = trackIndex, Animation = animation, Loop = loop };
         }
 
         TrackEntry ExpandToIndex(int index)
@@ -210,11 +179,10 @@ namespace Spine
             return tracks.Items[index];
         }
 
-        void EndEntry(TrackEntry entry, bool interrupt)
+        void EndEntry(TrackEntry entry)
         {
             for (TrackEntry n = entry.Next; n != null; n = n.Next) Enqueue(KDispose, n, null);
             entry.Next = null;
-            if (interrupt) Enqueue(KInterrupt, entry, null);
             Enqueue(KEnd, entry, null);
             Enqueue(KDispose, entry, null);
         }
@@ -281,13 +249,10 @@ namespace Spine
                     Queued q = queue[i];
                     if (q.Entry.disposed) continue;
                     if (q.Kind == KDispose) q.Entry.disposed = true;
-                    q.Entry.Raise(q.Kind, q.Evt);
                     switch (q.Kind)
                     {
                         case KStart: Start?.Invoke(q.Entry); break;
-                        case KInterrupt: Interrupt?.Invoke(q.Entry); break;
                         case KEnd: End?.Invoke(q.Entry); break;
-                        case KDispose: Dispose?.Invoke(q.Entry); break;
                         case KComplete: Complete?.Invoke(q.Entry); break;
                         case KEvent: Event?.Invoke(q.Entry, q.Evt); break;
                     }

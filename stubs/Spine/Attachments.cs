@@ -15,7 +15,6 @@ namespace Spine
     {
         public float X { get; set; }
         public float Y { get; set; }
-        public float Rotation { get; set; }
 
         public PointAttachment(string name, float x = 0f, float y = 0f) : base(name)
         {
@@ -36,17 +35,12 @@ namespace Spine
     }
 
     public enum PositionMode { Fixed, Percent }
-    public enum SpacingMode { Length, Fixed, Percent }
-    public enum RotateMode { Tangent, Chain, ChainScale }
 
     public class PathConstraintData
     {
         public string Name { get; private set; }
         public PositionMode PositionMode { get; set; }
-        public SpacingMode SpacingMode { get; set; }
-        public RotateMode RotateMode { get; set; }
         public float Position { get; set; }
-        public float Spacing { get; set; }
         public float RotateMix { get; set; } = 1f;
         public float TranslateMix { get; set; } = 1f;
 
@@ -57,23 +51,19 @@ namespace Spine
 
     public class PathConstraint
     {
-        public float position, spacing, rotateMix, translateMix;
+        public float position, rotateMix, translateMix;
 
         public PathConstraintData Data { get; private set; }
         public float Position { get { return position; } set { position = value; } }
-        public float Spacing { get { return spacing; } set { spacing = value; } }
         public float RotateMix { get { return rotateMix; } set { rotateMix = value; } }
         public float TranslateMix { get { return translateMix; } set { translateMix = value; } }
 
         public PathConstraint(PathConstraintData data)
         {
             Data = data;
-            SetToSetupPose();
-        }
-
-        public void SetToSetupPose()
-        {
-            position = Data.Position; spacing = Data.Spacing; rotateMix = Data.RotateMix; translateMix = Data.TranslateMix;
+            position = data.Position;
+            rotateMix = data.RotateMix;
+            translateMix = data.TranslateMix;
         }
 
         public override string ToString() { return Data.Name; }

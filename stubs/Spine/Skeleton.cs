@@ -24,6 +24,12 @@ namespace Spine
         public ExposedList<Animation> Animations { get; } = new ExposedList<Animation>();
         public ExposedList<PathConstraintData> PathConstraints { get; } = new ExposedList<PathConstraintData>();
 
+        public SkeletonData()
+        {
+            DefaultSkin = new Skin("default");
+            Skins.Add(DefaultSkin);
+        }
+
         public Animation AddAnimation(string name, float duration)
         {
             var a = new Animation(name, duration) { data = this };
@@ -53,12 +59,11 @@ namespace Spine
             return s;
         }
 
-        // Adds a skin; the first one (or one named "default") becomes DefaultSkin.
+        // The skin with that name, added if missing; the data starts with an empty "default" skin (DefaultSkin).
         public Skin AddSkin(string name)
         {
-            var s = new Skin(name);
-            Skins.Add(s);
-            if (DefaultSkin == null || name == "default") DefaultSkin = s;
+            Skin s = FindSkin(name);
+            if (s == null) Skins.Add(s = new Skin(name));
             return s;
         }
 
@@ -116,12 +121,6 @@ namespace Spine
             return null;
         }
 
-        public PathConstraintData FindPathConstraint(string name)
-        {
-            for (int i = 0; i < PathConstraints.Count; i++) if (PathConstraints.Items[i].Name == name) return PathConstraints.Items[i];
-            return null;
-        }
-
         public override string ToString() { return Name ?? base.ToString(); }
     }
 
@@ -133,8 +132,6 @@ namespace Spine
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }
-        public float ScaleX { get; set; } = 1f;
-        public float ScaleY { get; set; } = 1f;
 
         public BoneData(int index, string name, BoneData parent)
         {
@@ -154,20 +151,13 @@ namespace Spine
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }
-        public float ScaleX { get; set; }
-        public float ScaleY { get; set; }
 
         public Bone(BoneData data, Skeleton skeleton, Bone parent)
         {
             Data = data;
             Skeleton = skeleton;
             Parent = parent;
-            SetToSetupPose();
-        }
-
-        public void SetToSetupPose()
-        {
-            X = Data.X; Y = Data.Y; Rotation = Data.Rotation; ScaleX = Data.ScaleX; ScaleY = Data.ScaleY;
+            X = data.X; Y = data.Y; Rotation = data.Rotation;
         }
 
         public override string ToString() { return Data.Name; }
@@ -198,10 +188,6 @@ namespace Spine
         public Bone Bone { get; private set; }
         public Skeleton Skeleton { get; private set; }
         public Attachment Attachment { get; set; }
-        public float R { get; set; } = 1f;
-        public float G { get; set; } = 1f;
-        public float B { get; set; } = 1f;
-        public float A { get; set; } = 1f;
 
         public Slot(SlotData data, Bone bone, Skeleton skeleton)
         {
@@ -210,9 +196,8 @@ namespace Spine
             Skeleton = skeleton;
         }
 
-        public void SetToSetupPose()
+        internal void SetToSetupPose()
         {
-            R = G = B = A = 1f;
             Attachment = Data.AttachmentName == null ? null : Skeleton.GetAttachment(Data.index, Data.AttachmentName);
         }
 
@@ -260,18 +245,12 @@ namespace Spine
         public SkeletonData Data { get; private set; }
         public ExposedList<Bone> Bones { get; } = new ExposedList<Bone>();
         public ExposedList<Slot> Slots { get; } = new ExposedList<Slot>();
-        public ExposedList<Slot> DrawOrder { get; } = new ExposedList<Slot>();
         public ExposedList<PathConstraint> PathConstraints { get; } = new ExposedList<PathConstraint>();
         public Skin Skin { get; set; }
         public float R { get; set; } = 1f;
         public float G { get; set; } = 1f;
         public float B { get; set; } = 1f;
         public float A { get; set; } = 1f;
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float ScaleX { get; set; } = 1f;
-        public float ScaleY { get; set; } = 1f;
-        public float Time { get; set; }
 
         public Skeleton(SkeletonData data)
         {
@@ -286,17 +265,10 @@ namespace Spine
                 SlotData sd = Data.Slots.Items[i];
                 var slot = new Slot(sd, sd.BoneData == null ? null : Bones.Items[sd.BoneData.Index], this);
                 Slots.Add(slot);
-                DrawOrder.Add(slot);
             }
             for (int i = 0; i < Data.PathConstraints.Count; i++)
                 PathConstraints.Add(new PathConstraint(Data.PathConstraints.Items[i]));
             SetSlotsToSetupPose();
-        }
-
-        public Bone FindBone(string name)
-        {
-            for (int i = 0; i < Bones.Count; i++) if (Bones.Items[i].Data.Name == name) return Bones.Items[i];
-            return null;
         }
 
         public Slot FindSlot(string name)
@@ -306,12 +278,6 @@ namespace Spine
         }
 
         public int FindSlotIndex(string name) { return Data.FindSlotIndex(name); }
-
-        public PathConstraint FindPathConstraint(string name)
-        {
-            for (int i = 0; i < PathConstraints.Count; i++) if (PathConstraints.Items[i].Data.Name == name) return PathConstraints.Items[i];
-            return null;
-        }
 
         public void SetSkin(string skinName)
         {
@@ -339,11 +305,6 @@ namespace Spine
             Skin = newSkin;
         }
 
-        public Attachment GetAttachment(string slotName, string attachmentName)
-        {
-            return GetAttachment(Data.FindSlotIndex(slotName), attachmentName);
-        }
-
         public Attachment GetAttachment(int slotIndex, string attachmentName)
         {
             if (slotIndex < 0 || attachmentName == null) return null;
@@ -352,38 +313,10 @@ namespace Spine
             return a;
         }
 
-        public void SetAttachment(string slotName, string attachmentName)
-        {
-            Slot slot = FindSlot(slotName);
-            if (slot == null) throw new ArgumentException("Slot not found: " + slotName, "slotName");
-            Attachment a = null;
-            if (attachmentName != null)
-            {
-                a = GetAttachment(slot.Data.index, attachmentName);
-                if (a == null) throw new ArgumentException("Attachment not found: " + attachmentName + ", for slot: " + slotName, "attachmentName");
-            }
-            slot.Attachment = a;
-        }
-
-        public void SetToSetupPose()
-        {
-            SetBonesToSetupPose();
-            SetSlotsToSetupPose();
-        }
-
-        public void SetBonesToSetupPose()
-        {
-            for (int i = 0; i < Bones.Count; i++) Bones.Items[i].SetToSetupPose();
-            for (int i = 0; i < PathConstraints.Count; i++) PathConstraints.Items[i].SetToSetupPose();
-        }
-
         public void SetSlotsToSetupPose()
         {
             for (int i = 0; i < Slots.Count; i++) Slots.Items[i].SetToSetupPose();
         }
-
-        public void UpdateWorldTransform() { }
-        public void Update(float delta) { Time += delta; }
 
         public Color GetColor() { return new Color(R, G, B, A); }
         public void SetColor(Color color) { R = color.r; G = color.g; B = color.b; A = color.a; }

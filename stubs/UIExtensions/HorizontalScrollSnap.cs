@@ -2,7 +2,6 @@
 // objects under its screens container, the paginator items under Pagination, and the current page; page changes raise
 // OnSelectionPageChangedEvent. Nothing scrolls or is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -10,17 +9,12 @@ namespace UnityEngine.UI.Extensions
 {
     public class HorizontalScrollSnap : MonoBehaviour
     {
-        [Serializable] public class SelectionChangeStartEvent : UnityEvent { }
         [Serializable] public class SelectionPageChangedEvent : UnityEvent<int> { }
-        [Serializable] public class SelectionChangeEndEvent : UnityEvent<int> { }
 
-        public int StartingScreen;
         // Parent of the pages; when unset, a child named "Content" (made if missing).
         public Transform ScreensContainer;
         public GameObject Pagination;
-        public SelectionChangeStartEvent OnSelectionChangeStartEvent = new SelectionChangeStartEvent();
         public SelectionPageChangedEvent OnSelectionPageChangedEvent = new SelectionPageChangedEvent();
-        public SelectionChangeEndEvent OnSelectionChangeEndEvent = new SelectionChangeEndEvent();
 
         int currentPage;
 
@@ -44,7 +38,7 @@ namespace UnityEngine.UI.Extensions
             }
         }
 
-        public GameObject[] ChildObjects
+        GameObject[] ChildObjects
         {
             get
             {
@@ -55,24 +49,12 @@ namespace UnityEngine.UI.Extensions
             }
         }
 
-        public int PageCount { get { return Container.childCount; } }
-
-        public void AddChild(GameObject GO) { AddChild(GO, false); }
+        int PageCount { get { return Container.childCount; } }
 
         public void AddChild(GameObject GO, bool WorldPositionStays)
         {
             GO.transform.SetParent(Container, WorldPositionStays);
             UpdatePaginator();
-        }
-
-        public void RemoveChild(int index, out GameObject ChildRemoved)
-        {
-            ChildRemoved = null;
-            Transform c = Container;
-            if (index < 0 || index >= c.childCount) return;
-            ChildRemoved = c.GetChild(index).gameObject;
-            ChildRemoved.transform.SetParent(null);
-            if (currentPage >= c.childCount) SetPage(Math.Max(0, c.childCount - 1));
         }
 
         public void RemoveAllChildren(out GameObject[] ChildrenRemoved)
@@ -101,33 +83,21 @@ namespace UnityEngine.UI.Extensions
             foreach (GameObject go in ItemsRemoved) go.transform.SetParent(null);
         }
 
-        // Lays the pages out again and goes to the starting screen.
+        // Lays the pages out again and goes to the first page.
         public void InitLayout()
         {
-            currentPage = Mathf.Clamp(StartingScreen, 0, Math.Max(0, PageCount - 1));
+            currentPage = 0;
             UpdatePaginator();
         }
 
         public void NextScreen()
         {
-            if (currentPage < PageCount - 1) ChangePage(currentPage + 1);
+            if (currentPage < PageCount - 1) SetPage(currentPage + 1);
         }
 
         public void PreviousScreen()
         {
-            if (currentPage > 0) ChangePage(currentPage - 1);
-        }
-
-        public void GoToScreen(int screenIndex)
-        {
-            if (screenIndex >= 0 && screenIndex < PageCount && screenIndex != currentPage) ChangePage(screenIndex);
-        }
-
-        void ChangePage(int page)
-        {
-            OnSelectionChangeStartEvent.Invoke();
-            SetPage(page);
-            OnSelectionChangeEndEvent.Invoke(page);
+            if (currentPage > 0) SetPage(currentPage - 1);
         }
 
         void SetPage(int page)

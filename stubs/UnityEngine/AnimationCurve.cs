@@ -26,19 +26,8 @@ namespace UnityEngine
 
         public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); Sort(); } }
         public int length => m_Keys.Count;
-        public Keyframe this[int index] => m_Keys[index];
 
         void Sort() => m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            foreach (Keyframe k in m_Keys) if (k.time == key.time) return -1;
-            m_Keys.Add(key);
-            Sort();
-            return m_Keys.IndexOf(key);
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
 
         // Held at the end values before the first and after the last key; straight lines in between.
         public float Evaluate(float time)
@@ -59,12 +48,5 @@ namespace UnityEngine
             }
             return m_Keys[n - 1].value;
         }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
     }
 }

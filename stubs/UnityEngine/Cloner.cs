@@ -1,5 +1,6 @@
 // Stand-in for Unity's Instantiate (not Unity): clones a GameObject tree with its components, copying serialized fields
 // and pointing references to objects inside the tree at their clones.
+#pragma warning disable SYSLIB0050 // TypeAttributes.Serializable / FieldAttributes.NotSerialized mirror Unity's [Serializable] / [NonSerialized] rules
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -142,30 +143,47 @@ namespace UnityEngine
             }
         }
 
+        // Game fields follow Unity's serialization; stand-in fields are copied whole, except helper objects that are
+        // neither collections nor [Serializable] (runtime state): those keep what the clone's constructor made.
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth, bool engine)
         {
             if (v == null) return null;
             if (v is Object uo) return map.TryGetValue(uo, out var m) ? m : uo;
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string) return v;
-            if (v is Delegate) return Skip;
-            if (depth > 10) return engine ? v : Skip;
+            if (v is Delegate || depth > 10) return Skip;
             if (v is Array a)
             {
                 var na = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) { var e = CopyValue(a.GetValue(i), map, depth + 1, engine); na.SetValue(e == Skip ? null : e, i); }
+                for (int i = 0; i < a.Length; i++)
+                {
+                    var e = CopyValue(a.GetValue(i), map, depth + 1, engine);
+                    if (e == Skip) { if (engine) return Skip; e = null; }
+                    na.SetValue(e, i);
+                }
                 return na;
             }
-            if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(List<>) || (engine && v is IList)))
+            if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(List<>) || (engine && v is IList)) && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 var nl = (IList)Activator.CreateInstance(t);
-                foreach (var e in (IList)v) { var c = CopyValue(e, map, depth + 1, engine); if (c != Skip) nl.Add(c); }
+                foreach (var e in (IList)v)
+                {
+                    var c = CopyValue(e, map, depth + 1, engine);
+                    if (c == Skip) { if (engine) return Skip; continue; }
+                    nl.Add(c);
+                }
                 return nl;
             }
             if (engine && v is IDictionary d && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 var nd = (IDictionary)Activator.CreateInstance(t);
-                foreach (DictionaryEntry e in d) { var c = CopyValue(e.Value, map, depth + 1, engine); nd[e.Key] = c == Skip ? null : c; }
+                foreach (DictionaryEntry e in d)
+                {
+                    var k = CopyValue(e.Key, map, depth + 1, engine);
+                    var c = CopyValue(e.Value, map, depth + 1, engine);
+                    if (k == Skip || k == null || c == Skip) return Skip;
+                    nd[k] = c;
+                }
                 return nd;
             }
             if (t.IsValueType)
@@ -182,7 +200,7 @@ namespace UnityEngine
                 CopyFields(v, n, map, depth + 1);
                 return n;
             }
-            return engine ? v : Skip;
+            return Skip;
         }
     }
 }

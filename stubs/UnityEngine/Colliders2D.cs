@@ -30,8 +30,6 @@ namespace UnityEngine
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Vector2 offset { get => m_Offset; set { m_Offset = value; m_Version++; } }
         public PhysicsMaterial2D sharedMaterial { get; set; }
-        public bool usedByEffector { get; set; }
-        public float density { get; set; } = 1f;
 
         public Rigidbody2D attachedRigidbody => gameObject != null ? GetComponentInParent<Rigidbody2D>() : null;
 
@@ -92,10 +90,6 @@ namespace UnityEngine
         }
 
         // Sweeps this collider along direction; fills results nearest first and returns how many.
-        public int Cast(Vector2 direction, RaycastHit2D[] results) => Cast(direction, results, float.PositiveInfinity, true);
-        public int Cast(Vector2 direction, RaycastHit2D[] results, float distance) => Cast(direction, results, distance, true);
-        public int Cast(Vector2 direction, RaycastHit2D[] results, float distance, bool ignoreSiblingColliders) =>
-            Cast(direction, ContactFilter2D.NoFilter(), results, distance, ignoreSiblingColliders);
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results) => Cast(direction, contactFilter, results, float.PositiveInfinity, true);
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance) => Cast(direction, contactFilter, results, distance, true);
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance, bool ignoreSiblingColliders)
@@ -120,9 +114,6 @@ namespace UnityEngine
             return n;
         }
 
-        public ColliderDistance2D Distance(Collider2D collider) => Physics2D.Distance(this, collider);
-        public bool IsTouching(Collider2D collider) => Physics2D.IsTouching(this, collider);
-
         internal override void OnEngineDestroy() { base.OnEngineDestroy(); s_All.Remove(this); }
     }
 
@@ -132,7 +123,6 @@ namespace UnityEngine
         float m_EdgeRadius;
         public Vector2 size { get => m_Size; set { m_Size = value; m_Version++; } }
         public float edgeRadius { get => m_EdgeRadius; set { m_EdgeRadius = Math.Max(0f, value); m_Version++; } }
-        public bool autoTiling { get; set; }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {
@@ -181,8 +171,6 @@ namespace UnityEngine
             m_Paths[index] = points != null ? (Vector2[])points.Clone() : new Vector2[0];
             m_Tris.Clear(); m_Version++;
         }
-        public void SetPath(int index, List<Vector2> points) => SetPath(index, points?.ToArray());
-        public int GetTotalPointCount() { int n = 0; foreach (var p in m_Paths) n += p.Length; return n; }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {
@@ -206,8 +194,6 @@ namespace UnityEngine
         Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
         float m_EdgeRadius;
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = value != null ? (Vector2[])value.Clone() : new Vector2[0]; m_Version++; } }
-        public int pointCount => m_Points.Length;
-        public int edgeCount => Math.Max(0, m_Points.Length - 1);
         public float edgeRadius { get => m_EdgeRadius; set { m_EdgeRadius = Math.Max(0f, value); m_Version++; } }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)

@@ -19,6 +19,7 @@ namespace UnityEngine
             {
                 string prefix = type == LogType.Log ? "[Log] " : type == LogType.Warning ? "[Warning] " : type == LogType.Assert ? "[Assert] " : type == LogType.Exception ? "[Exception] " : "[Error] ";
                 Console.Out.WriteLine(prefix + message);
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) Console.Error.WriteLine(stack);
             }
             Application.RaiseLog(message, stack ?? "", type);
         }

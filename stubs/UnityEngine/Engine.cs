@@ -40,7 +40,7 @@ namespace UnityEngine
                 try
                 {
                     ForEachRunning(Lifecycle.FixedUpdate);
-                    Physics2D.EngineFixedStep(fdt);
+                    try { Physics2D.EngineFixedStep(fdt); } catch (Exception e) { ReportException(e); }
                     Coroutines.RunFixed();
                 }
                 finally { Time.s_inFixedStep = false; }
@@ -196,17 +196,19 @@ namespace UnityEngine
                     else if (mb.m_enabled) Lifecycle.Call(mb, Lifecycle.OnEnable);
                 }
         }
-        // go is about to become inactive in the hierarchy.
-        internal static void Deactivate(GameObject go)
+        // The objects of tree (go.Walk(false), taken before go went inactive) have just become inactive: OnDisable, coroutines stop.
+        internal static void Deactivate(List<GameObject> tree)
         {
-            if (go.m_isAsset) return;
-            foreach (var g in go.Walk(false).ToList())
+            foreach (var g in tree)
+            {
+                if (g.m_isAsset) continue;
                 foreach (var c in g.m_components.ToArray())
                 {
                     if (!(c is MonoBehaviour mb) || mb.m_destroyed || !mb.m_awoken) continue;
                     Coroutines.StopAll(mb);
                     if (mb.m_enabled) Lifecycle.Call(mb, Lifecycle.OnDisable);
                 }
+            }
         }
         internal static void OnEnabledChanged(Behaviour b, bool value)
         {
@@ -316,10 +318,10 @@ namespace UnityEngine
             foreach (var g in s_objects.Where(g => g.m_scene == scene && g.m_transform.m_parent == null).ToList()) DestroyGameObject(g);
         }
 
-        // Test helper: forget every object and timer (a fresh engine).
+        // Test helper: destroy every object and forget timers, scenes and time (a fresh engine; registered scene builders stay).
         public static void Reset()
         {
-            foreach (var g in s_objects.Where(g => g.m_transform.m_parent == null).ToList()) DestroyGameObject(g);
+            foreach (var g in s_objects.Concat(s_assets.OfType<GameObject>()).Where(g => g.m_transform.m_parent == null).ToList()) DestroyGameObject(g);
             s_objects.Clear(); s_behaviours.Clear(); s_assets.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear(); s_deferred.Clear();
             Coroutines.Clear();
             SceneManager.Reset();

@@ -62,8 +62,9 @@ namespace UnityEngine
             bool parentActive = m_transform.m_parent == null || m_transform.m_parent.m_gameObject.activeInHierarchy;
             if (!value)
             {
-                if (parentActive) Engine.Deactivate(this); // OnDisable before the flag flips, as Unity
+                var tree = parentActive ? Walk(false).ToList() : null;
                 m_activeSelf = false;
+                if (tree != null) Engine.Deactivate(tree);
             }
             else
             {

@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.JsonUtility (not Unity): System.Text.Json over public and [SerializeField] fields, enums as ints.
+#pragma warning disable SYSLIB0050 // TypeAttributes.Serializable / FieldAttributes.NotSerialized mirror Unity's [Serializable] / [NonSerialized] rules
 using System;
 using System.Collections;
 using System.Collections.Generic;

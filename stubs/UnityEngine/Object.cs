@@ -57,7 +57,8 @@ namespace UnityEngine
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (!IsAlive(go)) return;
-            SceneManagement.SceneManager.MoveToDontDestroy(go.transform.root.gameObject);
+            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            SceneManagement.SceneManager.MoveToDontDestroy(go);
         }
         internal virtual void OnEngineDestroy() { m_destroyed = true; }
 

@@ -42,7 +42,6 @@ namespace UnityEngine
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
         public void ClearLayerMask() => useLayerMask = false;
         public void SetDepth(float minDepth, float maxDepth) { this.minDepth = minDepth; this.maxDepth = maxDepth; useDepth = true; }
-        public ContactFilter2D NoFilterCopy() => NoFilter();
 
         internal bool Accepts(Collider2D c)
         {
@@ -265,8 +264,6 @@ namespace UnityEngine
                 }
             return false;
         }
-
-        public static bool IsTouching(Collider2D a, Collider2D b) => a != null && b != null && a.InWorld && b.InWorld && Overlaps(a, b);
 
         // ---- the fixed step: bodies, then contacts and their messages ----
         sealed class Contact { public Collider2D a, b; public bool trigger; }

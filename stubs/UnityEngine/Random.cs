@@ -3,11 +3,9 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static int s_Seed;
         static System.Random s_Rng = new System.Random(0);
 
-        public static void InitState(int seed) { s_Seed = seed; s_Rng = new System.Random(seed); }
-        public static int seed { get => s_Seed; set => InitState(value); }
+        public static void InitState(int seed) => s_Rng = new System.Random(seed);
 
         // A float in [0, 1], both ends included.
         public static float value => s_Rng.Next(0, 16777217) / 16777216f;
@@ -22,25 +20,5 @@ namespace UnityEngine
             if (minInclusive < maxExclusive) return minInclusive + (int)(s_Rng.NextDouble() * ((long)maxExclusive - minInclusive));
             return minInclusive - (int)(s_Rng.NextDouble() * ((long)minInclusive - maxExclusive));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -43,7 +44,7 @@ namespace UnityEngine
             var go = m_gameObject;
             bool live = !go.m_isAsset && (p == null || !p.m_gameObject.m_isAsset);
             bool wasActive = go.activeInHierarchy;
-            if (live && wasActive && p != null && !p.m_gameObject.activeInHierarchy) Engine.Deactivate(go);
+            var tree = live && wasActive && p != null && !p.m_gameObject.activeInHierarchy ? go.Walk(false).ToList() : null;
             m_parent?.m_children.Remove(this);
             m_parent = p;
             if (p != null)
@@ -57,6 +58,7 @@ namespace UnityEngine
                 position = wp; rotation = wr;
                 m_localScale = p == null ? ws : Div(ws, p.lossyScale);
             }
+            if (tree != null) Engine.Deactivate(tree);
             if (live && !wasActive && go.activeInHierarchy) Engine.Activate(go);
             hasChanged = true;
         }

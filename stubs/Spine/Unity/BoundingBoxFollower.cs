@@ -10,8 +10,6 @@ namespace Spine.Unity
     {
         public SkeletonRenderer skeletonRenderer;
         public string slotName;
-        public bool isTrigger = true;
-        public bool clearStateOnDisable = true;
 
         [NonSerialized] Dictionary<BoundingBoxAttachment, PolygonCollider2D> _colliderTable;
         [NonSerialized] Dictionary<BoundingBoxAttachment, string> _nameTable;
@@ -20,10 +18,8 @@ namespace Spine.Unity
 
         public Dictionary<BoundingBoxAttachment, PolygonCollider2D> colliderTable { get { Build(); return _colliderTable; } }
         public Dictionary<BoundingBoxAttachment, string> nameTable { get { Build(); return _nameTable; } }
-        public Slot Slot { get { Build(); return slot; } }
-        public BoundingBoxAttachment CurrentAttachment { get; private set; }
-        public string CurrentAttachmentName { get; private set; }
-        public PolygonCollider2D CurrentCollider { get; private set; }
+        BoundingBoxAttachment currentAttachment;
+        PolygonCollider2D currentCollider;
 
         void Build()
         {
@@ -50,7 +46,7 @@ namespace Spine.Unity
                     var box = skin.GetAttachment(slotIndex, key) as BoundingBoxAttachment;
                     if (box == null || _colliderTable.ContainsKey(box)) continue;
                     PolygonCollider2D col = gameObject.AddComponent<PolygonCollider2D>();
-                    col.isTrigger = isTrigger;
+                    col.isTrigger = true;
                     var pts = new Vector2[box.Vertices.Length / 2];
                     for (int i = 0; i < pts.Length; i++) pts[i] = new Vector2(box.Vertices[2 * i], box.Vertices[2 * i + 1]);
                     col.pathCount = 1;
@@ -67,13 +63,12 @@ namespace Spine.Unity
             Build();
             if (slot == null) return;
             var box = slot.Attachment as BoundingBoxAttachment;
-            if (box == CurrentAttachment) return;
-            if (CurrentCollider != null) CurrentCollider.enabled = false;
+            if (box == currentAttachment) return;
+            if (currentCollider != null) currentCollider.enabled = false;
             PolygonCollider2D col = null;
             if (box != null) _colliderTable.TryGetValue(box, out col);
-            CurrentAttachment = col == null ? null : box;
-            CurrentAttachmentName = col == null ? null : _nameTable[box];
-            CurrentCollider = col;
+            currentAttachment = col == null ? null : box;
+            currentCollider = col;
             if (col != null) col.enabled = true;
         }
     }

@@ -9,7 +9,6 @@ namespace Spine.Unity
     {
         [NonSerialized] SkeletonData skeletonData;
         [NonSerialized] AnimationStateData stateData;
-        public float defaultMix;
 
         // The data the host or tests fill through SkeletonData.AddAnimation/AddSlot/AddSkin/...; created empty on first use.
         public SkeletonData GetSkeletonData(bool quiet)
@@ -20,7 +19,7 @@ namespace Spine.Unity
 
         public AnimationStateData GetAnimationStateData()
         {
-            if (stateData == null) stateData = new AnimationStateData(GetSkeletonData(true)) { DefaultMix = defaultMix };
+            if (stateData == null) stateData = new AnimationStateData(GetSkeletonData(true));
             return stateData;
         }
 
@@ -34,8 +33,6 @@ namespace Spine.Unity
     public class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
-        public bool initialFlipX, initialFlipY;
 
         [NonSerialized] Skeleton _skeleton;
         // Instance id and asset the runtime objects were built for; a copied component (new id) or a new asset rebuilds them.
@@ -43,7 +40,6 @@ namespace Spine.Unity
         [NonSerialized] SkeletonDataAsset _builtAsset;
 
         public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
-        public bool valid { get { return IsBuilt; } }
         internal bool IsBuilt { get { return _builtFor == GetInstanceID() && ReferenceEquals(_builtAsset, skeletonDataAsset) && _skeleton != null; } }
 
         public Skeleton skeleton
@@ -59,17 +55,11 @@ namespace Spine.Unity
             _builtFor = GetInstanceID();
             _builtAsset = skeletonDataAsset;
             SkeletonData data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData { Name = name };
-            _skeleton = new Skeleton(data) { ScaleX = initialFlipX ? -1f : 1f, ScaleY = initialFlipY ? -1f : 1f };
-            if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") _skeleton.SetSkin(initialSkinName);
+            _skeleton = new Skeleton(data);
             OnBuilt(data);
         }
 
         internal virtual void OnBuilt(SkeletonData data) { }
-
-        public virtual void ClearState()
-        {
-            if (IsBuilt) _skeleton.SetToSetupPose();
-        }
     }
 
     public class SkeletonAnimation : SkeletonRenderer
@@ -107,12 +97,6 @@ namespace Spine.Unity
         {
             _state = new AnimationState(skeletonDataAsset != null ? skeletonDataAsset.GetAnimationStateData() : new AnimationStateData(data));
             if (!string.IsNullOrEmpty(_animationName)) _state.SetAnimation(0, _animationName, loop);
-        }
-
-        public override void ClearState()
-        {
-            base.ClearState();
-            if (IsBuilt) _state.ClearTracks();
         }
 
         internal override void EngineUpdate(float deltaTime)
