@@ -67,6 +67,12 @@ namespace Chronos
             occurrences.Insert(i, new KeyValuePair<float, Action>(time, action));
         }
 
+        // Applies a clock change to the body before the physics step moves it.
+        void FixedUpdate()
+        {
+            if (body2D != null) body2D.Sync();
+        }
+
         internal override void EngineUpdate(float deltaTime)
         {
             localTime += deltaTime * timeScale;

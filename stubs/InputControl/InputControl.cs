@@ -56,7 +56,7 @@ public class MouseInput : CustomInput
         get
         {
             float v = base.Value;
-            if (wheel != 0) v = Mathf.Max(v, Mathf.Clamp01(wheel * StandInInput.GetAxis("Mouse ScrollWheel")));
+            if (wheel != 0) v = Mathf.Max(v, Mathf.Clamp01(wheel * StandInInput.mouseScrollDelta.y));
             return v;
         }
     }
