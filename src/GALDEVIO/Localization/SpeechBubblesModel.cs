@@ -10,6 +10,7 @@ namespace GALDEVIO.Localization
     /// </summary>
     public class SpeechBubblesModel
     {
+        [Serializable]
         public class SpeechBubbleModel
         {
             public string BubbleTag;
