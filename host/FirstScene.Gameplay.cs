@@ -22,8 +22,16 @@ public static partial class FirstScene
         Set(hub, "radialMenuController", BuildRadialMenu(go.transform));
         BuildPause(go.transform);
         BuildDefeat(go.transform);
+        BuildProgressionScreens(go.transform);
+        BuildStoryScreens(go.transform);
+        BuildBattleScreens(go.transform);
         return hub;
     }
+
+    // The other gameplay screens, each group in its own file.
+    static partial void BuildProgressionScreens(Transform parent);
+    static partial void BuildStoryScreens(Transform parent);
+    static partial void BuildBattleScreens(Transform parent);
 
     static HUDScreenController BuildHUD(Transform parent)
     {

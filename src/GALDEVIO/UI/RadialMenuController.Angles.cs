@@ -10,7 +10,7 @@ namespace GALDEVIO.UI
         /// of the unit direction with the view axis: up gives (1, 0, 0), right gives (0, -1, 0).
         /// A zero direction gives angle 0 and no tilt.
         /// </summary>
-        private void getAngles(Vector2 direction, out float angle, out Vector3 cross)
+        internal static void getAngles(Vector2 direction, out float angle, out Vector3 cross)
         {
             if (direction.sqrMagnitude < 1e-8f)
             {

@@ -5,23 +5,11 @@ namespace GALDEVIO.UI.DeadOrAlive
     public partial class RadialDeadOrAliveController
     {
         /// <summary>
-        /// Turns a pointer direction into the selector's Z angle, counter-clockwise from up in 0 to
-        /// 360 (so the left half is 0 to 180), and the cross product of the unit direction with the
-        /// view axis. A zero direction gives angle 0.
+        /// The same pointer angles as the action wheel's.
         /// </summary>
         private void getAngles(Vector2 direction, out float angle, out Vector3 cross)
         {
-            if (direction.sqrMagnitude < 1e-8f)
-            {
-                angle = 0f;
-                cross = Vector3.zero;
-                return;
-            }
-
-            Vector2 unit = direction.normalized;
-            angle = Mathf.Atan2(-unit.x, unit.y) * Mathf.Rad2Deg;
-            angle = angle < 0 ? angle + 360f : angle;
-            cross = Vector3.Cross(new Vector3(unit.x, unit.y, 0f), Vector3.forward);
+            RadialMenuController.getAngles(direction, out angle, out cross);
         }
     }
 }
