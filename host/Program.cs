@@ -1,5 +1,5 @@
 // The start: builds and loads the first scene, runs the engine loop and reads the player's input from standard input,
-// one step a line (README, Input): key or button names pressed for one frame, `wait N`, `show`, `quit`.
+// one step a line (README, Input): key or button names pressed for one frame, `hold KEY N`, `wait N`, `show`, `quit`.
 using System;
 using UnityEngine;
 
@@ -19,6 +19,13 @@ public static class Program
                     return 0;
                 case "wait":
                     Engine.Run(words.Length > 1 && int.TryParse(words[1], out int n) ? n : 1);
+                    break;
+                case "hold":
+                    if (words.Length < 2) break;
+                    StandInInput.Hold(words[1]);
+                    Engine.Run(words.Length > 2 && int.TryParse(words[2], out int held) ? held : 1);
+                    StandInInput.Release(words[1]);
+                    Engine.Step();
                     break;
                 case "show":
                     Console.Write(FirstScene.Show());

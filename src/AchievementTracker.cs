@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Spine.Unity;
-using Spine.Unity.Examples;
 using UnityEngine;
 
 using FacepunchClient = Facepunch.Steamworks.Client;

@@ -3,7 +3,6 @@ using System.Collections;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using Spine.Unity.Modules.AttachmentTools;
 
 /// <summary>
 /// Keeps the Spine weapon attachments on the player skeleton in step with weapon draw, holster and

@@ -1,4 +1,3 @@
-using Pathfinding;
 using Spine.Unity;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Video;
 using System.Collections;
 using System.Collections.Generic;
-using ES2Types;
 using System;
 
 /// <summary>

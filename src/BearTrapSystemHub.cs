@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Spine.Unity;
 
-using ES2Types;
 
 ///<summary>
 ///Hub of the BearTrap system. It implements a bear trap that persits in the world once sprung.

@@ -1,8 +1,5 @@
-using ES2Types;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 /// <summary>

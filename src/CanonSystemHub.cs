@@ -1,7 +1,6 @@
 using System.Collections;
 using Spine;
 using Spine.Unity;
-using Spine.Unity.Examples;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using ES2Types;
 using Spine.Unity;
 
 /// <summary>

@@ -4,7 +4,6 @@ using UnityEngine;
 
 
 
-using ES2Types;
 
 /// <summary>
 /// This hub implements a point-to-point chase system, through which the player must navigate a chaser

@@ -3,7 +3,6 @@ using Spine.Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ES2Types;
 
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Ferr;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,10 +1,7 @@
-using ES2Types;
 using Spine.Unity;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 public class FlagSwitchSystemHub : SystemHub

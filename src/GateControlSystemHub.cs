@@ -1,4 +1,3 @@
-using ES2Types;
 using Spine.Unity;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
-using ES2Types;
 using Spine.Unity;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GALDEVIO;
-using Ers.Tools.Chronos;
 
 /// <summary>
 /// Plays the interact sound and, depending on the answer to an interact-info query, the turn-on or

@@ -1,11 +1,6 @@
 using GALDEVIO;
-using ES2Types;
-using FMODUnity;
-using Rewired;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 /// <summary>

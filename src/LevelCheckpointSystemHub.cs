@@ -1,10 +1,7 @@
-using ES2Types;
 using Spine.Unity;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using static RespawnPointSystemHub;
 

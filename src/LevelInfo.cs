@@ -1,8 +1,6 @@
 using GALDEVIO;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 public class LevelInfo : MyBehaviour, ISerializationCallbackReceiver

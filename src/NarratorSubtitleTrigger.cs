@@ -1,6 +1,5 @@
 using UnityEngine;
 using GALDEVIO;
-using Ers.Tools.Chronos;
 
 /// <summary>
 /// Triggers the subtitles on the nearest Subo when the narrator's speaking

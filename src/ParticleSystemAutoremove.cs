@@ -1,4 +1,3 @@
-using Ers.Tools.Chronos;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.PostProcessing;
 using Animation = Spine.Animation;
 
 public class WeaponController : MyBehaviour

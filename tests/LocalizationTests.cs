@@ -1,4 +1,5 @@
-// Job 41 (localization): the first commit's NUnit resource test, the language announced at start, and a missing chapter file.
+// Job 41 (localization): the language announced at start and a missing chapter file (the first commit's NUnit
+// LanguageResourcesLoadTest runs beside these, built by this project).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using GALDEVIO.Localization;
-using GALDEVIO.Localization.Testing;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -15,21 +15,6 @@ public class LocalizationTests : IDisposable
 {
     public LocalizationTests() { Engine.Reset(); }
     public void Dispose() { Engine.Reset(); }
-
-    [Fact]
-    public void FirstCommitsLanguageResourcesLoadTestPasses()
-    {
-        var tests = typeof(LanguageResourcesLoadTest).GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .Where(m => m.GetCustomAttribute<NUnit.Framework.TestAttribute>() != null).ToList();
-        var failed = new List<string>();
-        foreach (var test in tests)
-        {
-            try { test.Invoke(new LanguageResourcesLoadTest(), null); }
-            catch (TargetInvocationException e) { failed.Add(test.Name + ": " + e.InnerException.Message); }
-        }
-        Assert.Equal(25, tests.Count);
-        Assert.True(failed.Count == 0, string.Join("\n", failed));
-    }
 
     [Fact]
     public void LanguageManagerAnnouncesEnglishAndMainMenuFillsItsTexts()

@@ -100,9 +100,3 @@ namespace Chronos
         }
     }
 }
-
-namespace Ers.Tools.Chronos
-{
-    // Only named in `using` lines of the game; a type is needed for the namespace to exist in the Stubs assembly.
-    internal static class NamespacePlaceholder { }
-}

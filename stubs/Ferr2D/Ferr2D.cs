@@ -106,9 +106,3 @@ public class Ferr2DT_PathTerrain : MonoBehaviour
         return result;
     }
 }
-
-namespace Ferr
-{
-    // Placeholder: the game imports this namespace without using anything from it.
-    internal static class NamespacePlaceholder { }
-}

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
-using Rewired;
 using Com.LuisPedroFonseca.ProCamera2D;
 
 namespace GALDEVIO.UI

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using CanvasGroupExtension;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace GALDEVIO.UI
 {

@@ -1,5 +1,4 @@
-// Stand-in for Spine-Unity's inspector attributes (not the Spine runtime), plus placeholders for namespaces the game imports
-// without using anything from them (an empty namespace does not cross an assembly boundary).
+// Stand-in for Spine-Unity's inspector attributes (not the Spine runtime).
 using UnityEngine;
 
 namespace Spine.Unity
@@ -22,14 +21,4 @@ namespace Spine.Unity
             this.fallbackToTextField = fallbackToTextField;
         }
     }
-}
-
-namespace Spine.Unity.Examples
-{
-    internal static class NamespacePlaceholder { }
-}
-
-namespace Spine.Unity.Modules.AttachmentTools
-{
-    internal static class NamespacePlaceholder { }
 }
