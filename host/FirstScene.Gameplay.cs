@@ -47,7 +47,7 @@ public static partial class FirstScene
         Set(hud, "fadingInStep", 0.1f);
         Set(hud, "fadingOutStep", 0.1f);
 
-        var main = UI("MainHUD", go.transform);
+        var main = UI("MainHUD", go.transform, typeof(Chronos.Timeline));
         Group(main, false);
         var mainHUD = main.AddComponent<MainHUDController>();
         Set(mainHUD, "hudFlashDelay", 3f);

@@ -149,7 +149,7 @@ public static partial class FirstScene
         masks.DynamicObjectsParent = dynamicParent;
         masks.ShadowMask = LayerMask.GetMask("Ground", "Obstacles");
         masks.PlatformMask = LayerMask.GetMask("Ground", "Obstacles");
-        masks.OneWayPlatformMask = LayerMask.GetMask("Ground");
+        masks.OneWayPlatformMask = 0; // floors are on "Ground" (FerrColliderGenerator); the code names no one-way layer
         masks.CharactersMask = LayerMask.GetMask("Characters", "PlayerLayer");
         masks.VisionBlockingMask = LayerMask.GetMask("Ground", "Obstacles");
         masks.TargetingLineMask = LayerMask.GetMask("Ground", "Obstacles", "HitBoxSolid", "HitBoxPenetrable", "BodyHead");
@@ -184,6 +184,8 @@ public static partial class FirstScene
         var audio = audioGO.AddComponent<AudioSystem>();
         audio.MainMixer = new AudioMixer { name = "Main" };
         audio.MainMusicAudioSource = Obj("MainMusic", audioGO.transform).AddComponent<AudioSource>();
+        audio.MainMusicAudioSource.clip = Clip("MainMusic", 120f);
+        audio.MainMusicAudioSource.loop = true;
         audio.DynamicTimescaleIndependentAudioSourcePrefab = Engine.CreatePrefab("DynamicAudioSourceUnscaled", typeof(AudioSource)).GetComponent<AudioSource>();
         audio.DynamicTimescaleDependentAudioSourcePrefab = Engine.CreatePrefab("DynamicAudioSource", typeof(AudioSource), typeof(Timeline)).GetComponent<AudioSource>();
         audio.AudioSourcesToChannelsBinding = new List<AudioSystem.AudioSourceBinding>();
@@ -200,6 +202,8 @@ public static partial class FirstScene
         var score = Obj("ScoreManager", root).AddComponent<ScoreManager>();
         foreach (var f in typeof(ScoreManager).GetFields().Where(f => f.FieldType == typeof(ScoreManager.ScoreValuation)))
             f.SetValue(score, new ScoreManager.ScoreValuation { EliminationValue = 10, SurvivalValue = 10, ReachTargetValue = 10 });
+        // A serialized [Serializable] field is never null in a scene: Unity's serializer fills it with a blank instance.
+        score.CurrentScoreBalance = (ScoreManager.BattleArenaScore)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ScoreManager.BattleArenaScore));
 
         var sprites = Obj("SpriteManager", root).AddComponent<SpriteManager>();
         foreach (var f in typeof(SpriteManager).GetFields().Where(f => f.FieldType == typeof(Sprite)))
@@ -217,9 +221,9 @@ public static partial class FirstScene
         materials.MaterialShotPentrations = new List<MaterialManager.PenetrationEffect>();
         materials.MaterialShotStop = new List<MaterialManager.PenetrationEffect>();
 
-        var notificationsGO = Obj("NotificationSpawner", root);
+        var notificationsGO = Obj("NotificationSpawner", root, typeof(Timeline));
         var notifications = notificationsGO.AddComponent<NotificationSpawner>();
-        var note = Engine.CreatePrefab("Notification", typeof(TextMesh), typeof(SpriteRenderer), typeof(Notification)).GetComponent<Notification>();
+        var note = Engine.CreatePrefab("Notification", typeof(TextMesh), typeof(SpriteRenderer), typeof(Timeline), typeof(Notification)).GetComponent<Notification>();
         note.textmesh = note.GetComponent<TextMesh>(); note.spriteRender = note.GetComponent<SpriteRenderer>();
         note.speedCurve = Curve(); note.fadeCurve = Curve();
         notifications.checkpointNotificationPrefab = notifications.bloodsuckNotificationPrefab = notifications.itemPickNotificationPrefab =
@@ -344,6 +348,7 @@ public static partial class FirstScene
         weapons.PrimaryWeaponSoundSource = weapons.MeleeWeaponSoundSource = blood.BloodsuckAudioSource;
         hub.PlayerCollider = box; hub.MovementController = move; hub.BloodManager = blood; hub.Actor = actor;
         hub.SkillController = skill; hub.WeaponControls = weapons; hub.PlayerHealth = health;
+        CompletePlayerPrefab(p); // host/FirstScene.Player.cs
         return p;
     }
 

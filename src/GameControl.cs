@@ -241,7 +241,13 @@ public class GameControl : SystemHub
         }
 
         Debug.Log("Deleting profile " + Context.ProfileID.ToString());
+        // The fresh slot keeps its number and the unlockable keywords, as the profiles made in Start.
+        RequestUnlockablesEventContext unlockables = new RequestUnlockablesEventContext(this);
+        Notify<RequestUnlockablesEvent>(unlockables, false);
         AllProfiles[Context.ProfileID] = new PlayerProfileScript();
+        AllProfiles[Context.ProfileID].ProfileID = Context.ProfileID;
+        AllProfiles[Context.ProfileID].SetSkillsKeyWords(unlockables.AllSkills);
+        AllProfiles[Context.ProfileID].SetWeaponsKeyWords(unlockables.AllWeapons);
     }
 
     /// <summary>

@@ -1475,6 +1475,7 @@ public class InputManager : MyBehaviour
 		{
 			ProcessCombatKeyboardControls();
 		}
+		CheckSkillButtons();
 	}
 
 	/// <summary>

@@ -18,7 +18,8 @@ public class RequestSkillsEventContext : EventContextBase
     public SkillBase[] UglySkills;
 
     /// <summary>
-    /// The skills of one path, or null for a path with no skill list (Unselected, OtherPC).
+    /// The skills of one path; empty for a path with no skill list (Unselected, OtherPC), since the callers (character screen,
+    /// skill tree) walk the result unchecked.
     /// </summary>
     public SkillBase[] GetSkillsFromPath(SkillControl.SkillPath path)
     {
@@ -27,7 +28,7 @@ public class RequestSkillsEventContext : EventContextBase
             case SkillControl.SkillPath.Good: return GoodSkills;
             case SkillControl.SkillPath.Bad: return BadSkills;
             case SkillControl.SkillPath.Ugly: return UglySkills;
-            default: return null;
+            default: return new SkillBase[0];
         }
     }
 }

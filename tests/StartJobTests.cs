@@ -7,10 +7,13 @@ using Xunit;
 
 public class StartJobTests : IDisposable
 {
+    readonly int errors;
+
     public StartJobTests()
     {
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid()));
         Engine.Reset();
+        errors = Engine.ExceptionCount;
     }
 
     public void Dispose() { Engine.Reset(); }
@@ -31,7 +34,7 @@ public class StartJobTests : IDisposable
         Assert.Equal(GUIControl.GameViewMode.MainMenu, GameControl.Instance.ViewMode);
         Assert.Contains("Screen: MainMenuScreenController", shown);
         Assert.Contains("Start game", shown);
-        Assert.Equal(0, Engine.ExceptionCount);
+        Assert.Equal(errors, Engine.ExceptionCount);
     }
 
     [Fact]
@@ -55,6 +58,6 @@ public class StartJobTests : IDisposable
         string back = Press("Escape", 60);
         Assert.Contains("Screen: MainMenuScreenController", back);
         Assert.DoesNotContain("Screen: StartGameScreenController", back);
-        Assert.Equal(0, Engine.ExceptionCount);
+        Assert.Equal(errors, Engine.ExceptionCount);
     }
 }

@@ -178,9 +178,10 @@ public static class InputControl
     public static bool GetButton(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Held : StandInInput.GetHeld(name);
     public static bool GetButtonDown(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Down : StandInInput.GetDown(name);
     public static bool GetButtonUp(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Up : StandInInput.GetUp(name);
-    public static bool GetKey(string name) => GetButton(name);
-    public static bool GetKeyDown(string name) => GetButtonDown(name);
-    public static bool GetKeyUp(string name) => GetButtonUp(name);
+    // Key calls with no binding of that name read the keyboard key Unity names so ("-", "[+]", "o").
+    public static bool GetKey(string name) => keys.ContainsKey(name) ? GetButton(name) : StandInInput.GetHeld(Input.Key(name));
+    public static bool GetKeyDown(string name) => keys.ContainsKey(name) ? GetButtonDown(name) : StandInInput.GetDown(Input.Key(name));
+    public static bool GetKeyUp(string name) => keys.ContainsKey(name) ? GetButtonUp(name) : StandInInput.GetUp(Input.Key(name));
 
     public static bool GetMouseButton(MouseButton button) => StandInInput.GetHeld(button == MouseButton.Left ? "Mouse0" : "Mouse1");
 

@@ -268,9 +268,12 @@ namespace UnityEngine
                 }
 
                 float prevNorm = Norm(L.current, L.time);
+                float prevTime = L.time;
                 L.time += dt * (L.current?.speed ?? 1f);
+                FireEvents(L.current, prevTime, L.time);
                 if (L.next != null)
                 {
+                    FireEvents(L.next, L.nextTime, L.nextTime + dt * L.next.speed);
                     L.nextTime += dt * L.next.speed;
                     L.transTime += dt;
                     if (L.transTime >= L.transDuration) Finish(l);
@@ -287,6 +290,24 @@ namespace UnityEngine
                 }
                 if (L.current != null) Call(L.current, l, 1);
                 if (L.next != null) Call(L.next, l, 1);
+            }
+        }
+
+        // The clip's animation events whose time lies in [from, to) (wrapping for looping clips) go to this GameObject.
+        void FireEvents(RuntimeAnimatorController.State s, float from, float to)
+        {
+            var clip = s?.motion;
+            if (clip == null || to <= from) return;
+            float len = clip.length > 0f ? clip.length : 1f;
+            foreach (var e in clip.events)
+            {
+                bool hit = clip.isLooping
+                    ? System.Math.Ceiling((to - e.time) / len) > System.Math.Ceiling((from - e.time) / len)
+                    : e.time >= from && e.time < to;
+                if (!hit) continue;
+                object arg = e.objectReferenceParameter != null ? e.objectReferenceParameter : !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter
+                    : e.intParameter != 0 ? e.intParameter : e.floatParameter != 0f ? (object)e.floatParameter : null;
+                SendMessage(e.functionName, arg, SendMessageOptions.DontRequireReceiver);
             }
         }
 

@@ -7,8 +7,8 @@ namespace UnityEngine
     public static class Input
     {
         static string Key(KeyCode k) => k.ToString();
-        // Unity's string key names ("space", "left shift", "up", "a", "[1]") to KeyCode names.
-        static string Key(string name)
+        // Unity's string key names ("space", "left shift", "up", "a", "[1]", "-", "[+]") to KeyCode names.
+        internal static string Key(string name)
         {
             if (string.IsNullOrEmpty(name)) return name;
             string n = name.Trim().ToLowerInvariant();
@@ -20,6 +20,10 @@ namespace UnityEngine
                 case "right": return "RightArrow";
                 case "enter": return "KeypadEnter";
                 case "esc": return "Escape";
+                case "-": return "Minus";
+                case "=": return "Equals";
+                case "[+]": return "KeypadPlus";
+                case "[-]": return "KeypadMinus";
             }
             if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return "Alpha" + n;
             if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return "Keypad" + n[1];

@@ -20,6 +20,7 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text { get; set; } = "";

@@ -57,6 +57,7 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             s_loaded.Clear(); s_pending.Clear(); s_building = null;
+            s_builders.Clear(); s_buildOrder.Clear();
             s_active = new SceneData { name = "Untitled", isLoaded = true };
             s_loaded.Add(s_active);
             s_dontDestroy = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };

@@ -59,6 +59,8 @@ namespace GALDEVIO.UI
                 SkipTime += 1;
                 if (SkipTime >= 2)
                 {
+                    // The skip ends the cutscene itself, so the wait for the clip's end must not end it again.
+                    StopAllCoroutines();
                     Notify<ToggleSectionsEvent>(new ToggleEventContext(this, true, 0, false, 0f, null));
                     CutsceneBox.transform.position = new Vector3(-1000, -1000);
                     ProCamera2DTransitionsFX.Instance.TransitionEnter();

@@ -71,8 +71,9 @@ namespace GALDEVIO.UI
 
         private void onConfirmInput(EventContextBase context)
         {
-            Notify<OnDeadOrAliveDecisionEvent>(new OnDeadOrAliveDecisionEventContext(this, isAliveDecision), false);
+            // Closed first, so the cutscene the decision starts returns to the view from before this screen.
             disableScreen();
+            Notify<OnDeadOrAliveDecisionEvent>(new OnDeadOrAliveDecisionEventContext(this, isAliveDecision), false);
         }
 
         private void onScreenEnable(EventContextBase context)

@@ -254,7 +254,7 @@ namespace GALDEVIO.UI
                         isMainHudEnabledViaTutorial = false;
                     }
                 }
-                else if (!Mathf.Approximately(currentCanvasGroup.alpha, 0f))
+                else if (!ToggleEventContext.Toggle && !Mathf.Approximately(currentCanvasGroup.alpha, 0f))
                 {
                     if (ToggleEventContext.IsAnimating)
                     {

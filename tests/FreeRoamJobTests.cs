@@ -1,0 +1,362 @@
+// Jobs 20–25 (free roam), from the player's keys through InputManager to the result: move, sprint, jump, ledges and
+// ladders; draw, aim, shoot and reload; drink a potion; interact; pick up items, cash and collectibles; a hazard and the
+// respawn. Each test boots the first scene, starts a new game into a "Chapter 1" built with the fewest objects the job needs
+// (B5: a LevelInfo with its entry checkpoint, a floor on the "Ground" layer, ...), and plays the player made from the host's
+// player prefab. Also: the arena skill keys 1–4 reaching SkillControl.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GALDEVIO.UI;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using State = PlayerStateSystemHub.StateNames;
+
+public class FreeRoamJobTests : IDisposable
+{
+    PlayerSystemHub player;
+    PlayerStateSystemHub states;
+    readonly List<State> body = new List<State>(), hands = new List<State>();
+    int errors;
+
+    public FreeRoamJobTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "roam-" + Guid.NewGuid().ToString("N")));
+        Engine.Reset();
+        UnityEngine.Random.InitState(7);
+    }
+    public void Dispose() { Engine.Reset(); }
+
+    // ---- the level and the player ----
+
+    static GameObject Obj(string name, float x, float y, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        go.transform.localPosition = new Vector3(x, y, 0f);
+        return go;
+    }
+    static GameObject Block(string name, float x0, float x1, float y0, float y1, string layer = "Ground")
+    {
+        var go = Obj(name, (x0 + x1) / 2f, (y0 + y1) / 2f);
+        go.layer = LayerMask.NameToLayer(layer);
+        go.AddComponent<BoxCollider2D>().size = new Vector2(x1 - x0, y1 - y0);
+        return go;
+    }
+    // An area the player walks into (its owner hub hears ObjectEntersOrExitsAreaEvent), centred at (x, y) under the owner.
+    static GameObject Area(Transform owner, float x, float y, float width, float height)
+    {
+        var go = Obj("Area", x, y, owner);
+        var box = go.AddComponent<BoxCollider2D>();
+        box.isTrigger = true; box.size = new Vector2(width, height);
+        go.AddComponent<AreaEnterExitTrigger>();
+        return go;
+    }
+
+    // New game on slot 0 loads "Chapter 1": the level's info and entry checkpoint at x = 0, the floor, and what `build` adds.
+    void Enter(Action build, bool defaultPotion = true)
+    {
+        SceneManager.RegisterBuilder("Chapter 1", () =>
+        {
+            var info = Obj("LevelInfo", 0f, 0f).AddComponent<LevelInfo>();
+            info.SceneName = "Chapter 1"; info.LaunchPreLevelScr = false; info.HudEnabled = true; info.FightingEnabled = true;
+            info.DefaultPotion = defaultPotion; info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
+            var checkpoint = Obj("Checkpoint", 0f, 0f).AddComponent<LevelCheckpointSystemHub>();
+            checkpoint.ChildRespawnPoint = Obj("RespawnPoint", 0f, 0f, checkpoint.transform).AddComponent<RespawnPointSystemHub>();
+            info.EntryCheckPoint = checkpoint;
+            Block("Floor", -10f, 40f, -1f, 0f);
+            build();
+        });
+        FirstScene.Boot();
+        EventManager.Notify<NewGameClickedEvent>(new ProfileSelectedEventContext(GameControl.Instance, 0), GameControl.Instance.ParentSystemHub);
+        RunUntil(() => UIControll.instance.ViewMode == GUIControl.GameViewMode.InGameFree);
+        player = GameControl.Instance.Player;
+        states = player.GetComponentInChildren<PlayerStateSystemHub>();
+        Run(30);
+        errors = Engine.ExceptionCount;
+    }
+
+    float X => player.transform.position.x;
+    float Y => player.transform.position.y;
+
+    // Runs frames, noting each state the body and hands layers of the player's state machine enter.
+    void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Engine.Step();
+            if (states?.CurrentState == null) continue;
+            if (body.Count == 0 || body[body.Count - 1] != states[0]) body.Add(states[0]);
+            if (hands.Count == 0 || hands[hands.Count - 1] != states[1]) hands.Add(states[1]);
+        }
+    }
+    void RunUntil(Func<bool> done, int max = 600) { for (int i = 0; i < max && !done(); i++) Run(1); }
+    static void AssertInOrder(IList<State> seen, params State[] expected)
+    {
+        int at = 0;
+        foreach (var s in seen) if (at < expected.Length && s == expected[at]) at++;
+        Assert.True(at == expected.Length, "states seen: " + string.Join(", ", seen));
+    }
+
+    // ---- job 20 ----
+
+    [Fact]
+    public void KeysWalkSprintJumpGrabALedgePullUpAndClimbALadder()
+    {
+        Enter(() =>
+        {
+            Block("Ledge", 10f, 14f, 0f, 4f);
+            Block("Cliff", 18f, 22f, 0f, 5f);
+            var ladder = Obj("Ladder", 17.55f, 0f).AddComponent<LadderSystemHub>();
+            ladder.StepDistance = 0.5f; ladder.StepCount = 8; ladder.LastStepDistance = 1f;
+            Area(ladder.transform, -0.5f, 2.5f, 2f, 5f).AddComponent<InteractObjectControl>();
+        });
+        Assert.Equal(0f, Y, 2);   // standing on the floor the character controller found
+
+        StandInInput.Hold("D"); Run(30);
+        float walked = X;
+        StandInInput.Hold("LeftShift"); Run(30);
+        float sprinted = X - walked;
+        Assert.True(walked > 1f && sprinted > 1.5f * walked, $"walked {walked}, sprinted {sprinted}");
+        StandInInput.Release("LeftShift");
+        RunUntil(() => X > 9.1f);              // near the ledge's wall, then a straight jump
+        StandInInput.Release("D"); Run(10);
+        StandInInput.Hold("Space");
+        float peak = 0f;
+        for (int i = 0; i < 90 && states[0] != State.Hanging; i++) { Run(1); peak = Mathf.Max(peak, Y); }
+        StandInInput.Release("Space");
+        Assert.True(peak > 2.5f, "peak " + peak);
+        Assert.Equal(State.Hanging, states[0]);
+        Run(30);
+        StandInInput.Hold("W"); Run(60); StandInInput.Release("W");
+        Assert.Equal(State.Idle, states[0]);
+        Assert.Equal(4f, Y, 1);                // pulled up onto the ledge
+        Assert.True(X > 10f);
+
+        StandInInput.Hold("D"); RunUntil(() => X > 17.5f);   // off the ledge, along the floor to the ladder
+        StandInInput.Release("D"); Run(10);
+        StandInInput.Press("E"); Run(10);
+        Assert.Equal(State.Ladder_Idle, states[0]);
+        StandInInput.Hold("W"); Run(300); StandInInput.Release("W");
+        Assert.Equal(5f, Y, 1);                // climbed and pulled up onto the cliff
+        Assert.True(X > 18f);
+        AssertInOrder(body, State.Idle, State.Walk, State.Sprint, State.Walk, State.Idle, State.JumpUp, State.JumpFall,
+            State.Hanging, State.PullingUp, State.Idle, State.Walk, State.JumpFall, State.Idle, State.Ladder_Idle,
+            State.Ladder_Up, State.Ladder_PullingUp, State.Idle);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 21 ----
+
+    [Fact]
+    public void RightMouseDrawsAimsAndLeftMouseShootsATargetDownThenRReloads()
+    {
+        Health target = null;
+        Enter(() =>
+        {
+            var hub = Obj("Target", 4f, 0f).AddComponent<SystemHub>();
+            target = hub.gameObject.AddComponent<Health>();
+            target.maxHealth = target.currentHealth = 3; target.HitShakePreset = "";
+            var hitBox = Block("HitBox", 3.5f, 4.5f, 0f, 3f, "Characters");
+            hitBox.transform.SetParent(hub.transform, true);
+            hitBox.AddComponent<BoundingBoxFollower>();
+            hitBox.AddComponent<BodyshotReciever>();
+        });
+        var weapons = player.WeaponControls;
+        var gun = weapons.WeaponInfo[weapons.PrimaryWeapon];
+
+        StandInInput.Hold("Mouse1"); Run(20);
+        Assert.True(gun.GunDrawn);
+        Assert.Equal(State.Aiming, states[1]);
+        Assert.True(weapons.AimControl.TargetingLine.gameObject.activeInHierarchy);
+        float angle = weapons.AimControl.AimingAngle;
+        StandInInput.SetAxis("Mouse Y", 0.5f); Run(3); StandInInput.SetAxis("Mouse Y", 0f);
+        Assert.True(weapons.AimControl.AimingAngle > angle + 3f);   // the mouse raises the aim (3 per unit)
+
+        StandInInput.Press("Mouse0"); Run(1);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Bullet>());
+        Assert.Equal(5, gun.CurrentAmmo);
+        Run(30);
+        Assert.Equal(2, target.currentHealth);   // the bullet hit the BodyshotReciever, whose Health took the damage
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Bullet>());
+
+        StandInInput.Press("R"); Run(40);
+        Assert.Equal(6, gun.CurrentAmmo);
+        StandInInput.Release("Mouse1"); Run(20);
+        Assert.False(gun.GunDrawn);
+        AssertInOrder(hands, State.Idle, State.Aiming, State.Reloading, State.Aiming, State.Idle);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 22 ----
+
+    [Fact]
+    public void HoldingFDrinksThePotionAndHealsButNotWithoutOne()
+    {
+        Enter(() => { });                        // LevelInfo.DefaultPotion: the level starts the player with one potion
+        var actor = player.Actor;
+        Assert.Equal(1, actor.HealthPotionAmount);
+        player.PlayerHealth.Damage(6, player.transform.position + Vector3.right);
+        Assert.Equal(4, player.PlayerHealth.currentHealth);
+
+        StandInInput.Hold("F"); Run(40); StandInInput.Release("F"); Run(5);
+        Assert.Equal(0, actor.HealthPotionAmount);
+        Assert.Equal(9, player.PlayerHealth.currentHealth);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Notification>(), n => n.textmesh.text == "5");
+        Assert.Contains(State.HealthPotionAction, hands);
+
+        StandInInput.Hold("F"); Run(40); StandInInput.Release("F"); Run(5);
+        Assert.Equal(9, player.PlayerHealth.currentHealth);
+        Assert.Equal(0, actor.HealthPotionAmount);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 23 ----
+
+    [Fact]
+    public void EAtAFlagSwitchFlipsIt()
+    {
+        FlagSwitchSystemHub flag = null;
+        Enter(() =>
+        {
+            flag = Obj("FlagSwitch", 3f, 0f).AddComponent<FlagSwitchSystemHub>();
+            flag.TargetSkin = "raised";
+            var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            asset.GetSkeletonData(true).AddSkin("raised");
+            flag.Flag = Obj("Flag", 0f, 2f, flag.transform).AddComponent<SkeletonAnimation>();
+            flag.Flag.skeletonDataAsset = asset;
+            Area(flag.transform, 0f, 1f, 2f, 2f).AddComponent<InteractObjectControl>();
+        });
+        StandInInput.Hold("D"); RunUntil(() => X > 2.5f); StandInInput.Release("D"); Run(10);
+        Assert.False(flag.Taken);
+        StandInInput.Press("E"); Run(1);
+        Assert.True(flag.Taken);
+        Assert.False(flag.InteractControl.IsActive);
+        Assert.Null(player.GetComponent<PlayerInteractHandler>().InteractedObject);
+        Run(100);
+        Assert.Equal("raised", flag.Flag.skeleton.Skin.Name);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 24 ----
+
+    [Fact]
+    public void WalkingOverPickupsAddsThePotionAndCashAndECollectsAMementoThatIsSaved()
+    {
+        CollectibleItem memento = null;
+        Enter(() =>
+        {
+            var pick = Obj("PotionPickup", 2f, 0f).AddComponent<PickItemOnEntryTrigger>();
+            pick.ItemToPick = ScriptableObject.CreateInstance<HealthPotionItem>();
+            pick.ItemToPick.ItemName = "Health potion";
+            Area(pick.transform, 0f, 1f, 1f, 2f);
+            var cash = Obj("CashReward", 4f, 0f).AddComponent<CashRecieveTrigger>();
+            cash.CashAmount = 10; cash.TagCondition = "reward_cash_1";
+            Area(cash.transform, 0f, 1f, 1f, 2f);
+            memento = Obj("Memento", 6f, 0f).AddComponent<CollectibleItem>();
+            memento.CollectibleTag = "memento_harmonica";
+            memento.IdleAnimation = "idle"; memento.HoveredAnimation = "hovered"; memento.StaticAnimation = "static";
+            memento.Graphics = Obj("Graphics", 0f, 1f, memento.transform).AddComponent<SkeletonAnimation>();
+            Area(memento.transform, 0f, 1f, 1f, 2f).AddComponent<InteractObjectControl>();
+        }, defaultPotion: false);
+        var profile = GameControl.Instance.CurrentProfile;
+        int money = profile.MoneyAmount;
+        Assert.Equal(0, player.Actor.HealthPotionAmount);
+
+        StandInInput.Hold("D"); RunUntil(() => X > 6f); StandInInput.Release("D"); Run(10);
+        Assert.Equal(1, player.Actor.HealthPotionAmount);
+        Assert.Equal(money + 10, profile.MoneyAmount);
+        Assert.Contains("reward_cash_1", profile.Tags);
+        StandInInput.Press("E"); Run(5);
+        Assert.Contains("memento_harmonica", profile.Tags);
+        Assert.False(memento.Graphics.gameObject.activeSelf);
+        using (var saved = ES2Reader.Create("Profile0.bws"))
+        {
+            var tags = Enumerable.Range(0, saved.Read<int>("tag_count")).Select(i => saved.Read<string>("tag_global_" + i)).ToList();
+            Assert.Contains("memento_harmonica", tags);
+            Assert.Equal(money + 10, saved.Read<int>("money_earned"));
+        }
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 25 ----
+
+    [Fact]
+    public void WalkingIntoAKillerAreaKillsThePlayerWhoRespawnsAtTheRespawnPoint()
+    {
+        // Farther from the respawn point than the camera's DistanceTolerance (4), so the killer is still off (waiting for the
+        // camera) when the respawned player leaves its area.
+        Enter(() => Area(Obj("Spikes", 8f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f));
+        StandInInput.Hold("D"); RunUntil(() => player.PlayerHealth.currentHealth == 0); StandInInput.Release("D");
+        Assert.True(X > 7f);
+        Run(30);
+        Assert.Equal(State.Dead, states[0]);
+        RunUntil(() => states[0] != State.Dead, 200);
+        Assert.Equal(0f, X, 1);                 // back at the respawn point, with one hit point less (a small death)
+        Assert.Equal(9, player.PlayerHealth.currentHealth);
+        Assert.Equal(State.Idle, states[0]);
+        StandInInput.Hold("D"); Run(20); StandInInput.Release("D");
+        Assert.True(X > 0.5f);                  // the keys move the player again
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- the skill keys 1–4 (arena) ----
+
+    // The fewest objects an arena needs to start when the player walks in: the hub with its actor manager, grid, slow control,
+    // icons and hints, a row of waypoints, and its area (here with the player as its only actor).
+    static BattleSystemHub Arena()
+    {
+        var hub = Obj("Arena", 0f, 0f).AddComponent<BattleSystemHub>();
+        hub.gameObject.AddComponent<Chronos.Timeline>();
+        var grid = hub.gameObject.AddComponent<BattleArenaGridController>();
+        var actors = hub.gameObject.AddComponent<BattleArenaActorManager>();
+        var slows = hub.gameObject.AddComponent<BattleArenaSlowControl>();
+        var icons = hub.gameObject.AddComponent<BattleIconsControl>();
+        hub.gameObject.AddComponent<BattleArenaHintHelper>();
+        hub.serializationTag = "arena"; hub.EndType = BattleSystemHub.BattleEndEnum.Elimination;
+        hub.Reinforcements = new ReinforcementsPortalSystemHub[0];
+        hub.GridController = grid; hub.ActorManager = actors; hub.SlowControl = slows; hub.Icons = icons;
+        actors.Battle = hub; slows.BattleArena = hub; grid.Battle = hub;
+        slows.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
+        icons.IconParent = hub.transform;
+        var nav = Obj("NavMesh", 0f, 0f, hub.transform).AddComponent<NavigationMesh2D>();
+        for (int i = 0; i < 4; i++)
+            nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized { Name = "W" + i, Type = NavigationMesh2D.WaypointType.Regular,
+                Position = new Vector2(2f * i, 0f), Index = i, Left = i == 0 ? -1 : 0, Right = i == 3 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1 });
+        for (int i = 0; i < 3; i++)
+            nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(2f * i + 1f, 0f), Overstep = 1.5f, Index = i });
+        nav.OnAfterDeserialize();
+        hub.NavMesh = nav;
+        grid.BoundsBox = new Bounds(new Vector3(3f, 0f, 0f), new Vector3(10f, 4f, 1f));
+        grid.SpritePrefab = Engine.CreatePrefab("GridSprite", typeof(SpriteRenderer), typeof(LineRenderer));
+        grid.SpriteParent = Obj("Grid", 0f, 0f, hub.transform).transform;
+        Area(hub.transform, 3f, 1f, 2f, 2f).GetComponent<AreaEnterExitTrigger>().triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
+        actors.Actors = new List<BattleArenaActorManager.ActorStartPos> { new BattleArenaActorManager.ActorStartPos { WaypointName = "W2" } };
+        return hub;
+    }
+
+    // InputManager.CheckSkillButtons had no caller; SkillControl hears InputSkillEvent only between BattleEnteredEvent and
+    // BattleEndsEvent, while InputManager runs the combat controls, so it is called there (src/InputManager.cs).
+    [Fact]
+    public void InTheArenaKeyOneSelectsTheFirstSkillAndPressedAgainDropsIt()
+    {
+        BattleSystemHub arena = null;
+        Enter(() => arena = Arena());
+        // The Good path with its skills learned (what the pre-level screen and the skill tree give).
+        SkillManager.Instance.SelectedPath = SkillControl.SkillPath.Good;
+        EventManager.Notify<LearnAllCurrentSkillsEvent>(new EventContextBase(GameControl.Instance), GameControl.Instance.ParentSystemHub);
+        StandInInput.Hold("D"); RunUntil(() => arena.Active); StandInInput.Release("D");
+        RunUntil(() => BattleArenaInputController.Instance.ArenaState == BattleArenaInputController.BattleArenaGUIState.NoActionSelected && arena.SubscribedToBattle);
+        Assert.Equal(GUIControl.GameViewMode.BattleArena, UIControll.instance.ViewMode);
+        var skills = player.SkillController;
+        Assert.Null(skills.SkillInUse);
+
+        StandInInput.Press("Alpha1"); Run(5);
+        Assert.Equal("PiercingShot", skills.SkillInUse.Tag);   // the Good skill with Order 1
+        StandInInput.Press("Alpha1"); Run(5);
+        Assert.Null(skills.SkillInUse);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+}

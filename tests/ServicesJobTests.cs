@@ -1,0 +1,458 @@
+// Jobs 42-45 (services): Steam stats and achievements, audio, camera, time control. Each test boots the first scene with
+// Chapter 1 (the fewest objects a scene holds: LevelInfo, entry checkpoint, ground, and what the job needs), then drives
+// the job from the player's input or from the player stepping into the area that starts it. Job 41 is LocalizationTests.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Com.LuisPedroFonseca.ProCamera2D;
+using Facepunch.Steamworks;
+using GALDEVIO.UI.RadialMenu;
+using UnityAnalyticsHeatmap;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Assets;
+using Object = UnityEngine.Object;
+using AT = TurnBasedControlComponent.ActionType;
+
+public class ServicesJobTests : IDisposable
+{
+    readonly string data = Path.Combine(Path.GetTempPath(), "services-jobs-" + Guid.NewGuid().ToString("N"));
+
+    public ServicesJobTests()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+        HeatmapEvent.Clear();
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Client.Instance?.Dispose();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+        try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+
+    // ---- the chapter ----
+    const string Chapter = "Chapter 1";
+    static readonly Vector3 Entry = new Vector3(0f, 1f, 0f);
+
+    // A chapter scene: LevelInfo with its music and entry checkpoint (with its respawn point), the ground at y 0, and extras.
+    static void RegisterChapter(AudioClip music, Action<Transform> extra = null)
+    {
+        SceneManager.RegisterBuilder(Chapter, () =>
+        {
+            var level = Obj("Level", null);
+            var info = level.AddComponent<LevelInfo>();
+            info.SceneName = Chapter; info.SceneTag = 1; info.MusicClip = music;
+            info.HudEnabled = true; info.FightingEnabled = true; info.LaunchPreLevelScr = false;
+            info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
+            var cp = Obj("Checkpoint", level.transform);
+            cp.transform.position = Entry;
+            info.EntryCheckPoint = cp.AddComponent<LevelCheckpointSystemHub>();
+            var rp = Obj("RespawnPoint", cp.transform);
+            info.EntryCheckPoint.ChildRespawnPoint = rp.AddComponent<RespawnPointSystemHub>();
+            info.EntryCheckPoint.ChildRespawnPoint.serializationTag = "entry";
+            TriggerArea(rp.transform);
+            var ground = Obj("Ground", level.transform);
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(400f, 1f);
+            extra?.Invoke(level.transform);
+        });
+    }
+
+    // An object with the component T and a child trigger area the player fires (AreaEnterExitTrigger), at x on the ground.
+    static T Area<T>(Transform level, float x, bool onExit = true) where T : Component
+    {
+        var go = Obj(typeof(T).Name, level);
+        go.transform.position = new Vector3(x, 1f, 0f);
+        var t = go.AddComponent<T>();
+        TriggerArea(go.transform, onExit);
+        return t;
+    }
+
+    static void TriggerArea(Transform parent, bool onExit = true)
+    {
+        var area = Obj("Area", parent);
+        area.AddComponent<BoxCollider2D>().isTrigger = true;
+        var trigger = area.AddComponent<AreaEnterExitTrigger>();
+        trigger.triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
+        trigger.triggerOnExit = onExit;
+    }
+
+    // A battle arena: the hub with its nav mesh (waypoints on the ground 2 apart, each linked to the next: the player's, then
+    // one per enemy), grid, actor list (slot 0 for the player), slow control, icons and hints, the enemies (1 HP, 2 blood,
+    // a head hitbox) and the area the player enters by.
+    static BattleSystemHub Arena(Transform level, float x, AudioClip music, int enemies = 1)
+    {
+        var go = Obj("Arena", level, typeof(Chronos.Timeline));
+        go.transform.position = new Vector3(x, 0f, 0f);
+        var nav = go.AddComponent<NavigationMesh2D>();
+        var battle = go.AddComponent<BattleSystemHub>();
+        battle.NavMesh = nav; battle.BattleMusicClip = music;
+        battle.EndType = BattleSystemHub.BattleEndEnum.Elimination;
+        battle.Reinforcements = new ReinforcementsPortalSystemHub[0];
+        var grid = battle.GridController = go.AddComponent<BattleArenaGridController>();
+        grid.Battle = battle; grid.SpriteParent = go.transform;
+        grid.SpritePrefab = Engine.CreatePrefab("GridPoint", typeof(SpriteRenderer), typeof(LineRenderer));
+        grid.BoundsBox = new Bounds(go.transform.position, new Vector3(20f, 10f, 10f));
+        var actors = battle.ActorManager = go.AddComponent<BattleArenaActorManager>();
+        actors.Battle = battle;
+        battle.SlowControl = go.AddComponent<BattleArenaSlowControl>();
+        battle.SlowControl.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
+        battle.Icons = go.AddComponent<BattleIconsControl>();
+        battle.Icons.IconParent = go.transform;
+        go.AddComponent<BattleArenaHintHelper>();
+        for (int i = 0; i <= enemies; i++)
+        {
+            var way = new NavigationMesh2D.Waypoint("W" + i, NavigationMesh2D.WaypointType.Regular, new Vector2(x + 2f * i, 0f), i);
+            if (i > 0)
+            {
+                var prev = nav.NavMeshPoints[i - 1];
+                nav.NavigationLinks.Add(new NavigationMesh2D.WaypointLink(prev, way));
+                prev.RightKey = prev.Links.Count - 1; way.LeftKey = 0;
+            }
+            nav.NavMeshPoints.Add(way);
+            actors.Actors.Add(new BattleArenaActorManager.ActorStartPos { Act = i == 0 ? null : Enemy(go.transform, x + 2f * i), WaypointName = way.Name });
+        }
+        TriggerArea(go.transform);
+        go.transform.Find("Area").localPosition = Vector3.up;
+        return battle;
+    }
+
+    static EnemyActor Enemy(Transform arena, float x)
+    {
+        var go = Obj("Enemy", arena, typeof(Chronos.Timeline));
+        go.transform.position = new Vector3(x, 1f, 0f);
+        go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.8f);
+        go.AddComponent<TBEnemySystemHub>();
+        var health = go.AddComponent<Health>();
+        health.maxHealth = health.currentHealth = 1;
+        var enemy = go.AddComponent<EnemyActor>();
+        enemy.Affiliation = Actor.Factions.Enemy;
+        enemy.Behaviour = ScriptableObject.CreateInstance<BehaviourTreeScriptableObject>();
+        BehaviourTreeScriptableObject.TreeVariable Var(string n, NodeBase.VarTypes t) => new BehaviourTreeScriptableObject.TreeVariable { DefaultVariable = true, VarName = n, VariableType = t };
+        enemy.Behaviour.Variables = new List<BehaviourTreeScriptableObject.TreeVariable>
+            { Var("MoveSpeed", NodeBase.VarTypes.Int), Var("Range", NodeBase.VarTypes.Float), Var("MinRange", NodeBase.VarTypes.Float), Var("MaxAPCount", NodeBase.VarTypes.Int) };
+        enemy.MovementController = go.AddComponent<EnemyMovementController>();
+        enemy.MovementController.Actor = enemy;
+        enemy.MovementController.Controller = go.AddComponent<Prime31.CharacterController2D>();
+        Obj("Head", go.transform, typeof(Spine.Unity.BoundingBoxFollower), typeof(HeadshotReciever));
+        return enemy;
+    }
+
+    // ---- driving the game ----
+    static GameControl Game => GameControl.Instance;
+    static PlayerSystemHub Player => Game.Player;
+
+    static void Press(string key, int frames = 1) { StandInInput.Press(key); Engine.Run(frames); }
+
+    static void RunUntil(Func<bool> done, int max = 900)
+    {
+        for (int i = 0; i < max && !done(); i++) Engine.Step();
+        Assert.True(done(), "timed out; last exception: " + Engine.LastException);
+    }
+
+    static void WaitInLevel() => RunUntil(() => Game != null && Game.Player != null && Game.InfoAboutCurrentLevel != null
+        && Game.ViewMode == GUIControl.GameViewMode.InGameFree);
+
+    // The chapter is already open when the game starts (JOBS.md B4): after a second GameControl spawns the player at its
+    // entry checkpoint.
+    static void BootInChapter()
+    {
+        FirstScene.Register();
+        SceneManager.LoadScene(FirstScene.Name);
+        SceneManager.LoadScene(Chapter, LoadSceneMode.Additive);
+        Engine.Step();
+    }
+
+    // From the main menu: Start game, slot 0, Start game (a new game loads Chapter 1).
+    static void NewGameFromMenu()
+    {
+        Press("DownArrow"); Press("Return", 60);
+        Press("Return", 60);
+        Press("DownArrow", 5); Press("Return");
+        WaitInLevel();
+    }
+
+    // A click on the named button of the open screen.
+    static void Click(string button)
+    {
+        Array.Find(Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name == button && b.gameObject.activeInHierarchy).onClick.Invoke();
+        Engine.Step();
+    }
+
+    // The player steps to x (the trigger areas fire as its collider enters and leaves them).
+    static void StepTo(float x, int frames = 10)
+    {
+        Player.transform.position = new Vector3(x, 1f, 0f);
+        Engine.Run(frames);
+    }
+
+    // The player steps into the arena; the battle starts and, after its title, the player's turn.
+    static void EnterBattle(BattleSystemHub arena)
+    {
+        StepTo(arena.transform.position.x);
+        RunUntil(() => arena.SubscribedToBattle && BattleArenaInputController.Instance.ArenaState == BattleArenaInputController.BattleArenaGUIState.NoActionSelected, 600);
+    }
+
+    static RadialMenuItem WheelItem(AT type) => Array.Find(Object.FindObjectsOfType<RadialMenuItem>(), i => i.GetRadialMenuItem()?.GetActionType == type);
+
+    // E opens the action wheel, the mouse points from the screen's centre to the action's item, Space picks it.
+    static void Pick(AT type)
+    {
+        Press("E");
+        RunUntil(() => WheelItem(type) != null, 60);
+        Engine.Run(30);
+        StandInInput.mousePosition = ScreenCentre + (Vector3)(((Vector2)WheelItem(type).transform.localPosition).normalized * 100f);
+        Engine.Run(30);
+        Press("Space", 60);
+    }
+    static Vector3 ScreenCentre => new Vector3(Screen.width / 2f, Screen.height / 2f);
+
+    // Space again confirms the picked action.
+    static void PickAndConfirm(AT type) { Pick(type); Press("Space", 60); }
+
+    // ---- job 42 ----
+    [Fact]
+    public void SteamStatsAndAchievementsFollowThePlay()
+    {
+        BattleSystemHub arena = null;
+        RegisterChapter(Clip("Chapter music"), level =>
+        {
+            Area<SetAchievementOnAreaEnter>(level, 10f).AchievementID = "frontier";
+            Area<AddTagTrigger>(level, 20f).TagsToAdd = new List<string> { "sullivan_resolved", "ramirez_resolved", "Sullivan_alive", "Ramirez_alive" };
+            arena = Arena(level, 40f, Clip("Battle music"), 2);
+        });
+        BootInChapter();
+        WaitInLevel();
+        var tracker = AchievementTracker.Instance;
+        int errors = Engine.ExceptionCount;
+        Engine.Run(10);
+        Assert.Equal(SteamClient.ClientStatus.Offline, tracker.Status);
+
+        // Steam's client comes up (nothing in src creates it): the tracker, waiting until then, reads the stored stats.
+        var steam = new Client(480);
+        steam.Stats.Set("total_kills", 5);
+        steam.Stats.Set("death_count", 2);
+        Engine.Run(2);
+        Assert.Equal(5, tracker.TotalKills);
+        Assert.Equal(2, tracker.DeathCount);
+
+        // Entering the area sets its achievement; leaving it clears it.
+        StepTo(10f);
+        Assert.True(steam.Achievements.Find("frontier").State);
+        StepTo(20f);
+        Assert.False(steam.Achievements.Find("frontier").State);
+
+        // The tags added at 20 are mapped to achievements on CheckProfileForAchievmentsEvent.
+        Assert.True(steam.Achievements.Find("sullivan_settled").State);
+        Assert.True(steam.Achievements.Find("ramirez_settled").State);
+        Assert.True(steam.Achievements.Find("both_alive").State);
+        Assert.Null(steam.Achievements.Find("both_dead"));
+        Assert.Null(steam.Achievements.Find("the_end"));
+
+        // In the arena the player picks Bloodsuck on the action wheel and confirms it: a kill, blood and melee damage.
+        EnterBattle(arena);
+        var enemy = (EnemyActor)arena.ActorManager[1];
+        PickAndConfirm(AT.Bloodsuck);
+        Assert.False(enemy.Alive);
+        Assert.Equal(6, steam.Stats.GetInt("total_kills"));
+        Assert.Equal(2, steam.Stats.GetInt("blood_sucked"));
+        Assert.Equal(1, steam.Stats.GetInt("blood_suck_count"));
+        Assert.Equal(1, steam.Stats.GetInt("melee_damage_cum"));
+
+        // A shot of the player's hits the second enemy's head hitbox (what the bullet calls on it): a headshot kill.
+        var outlaw = (EnemyActor)arena.ActorManager[2];
+        outlaw.GetComponentInChildren<HeadshotReciever>().OnShotHit(1, Player.transform.position, Ammo.DamageType.PrimaryWeapon);
+        Engine.Run(2);
+        Assert.False(outlaw.Alive);
+        Assert.Equal(7, steam.Stats.GetInt("total_kills"));
+        Assert.Equal(1, steam.Stats.GetInt("headshot_kill_count"));
+
+        // A full death in the arena counts a death and an arena death.
+        Player.PlayerHealth.Damage(100, enemy.transform.position);
+        Engine.Run(2);
+        Assert.Equal(3, steam.Stats.GetInt("death_count"));
+        Assert.Equal(1, steam.Stats.GetInt("arena_death_count"));
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 43 ----
+    [Fact]
+    public void MusicFollowsMenuLevelBattleAndCutscene()
+    {
+        var music = Clip("Chapter music", 90f);
+        var battleMusic = Clip("Battle music", 60f);
+        BattleSystemHub arena = null;
+        RegisterChapter(music, level =>
+        {
+            Area<CutsceneTriggerSystemHub>(level, 10f, onExit: false).CutsceneToPlay = Video("Cutscene", 2.0);
+            arena = Arena(level, 40f, battleMusic);
+        });
+        FirstScene.Boot();
+        var sound = SoundMasterControl.Instance;
+        Assert.Same(sound.MainMenuMusicSnapshot, sound.MusicMixer.activeSnapshot);
+        Assert.Same(sound.MainMenuMusic, sound.MainMenuMusicSource.clip);
+        Assert.True(sound.MainMenuMusicSource.isPlaying);
+
+        NewGameFromMenu();
+        int errors = Engine.ExceptionCount;
+        Assert.Same(sound.LevelMusicSnapshot, sound.MusicMixer.activeSnapshot);
+        Assert.Same(music, sound.LevelMusicSource.clip);
+        Assert.True(sound.LevelMusicSource.isPlaying);
+
+        // A cutscene stops AudioSystem's music; its end plays it again.
+        var main = AudioSystem.Instance.MainMusicAudioSource;
+        Assert.True(main.isPlaying);
+        StepTo(10f, 30);
+        Assert.Equal(GUIControl.GameViewMode.Cutscene, Game.ViewMode);
+        Assert.False(main.isPlaying);
+        RunUntil(() => Game.ViewMode != GUIControl.GameViewMode.Cutscene, 400);
+        Assert.True(main.isPlaying);
+
+        EnterBattle(arena);
+        Assert.Same(sound.BattleArenaMusicSnapshot, sound.MusicMixer.activeSnapshot);
+        Assert.Same(battleMusic, sound.BattleMusicSource.clip);
+        Assert.True(sound.BattleMusicSource.isPlaying);
+
+        // The enemy bloodsucked, Continue on the triumph screen ends the battle: back to the level's mix.
+        PickAndConfirm(AT.Bloodsuck);
+        RunUntil(() => Game.ViewMode == GUIControl.GameViewMode.SummaryScreen, 300);
+        Engine.Run(60);
+        Press("Return", 30);
+        Assert.False(arena.Active);
+        Assert.Same(sound.LevelMusicSnapshot, sound.MusicMixer.activeSnapshot);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 44 ----
+    [Fact]
+    public void CameraFollowsFocusesPansReportsReachingIsShakenAndFreedOnReload()
+    {
+        ProCamera2DCinematics cinematic = null;
+        Transform shot = null;
+        BattleSystemHub arena = null;
+        RegisterChapter(Clip("Chapter music"), level =>
+        {
+            var hazard = Area<DamageHazzardSystemHub>(level, 10f);
+            hazard.gameObject.AddComponent<Chronos.Timeline>();
+            hazard.Damage = 1; hazard.PushForceSize = 0f;
+            arena = Arena(level, 40f, Clip("Battle music"));
+            // The arena's camera boundaries, taken when the camera's target enters them.
+            var bounds = Obj("ArenaCameraBounds", arena.transform, typeof(BoxCollider2D), typeof(ProCamera2DTriggerBoundaries));
+            bounds.GetComponent<BoxCollider2D>().isTrigger = true;
+            bounds.GetComponent<BoxCollider2D>().size = new Vector2(20f, 20f);
+            var b = bounds.GetComponent<ProCamera2DTriggerBoundaries>();
+            b.LeftBoundary = -15f; b.RightBoundary = 15f; b.TopBoundary = 10f; b.BottomBoundary = -5f;
+            var trigger = Area<CameraCinematicSystemHub>(level, 60f);
+            trigger.PauseMode = CameraCinematicSystemHub.CinematicPauseMode.NoChange;
+            shot = Obj("CinematicShot", level).transform;
+            shot.position = new Vector3(45f, 4f, 0f);   // inside the arena's camera boundaries, still in force
+            cinematic = trigger.CinematicsToPlay = trigger.gameObject.AddComponent<ProCamera2DCinematics>();
+            cinematic.CinematicTargets.Add(new CinematicTarget { TargetTransform = shot, EaseInDuration = 0.5f, HoldDuration = 60f });
+        });
+        BootInChapter();
+        var camera = Object.FindObjectOfType<ProCamera2DController>();
+        StandInInput.mousePosition = ScreenCentre;
+
+        // The chapter was open at the start: GameControl adds the player as the camera's target and asks to be told when
+        // the camera is there; on CameraReachedTargetEvent it uncovers the screen.
+        bool asked = false;
+        RunUntil(() => (asked |= camera.CameraNotifyAmount > 0) && camera.CameraNotifyAmount == 0);
+        Assert.True(ProCamera2DTransitionsFX.Instance.IsTransitioning);
+        Assert.Same(Player.transform, Assert.Single(camera.CameraTargets).Target);
+        Assert.Equal(Entry.x, camera.transform.position.x, 2);
+        int errors = Engine.ExceptionCount;
+
+        // The camera follows the player; a hit on the player shakes it (the hit preset and the camera's presets are scene
+        // data the host leaves blank).
+        StepTo(5f);
+        Assert.Equal(5f, camera.transform.position.x, 2);
+        ProCamera2DShake.Instance.ShakePresets.Add(new ShakePreset { Name = "PlayerHit", Duration = 0.5f });
+        Player.PlayerHealth.HitShakePreset = "PlayerHit";
+        Assert.False(ProCamera2DShake.Instance.IsShaking);
+        StepTo(10f, 2);
+        Assert.True(ProCamera2DShake.Instance.IsShaking);
+
+        // In the arena, on the player's turn, the mouse at the screen's right edge pans the camera (InputPanCameraEvent);
+        // picking an action focuses it back on the player.
+        EnterBattle(arena);
+        float x = camera.transform.position.x;
+        StandInInput.mousePosition = new Vector3(Screen.width * 0.99f, Screen.height / 2f);
+        Engine.Run(60);
+        Assert.True(camera.transform.position.x > x + 0.5f);
+        StandInInput.mousePosition = ScreenCentre;
+        Engine.Run(2);
+        Pick(AT.Bloodsuck);
+        Assert.Equal(Player.transform.position.x, camera.transform.position.x, 1);
+        Assert.Equal(0, camera.CameraNotifyAmount);
+
+        // Confirmed, the bloodsuck ends the battle; Continue on the triumph screen gives the camera back to the player.
+        Press("Space", 60);
+        RunUntil(() => Game.ViewMode == GUIControl.GameViewMode.SummaryScreen, 300);
+        Engine.Run(60);
+        Press("Return", 30);
+        Assert.Same(Player.transform, Assert.Single(camera.CameraTargets).Target);
+
+        // A cinematic trigger holds the camera on the cinematic's shot.
+        StepTo(60f, 60);
+        Assert.True(cinematic.IsPlaying);
+        Assert.Equal(shot.position.y, camera.transform.position.y, 2);
+
+        // Death, then Retry on the defeat screen reloads the chapter: FixCameraBoundaries frees the camera from the
+        // still-playing cinematic before the unload, and the new player replaces the old one as the camera's target.
+        var oldPlayer = Player;
+        Player.PlayerHealth.Damage(100, Player.transform.position);
+        RunUntil(() => FirstScene.Show().Contains("DefeatScreenController"), 300);
+        Engine.Run(30);
+        Click("Retry");
+        RunUntil(() => oldPlayer.transform.position == Game.TransitionPosition, 300);
+        Engine.Run(5);
+        Assert.True(cinematic.IsPlaying);
+        Assert.True(Math.Abs(camera.transform.position.y - shot.position.y) > 2f);
+        RunUntil(() => Game.Player != oldPlayer && Game.InfoAboutCurrentLevel != null && Game.ViewMode == GUIControl.GameViewMode.InGameFree, 1200);
+        Engine.Run(10);
+        Assert.Same(Player.transform, Assert.Single(camera.CameraTargets).Target);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
+    // ---- job 45 ----
+    [Fact]
+    public void TimeKeysScaleTheClocksAndRespawnSendsHeatmap()
+    {
+        RegisterChapter(Clip("Chapter music"), level =>
+        {
+            Area<TouchKillerSystemHub>(level, 10f);
+        });
+        FirstScene.Boot();
+        NewGameFromMenu();
+        var player = Player;
+        var camera = Object.FindObjectOfType<ProCamera2DController>();
+        int errors = Engine.ExceptionCount;
+
+        // `-` slows the player's and the non-player clocks by 0.1 a press, `=` speeds them up, `o` resets; the GUI and
+        // camera clocks keep running. Every MyBehaviour reads its Timeline's scale.
+        Press("Minus", 2); Press("Minus", 2);
+        Assert.Equal(0.8f, player.Timeline.timeScale, 3);
+        Assert.Equal(0.8f, Chronos.Timekeeper.instance.Clock("Enemy").timeScale, 3);
+        Assert.Equal(1f, camera.Timeline.timeScale, 3);
+        Press("Equals", 2);
+        Assert.Equal(0.9f, player.Timeline.timeScale, 3);
+        Press("O", 2);
+        Assert.Equal(1f, player.Timeline.timeScale, 3);
+
+        // Touching the killer is a small death: after the respawn delay the player is back at the respawn point and the
+        // heatmap gets a "respawn" event at the player's position there.
+        StepTo(10f, 2);
+        Assert.Equal(0, player.PlayerHealth.currentHealth);
+        RunUntil(() => HeatmapEvent.Sent.Count > 0, 300);
+        var sent = Assert.Single(HeatmapEvent.Sent);
+        Assert.Equal("respawn", sent.Name);
+        Assert.Equal(Entry.x, sent.Position.x, 2);
+        Assert.Equal(Time.timeSinceLevelLoad, sent.Time, 1);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+}

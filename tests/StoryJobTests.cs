@@ -1,0 +1,374 @@
+// Jobs 36–40 (story): bounty board, dead-or-alive decision, dialogue, cutscenes, subtitles/speech bubbles/objectives.
+// Each test boots the first scene, starts a new game into "Chapter 1", whose builder holds a LevelInfo (scene tag 1, so
+// the CH1 localization files), its entry checkpoint and the job's objects, then walks the player into the job's trigger.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Com.LuisPedroFonseca.ProCamera2D;
+using GALDEVIO.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Video;
+using Xunit;
+using static Assets;
+using Object = UnityEngine.Object;
+
+public class StoryJobTests : IDisposable
+{
+    readonly string dataPath = Path.Combine(Path.GetTempPath(), "story-" + Guid.NewGuid().ToString("N"));
+    Probe probe;
+    int errors;
+
+    public StoryJobTests()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+    }
+
+    // Hears, at the master hub, the events the jobs end with.
+    class Probe : MyBehaviour
+    {
+        public readonly List<string> Heard = new List<string>();
+        void On<T>() where T : EventBase => Subscribe<T>(c => Heard.Add(typeof(T).Name));
+        protected override void SubscribeForEvents()
+        {
+            On<BountyBoardCloseEvent>(); On<NoticeAcceptedEvent>(); On<DialogueEndsEvent>(); On<CutsceneEndsEvent>();
+            On<CinematicEndsEvent>(); On<SpriteCutsceneEndsEvent>(); On<CreateSpeechBubbleEvent>(); On<ObjectiveCompleteEvent>();
+        }
+        public int Count(string name) => Heard.Count(h => h == name + "Event");
+    }
+
+    // ---- the chapter and the player ----
+
+    // Boots to the menu, then Start game on the first slot loads "Chapter 1" holding the given objects.
+    void EnterChapter(Action objects)
+    {
+        SceneManager.RegisterBuilder("Chapter 1", () =>
+        {
+            var level = new GameObject("LevelInfo").AddComponent<LevelInfo>();
+            level.SceneTag = 1; level.SceneName = "Chapter 1"; level.LaunchPreLevelScr = false;
+            level.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
+            level.Sections = new GameObject("Sections");
+            level.EntryCheckPoint = new GameObject("EntryCheckpoint").AddComponent<LevelCheckpointSystemHub>();
+            level.EntryCheckPoint.ChildRespawnPoint = Obj("RespawnPoint", level.EntryCheckPoint.transform).AddComponent<RespawnPointSystemHub>();
+            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(200f, 1f);
+            probe = new GameObject("Probe").AddComponent<Probe>();
+            objects();
+        });
+        FirstScene.Boot();
+        Object.FindObjectOfType<StartGameScreenController>().OnContinueClicked();
+        for (int i = 0; i < 1200 && (View != GUIControl.GameViewMode.InGameFree || GameControl.Instance.InfoAboutCurrentLevel == null); i++) Engine.Step();
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        Engine.Run(15); // past the input block that follows a view change
+        errors = Engine.ExceptionCount;
+    }
+
+    void NoErrors() => Assert.Equal(errors, Engine.ExceptionCount);
+
+    static GUIControl.GameViewMode View => GameControl.Instance.ViewMode;
+    static PlayerProfileScript Profile => GameControl.Instance.CurrentProfile;
+
+    // A chapter object of type T at x with a trigger area child, as the level's trigger hubs are built; a one-shot area
+    // fires on the first entry only (cutscene and cinematic triggers play on any area event).
+    static T Area<T>(string name, float x, bool once = false) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.position = new Vector3(x, 0f, 0f);
+        var trigger = Area(Obj("Area", go.transform));
+        if (once) { trigger.numberOfRepeats = 1; trigger.triggerOnExit = false; }
+        return go.AddComponent<T>();
+    }
+
+    static AreaEnterExitTrigger Area(GameObject go)
+    {
+        var box = go.AddComponent<BoxCollider2D>();
+        box.isTrigger = true; box.size = new Vector2(4f, 40f);
+        return go.AddComponent<AreaEnterExitTrigger>();
+    }
+
+    // The player arrives at x (moved there; walking with the keys is job 20's).
+    static void WalkTo(float x, int frames = 10)
+    {
+        GameControl.Instance.Player.transform.position = new Vector3(x, 0f, 0f);
+        Engine.Run(frames);
+    }
+
+    static void Press(string key, int frames = 20)
+    {
+        StandInInput.Press(key);
+        Engine.Run(frames);
+    }
+
+    static bool Shown(Component screen) => screen.GetComponent<CanvasGroup>().alpha > 0.99f;
+    static string TextOf(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
+
+    // ---- 36. Bounty board ----
+
+    [Fact]
+    public void BountyBoardOpensOnInteractClosesOnEscapeAndAcceptsOnReturn()
+    {
+        InteractObjectControl interact = null;
+        EnterChapter(() =>
+        {
+            var board = new GameObject("BountyBoard").AddComponent<BountyBoardSystemHub>();
+            board.TargetTag = "Sullivan"; board.PosterSprite = Sprite("SullivanPoster");
+            var spot = Obj("Interact", board.transform);                  // its own area tells it the player is near
+            spot.transform.position = new Vector3(20f, 0f, 0f);
+            Area(spot);
+            interact = spot.AddComponent<InteractObjectControl>();
+        });
+        var screen = Object.FindObjectOfType<BountyBoardController>();
+        Assert.False(Shown(screen));
+
+        WalkTo(20f);
+        Press("E");
+        Assert.Equal(GUIControl.GameViewMode.BountyBoard, View);
+        Assert.True(Shown(screen));
+        Assert.Equal("The bounty on Sullivan.", TextOf(screen, "Details"));
+        Assert.Equal("SullivanPoster", screen.GetComponentsInChildren<UnityEngine.UI.Image>().First(i => i.name == "Portrait").sprite.name);
+
+        Press("Escape");
+        Assert.False(Shown(screen));
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        Assert.Equal(1, probe.Count("BountyBoardClose"));
+        Assert.True(interact.IsActive);
+
+        Press("E");
+        Press("Return");
+        Assert.False(Shown(screen));
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        Assert.Equal(1, probe.Count("NoticeAccepted"));
+        Assert.False(interact.IsActive); // the board is used once
+        NoErrors();
+    }
+
+    // ---- 37. Dead or alive ----
+
+    [Fact]
+    public void DeadOrAliveChoiceAddsItsTagPlaysItsCutsceneAndPaysOnce()
+    {
+        DeadOrAliveTrigger trigger = null;
+        EnterChapter(() =>
+        {
+            trigger = Area<DeadOrAliveTrigger>("DeadOrAlive", 20f);
+            trigger.ConfirmationTag = "SullivanJudged"; trigger.Reward = 50;
+            trigger.AliveTag = "SullivanAlive"; trigger.AliveClip = Video("SullivanSpared", 1.0);
+            trigger.DeadTag = "SullivanDead"; trigger.DeadClip = Video("SullivanShot", 1.0);
+        });
+        var screen = Object.FindObjectOfType<DeadOrAliveScreenController>();
+        var cutscene = Object.FindObjectOfType<CutsceneController>().GetComponent<VideoPlayer>();
+        int money = Profile.MoneyAmount;
+
+        WalkTo(20f, 20);
+        Assert.Equal(GUIControl.GameViewMode.DeadOrAlive, View);
+        Assert.True(Shown(screen));
+        StandInInput.mousePosition = new Vector3(200f, 540f, 0f); // left of centre: alive
+        Engine.Run(30);
+        Assert.Equal("Alive", TextOf(screen, "State"));
+        Press("Space", 5);
+        Assert.False(Shown(screen));
+        Assert.Contains("SullivanAlive", Profile.Tags);
+        Assert.Contains("SullivanJudged", Profile.Tags);
+        Assert.Equal(money + 50, Profile.MoneyAmount);
+        Assert.Equal("SullivanSpared", cutscene.clip.name);
+        Engine.Run(120);
+        Assert.Equal(1, probe.Count("CutsceneEnds"));
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+
+        WalkTo(0f); WalkTo(20f, 20);                               // back in: the choice again, now dead
+        StandInInput.mousePosition = new Vector3(1700f, 540f, 0f);
+        Engine.Run(30);
+        Assert.Equal("Dead", TextOf(screen, "State"));
+        Press("Space", 120);
+        Assert.Contains("SullivanDead", Profile.Tags);
+        Assert.Equal(money + 50, Profile.MoneyAmount);               // paid once
+        Assert.Equal("SullivanShot", cutscene.clip.name);
+        Assert.Equal(2, probe.Count("CutsceneEnds"));
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        NoErrors();
+    }
+
+    // ---- 38. Dialogue ----
+
+    [Fact]
+    public void DialogueStartsOnEntryTakesItsLineFromTheChapterFileAndSpaceEndsIt()
+    {
+        DialogueSystemHub talk = null;
+        EnterChapter(() =>
+        {
+            talk = Area<DialogueSystemHub>("Dialogue", 20f);
+            talk.TriggerOnEnter = true;
+            var dialogue = ScriptableObject.CreateInstance<DialogueObject>();
+            dialogue.DialogueTag = "CH1-dialogue"; dialogue.ChapterNumber = 1;
+            Set(dialogue, "charactersSpriteMapping", new List<DialogueObject.SpriteMapping> { new DialogueObject.SpriteMapping { Character = Character.JACK, Sprite = Sprite("Jack") } });
+            talk.Dialogue = dialogue;
+        });
+        // The level load replaced the line texts with the chapter's English dialogue file.
+        Assert.Equal("Jack speaks in Chapter 1.", Assert.Single(talk.Dialogue.Lines).ReplicaText);
+
+        var ui = Object.FindObjectOfType<DialogueUIView>();
+        WalkTo(20f, 5);
+        Assert.Equal(GUIControl.GameViewMode.Dialogue, View);
+        string typed = TextOf(ui, "Content");
+        Assert.True(typed.Length > 0 && typed.Length < 25, typed); // typing one letter a physics step
+
+        Press("Space", 2);                                          // the first press completes the line
+        Assert.Equal("Jack speaks in Chapter 1.", TextOf(ui, "Content"));
+        Assert.Equal("Jack", TextOf(ui, "LeftName"));
+        Assert.Equal(0, probe.Count("DialogueEnds"));
+
+        Press("Space", 40);                                         // the last line: the panel closes
+        Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("DisabledDialoguesPanelState"));
+        Assert.Equal(1, probe.Count("DialogueEnds"));
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        NoErrors();
+    }
+
+    // ---- 39. Cutscenes ----
+
+    [Fact]
+    public void CutscenesEndAtTheClipsEndOrOnSkipAndSpriteCutscenesAndCinematicsEndToo()
+    {
+        SpriteCutscenePlayerSystemHub frames = null;
+        Transform lookAt = null;
+        string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "StoryFrames" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        for (int i = 0; i < 3; i++) File.WriteAllBytes(Path.Combine(folder, "frame" + i + ".png"), new byte[0]);
+        try
+        {
+            EnterChapter(() =>
+            {
+                Area<CutsceneTriggerSystemHub>("ShortCutscene", 20f, true).CutsceneToPlay = Video("Short", 1.0);
+                Area<CutsceneTriggerSystemHub>("LongCutscene", 40f, true).CutsceneToPlay = Video("Long", 30.0);
+                var go = new GameObject("SpriteCutscene", typeof(SpriteRenderer));
+                var player = go.AddComponent<SpriteCutscenePlayer>();
+                player.imagesFolderName = Path.GetFileName(folder); player.picturesPerSecond = 12f;
+                frames = go.AddComponent<SpriteCutscenePlayerSystemHub>();
+                var cinematic = Area<CameraCinematicSystemHub>("Cinematic", 60f, true);
+                lookAt = new GameObject("LookAt").transform;
+                lookAt.position = new Vector3(80f, 10f, 0f);
+                cinematic.CinematicsToPlay = cinematic.gameObject.AddComponent<ProCamera2DCinematics>();
+                cinematic.CinematicsToPlay.CinematicTargets.Add(new CinematicTarget { TargetTransform = lookAt, EaseInDuration = 0.5f, HoldDuration = 0.5f });
+                cinematic.CinematicsToPlay.EndDuration = 0.5f;
+            });
+            var video = Object.FindObjectOfType<CutsceneController>().GetComponent<VideoPlayer>();
+
+            WalkTo(20f);                                         // plays to the clip's end
+            Assert.Equal(GUIControl.GameViewMode.Cutscene, View);
+            Assert.True(video.isPlaying);
+            Engine.Run(90);
+            Assert.False(video.isPlaying);
+            Assert.Equal(1, probe.Count("CutsceneEnds"));
+            Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+
+            WalkTo(40f, 30);                                     // skipped: Escape twice
+            Assert.True(video.isPlaying);
+            Press("Escape", 5);
+            Assert.True(video.isPlaying);
+            Press("Escape", 5);
+            Assert.False(video.isPlaying);
+            Engine.Run(30);
+            Assert.Equal(2, probe.Count("CutsceneEnds"));
+            Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+
+            frames.Play();                                       // a sprite cutscene pauses the game while its frames run
+            Engine.Run(2);
+            Assert.True(TimeControl.Instance.GamePaused);
+            Engine.Run(60);
+            Assert.False(TimeControl.Instance.GamePaused);
+            Assert.Equal(1, probe.Count("SpriteCutsceneEnds"));
+
+            WalkTo(60f, 45);                                     // a camera cinematic looks at its target, then ends
+            Assert.Equal(80f, Camera.main.transform.position.x, 1);
+            Engine.Run(60);
+            Assert.Equal(1, probe.Count("CinematicEnds"));
+            NoErrors();
+        }
+        finally { Directory.Delete(folder, true); }
+    }
+
+    // ---- 40. Subtitles, speech bubbles, objectives ----
+
+    [Fact]
+    public void NarratorShowsSubtitlesBubblesAreAskedForAndAnObjectiveCompletes()
+    {
+        InGameSpeechBubbleController bubble = null;
+        bool bubbleDone = false;
+        EnterChapter(() =>
+        {
+            var sound = Area<PlaySoundOnAreaTrigger>("Narrator", 20f);               // under no hub: at the master hub, where
+            sound.SoundsOnEnter = new SoundMasterControl.AudioClipSet { AudioSet = new[] { Clip("Narration", 3f) } }; // SubtitlesController listens
+            sound.SoundsOnExit = new SoundMasterControl.AudioClipSet();
+            sound.gameObject.AddComponent<NarratorSubtitleTrigger>().NarratorTag = "CH1-subtitles";
+
+            var speech = Area<SpeechBubbleSystemHub>("Speech", 40f);
+            speech.InitialBubble = new SpeechBubbleSystemHub.SpeechInfo { SpeechBubbleTag = "CH1-bubble", Anchor = speech.transform, Duration = 2f };
+            speech.FollowUps = new SpeechBubbleSystemHub.SpeechInfo[0];
+            bubble = Bubble("A bubble over the bar.");
+            bubble.OnSpeechBubbleDisabled += b => bubbleDone = true;
+
+            new GameObject("Objective").AddComponent<ObjectiveOnMementoInspect>().MementoTagToInspect = "Harmonica";
+        });
+
+        var subtitles = Object.FindObjectOfType<SubtitlesController>();
+        WalkTo(20f, 5);
+        Assert.True(Shown(subtitles));
+        Assert.Equal("The narrator speaks in Chapter 1.", TextOf(subtitles, "SubtitlesText"));
+        Engine.Run(180);                                                   // the line's length is 3 s
+        Assert.False(Shown(subtitles));
+
+        WalkTo(40f);
+        Assert.Equal(1, probe.Count("CreateSpeechBubble"));
+        Assert.Equal(0, Object.FindObjectOfType<SpeechBubblesManager>().transform.childCount); // its handler is empty
+
+        Assert.True(bubbleDone);                                           // the scene's bubble showed its text and hid
+        Assert.Equal("A bubble over the bar.", bubble.GetComponentInChildren<TMP_Text>().text);
+        Assert.True(bubble.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("DisabledBubble"));
+
+        // The memento screen reports the inspected memento (job 19); the objective completes on the return to free play.
+        GameControl.Instance.Notify<OnMementoInspectedEvent>(new TagEventContext(GameControl.Instance, "Harmonica"));
+        Press("Escape");
+        Assert.Equal(GUIControl.GameViewMode.PauseMenu, View);
+        Assert.Equal(0, probe.Count("ObjectiveComplete"));
+        Press("Escape");
+        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        Assert.Equal(1, probe.Count("ObjectiveComplete"));
+        NoErrors();
+    }
+
+    // A speech bubble as a scene holds one: it shows its text on start and hides after its time.
+    static InGameSpeechBubbleController Bubble(string text)
+    {
+        var go = new GameObject("SpeechBubble", typeof(RectTransform));
+        var anim = new RuntimeAnimatorController { name = "SpeechBubble" };
+        anim.AddState("DisabledBubble", 0.2f);
+        anim.AddState("EnablingBubble", 0.2f);
+        anim.AddState("BubbleEnabled", 0.2f, loop: true);
+        anim.AddState("DisablingBubble", 0.2f);
+        anim.AddTransition("EnablingBubble", "BubbleEnabled").AtExitTime();
+        anim.AddTransition("DisablingBubble", "DisabledBubble").AtExitTime();
+        Animate(go, anim);
+        Group(go);
+        var underlay = Img("Underlay", go.transform);
+        var label = Text("Text", go.transform);
+        var c = go.AddComponent<InGameSpeechBubbleController>();
+        Set(c, "textDisplayingAnimCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+        Set(c, "fadeStep", 10f);
+        Set(c, "bubbleEnabledTime", 1f);
+        Set(c, "charactersDisplayedAtOnce", 2);
+        Set(c, "tempText", text);
+        Set(c, "underlayImg", underlay);
+        Set(c, "bubbleText", label);
+        return c;
+    }
+}
