@@ -1,6 +1,8 @@
-// The first scene's arena screens under the gameplay UI hub: the triumph (summary) screen, the battle tutorial, the battle
+// The first scene's arena parts. Under the gameplay UI hub: the triumph (summary) screen, the battle tutorial, the battle
 // banners (the "GUNFIGHT" title whose animation brings the HUD back, turn and enemy-action banners) and the selected-action
-// button tips with the hold-to-end-turn circle. Animation events stand where the scene's clips call the screens' methods.
+// button tips with the hold-to-end-turn circle; animation events stand where the scene's clips call the screens' methods.
+// On the assets the arena alone uses: the grid's jumping move/target indicators, the player prefab's arena states (battle
+// idle, knife, dynamite), his chest and body hitbox, the throwing hand, and the dynamite stick the weapon throws.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +28,27 @@ public static partial class FirstScene
         CompletePlayerForArena(parent.root.GetComponentInChildren<GameControl>(true).PlayerPrefab.gameObject);
     }
 
+    // The thrown stick: flies and bounces by its force solver until it rests, burns for its turns, then blows up (area damage).
+    static GameObject DynamiteStick()
+    {
+        var stick = Engine.CreatePrefab("DynamiteStick");
+        stick.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
+        stick.AddComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.3f);
+        var force = stick.AddComponent<ForceSolver>();
+        force.UseFractionedRebound = true;
+        stick.AddComponent<MoveForceSolvedObject>();
+        var ammo = stick.AddComponent<ThrowableExplosiveAmmo>();
+        ammo.ammoType = Ammo.DamageType.Explosion;
+        ammo.Force = force;
+        ammo.CameraShakePresetName = "";
+        var explosion = Obj("Explosion", stick.transform);
+        ammo.ExplosionAnimation = explosion.AddComponent<SkeletonAnimation>();
+        ammo.ExplosionAnimation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        ammo.ExplosionSoundSource = stick.AddComponent<AudioSource>();
+        stick.AddComponent<BattleArenaAreaDamager>().DamageType = Ammo.DamageType.Explosion;
+        return stick;
+    }
+
     // ---- the player's arena states: added to the player prefab's state machine (body layer 0, hands layer 1) and skeleton ----
     // Battle idle reports the player battle-ready (the arena's movement waits for it); the gun draw tells the weapon the arena
     // aim starts (shoot_aiming).
@@ -37,13 +60,13 @@ public static partial class FirstScene
         var data = asset.GetSkeletonData(true);
         data.AddAnimation("battle_idle", 1f).AddEvent(0.1f, "battle_ready");
         data.FindAnimation("gun_draw")?.AddEvent(0.25f, "shoot_aiming");
-        void Add(string name, PlayerStateSystemHub.StateNames state, int layer, string animation, PlayerAnimationHub.AnimationSlotType slot, int priority = 0, bool reselect = true)
+        void Add(string name, PlayerStateSystemHub.StateNames state, int layer, string animation, PlayerAnimationHub.AnimationSlotType slot, int priority = 0, bool reselect = true, bool notifyEnd = false)
         {
             c.AddState(name, 1f, false, null, layer);
             var b = c.AddBehaviour<PlayerStateBase>(name, layer);
             b.StateName = state;
             b.SkeletonAnimationAsset = asset;
-            var info = new PlayerStateBase.AnimationInfo { AnimationName = animation, AnimationName2 = "", Priority = priority, ReselectAnimation = reselect, AnimationType = slot };
+            var info = new PlayerStateBase.AnimationInfo { AnimationName = animation, AnimationName2 = "", Priority = priority, ReselectAnimation = reselect, NotifyAboutEnd = notifyEnd, AnimationType = slot };
             b.BodyAnimations = slot == PlayerAnimationHub.AnimationSlotType.Body ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
             b.StateHandsAnimations = slot == PlayerAnimationHub.AnimationSlotType.Hands ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
             b.IntoAnimations = new PlayerStateBase.IntoAnimationInfo[0];
@@ -56,6 +79,28 @@ public static partial class FirstScene
         c.AddTransition("Idle_BA", "Idle").WhenBool("BattleEntered", false);
         c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Greater, 0.1f);
         c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Less, -0.1f);
+        // Melee: the drawn knife's idle, and the attack whose hit frame deals the damage (melee_hit).
+        data.AddAnimation("melee_idle", 1f);
+        data.AddAnimation("melee_attack", 0.6f).AddEvent(0.3f, "melee_hit");
+        Add("MeleeAttackIdle", PlayerStateSystemHub.StateNames.MeleeAttackIdle, 0, "melee_idle", PlayerAnimationHub.AnimationSlotType.Body);
+        Add("MeleeAttack", PlayerStateSystemHub.StateNames.MeleeAttack, 0, "melee_attack", PlayerAnimationHub.AnimationSlotType.Body, 1, false, true);
+        c.AddTransition("Idle_BA", "MeleeAttackIdle").WhenBool("MeleeState", true);
+        c.AddTransition("MeleeAttackIdle", "MeleeAttack").WhenTrigger("MeleeAttack");
+        c.AddTransition("MeleeAttackIdle", "Idle_BA").WhenBool("MeleeState", false);
+        c.AddTransition("MeleeAttack", "MeleeAttackIdle").WhenTrigger("AnimationEnd");
+
+        // Dynamite (thrown in the arena only): drawn, then thrown; the throw's release frame lets the stick go (dynamite_end).
+        data.AddAnimation("dynamite_idle", 1f);
+        data.AddAnimation("dynamite_action", 0.5f).AddEvent(0.3f, "dynamite_end");
+        Add("DynamiteAiming", PlayerStateSystemHub.StateNames.DynamiteAiming, 0, "dynamite_idle", PlayerAnimationHub.AnimationSlotType.Body);
+        Add("DynamiteThrow", PlayerStateSystemHub.StateNames.DynamiteThrow, 0, "dynamite_action", PlayerAnimationHub.AnimationSlotType.Body, 1, false);
+        c.AddTransition("Idle_BA", "DynamiteAiming").WhenBool("DynamiteDrawn", true);
+        c.AddTransition("DynamiteAiming", "DynamiteThrow").WhenBool("DynamiteThrow", true);
+        c.AddTransition("DynamiteAiming", "Idle_BA").WhenBool("DynamiteDrawn", false);
+        c.AddTransition("DynamiteThrow", "Idle_BA").WhenBool("DynamiteThrow", false);
+        var dynamite = player.GetComponent<WeaponController>().ExplosiveWeapon;
+        if (dynamite != null && dynamite.ProjectilePrefab == null) dynamite.ProjectilePrefab = DynamiteStick();
+        player.GetComponent<AimingControl>().AimStartPoint = new Vector2(0.3f, 1.3f);   // the throwing hand
 
         // Arena shots aim at the chest (TargetOffset) and hit the skeleton's body bounding box (tagged BodyHead).
         var swapper = player.GetComponent<PlayerColliderSwapper>();

@@ -2,7 +2,8 @@
 // the events its components ask each other, RequireComponent): ground and ledge sensors, ladder/interact handling, aiming,
 // the state machine (PlayerStateSystemHub with its Animator controller, built in code since controller assets are data) and
 // the Spine skeleton with its animation hub, IK bones and attachments. The feet are the pivot (the ladder and ledge code
-// place the player by its feet). Also fills the weapon assets' fields the shot needs (prefab, attachment names).
+// place the player by its feet). Also fills the asset fields the player's code reads that the host's assets leave out: the
+// revolver's shot prefab and attachment names, a knife (AttachmentController attaches the melee weapon), the skills' aim points.
 using System.Collections.Generic;
 using System.Linq;
 using Chronos;
@@ -15,17 +16,13 @@ using State = PlayerStateSystemHub.StateNames;
 
 public static partial class FirstScene
 {
-    public const float PlayerHeight = 1.8f, PlayerWidth = 0.8f;
-
     static void CompletePlayerPrefab(GameObject p)
     {
         var box = p.GetComponent<BoxCollider2D>();
-        box.offset = new Vector2(0f, PlayerHeight / 2f);
+        box.offset = new Vector2(0f, box.size.y / 2f);
         p.GetComponent<Health>().HitShakePreset = "";
         var move = p.GetComponent<PlayerControllerMovement>();
         move.HighJumpHeight = 3f;
-        move.AirManuvering = 0.3f;
-        move.LadderOffset = Vector2.zero;
         move.LadderPullUpKeyframes = new List<EnemyActor.AnimationKeyFrame>
         {
             new EnemyActor.AnimationKeyFrame { Position = new Vector2(0f, 0.5f), Frame = 6 },
@@ -36,12 +33,12 @@ public static partial class FirstScene
         var swapper = p.AddComponent<PlayerColliderSwapper>();
         swapper.PlayerCollider = box;
         swapper.StandingSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = box.offset, Size = box.size };
-        swapper.CrouchSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = new Vector2(0f, 0.6f), Size = new Vector2(PlayerWidth, 1.2f) };
+        swapper.CrouchSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = new Vector2(0f, 0.6f), Size = new Vector2(box.size.x, 1.2f) };
         swapper.HangingSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = box.offset, Size = box.size };
         var ledge = p.AddComponent<LedgeGrab>();
         ledge.PlayerScript = true; ledge.WaitForTransitionAnimationToFinish = true;
         ledge.GrabTreshold = 0.6f; ledge.MinimumHeight = 1f; ledge.PullUpLength = 3.2f;
-        ledge.CharacterHeight = PlayerHeight; ledge.CharacterWidth = PlayerWidth;
+        ledge.CharacterHeight = box.size.y; ledge.CharacterWidth = box.size.x;
         ledge.PlayerMovementScript = move; ledge.CharacterCollider = box; ledge.CharacterObject = p.transform;
         p.AddComponent<PlayerInteractHandler>();
 

@@ -1,7 +1,7 @@
 // Jobs 26-34 (turn-based arena): each test boots the first scene with a chapter already open (GameControl spawns the player
 // at its entry checkpoint, B4), the chapter holding the fewest objects an arena needs: a BattleSystemHub with its trigger area,
-// grid, NavigationMesh2D waypoints (in their serialized form), and one gunslinger whose behaviour tree is Root -> Shoot <- Sense
-// Player (in the serialized node form the tree reads). The player walks in and plays from the keyboard and mouse.
+// grid and NavigationMesh2D waypoints (in their serialized form), and one gunslinger whose behaviour tree is Root -> Shoot <-
+// Sense Player (in the serialized node form the tree reads). The player walks in and plays from the keyboard and mouse.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,19 +12,19 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 using static Assets;
 using AT = TurnBasedControlComponent.ActionType;
+using BT = BehaviourTreeScriptableObject;
 using GUI = BattleArenaInputController.BattleArenaGUIState;
+using K = NodeBase.ClickedKnobType;
+using V = NodeBase.VarTypes;
 
 public class ArenaJobTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "arena-jobs-" + Guid.NewGuid().ToString("N"));
-    readonly ITestOutputHelper output;
 
-    public ArenaJobTests(ITestOutputHelper output)
+    public ArenaJobTests()
     {
-        this.output = output;
         Engine.Reset();
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
     }
@@ -36,258 +36,246 @@ public class ArenaJobTests : IDisposable
         try { Directory.Delete(data, true); } catch (IOException) { }
     }
 
-    // ---- the chapter with the arena ----
+    // ---- the chapter with the arena: waypoints W0..W10 on the ground (y 0) at x = -16 .. 4; the player starts at W6, the
+    // enemy at W10 ----
     const string Chapter = "Chapter 1";
-    const float Spacing = 2f;
-    static readonly string[] Ways = Enumerable.Range(0, 11).Select(i => "W" + i).ToArray();   // x = -16 .. 4 on the ground (y 0)
-    static float X(int way) => -16f + Spacing * way;
+    static readonly string[] Ways = Enumerable.Range(0, 11).Select(i => "W" + i).ToArray();
+    static float X(int way) => -16f + 2f * way;
 
     BattleSystemHub arena;
     GunslingerEnemy enemy;
+    AceActor ace;
 
-    void Boot(bool tutorial = false)
+    void Boot(bool tutorial = false, int enemyHealth = 2, bool companion = false)
     {
-        SceneManager.RegisterBuilder(Chapter, () => BuildChapter(tutorial));
+        SceneManager.RegisterBuilder(Chapter, () => BuildChapter(tutorial, enemyHealth, companion));
         FirstScene.Register();
         SceneManager.LoadScene(FirstScene.Name);
         SceneManager.LoadScene(Chapter, LoadSceneMode.Additive);
         RunUntil(() => GameControl.Instance != null && GameControl.Instance.Player != null && View == GUIControl.GameViewMode.InGameFree, 300);
     }
 
-    void BuildChapter(bool tutorial)
+    static GameObject Go(string name, Transform parent, Vector3 pos, string layer = null, string tag = null)
     {
-        var level = new GameObject("LevelInfo");
-        var info = level.AddComponent<LevelInfo>();
+        var go = Obj(name, parent);
+        go.transform.position = pos;
+        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
+        if (tag != null) go.tag = tag;
+        return go;
+    }
+
+    void BuildChapter(bool tutorial, int enemyHealth, bool companion)
+    {
+        var info = Obj("LevelInfo", null).AddComponent<LevelInfo>();
         info.SceneName = Chapter; info.SceneTag = 1;
         info.HudEnabled = true; info.FightingEnabled = true; info.LaunchPreLevelScr = false;
         info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-        var cp = new GameObject("Checkpoint Entry");
-        cp.transform.position = new Vector3(-11f, 1f, 0f);
-        info.EntryCheckPoint = cp.AddComponent<LevelCheckpointSystemHub>();
-        var rp = new GameObject("RespawnPoint");
-        rp.transform.SetParent(cp.transform, false);
-        info.EntryCheckPoint.ChildRespawnPoint = rp.AddComponent<RespawnPointSystemHub>();
-        var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-        ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
-        arena = BuildArena(tutorial);
-    }
+        info.EntryCheckPoint = Go("Checkpoint", null, new Vector3(-11f, 1f, 0f)).AddComponent<LevelCheckpointSystemHub>();
+        info.EntryCheckPoint.ChildRespawnPoint = Obj("RespawnPoint", info.EntryCheckPoint.transform).AddComponent<RespawnPointSystemHub>();
+        Go("Ground", null, new Vector3(0f, -0.5f, 0f), "Ground").AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
 
-    BattleSystemHub BuildArena(bool tutorial)
-    {
-        var go = new GameObject("BattleArena");
-        go.AddComponent<Chronos.Timeline>();
-        var hub = go.AddComponent<BattleSystemHub>();
-        var grid = go.AddComponent<BattleArenaGridController>();
-        var actors = go.AddComponent<BattleArenaActorManager>();
-        var slows = go.AddComponent<BattleArenaSlowControl>();
-        var icons = go.AddComponent<BattleIconsControl>();
+        var go = Obj("BattleArena", null, typeof(Chronos.Timeline));
+        arena = go.AddComponent<BattleSystemHub>();
+        var grid = arena.GridController = go.AddComponent<BattleArenaGridController>();
+        var actors = arena.ActorManager = go.AddComponent<BattleArenaActorManager>();
+        var slows = arena.SlowControl = go.AddComponent<BattleArenaSlowControl>();
+        arena.Icons = go.AddComponent<BattleIconsControl>();
         go.AddComponent<BattleArenaHintHelper>();
-        hub.serializationTag = "CH1_BA_1";   // the profile's encounter for this arena
-        hub.BloodScore = new[] { 10, 25, 50 };
-        hub.EndType = BattleSystemHub.BattleEndEnum.Elimination;
-        hub.Reinforcements = new ReinforcementsPortalSystemHub[0];
-        hub.BattleMusicClip = Clip("Battle music");
-        hub.TutorialBasic = tutorial;
-        hub.GridController = grid; hub.ActorManager = actors; hub.SlowControl = slows; hub.Icons = icons;
+        arena.serializationTag = "CH1_BA_1";   // the profile's encounter for this arena
+        arena.BloodScore = new[] { 10, 25, 50 };
+        arena.EndType = BattleSystemHub.BattleEndEnum.Elimination;
+        arena.Reinforcements = new ReinforcementsPortalSystemHub[0];
+        arena.BattleMusicClip = Clip("Battle music");
+        arena.TutorialBasic = tutorial;
         // Set by the arena's editor in the scene ([HideInInspector] fields).
-        actors.Battle = hub; slows.BattleArena = hub; grid.Battle = hub;
+        actors.Battle = slows.BattleArena = grid.Battle = arena;
         slows.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
-        icons.IconParent = go.transform;
+        arena.Icons.IconParent = go.transform;
 
-        // The waypoints: a row on the ground, each linked to the next, with their left/right keys (link indices).
-        var navGO = new GameObject("NavMesh");
-        navGO.transform.SetParent(go.transform, false);
-        var nav = navGO.AddComponent<NavigationMesh2D>();
+        // The waypoints, each linked to the next; a waypoint's left/right keys index its links.
+        var nav = arena.NavMesh = Obj("NavMesh", go.transform).AddComponent<NavigationMesh2D>();
         for (int i = 0; i < Ways.Length; i++)
-            nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized
-            {
-                Name = Ways[i], Type = NavigationMesh2D.WaypointType.Regular, Position = new Vector2(X(i), 0f), Index = i,
-                Left = i == 0 ? -1 : 0, Right = i == Ways.Length - 1 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1
-            });
+            nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized { Name = Ways[i], Position = new Vector2(X(i), 0f), Index = i,
+                Left = i == 0 ? -1 : 0, Right = i == Ways.Length - 1 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1 });
         for (int i = 0; i < Ways.Length - 1; i++)
-            nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized
-            { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(X(i) + Spacing / 2, 0f), Overstep = 1.5f, Index = i });
+            nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(X(i) + 1f, 0f), Overstep = 1.5f, Index = i });
         nav.OnAfterDeserialize();
-        hub.NavMesh = nav;
-
         grid.BoundsBox = new Bounds(new Vector3(-6f, 0f, 0f), new Vector3(24f, 4f, 1f));
         grid.SpritePrefab = Engine.CreatePrefab("GridSprite", typeof(SpriteRenderer), typeof(LineRenderer));
-        grid.SpriteParent = new GameObject("Grid").transform;
-        grid.SpriteParent.SetParent(go.transform, false);
+        grid.SpriteParent = Obj("Grid", go.transform).transform;
 
-        var area = new GameObject("Area");
-        area.transform.SetParent(go.transform, false);
-        area.transform.position = new Vector3(-2f, 1f, 0f);
+        var area = Go("Area", go.transform, new Vector3(-2f, 1f, 0f));   // x -7 .. 3
         var box = area.AddComponent<BoxCollider2D>();
-        box.isTrigger = true; box.size = new Vector2(10f, 3f);  // x -7 .. 3
+        box.isTrigger = true; box.size = new Vector2(10f, 3f);
         area.AddComponent<AreaEnterExitTrigger>().triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
 
-        var enemies = new GameObject("Enemies");
-        enemies.transform.SetParent(go.transform, false);
-        hub.EnemyParent = enemies;
-        enemy = BuildEnemy(enemies.transform, new Vector3(X(10), 0f, 0f));
+        arena.EnemyParent = Obj("Enemies", go.transform);
+        enemy = BuildEnemy(arena.EnemyParent.transform, new Vector3(X(10), 0f, 0f), enemyHealth);
         actors.Actors = new List<BattleArenaActorManager.ActorStartPos>
         {
             new BattleArenaActorManager.ActorStartPos { WaypointName = "W6" },
             new BattleArenaActorManager.ActorStartPos { Act = enemy, WaypointName = "W10" },
         };
-        return hub;
+        if (!companion) return;
+        ace = BuildAce(go.transform, new Vector3(X(3), 0f, 0f));
+        actors.Actors.Insert(1, new BattleArenaActorManager.ActorStartPos { Act = ace, WaypointName = "W3" });
     }
 
-    // ---- the enemy: a gunslinger with its hub, health, state machine (Animator + Spine), movement, weapon and hitbox ----
-    static GunslingerEnemy BuildEnemy(Transform parent, Vector3 pos)
+    // A character's body, its feet the pivot: clock, collider, ground controller, and the collider swapper that answers the
+    // collider (and chest) queries for enemies and companions too.
+    static GameObject Character(string name, Transform parent, Vector3 pos, string layer, string clock, int hp)
     {
-        var go = new GameObject("Gunslinger") { tag = "Enemy", layer = LayerMask.NameToLayer("Characters") };
-        go.transform.SetParent(parent, false);
-        go.transform.position = pos;
-        go.AddComponent<Chronos.Timeline>().globalClockKey = "Enemy";
+        var go = Go(name, parent, pos, layer);
+        go.AddComponent<Chronos.Timeline>().globalClockKey = clock;
         var box = go.AddComponent<BoxCollider2D>();
         box.size = new Vector2(0.8f, 1.8f); box.offset = new Vector2(0f, 0.9f);
-        var cc = go.AddComponent<Prime31.CharacterController2D>();
-        cc.platformMask = LayerMask.GetMask("Ground", "Obstacles");
-        go.AddComponent<TBEnemySystemHub>();
-        var swapper = go.AddComponent<PlayerColliderSwapper>();   // answers the collider (and chest) queries for enemies too
+        go.AddComponent<Prime31.CharacterController2D>().platformMask = LayerMask.GetMask("Ground", "Obstacles");
+        var swapper = go.AddComponent<PlayerColliderSwapper>();
         swapper.PlayerCollider = box;
         swapper.StandingSetting = swapper.CrouchSetting = swapper.HangingSetting =
             new PlayerColliderSwapper.Collider2DSetting { Offset = box.offset, Size = box.size, TargetOffset = new Vector2(0f, 1.2f) };
         var health = go.AddComponent<Health>();
-        health.maxHealth = health.currentHealth = 2;
+        health.maxHealth = health.currentHealth = hp;
+        return go;
+    }
 
-        // Spine: idle, a graded shot that fires at 0.2 s, death.
-        var skeletonGO = new GameObject("Skeleton");
-        skeletonGO.transform.SetParent(go.transform, false);
-        var skeleton = skeletonGO.AddComponent<SkeletonAnimation>();
+    static SkeletonAnimation Skeleton(Transform parent)
+    {
+        var skeleton = Obj("Skeleton", parent).AddComponent<SkeletonAnimation>();
         skeleton.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        return skeleton;
+    }
+
+    // ---- the enemy: a gunslinger with its hub, state machine (Animator with its states on the Spine skeleton), aiming grades,
+    // movement, weapon, hitbox and health bar ----
+    static GunslingerEnemy BuildEnemy(Transform parent, Vector3 pos, int hp)
+    {
+        var go = Character("Gunslinger", parent, pos, "Characters", "Enemy", hp);
+        go.tag = "Enemy";
+        go.AddComponent<TBEnemySystemHub>();
+        var skeleton = Skeleton(go.transform);
         var sd = skeleton.skeletonDataAsset.GetSkeletonData(true);
         sd.AddAnimation("idle", 1f);
         sd.AddAnimation("death", 1f);
         foreach (var g in new[] { "-1", "0", "+1" }) sd.AddAnimation("shoot_" + g, 0.6f).AddEvent(0.2f, "gunshot");
-        sd.AddSlot("hitbox", "body", null);
-        sd.DefaultSkin.SetAttachment(0, "body", new Spine.BoundingBoxAttachment("body", -0.4f, 0f, 0.4f, 0f, 0.4f, 1.8f, -0.4f, 1.8f));
+        sd.DefaultSkin.SetAttachment(sd.AddSlot("hitbox", "body").Index, "body", new Spine.BoundingBoxAttachment("body", -0.4f, 0f, 0.4f, 0f, 0.4f, 1.8f, -0.4f, 1.8f));
 
         var anim = new RuntimeAnimatorController { name = "Gunslinger" };
-        anim.AddState("Idle", 1f, loop: true);
-        anim.AddState("Shoot", 0.6f);
-        anim.AddState("Death", 1f);
-        EnemyState State<T>(string name, EnemyStateMachine.EnemyStates s, string clip, bool loop, bool notifyEnd) where T : EnemyState
+        foreach (var (name, state, clip, notifyEnd) in new[] { ("Idle", EnemyStateMachine.EnemyStates.Idle, "idle", false),
+            ("Shoot", EnemyStateMachine.EnemyStates.Shoot, "shoot_", true), ("Death", EnemyStateMachine.EnemyStates.Death, "death", false) })
         {
-            var b = anim.AddBehaviour<T>(name);
-            b.State = s; b.StateAnimation = clip; b.Loop = loop; b.NotifyAnimationEnd = notifyEnd;
-            return b;
+            anim.AddState(name, 1f);
+            var b = name == "Shoot" ? anim.AddBehaviour<EnemyGradedState>(name) : anim.AddBehaviour<EnemyState>(name);
+            b.State = state; b.StateAnimation = clip; b.Loop = name == "Idle"; b.NotifyAnimationEnd = notifyEnd;
         }
-        State<EnemyState>("Idle", EnemyStateMachine.EnemyStates.Idle, "idle", true, false);
-        State<EnemyGradedState>("Shoot", EnemyStateMachine.EnemyStates.Shoot, "shoot_", false, true);
-        State<EnemyState>("Death", EnemyStateMachine.EnemyStates.Death, "death", false, false);
         anim.AddTransition("Idle", "Shoot").WhenTrigger("Shoot");
         anim.AddTransition("Shoot", "Idle").WhenTrigger("AnimationEnd");
         anim.AddAnyStateTransition("Death").WhenTrigger("Death");
         anim.AddParameter("Alive", AnimatorControllerParameterType.Bool, 1f);
         var animator = Animate(go, anim);
-        var grades = go.AddComponent<AimingGradeTable>();
-        grades.GradePoints = new List<AimingGradeTable.AimingGradePoint>
-        {
-            new AimingGradeTable.AimingGradePoint { Grade = -1, Angle = -30f },
-            new AimingGradeTable.AimingGradePoint { Grade = 0, Angle = 0f },
-            new AimingGradeTable.AimingGradePoint { Grade = 1, Angle = 30f },
-        };
+        go.AddComponent<AimingGradeTable>().GradePoints = new[] { -1, 0, 1 }
+            .Select(g => new AimingGradeTable.AimingGradePoint { Grade = g, Angle = 30f * g }).ToList();
         var machine = go.AddComponent<EnemyStateMachine>();
         machine.StateController = animator; machine.Animation = skeleton;
 
-        Transform Bone(string name, Vector3 local)
-        {
-            var b = new GameObject(name).transform;
-            b.SetParent(go.transform, false);
-            b.localPosition = local;
-            return b;
-        }
+        Transform Bone(string name, float x, float y) => Go(name, go.transform, pos + new Vector3(x, y)).transform;
         var move = go.AddComponent<EnemyMovementController>();
-        move.Controller = cc; move.FacingRight = false;
+        move.Controller = go.GetComponent<Prime31.CharacterController2D>();
         var weapon = go.AddComponent<EnemyWeaponController>();
-        weapon.HipBone = Bone("Hip", new Vector3(0f, 1f, 0f));
-        weapon.StraightAimBone = Bone("Aim", new Vector3(0f, 1.3f, 0f));
-        weapon.GunTipFront = weapon.GunTipBack = weapon.GunTipBottomFront = weapon.GunTipBottonBack = Bone("GunTip", new Vector3(-0.6f, 1.3f, 0f));
-        weapon.PrimaryWeapon = EnemyGun();
-        weapon.MeleeDamage = 1;
+        weapon.HipBone = Bone("Hip", 0f, 1f);
+        weapon.StraightAimBone = Bone("Aim", 0f, 1.3f);
+        weapon.GunTipFront = weapon.GunTipBack = weapon.GunTipBottomFront = weapon.GunTipBottonBack = Bone("GunTip", -0.6f, 1.3f);
+        weapon.PrimaryWeapon = Revolver();
         var actor = go.AddComponent<GunslingerEnemy>();
         actor.Behaviour = PlainestTree();
         actor.MovementController = move; actor.WeaponController = weapon;
-        actor.Affiliation = Actor.Factions.Enemy;
         actor.Motion = new Actor.MotionCapabilities();
-        actor.MaxAp = 2;
         actor.SkeletonObject = skeleton;
-        move.Actor = actor; weapon.Actor = actor;
+        move.Actor = weapon.Actor = actor;
         go.AddComponent<StatusEffectControl>();
 
-        // The hitbox: the skeleton's bounding box, tagged BodyHead, reporting body shots to Health.
-        var hitGO = new GameObject("Hitbox") { tag = "BodyHead", layer = LayerMask.NameToLayer("Characters") };
-        hitGO.transform.SetParent(skeletonGO.transform, false);
-        var follower = hitGO.AddComponent<BoundingBoxFollower>();
+        // The hitbox: the skeleton's bounding box, tagged BodyHead, reporting body shots to Health; it stops the player's shots.
+        var hit = Go("Hitbox", skeleton.transform, pos, "Characters", "BodyHead");
+        var follower = hit.AddComponent<BoundingBoxFollower>();
         follower.skeletonRenderer = skeleton; follower.slotName = "hitbox";
-        hitGO.AddComponent<BodyshotReciever>().BoundingBoxName = "body";
-        hitGO.AddComponent<ColliderPenetrableByAmmo>().Blocks = Actor.Factions.Player;
+        hit.AddComponent<BodyshotReciever>().BoundingBoxName = "body";
+        hit.AddComponent<ColliderPenetrableByAmmo>().Blocks = Actor.Factions.Player;
 
         var bar = go.AddComponent<EnemyHealthBarControl>();
-        bar.HealthBarBase = new GameObject("HealthBar").AddComponent<SpriteRenderer>();
-        bar.HealthBarBase.transform.SetParent(go.transform, false);
-        bar.HealthPoints = Enumerable.Range(0, 2).Select(i =>
-        {
-            var p = new GameObject("HP" + i).AddComponent<SpriteRenderer>();
-            p.transform.SetParent(bar.HealthBarBase.transform, false);
-            return p;
-        }).ToArray();
+        bar.HealthBarBase = Obj("HealthBar", go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        bar.HealthPoints = Enumerable.Range(0, hp).Select(i => Obj("HP" + i, bar.HealthBarBase.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>()).ToArray();
         return actor;
     }
 
-    static ColtWeapon EnemyGun()
+    // ---- the companion: Ace with his SecondaryPlayerCharacterSystemHub, movement, weapon, skill control and his own state
+    // machine (Idle and Walk on his skeleton) ----
+    static AceActor BuildAce(Transform parent, Vector3 pos)
+    {
+        var go = Character("Ace", parent, pos, "PlayerLayer", "Player", 6);
+        go.AddComponent<SecondaryPlayerCharacterSystemHub>().PlayerCollider = go.GetComponent<BoxCollider2D>();
+        go.AddComponent<PhysicsSensors>();
+        var move = go.AddComponent<SecondaryPCMovementController>();
+        move.WalkSpeed = 4f;
+        var weapons = go.AddComponent<PCWeaponController>();
+        weapons.PrimaryWeapon = Revolver();
+        var skills = go.AddComponent<SecondarySkillControl>();
+        skills.Skills = new SkillBase[0]; skills.MaxSkillResource = 3; skills.WeaponControler = weapons;
+        var skeleton = Skeleton(go.transform);
+        var states = new RuntimeAnimatorController { name = "Ace" };
+        foreach (var (name, state, clip) in new[] { ("Idle", PlayerStateSystemHub.StateNames.Idle, "idle"), ("Walk", PlayerStateSystemHub.StateNames.Walk, "walk") })
+        {
+            states.AddState(name, 1f, loop: true);
+            var b = states.AddBehaviour<PlayerCharacterState>(name);
+            b.StateEnum = state; b.StateAnimation = clip;
+        }
+        states.AddTransition("Idle", "Walk").WhenBool("IsMoving", true);
+        states.AddTransition("Walk", "Idle").WhenFloat("SpeedX", RuntimeAnimatorController.ConditionMode.Less, 0.1f).WhenFloat("SpeedX", RuntimeAnimatorController.ConditionMode.Greater, -0.1f);
+        var machineGO = Obj("StateMachine", go.transform);
+        var animator = Animate(machineGO, states);
+        animator.enabled = false;   // the state machine hub enables it once its states are registered
+        var machine = machineGO.AddComponent<SecondaryPCStateMachine>();
+        machine.Animator = animator; machine.AnimationTarget = skeleton;
+
+        var actor = go.AddComponent<AceActor>();
+        actor.HUD = PlayerActor.HUDType.Ace;
+        actor.Affiliation = Actor.Factions.Player;
+        actor.Motion = new Actor.MotionCapabilities();
+        actor.MoveController = move; actor.Graphics = skeleton;
+        return actor;
+    }
+
+    static ColtWeapon Revolver()
     {
         var gun = ScriptableObject.CreateInstance<ColtWeapon>();
-        gun.name = "EnemyRevolver"; gun.Tag = "EnemyRevolver"; gun.MaxAmmo = 6; gun.DamageDealt = 1; gun.ShotForce = 2000f;
-        gun.CameraShakePreset = string.Empty;
-        var shot = Engine.CreatePrefab("EnemyBullet", typeof(Chronos.Timeline));
-        shot.AddComponent<Rigidbody2D>().gravityScale = 0f;
-        shot.AddComponent<CircleCollider2D>().isTrigger = true;
-        shot.AddComponent<Bullet>();
-        gun.ShotPrefab = shot;
+        gun.name = gun.Tag = "Revolver"; gun.MaxAmmo = 6; gun.DamageDealt = 1; gun.ShotForce = 2000f; gun.CameraShakePreset = "";
+        gun.ShotPrefab = Engine.CreatePrefab("Bullet", typeof(Chronos.Timeline), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Bullet));
+        gun.ShotPrefab.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        gun.ShotPrefab.GetComponent<CircleCollider2D>().isTrigger = true;
         return gun;
     }
 
-    // Root -> Shoot, whose target is Sense Player's player output: the serialized nodes (ClassType ids, knob connections)
-    // as the tree asset holds them, rebuilt by OnAfterDeserialize.
-    static BehaviourTreeScriptableObject PlainestTree()
+    // Root -> Shoot, whose target is Sense Player's player output (0): the serialized nodes (ClassType ids, knob connections)
+    // as the tree asset holds them, rebuilt by OnAfterDeserialize; the variables are the mandatory ones the actor's memory fills.
+    static BT PlainestTree()
     {
-        var tree = ScriptableObject.CreateInstance<BehaviourTreeScriptableObject>();
+        var tree = ScriptableObject.CreateInstance<BT>();
         tree.name = tree.Name = "Gunslinger";
-        // The mandatory variables the actor's memory fills in.
-        tree.Variables = new[] { ("MoveSpeed", NodeBase.VarTypes.Int), ("Range", NodeBase.VarTypes.Float), ("MinRange", NodeBase.VarTypes.Float), ("MaxAPCount", NodeBase.VarTypes.Int) }
-            .Select(v => new BehaviourTreeScriptableObject.TreeVariable { DefaultVariable = true, VarName = v.Item1, VariableType = v.Item2 }).ToList();
-        BehaviourTreeScriptableObject.IO_Serialized IO(NodeBase.VarTypes type = NodeBase.VarTypes.Void, params BehaviourTreeScriptableObject.Connection_Serialized[] to)
+        tree.Variables = new[] { ("MoveSpeed", V.Int), ("Range", V.Float), ("MinRange", V.Float), ("MaxAPCount", V.Int) }
+            .Select(v => new BT.TreeVariable { DefaultVariable = true, VarName = v.Item1, VariableType = v.Item2 }).ToList();
+        BT.IO_Serialized IO(V type = V.Void, int node = -1, K knob = K.None)
         {
-            var io = new BehaviourTreeScriptableObject.IO_Serialized(new Rect(0, 0, 10, 10), type);
-            io.NodeIndices.AddRange(to);
+            var io = new BT.IO_Serialized(new Rect(0, 0, 10, 10), type);
+            if (node >= 0) io.NodeIndices.Add(new BT.Connection_Serialized(node, knob, 0));
             return io;
         }
-        BehaviourTreeScriptableObject.Connection_Serialized C(int node, NodeBase.ClickedKnobType type, int index = 0) => new BehaviourTreeScriptableObject.Connection_Serialized(node, type, index);
-        var nodes = new List<BehaviourTreeScriptableObject.Node_Serialized>
+        Set(tree, "SerializedNodes", new List<BT.Node_Serialized>
         {
-            new BehaviourTreeScriptableObject.Node_Serialized   // 0: Root, flow out to Shoot
-            { ClassType = (int)BehaviourTreeScriptableObject.NodeType.RootNode, FlowOutputs = new[] { IO(NodeBase.VarTypes.Void, C(1, NodeBase.ClickedKnobType.InputFlow)) } },
-            new BehaviourTreeScriptableObject.Node_Serialized   // 1: Shoot, flow in from Root, target from Sense Player's output 0 (player)
-            {
-                ClassType = (int)BehaviourTreeScriptableObject.NodeType.ShootNode,
-                FlowInput = IO(NodeBase.VarTypes.Void, C(0, NodeBase.ClickedKnobType.OutputFlow)),
-                FlowOutputs = new[] { IO() },
-                VariableInputs = new[] { IO(NodeBase.VarTypes.GameObject, C(2, NodeBase.ClickedKnobType.OutputVariable, 0)) },
-            },
-            new BehaviourTreeScriptableObject.Node_Serialized   // 2: Sense Player, not in the flow; its player output feeds Shoot
-            {
-                ClassType = (int)BehaviourTreeScriptableObject.NodeType.SensePlayerNode,
-                FlowInput = IO(), FlowOutputs = new[] { IO() },
-                VariableOutputs = new[] { IO(NodeBase.VarTypes.GameObject, C(1, NodeBase.ClickedKnobType.InputVariable, 0)), IO(NodeBase.VarTypes.Vector), IO(NodeBase.VarTypes.Float),
-                    IO(NodeBase.VarTypes.Float), IO(NodeBase.VarTypes.Bool), IO(NodeBase.VarTypes.String), IO(NodeBase.VarTypes.Vector) },
-            },
-        };
-        Set(tree, "SerializedNodes", nodes);
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.ShootNode, FlowInput = IO(V.Void, 0, K.OutputFlow), FlowOutputs = new[] { IO() },
+                VariableInputs = new[] { IO(V.GameObject, 2, K.OutputVariable) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.SensePlayerNode, FlowInput = IO(), FlowOutputs = new[] { IO() },
+                VariableOutputs = new[] { IO(V.GameObject, 1, K.InputVariable), IO(V.Vector), IO(V.Float), IO(V.Float), IO(V.Bool), IO(V.String), IO(V.Vector) } },
+        });
         tree.OnAfterDeserialize();
         return tree;
     }
@@ -295,23 +283,21 @@ public class ArenaJobTests : IDisposable
     // ---- a listener on the master hub recording the arena's events (what the HUD and other screens hear) ----
     public class Probe : MyBehaviour
     {
-        public readonly List<EventContextBase> Heard = new List<EventContextBase>();
-        public readonly List<string> Names = new List<string>();
-        void Add<T>() where T : EventBase => Subscribe<T>(c => { Heard.Add(c); Names.Add(typeof(T).Name); });
+        public readonly List<(string name, EventContextBase context)> Heard = new List<(string, EventContextBase)>();
+        void Add<T>() where T : EventBase => Subscribe<T>(c => Heard.Add((typeof(T).Name, c)));
         protected override void SubscribeForEvents()
         {
             base.SubscribeForEvents();
             Add<UpdateAPEvent>(); Add<ActionConfirmedEvent>(); Add<UpdateMovementApCostEvent>(); Add<TurnEndsEvent>(); Add<ActorChangesEvent>();
             Add<EnemyActionInitializedEvent>(); Add<ShowSummaryScreenEvent>(); Add<BattleArenaClearedEvent>(); Add<BattleEndsEvent>();
         }
-        public IEnumerable<T> Of<T>(string evt) where T : EventContextBase => Heard.Where((c, i) => Names[i] == evt).OfType<T>();
+        public IEnumerable<string> Names => Heard.Select(h => h.name);
+        public IEnumerable<T> Of<T>(string evt) where T : EventContextBase => Heard.Where(h => h.name == evt).Select(h => h.context).OfType<T>();
     }
 
-    Probe Listen()
+    static Probe Listen()
     {
-        var go = new GameObject("Probe");
-        go.transform.SetParent(GameObject.FindGameObjectWithTag("MasterSystemHub").transform, false);
-        var probe = go.AddComponent<Probe>();
+        var probe = Obj("Probe", GameObject.FindGameObjectWithTag("MasterSystemHub").transform).AddComponent<Probe>();
         Engine.Step();
         return probe;
     }
@@ -332,6 +318,8 @@ public class ArenaJobTests : IDisposable
         Assert.Fail("timed out; last exception: " + Engine.LastException);
         return max;
     }
+
+    static void NoErrorsSince(int errors) => Assert.True(errors == Engine.ExceptionCount, Engine.LastException?.ToString());
 
     static void Press(string key, int frames = 1) { StandInInput.Press(key); Engine.Run(frames); }
 
@@ -365,7 +353,7 @@ public class ArenaJobTests : IDisposable
         int errors = Engine.ExceptionCount;
         Assert.False(arena.Active);
         EnterArena();
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(GUIControl.GameViewMode.BattleArena, View);
         Assert.Same(Player, arena.ActorManager[0]);
         Assert.Equal("W6", Player.CurrentWaypoint.Name);
@@ -391,7 +379,7 @@ public class ArenaJobTests : IDisposable
         Assert.Equal(GUI.NoActionSelected, State);
 
         Pick(AT.Shoot);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(AT.Shoot, arena.ActionSelected);
         Assert.Equal(GUI.ShootSelected, State);
         Assert.True(Player.GetComponentInChildren<Animator>().GetBool("Aiming"));
@@ -410,7 +398,7 @@ public class ArenaJobTests : IDisposable
         Pick(AT.Shoot);
         Press("Space");
         RunUntil(() => enemyHealth.currentHealth < enemyHealth.maxHealth, 120);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(1, enemy.CurrentHealth);
         Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
         Assert.Equal(ammo - 1, Player.AmmoInfo.PrimaryShotCount);
@@ -422,9 +410,10 @@ public class ArenaJobTests : IDisposable
     // Holding F (with the wheel open, an arena state the hold timer accepts) ends the turn.
     void EndTurn()
     {
+        var actor = arena.ActorManager.CurrentActor;
         Press("E", 40);
         StandInInput.Hold("F");
-        RunUntil(() => State == GUI.EnemyTurn, 120);
+        RunUntil(() => arena.ActorManager.CurrentActor != actor, 120);
         StandInInput.Release("F");
     }
 
@@ -445,7 +434,7 @@ public class ArenaJobTests : IDisposable
         Assert.Same(enemy, arena.ActorManager.CurrentActor);
         Assert.Same(enemy, probe.Of<ActorEventContext>("ActorChangesEvent").Last().CurrentActor);
         RunUntil(() => arena.ActorManager.CurrentIsPlayer && State == GUI.NoActionSelected, 1200);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(1, arena.TurnCount);
         Assert.Equal(1, probe.Of<TurnsLeftEventContext>("TurnEndsEvent").Single().TurnCount);
         Assert.Equal(Player.MaxAp, Player.CurrentAp);
@@ -466,8 +455,9 @@ public class ArenaJobTests : IDisposable
         Assert.Equal((Vector2)Player.transform.position + new Vector2(0f, 1.2f), enemy.Instructions[0].Target);   // the player's chest
         Assert.Equal(health.maxHealth, health.currentHealth);   // it shoots a second later
         RunUntil(() => arena.ActorManager.CurrentIsPlayer, 1200);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(health.maxHealth - 1, health.currentHealth);
+        Assert.Equal(0, enemy.GetComponent<Animator>().GetInteger("AimGrade"));   // the aim (a few degrees down) snapped to grade 0
         Assert.Equal(0, enemy.CurrentAp);
         Assert.Equal(new List<int> { 0, 1, 2 }, enemy.Behaviour.LastUsedNodes.Distinct().OrderBy(i => i).ToList());
     }
@@ -502,7 +492,7 @@ public class ArenaJobTests : IDisposable
 
         Press("RightArrow", 5);
         Press("Return", 10);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.False(arena.Active);
         Assert.Contains("BattleArenaClearedEvent", probe.Names);
         Assert.Contains("BattleEndsEvent", probe.Names);
@@ -532,7 +522,7 @@ public class ArenaJobTests : IDisposable
         Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
         Assert.Equal("W8", Player.CurrentWaypoint.Name);
         RunUntil(() => !Player.PerformingAction, 300);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
         Assert.Equal(X(8), Player.transform.position.x, 2);
         Assert.Equal(Player.MaxAp - 1, probe.Of<APEventContext>("UpdateAPEvent").Last().ApCount);
     }
@@ -570,7 +560,7 @@ public class ArenaJobTests : IDisposable
         StandInInput.Release("Tab");
         Engine.Run(5);
         Assert.Equal(0f, bar.color.a);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
     }
 
     [Fact]
@@ -590,6 +580,92 @@ public class ArenaJobTests : IDisposable
         Assert.Equal(0, Player.CurrentAp);
         RunUntil(() => arena.ActorManager.CurrentIsEnemy, 300);   // out of AP, the turn passes
         Assert.Equal(X(2), Player.transform.position.x, 2);
-        Assert.Equal(errors, Engine.ExceptionCount);
+        NoErrorsSince(errors);
+    }
+
+    [Fact]
+    public void ReloadHealAndMeleeDoWhatTheirCodeSays()
+    {
+        Boot(enemyHealth: 3);   // a tougher gunslinger, so next to him the knife is not swapped for a bloodsuck
+        EnterArena();
+        int errors = Engine.ExceptionCount;
+        var health = Game.Player.PlayerHealth;
+        ShootEnemy();
+        Assert.Equal(5, Player.AmmoInfo.PrimaryShotCount);
+        // Reload refills the cylinder; it costs 1 AP unless the Good path's passive skill is learned.
+        Pick(AT.Reload);
+        Press("Space", 30);
+        Assert.Equal(6, Player.AmmoInfo.PrimaryShotCount);
+        Assert.Equal(0, Player.CurrentAp);
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer && State == GUI.NoActionSelected, 1200);   // the enemy shot back
+        Assert.Equal(health.maxHealth - 1, health.currentHealth);
+
+        // Heal drinks the potion: 5 HP, up to the maximum.
+        Pick(AT.Heal);
+        Press("Space", 30);
+        Assert.Equal(health.maxHealth, health.currentHealth);
+        Assert.Equal(0, Player.HealthPotionAmount);
+        Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
+
+        // Melee needs an enemy on a neighbouring waypoint: walk up (3 steps, 1 AP), then, next turn, stab.
+        Pick(AT.Move);
+        for (int i = 0; i < 3; i++) Press("D", 10);
+        Press("Space");
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer && State == GUI.NoActionSelected && !Player.PerformingAction, 1200);
+        Assert.Equal("W9", Player.CurrentWaypoint.Name);
+        Pick(AT.Melee);
+        Press("Space");
+        RunUntil(() => enemy.CurrentHealth == 1, 120);
+        Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
+        RunUntil(() => !Player.PerformingAction, 120);
+        NoErrorsSince(errors);
+    }
+
+    [Fact]
+    public void DynamiteIsThrownAndBlowsUpOnTheThrowersNextTurn()
+    {
+        Boot();
+        EnterArena();
+        int errors = Engine.ExceptionCount;
+        Pick(AT.Dynamite);
+        Press("Space");
+        RunUntil(() => arena.ThrownDynamites.Count == 1 && !Player.PerformingAction, 300);
+        // It burns for the weapon's turns, counted on its thrower's turns.
+        Assert.Same(Player, arena.ThrownDynamites[0].Owner);
+        Assert.Equal(1, arena.ThrownDynamites[0].TurnsLeft);
+        Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
+        Assert.Equal(2, Player.AmmoInfo.DynamiteCount);   // of 3
+        EndTurn();
+        RunUntil(() => !enemy.Alive, 1200);   // the new round starts with the player's fuse: the blast reaches the enemy
+        Assert.Empty(arena.ThrownDynamites);
+        Assert.True(Game.Player.PlayerHealth.currentHealth < Game.Player.PlayerHealth.maxHealth);   // he shot before it blew
+        NoErrorsSince(errors);
+    }
+
+    [Fact]
+    public void TheCompanionTakesHisTurn()
+    {
+        Boot(companion: true);
+        EnterArena();
+        var probe = Listen();
+        int errors = Engine.ExceptionCount;
+        Assert.Equal("W3", ace.CurrentWaypoint.Name);
+        EndTurn();
+        RunUntil(() => arena.ActorManager.CurrentActor == ace && State == GUI.NoActionSelected, 300);
+        var change = probe.Of<ActorEventContext>("ActorChangesEvent").Last();
+        Assert.Same(ace, change.CurrentActor);
+        Assert.Equal(PlayerActor.HUDType.Ace, change.HUD);
+        Assert.Equal(ace.MaxAp, ace.CurrentAp);
+        // The player plays his turn from the same wheel: a step to the right.
+        Pick(AT.Move);
+        Press("D", 10);
+        Press("Space");
+        RunUntil(() => !ace.PerformingAction, 300);
+        Assert.Equal("W4", ace.CurrentWaypoint.Name);
+        Assert.Equal(X(4), ace.transform.position.x, 2);
+        Assert.Equal(ace.MaxAp - 1, ace.CurrentAp);
+        EndTurn();
+        Assert.Same(enemy, arena.ActorManager.CurrentActor);
+        NoErrorsSince(errors);
     }
 }

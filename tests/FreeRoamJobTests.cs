@@ -121,7 +121,9 @@ public class FreeRoamJobTests : IDisposable
         float sprinted = X - walked;
         Assert.True(walked > 1f && sprinted > 1.5f * walked, $"walked {walked}, sprinted {sprinted}");
         StandInInput.Release("LeftShift");
-        RunUntil(() => X > 9.1f);              // near the ledge's wall, then a straight jump
+        // Stop short of the ledge's wall and jump straight up: rising while touching a wall stops the jump, since
+        // PhysicsSensors' outermost ceiling ray starts 0.01 beyond the collider, inside the wall.
+        RunUntil(() => X > 9.1f);
         StandInInput.Release("D"); Run(10);
         StandInInput.Hold("Space");
         float peak = 0f;
