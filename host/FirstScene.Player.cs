@@ -66,7 +66,7 @@ public static partial class FirstScene
         var skills = p.GetComponent<SkillControl>();
         foreach (var s in skills.GoodSkills.Concat(skills.BadSkills).Concat(skills.UglySkills))
         {
-            s.AimPointAttachmentName ??= "<copy_primary>";
+            s.AimPointAttachmentName = "<copy_primary>";
             s.AimSetting ??= new AimingControl.AimingSetting();
         }
         if (weapons.ExplosiveWeapon != null)

@@ -143,6 +143,24 @@ namespace UnityEngine
             }
         }
 
+        // What Unity's serializer gives a new component or asset: serialized strings, arrays, lists and
+        // [Serializable] objects of the game's types are empty rather than null.
+        internal static void FillSerializedDefaults(object obj, int depth = 0)
+        {
+            if (obj == null || depth > 7 || obj.GetType().Assembly == s_stubs) return;
+            foreach (var f in FieldsOf(obj.GetType()))
+            {
+                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                var t = f.FieldType;
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : null;
+                if (v == null && !t.IsValueType)
+                    try { v = Activator.CreateInstance(t, true); } catch (MissingMethodException) { v = RuntimeHelpers.GetUninitializedObject(t); }
+                if (v == null) continue;
+                f.SetValue(obj, v);
+                if (!t.IsArray && !(v is IList) && !(v is string)) FillSerializedDefaults(v, depth + 1);
+            }
+        }
+
         // Game fields follow Unity's serialization; stand-in fields are copied whole, except helper objects that are
         // neither collections nor [Serializable] (runtime state): those keep what the clone's constructor made.
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth, bool engine)

@@ -87,6 +87,7 @@ namespace UnityEngine
                     if (req != null && req != componentType && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
             if (typeof(Transform).IsAssignableFrom(componentType) && m_transform != null && componentType.IsInstanceOfType(m_transform)) return m_transform;
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillSerializedDefaults(c);
             AttachComponent(c);
             Engine.OnComponentAdded(c);
             return c;
