@@ -31,7 +31,7 @@ public static partial class FirstScene
         return sb.ToString();
     }
 
-    static bool IsScreen(MonoBehaviour m) => m is IScreenControllable || m.GetType().Name.EndsWith("ScreenController");
+    static bool IsScreen(MonoBehaviour m) => m is IScreenControllable || m is GALDEVIO.UI.PreLevel.IPreLevelSubscreen || m.GetType().Name.EndsWith("ScreenController");
 
     static MonoBehaviour ScreenOf(Component c)
     {
