@@ -24,8 +24,13 @@ public class AnalyticsSender
         UnityAnalyticsHeatmap.HeatmapEvent.Send(eventName, trans, time, options);
     }
 
-    // Heatmap event names the game sends by name rather than as a string.
-    public enum HeatMapEventName { respawn }
+    /// <summary>
+    /// Heatmap event names the game sends by name rather than as a string.
+    /// </summary>
+    public enum HeatMapEventName
+    {
+        respawn,
+    }
 
     public static void SendHeatmapEvent(HeatMapEventName category, UnityEngine.Transform position, float playerActivityTime, Dictionary<string, object> options = null)
     {

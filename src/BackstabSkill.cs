@@ -246,7 +246,7 @@ public class BackstabSkill : SkillBase
         RightWays = new List<NavigationMesh2D.Waypoint>();
         LeftWays = new List<NavigationMesh2D.Waypoint>();
 
-        // Only generated links count. The waypoint right next to the actor is skipped, so the dash
+        // Only Normal links count. The waypoint right next to the actor is skipped, so the dash
         // lands at least two steps away.
         if (actor.CurrentWaypoint.RightLink != null && actor.CurrentWaypoint.RightLink.Setting.Type == NavigationMesh2D.LinkType.Normal)
         {

@@ -87,18 +87,43 @@ public class BehaviourTreeScriptableObject : ScriptableObject, ISerializationCal
         }
     }
 
-    // Node_Serialized.ClassType ids, as DeserializeClasses reads them back.
+    /// <summary>
+    /// Node_Serialized.ClassType ids, as DeserializeClasses reads them back.
+    /// </summary>
     public enum NodeType
     {
-        RootNode = 1, VariableAccesNode = 2, ComparisonNode = 3, VariableAssignNode = 4, DistanceNode = 5,
-        MoveNode = 6, ShootNode = 7, SeekCoverNode = 8, SensePlayerNode = 9, ConstantNode = 10,
-        GetInRangeNode = 11, EvaluatePathNode = 12, SpecialActionNode = 13, PassActionNode = 14,
-        ConversionNode = 15, GetNextToWaypointNode = 16, MeleeAttackNode = 17, FlowUnifiyNode = 18,
-        ArithmeticOperationsNode = 19, MiteJumpSolverNode = 20, StandingNextToPlayerNode = 21,
-        SearchForMeleeTargetNode = 22, GetDemolisherActionsNode = 23, ExtractActorInfoNode = 24,
-        CurrentActorVariableNode = 25, ThrowDynamiteActionNode = 26, FlyerSearchNode = 27,
-        RandomMovementNode = 28, BossSpecialActionNode = 29, SingleDynamiteTargetingNode = 30,
-        CanUseBossTableActionNode = 31, VanessaFanTargetingNode = 32,
+        RootNode = 1,
+        VariableAccesNode = 2,
+        ComparisonNode = 3,
+        VariableAssignNode = 4,
+        DistanceNode = 5,
+        MoveNode = 6,
+        ShootNode = 7,
+        SeekCoverNode = 8,
+        SensePlayerNode = 9,
+        ConstantNode = 10,
+        GetInRangeNode = 11,
+        EvaluatePathNode = 12,
+        SpecialActionNode = 13,
+        PassActionNode = 14,
+        ConversionNode = 15,
+        GetNextToWaypointNode = 16,
+        MeleeAttackNode = 17,
+        FlowUnifiyNode = 18,
+        ArithmeticOperationsNode = 19,
+        MiteJumpSolverNode = 20,
+        StandingNextToPlayerNode = 21,
+        SearchForMeleeTargetNode = 22,
+        GetDemolisherActionsNode = 23,
+        ExtractActorInfoNode = 24,
+        CurrentActorVariableNode = 25,
+        ThrowDynamiteActionNode = 26,
+        FlyerSearchNode = 27,
+        RandomMovementNode = 28,
+        BossSpecialActionNode = 29,
+        SingleDynamiteTargetingNode = 30,
+        CanUseBossTableActionNode = 31,
+        VanessaFanTargetingNode = 32,
     }
 
     [Serializable]

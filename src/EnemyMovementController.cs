@@ -420,7 +420,7 @@ public class EnemyMovementController : MyBehaviour
 
     void FollowInstruction_Normal()
     {
-        // Only walks in Walk or None states; any other state holds the enemy still.
+        // Only walks in Walk or Idle states; any other state holds the enemy still.
         if(CurrentState != EnemyStateMachine.EnemyStates.Walk && CurrentState != EnemyStateMachine.EnemyStates.Idle)
         {
             Velocity.x = 0;

@@ -419,19 +419,65 @@ public partial class ExtractActorInfoNode : NodeBase, IFlowInput, IVariableInput
         VarHealthFracOutput.Type = VarTypes.Float;
     }
 
-    // The actor is read from the input link in Evaluate, so pushed values are not needed.
-    public void SetInput(int ind, bool inp, EnemyActor act) { }
-    public void SetInput(int ind, int inp, EnemyActor act) { }
-    public void SetInput(int ind, float inp, EnemyActor act) { }
-    public void SetInput(int ind, Vector2 inp, EnemyActor act) { }
-    public void SetInput(int ind, string inp, EnemyActor act) { }
-    public void SetInput(int ind, GameObject inp, EnemyActor act) { }
+    /// <summary>
+    /// The actor is read from the input link in Evaluate, so pushed values are not needed.
+    /// </summary>
+    public void SetInput(int ind, bool inp, EnemyActor act)
+    {
+    }
 
-    // Pulled outputs are evaluated on demand: 0 is the waypoint name, 1 the health share.
-    public string GetString(int index, EnemyActor actor) { Evaluate(actor); return ActorWaypoint; }
-    public float GetFloat(int index, EnemyActor actor) { Evaluate(actor); return HealthFrac; }
-    public bool GetBool(int index, EnemyActor actor) { return false; }
-    public int GetInt(int index, EnemyActor actor) { return 0; }
-    public Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
-    public GameObject GetObject(int index, EnemyActor actor) { return null; }
+    public void SetInput(int ind, int inp, EnemyActor act)
+    {
+    }
+
+    public void SetInput(int ind, float inp, EnemyActor act)
+    {
+    }
+
+    public void SetInput(int ind, Vector2 inp, EnemyActor act)
+    {
+    }
+
+    public void SetInput(int ind, string inp, EnemyActor act)
+    {
+    }
+
+    public void SetInput(int ind, GameObject inp, EnemyActor act)
+    {
+    }
+
+    /// <summary>
+    /// Pulled outputs are evaluated on demand: 0 is the waypoint name, 1 the health share.
+    /// </summary>
+    public string GetString(int index, EnemyActor actor)
+    {
+        Evaluate(actor);
+        return ActorWaypoint;
+    }
+
+    public float GetFloat(int index, EnemyActor actor)
+    {
+        Evaluate(actor);
+        return HealthFrac;
+    }
+
+    public bool GetBool(int index, EnemyActor actor)
+    {
+        return false;
+    }
+
+    public int GetInt(int index, EnemyActor actor)
+    {
+        return 0;
+    }
+
+    public Vector2 GetVector(int index, EnemyActor actor)
+    {
+        return Vector2.zero;
+    }
+
+    public GameObject GetObject(int index, EnemyActor actor)
+    {
+        return null;
+    }
 }

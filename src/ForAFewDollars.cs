@@ -17,7 +17,7 @@ public class ForAFewDollars : SkillBase {
     public Vector3 Offset;
 
     private float CurrentRange { get {
-            // Range is indexed by level: Level0 has range 0, so no enemy ever qualifies.
+            // Range is indexed by level: NotLearned has range 0, so no enemy ever qualifies.
             return CurrentLevel == SkillLevel.NotLearned ? 0: (CurrentLevel == SkillLevel.LevelOne ? Range[0] : Range[1]);
     } }
 

@@ -723,24 +723,68 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 		this.BiteOriginDistanceOutput.Type = NodeBase.VarTypes.Int;
 	}
 
-	// MaxDistJumpInput is read from its ancestor in GetInstructions, so pushed values are not needed.
-	public void SetInput(int ind, bool inp, EnemyActor act) { }
-	public void SetInput(int ind, int inp, EnemyActor act) { }
-	public void SetInput(int ind, float inp, EnemyActor act) { }
-	public void SetInput(int ind, Vector2 inp, EnemyActor act) { }
-	public void SetInput(int ind, string inp, EnemyActor act) { }
-	public void SetInput(int ind, GameObject inp, EnemyActor act) { }
+	/// <summary>
+	/// MaxDistJumpInput is read from its ancestor in GetInstructions, so pushed values are not needed.
+	/// </summary>
+	public void SetInput(int ind, bool inp, EnemyActor act)
+	{
+	}
 
-	// Pulled outputs give the last solved values, by the VariableOutputs order.
-	public string GetString(int index, EnemyActor actor) { return index == 0 ? this.JumpTargetPoint : index == 1 ? this.JumpOriginPoint : index == 3 ? this.BiteOriginPoint : null; }
-	public GameObject GetObject(int index, EnemyActor actor) { return index == 2 ? this.BiteTarget : null; }
-	public int GetInt(int index, EnemyActor actor) { return index == 4 ? this.JumpOriginDistance : index == 5 ? this.BiteOriginDistance : 0; }
-	public bool GetBool(int index, EnemyActor actor) { return false; }
-	public float GetFloat(int index, EnemyActor actor) { return 0f; }
-	public Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
+	public void SetInput(int ind, int inp, EnemyActor act)
+	{
+	}
+
+	public void SetInput(int ind, float inp, EnemyActor act)
+	{
+	}
+
+	public void SetInput(int ind, Vector2 inp, EnemyActor act)
+	{
+	}
+
+	public void SetInput(int ind, string inp, EnemyActor act)
+	{
+	}
+
+	public void SetInput(int ind, GameObject inp, EnemyActor act)
+	{
+	}
 
 	/// <summary>
-	/// One waypoint in a target's left or right chain. Only enabled VerticalJump links are
+	/// Pulled outputs give the last solved values, by the VariableOutputs order.
+	/// </summary>
+	public string GetString(int index, EnemyActor actor)
+	{
+		return index == 0 ? this.JumpTargetPoint : index == 1 ? this.JumpOriginPoint : index == 3 ? this.BiteOriginPoint : null;
+	}
+
+	public GameObject GetObject(int index, EnemyActor actor)
+	{
+		return index == 2 ? this.BiteTarget : null;
+	}
+
+	public int GetInt(int index, EnemyActor actor)
+	{
+		return index == 4 ? this.JumpOriginDistance : index == 5 ? this.BiteOriginDistance : 0;
+	}
+
+	public bool GetBool(int index, EnemyActor actor)
+	{
+		return false;
+	}
+
+	public float GetFloat(int index, EnemyActor actor)
+	{
+		return 0f;
+	}
+
+	public Vector2 GetVector(int index, EnemyActor actor)
+	{
+		return Vector2.zero;
+	}
+
+	/// <summary>
+	/// One waypoint in a target's left or right chain. Only enabled Normal links are
 	/// followed, so a chain stops at any other link type.
 	/// </summary>
 	public class WaypointInfo

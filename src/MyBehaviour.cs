@@ -249,7 +249,13 @@ public class MyBehaviour : MonoBehaviour
         EventManager.Notify<T>(context, ParentSystemHub, suppressLog);
     }
 
-    public void Notify<T>() where T : EventBase { Notify<T>(new EventContextBase(this)); } // no payload: a plain context from this
+    /// <summary>
+    /// No payload: a plain context from this.
+    /// </summary>
+    public void Notify<T>() where T : EventBase
+    {
+        Notify<T>(new EventContextBase(this));
+    }
 
     protected virtual void Subscribe<T>(EventManager.Subscriber callback, bool suppressLog = false) where T : EventBase
     {

@@ -541,18 +541,61 @@ public class NodeBaseIO : NodeBase, IFlowInput, IFlowOutput, IVariableInput, IVa
         }
     }
 
-    // Defaults for subclasses: inputs are read from their ancestors and results pushed on, so
-    // nothing is stored from SetInput and the getters give empty values unless overridden.
-    public virtual void SetInput(int ind, bool inp, EnemyActor act) { }
-    public virtual void SetInput(int ind, int inp, EnemyActor act) { }
-    public virtual void SetInput(int ind, float inp, EnemyActor act) { }
-    public virtual void SetInput(int ind, Vector2 inp, EnemyActor act) { }
-    public virtual void SetInput(int ind, string inp, EnemyActor act) { }
-    public virtual void SetInput(int ind, GameObject inp, EnemyActor act) { }
-    public virtual bool GetBool(int index, EnemyActor actor) { return false; }
-    public virtual int GetInt(int index, EnemyActor actor) { return 0; }
-    public virtual float GetFloat(int index, EnemyActor actor) { return 0f; }
-    public virtual Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
-    public virtual GameObject GetObject(int index, EnemyActor actor) { return null; }
-    public virtual string GetString(int index, EnemyActor actor) { return null; }
+    /// <summary>
+    /// Defaults for subclasses: inputs are read from their ancestors and results pushed on, so
+    /// nothing is stored from SetInput and the getters give empty values unless overridden.
+    /// </summary>
+    public virtual void SetInput(int ind, bool inp, EnemyActor act)
+    {
+    }
+
+    public virtual void SetInput(int ind, int inp, EnemyActor act)
+    {
+    }
+
+    public virtual void SetInput(int ind, float inp, EnemyActor act)
+    {
+    }
+
+    public virtual void SetInput(int ind, Vector2 inp, EnemyActor act)
+    {
+    }
+
+    public virtual void SetInput(int ind, string inp, EnemyActor act)
+    {
+    }
+
+    public virtual void SetInput(int ind, GameObject inp, EnemyActor act)
+    {
+    }
+
+    public virtual bool GetBool(int index, EnemyActor actor)
+    {
+        return false;
+    }
+
+    public virtual int GetInt(int index, EnemyActor actor)
+    {
+        return 0;
+    }
+
+    public virtual float GetFloat(int index, EnemyActor actor)
+    {
+        return 0f;
+    }
+
+    public virtual Vector2 GetVector(int index, EnemyActor actor)
+    {
+        return Vector2.zero;
+    }
+
+    public virtual GameObject GetObject(int index, EnemyActor actor)
+    {
+        return null;
+    }
+
+    public virtual string GetString(int index, EnemyActor actor)
+    {
+        return null;
+    }
 }

@@ -626,7 +626,7 @@ public class PlayerAnimationHub : MyBehaviour
     /// <returns>Track to which the animation was set.</returns>
     public int SetAnimation(PlayerStateBase.AnimationInfo animation, PlayerStateBase state, bool transition = false)
     {
-        // The alternate name is used only when the track type is not Random, the hub is not
+        // The alternate name is used only when the animation type is not Single, the hub is not
         // Oriented, and a second name exists. Effect slots always use the first name.
         bool random = (state.StateAnimationType == PlayerStateBase.AnimationType.Single) || Oriented || animation.AnimationName2 == String.Empty;
         switch (animation.AnimationType)

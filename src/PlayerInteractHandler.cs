@@ -76,7 +76,7 @@ public class PlayerInteractHandler : MyBehaviour
         //if current state is in/out or if its out of combat entirely
         if(prevState != null && prevState.Length > 0)
         {
-            //We changed from some combat state into out
+            //We changed from some combat state into Idle
             if(CurrentState[1] == PlayerStateSystemHub.StateNames.Idle
                 && prevState[1] != PlayerStateSystemHub.StateNames.Idle)
             {
@@ -199,7 +199,7 @@ public class PlayerInteractHandler : MyBehaviour
         {
             return;
         }
-        // Both starting and exiting are refused while out of the Out combat state or during the
+        // Both starting and exiting are refused while out of the Idle combat state or during the
         // post-combat lockout.
         if (CurrentState[1] != PlayerStateSystemHub.StateNames.Idle || StateBlock)
             return;

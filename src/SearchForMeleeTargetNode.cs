@@ -413,7 +413,7 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
                 //If the character is closer than the current closest character, do our path testing
                 for (int j = 0; j < other.CurrentWaypoint.Links.Count; j++)
                 {
-                    // Only links of type Both are tried as approach waypoints next to the target.
+                    // Only links of type Normal are tried as approach waypoints next to the target.
                     if (other.CurrentWaypoint.Links[j].Setting.Type != NavigationMesh2D.LinkType.Normal)
                     {
                         continue;
@@ -513,11 +513,36 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
         }
     }
 
-    // The only output (index 0) is the target chosen by the last evaluation.
-    public GameObject GetObject(int index, EnemyActor actor) { return Target == null ? null : Target.gameObject; }
-    public bool GetBool(int index, EnemyActor actor) { return false; }
-    public int GetInt(int index, EnemyActor actor) { return 0; }
-    public float GetFloat(int index, EnemyActor actor) { return 0f; }
-    public Vector2 GetVector(int index, EnemyActor actor) { return Vector2.zero; }
-    public string GetString(int index, EnemyActor actor) { return null; }
+    /// <summary>
+    /// The only output (index 0) is the target chosen by the last evaluation.
+    /// </summary>
+    public GameObject GetObject(int index, EnemyActor actor)
+    {
+        return Target == null ? null : Target.gameObject;
+    }
+
+    public bool GetBool(int index, EnemyActor actor)
+    {
+        return false;
+    }
+
+    public int GetInt(int index, EnemyActor actor)
+    {
+        return 0;
+    }
+
+    public float GetFloat(int index, EnemyActor actor)
+    {
+        return 0f;
+    }
+
+    public Vector2 GetVector(int index, EnemyActor actor)
+    {
+        return Vector2.zero;
+    }
+
+    public string GetString(int index, EnemyActor actor)
+    {
+        return null;
+    }
 }

@@ -82,9 +82,18 @@ public abstract class SystemHubBase : MyBehaviour
         AddSubscription<T>(callback, systemHubToSubscribeTo, suppressLog);
     }
 
-    // Callback only: the hub listens to its own children, so it is itself the hub subscribed to.
-    protected void SubscribeAsChild<T>(EventManager.Subscriber callback) where T : EventBase { SubscribeAsChild<T>(callback, this); }
-    protected void UnsubscribeAsChild<T>(EventManager.Subscriber callback) where T : EventBase { UnsubscribeAsChild<T>(callback, this); }
+    /// <summary>
+    /// Callback only: the hub listens to its own children, so it is itself the hub subscribed to.
+    /// </summary>
+    protected void SubscribeAsChild<T>(EventManager.Subscriber callback) where T : EventBase
+    {
+        SubscribeAsChild<T>(callback, this);
+    }
+
+    protected void UnsubscribeAsChild<T>(EventManager.Subscriber callback) where T : EventBase
+    {
+        UnsubscribeAsChild<T>(callback, this);
+    }
 
     /// <summary>
     /// Unsubscribe as parent from events sent from child instances of specified system
@@ -110,8 +119,13 @@ public abstract class SystemHubBase : MyBehaviour
         SubscribeAsChild<T>(EventForwarder<T>, sourceSystemHub, suppressLog);
     }
 
-    // No source: forward this hub's own children's events up to its parents.
-    protected void ForwardEvent<T>() where T : EventBase { ForwardEvent<T>(this); }
+    /// <summary>
+    /// No source: forward this hub's own children's events up to its parents.
+    /// </summary>
+    protected void ForwardEvent<T>() where T : EventBase
+    {
+        ForwardEvent<T>(this);
+    }
 
     /// <summary>
     /// Use this to stop Forwarding T Event from sourceSystemHub

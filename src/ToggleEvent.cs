@@ -65,6 +65,12 @@ public class ToggleEventContext : EventContextBase
     /// Callback run after an animated toggle ends; null when none was given.
     /// </summary>
     public readonly System.Action OnToggleFinished;
-    // Info values the GALDEVIO HUD listens for, numbered like GUIControl.UIComponentTypes.
-    public static class ToggleInfo { public const int MainHUD = (int)GUIControl.UIComponentTypes.HUD; }
+
+    /// <summary>
+    /// Info values the GALDEVIO HUD listens for, numbered like GUIControl.UIComponentTypes.
+    /// </summary>
+    public static class ToggleInfo
+    {
+        public const int MainHUD = (int)GUIControl.UIComponentTypes.HUD;
+    }
 }

@@ -1,7 +1,9 @@
 namespace GALDEVIO.UI
 {
-    // The button hints a selected radial menu item can show (set per action/skill asset); the code
-    // names no value, so these name the battle inputs the hints stand for.
+    /// <summary>
+    /// The button hints a selected radial menu item can show (set per action/skill asset); the code
+    /// names no value, so these name the battle inputs the hints stand for.
+    /// </summary>
     public enum ButtonTips
     {
         ConfirmAction,

@@ -2,7 +2,9 @@ using System;
 
 namespace GALDEVIO.UI
 {
-    // A menu screen that ScreensManager can open, close, shut down and turn back on.
+    /// <summary>
+    /// A menu screen that ScreensManager can open, close, shut down and turn back on.
+    /// </summary>
     public interface IScreenControllable
     {
         bool IsScreenDisabled { get; }

@@ -1,6 +1,8 @@
 namespace GALDEVIO.UI
 {
-    // A listable option of the settings screen: a count of values, their labels and what a change does.
+    /// <summary>
+    /// A listable option of the settings screen: a count of values, their labels and what a change does.
+    /// </summary>
     public interface ISetting
     {
         int GetSettingItemsCount();

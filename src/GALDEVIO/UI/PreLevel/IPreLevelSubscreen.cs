@@ -1,6 +1,8 @@
 namespace GALDEVIO.UI.PreLevel
 {
-    // A tab of the pre-level screen that PreLevelScreenManager disables and re-enables.
+    /// <summary>
+    /// A tab of the pre-level screen that PreLevelScreenManager disables and re-enables.
+    /// </summary>
     public interface IPreLevelSubscreen
     {
         void DisableSubscreen();

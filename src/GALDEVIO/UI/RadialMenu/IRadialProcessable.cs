@@ -1,6 +1,8 @@
 namespace GALDEVIO.UI.RadialMenu
 {
-    // A state of the radial menu toggler, stepped every frame.
+    /// <summary>
+    /// A state of the radial menu toggler, stepped every frame.
+    /// </summary>
     public interface IRadialProcessable
     {
         void ProcessState(float deltaTime);
