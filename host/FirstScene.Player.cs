@@ -20,7 +20,7 @@ public static partial class FirstScene
     {
         var box = p.GetComponent<BoxCollider2D>();
         box.offset = new Vector2(0f, box.size.y / 2f);
-        p.GetComponent<Health>().HitShakePreset = "";
+        p.GetComponent<Health>().HitShakePreset = "Shake";
         var move = p.GetComponent<PlayerControllerMovement>();
         move.HighJumpHeight = 3f;
         move.LadderPullUpKeyframes = new List<EnemyActor.AnimationKeyFrame>
@@ -80,7 +80,7 @@ public static partial class FirstScene
     static void CompleteWeapon(ColtWeapon gun)
     {
         gun.AttachmentName = "six_shooter"; gun.AimAttachmentName = "six_shooter_tip";
-        gun.CameraShakePreset = ""; gun.MuzzleFlashAnimation = ""; gun.SmokeAnimationName = "";
+        gun.CameraShakePreset = "Shake"; gun.MuzzleFlashAnimation = ""; gun.SmokeAnimationName = "";
         gun.ShotForce = 1500f;
         var shot = Engine.CreatePrefab("Bullet", typeof(Rigidbody2D), typeof(CircleCollider2D));
         shot.AddComponent<Timeline>().globalClockKey = "DynamicObjects";

@@ -119,7 +119,7 @@ public static partial class FirstScene
         var pro = cam.AddComponent<ProCamera2D>();
         pro.AddCameraTarget(proxy.transform);
         cam.AddComponent<ProCamera2DTransitionsFX>();
-        cam.AddComponent<ProCamera2DShake>();
+        cam.AddComponent<ProCamera2DShake>().ShakePresets.Add(new ShakePreset { Name = "Shake" });
         cam.AddComponent<ProCamera2DNumericBoundaries>();
         cam.AddComponent<ProCamera2DForwardFocus>();
         cam.AddComponent<Colorful.BilateralGaussianBlur>();
@@ -233,6 +233,7 @@ public static partial class FirstScene
 
         var scenery = Obj("SceneryManager", root).AddComponent<SceneryManager>();
         scenery.SceneryObjects = new List<SceneryManager.SceneryInfo>();
+        Obj("SteamClient", root).AddComponent<SteamClient>();
         Obj("AchievementTracker", root).AddComponent<AchievementTracker>();
         Set(Obj("ActionsController", root).AddComponent<ActionsController>(), "actions", BuildActions());
     }

@@ -1,16 +1,23 @@
+using UnityEngine;
+
 using FacepunchClient = Facepunch.Steamworks.Client;
 
 /// <summary>
-/// The game's view of the Steam connection: Online while a valid Facepunch client exists, else
-/// Offline. AchievementTracker waits for Online before it reads stats or sets achievements.
+/// The game's Steam connection, held in the first scene: creates the Facepunch client for the game's app
+/// when it wakes and shuts it when destroyed (on quit). Status is Online while a valid client exists,
+/// else Offline. AchievementTracker waits for Online before it reads stats or sets achievements.
 /// </summary>
-public static class SteamClient
+public class SteamClient : MonoBehaviour
 {
     public enum ClientStatus
     {
         Offline,
         Online,
     }
+
+    public uint AppId = 480;
+
+    private FacepunchClient client;
 
     public static ClientStatus Status
     {
@@ -19,5 +26,15 @@ public static class SteamClient
             FacepunchClient client = FacepunchClient.Instance;
             return (client != null && client.IsValid) ? ClientStatus.Online : ClientStatus.Offline;
         }
+    }
+
+    private void Awake()
+    {
+        client = new FacepunchClient(AppId);
+    }
+
+    private void OnDestroy()
+    {
+        client.Dispose();
     }
 }

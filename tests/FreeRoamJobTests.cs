@@ -179,6 +179,7 @@ public class FreeRoamJobTests : IDisposable
 
         StandInInput.Press("Mouse0"); Run(1);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Bullet>());
+        Assert.True(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake.Instance.IsShaking);   // the shot shakes the camera (the gun's preset)
         Assert.Equal(5, gun.CurrentAmmo);
         Run(30);
         Assert.Equal(2, target.currentHealth);   // the bullet hit the BodyshotReciever, whose Health took the damage

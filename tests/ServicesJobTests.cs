@@ -29,7 +29,6 @@ public class ServicesJobTests : IDisposable
     public void Dispose()
     {
         Engine.Reset();
-        Client.Instance?.Dispose();
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
         try { Directory.Delete(data, true); } catch (IOException) { }
     }
@@ -228,18 +227,12 @@ public class ServicesJobTests : IDisposable
         });
         BootInChapter();
         WaitInLevel();
-        var tracker = AchievementTracker.Instance;
         int errors = Engine.ExceptionCount;
         Engine.Run(10);
-        Assert.Equal(SteamClient.ClientStatus.Offline, tracker.Status);
 
-        // Steam's client comes up (nothing in src creates it): the tracker, waiting until then, reads the stored stats.
-        var steam = new Client(480);
-        steam.Stats.Set("total_kills", 5);
-        steam.Stats.Set("death_count", 2);
-        Engine.Run(2);
-        Assert.Equal(5, tracker.TotalKills);
-        Assert.Equal(2, tracker.DeathCount);
+        // The first scene's SteamClient has brought up Steam's client for the game's app; the tracker is online.
+        var steam = Client.Instance;
+        Assert.Equal(SteamClient.ClientStatus.Online, AchievementTracker.Instance.Status);
 
         // Entering the area sets its achievement; leaving it clears it.
         StepTo(10f);
@@ -259,7 +252,7 @@ public class ServicesJobTests : IDisposable
         var enemy = (EnemyActor)arena.ActorManager[1];
         PickAndConfirm(AT.Bloodsuck);
         Assert.False(enemy.Alive);
-        Assert.Equal(6, steam.Stats.GetInt("total_kills"));
+        Assert.Equal(1, steam.Stats.GetInt("total_kills"));
         Assert.Equal(2, steam.Stats.GetInt("blood_sucked"));
         Assert.Equal(1, steam.Stats.GetInt("blood_suck_count"));
         Assert.Equal(1, steam.Stats.GetInt("melee_damage_cum"));
@@ -269,13 +262,13 @@ public class ServicesJobTests : IDisposable
         outlaw.GetComponentInChildren<HeadshotReciever>().OnShotHit(1, Player.transform.position, Ammo.DamageType.PrimaryWeapon);
         Engine.Run(2);
         Assert.False(outlaw.Alive);
-        Assert.Equal(7, steam.Stats.GetInt("total_kills"));
+        Assert.Equal(2, steam.Stats.GetInt("total_kills"));
         Assert.Equal(1, steam.Stats.GetInt("headshot_kill_count"));
 
         // A full death in the arena counts a death and an arena death.
         Player.PlayerHealth.Damage(100, enemy.transform.position);
         Engine.Run(2);
-        Assert.Equal(3, steam.Stats.GetInt("death_count"));
+        Assert.Equal(1, steam.Stats.GetInt("death_count"));
         Assert.Equal(1, steam.Stats.GetInt("arena_death_count"));
         Assert.Equal(errors, Engine.ExceptionCount);
     }
@@ -367,12 +360,9 @@ public class ServicesJobTests : IDisposable
         Assert.Equal(Entry.x, camera.transform.position.x, 2);
         int errors = Engine.ExceptionCount;
 
-        // The camera follows the player; a hit on the player shakes it (the hit preset and the camera's presets are scene
-        // data the host leaves blank).
+        // The camera follows the player; a hit on the player shakes it with the camera's preset that the player's Health names.
         StepTo(5f);
         Assert.Equal(5f, camera.transform.position.x, 2);
-        ProCamera2DShake.Instance.ShakePresets.Add(new ShakePreset { Name = "PlayerHit", Duration = 0.5f });
-        Player.PlayerHealth.HitShakePreset = "PlayerHit";
         Assert.False(ProCamera2DShake.Instance.IsShaking);
         StepTo(10f, 2);
         Assert.True(ProCamera2DShake.Instance.IsShaking);
