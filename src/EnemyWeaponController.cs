@@ -247,7 +247,7 @@ public class EnemyWeaponController : MyBehaviour
 		EnemyEnterGradedStateContext enemyEnterGradedStateContext = new EnemyEnterGradedStateContext(this, num, string.Empty);
 		this.Notify<GradeRequestEvent>(enemyEnterGradedStateContext, false);
 		num = (Actor.MovementController.FacingRight ? enemyEnterGradedStateContext.AimingAngle : (180f - enemyEnterGradedStateContext.AimingAngle));
-		Transform obj = PrimaryWeapon.OnWeaponFire(GunTipFront.position, this.GetBehavioursFaction(), Quaternion.Euler(0f, 0f, num));
+		Transform obj = PrimaryWeapon.OnWeaponFire(GunTipFront.position, this.GetBehavioursFaction(), Quaternion.Euler(0f, 0f, num), true);
 		Ammo component = obj.GetComponent<Ammo>();
 		component.SourceDamager = BattleSystemHub.CurrentDamager.Enemy;
 		this.Notify<CameraFocusTargetEvent>(new CameraTargetEventContext(this, component.transform, ProCamera2DController.CameraMode.FocusFixed, 1f, true), false);
@@ -268,7 +268,7 @@ public class EnemyWeaponController : MyBehaviour
 		EnemyEnterGradedStateContext enemyEnterGradedStateContext = new EnemyEnterGradedStateContext(this, num, string.Empty);
 		this.Notify<GradeRequestEvent>(enemyEnterGradedStateContext, false);
 		num = (Actor.MovementController.FacingRight ? enemyEnterGradedStateContext.AimingAngle : (180f - enemyEnterGradedStateContext.AimingAngle));
-		Transform obj = PrimaryWeapon.OnWeaponFire(GunTipBack.position, this.GetBehavioursFaction(), Quaternion.Euler(0f, 0f, num));
+		Transform obj = PrimaryWeapon.OnWeaponFire(GunTipBack.position, this.GetBehavioursFaction(), Quaternion.Euler(0f, 0f, num), true);
 		Bullet component = obj.GetComponent<Bullet>();
 		component.SourceDamager = BattleSystemHub.CurrentDamager.Enemy;
 		this.Notify<CameraFocusTargetEvent>(new CameraTargetEventContext(this, component.transform, ProCamera2DController.CameraMode.FocusFixed, 1f, true), false);

@@ -173,6 +173,20 @@ public class SingleDynamiteTargetingNode : NodeBaseIO
         return false;
     }
 
+    /// <summary>
+    /// Force is output 0 and angle output 1, as set by the last Evaluate, which GetInstructions
+    /// runs before the Then successors read them.
+    /// </summary>
+    public override float GetFloat(int index, EnemyActor actor)
+    {
+        ParentTree.LastUsedNodes.Add(SerializationIndex);
+        if (index == 0)
+            return ThrowingForce;
+        if (index == 1)
+            return ThrowingAngle;
+        return 0f;
+    }
+
     public Vector2 GetTarget(EnemyActor act)
     {
         // A GameObject input uses its position, and a String input is looked up as a waypoint

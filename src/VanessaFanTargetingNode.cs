@@ -104,6 +104,18 @@ public class VanessaFanTargetingNode : NodeBaseIO
 		}
 	}
 
+	/// <summary>
+	/// Output 0 is the waypoint name set by the last Evaluate, which GetInstructions runs before
+	/// its successors read it.
+	/// </summary>
+	public override string GetString(int index, EnemyActor actor)
+	{
+		ParentTree.LastUsedNodes.Add(SerializationIndex);
+		if (index == 0)
+			return TargetWaypoint;
+		return string.Empty;
+	}
+
     public Vector2 GetTarget(EnemyActor act)
     {
         if (VarTargetInput.Type == VarTypes.GameObject)

@@ -1,7 +1,8 @@
 // Jobs 26-34 (turn-based arena): each test boots the first scene with a chapter already open (GameControl spawns the player
 // at its entry checkpoint, B4), the chapter holding the fewest objects an arena needs: a BattleSystemHub with its trigger area,
 // grid and NavigationMesh2D waypoints (in their serialized form), and one gunslinger whose behaviour tree is Root -> Shoot <-
-// Sense Player (in the serialized node form the tree reads). The player walks in and plays from the keyboard and mouse.
+// Sense Player (in the serialized node form the tree reads), or a demolisher whose tree throws dynamite. The player walks in
+// and plays from the keyboard and mouse.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,12 +44,12 @@ public class ArenaJobTests : IDisposable
     static float X(int way) => -16f + 2f * way;
 
     BattleSystemHub arena;
-    GunslingerEnemy enemy;
+    EnemyActor enemy;
     AceActor ace;
 
-    void Boot(bool tutorial = false, int enemyHealth = 2, bool companion = false)
+    void Boot(bool tutorial = false, int enemyHealth = 2, bool companion = false, bool demolisher = false)
     {
-        SceneManager.RegisterBuilder(Chapter, () => BuildChapter(tutorial, enemyHealth, companion));
+        SceneManager.RegisterBuilder(Chapter, () => BuildChapter(tutorial, enemyHealth, companion, demolisher));
         FirstScene.Register();
         SceneManager.LoadScene(FirstScene.Name);
         SceneManager.LoadScene(Chapter, LoadSceneMode.Additive);
@@ -64,7 +65,7 @@ public class ArenaJobTests : IDisposable
         return go;
     }
 
-    void BuildChapter(bool tutorial, int enemyHealth, bool companion)
+    void BuildChapter(bool tutorial, int enemyHealth, bool companion, bool demolisher)
     {
         var info = Obj("LevelInfo", null).AddComponent<LevelInfo>();
         info.SceneName = Chapter; info.SceneTag = 1;
@@ -73,6 +74,7 @@ public class ArenaJobTests : IDisposable
         info.EntryCheckPoint = Go("Checkpoint", null, new Vector3(-11f, 1f, 0f)).AddComponent<LevelCheckpointSystemHub>();
         info.EntryCheckPoint.ChildRespawnPoint = Obj("RespawnPoint", info.EntryCheckPoint.transform).AddComponent<RespawnPointSystemHub>();
         Go("Ground", null, new Vector3(0f, -0.5f, 0f), "Ground").AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+        Go("GroundHitbox", null, new Vector3(0f, -0.5f, 0f), "HitBoxSolid").AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);   // what thrown dynamite bounces on
 
         var go = Obj("BattleArena", null, typeof(Chronos.Timeline));
         arena = go.AddComponent<BattleSystemHub>();
@@ -100,7 +102,7 @@ public class ArenaJobTests : IDisposable
         for (int i = 0; i < Ways.Length - 1; i++)
             nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(X(i) + 1f, 0f), Overstep = 1.5f, Index = i });
         nav.OnAfterDeserialize();
-        grid.BoundsBox = new Bounds(new Vector3(-6f, 0f, 0f), new Vector3(24f, 4f, 1f));
+        grid.BoundsBox = new Bounds(new Vector3(-6f, 3f, 0f), new Vector3(24f, 10f, 1f));   // room above for thrown dynamite
         grid.SpritePrefab = Engine.CreatePrefab("GridSprite", typeof(SpriteRenderer), typeof(LineRenderer));
         grid.SpriteParent = Obj("Grid", go.transform).transform;
 
@@ -110,7 +112,7 @@ public class ArenaJobTests : IDisposable
         area.AddComponent<AreaEnterExitTrigger>().triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
 
         arena.EnemyParent = Obj("Enemies", go.transform);
-        enemy = BuildEnemy(arena.EnemyParent.transform, new Vector3(X(10), 0f, 0f), enemyHealth);
+        enemy = BuildEnemy(arena.EnemyParent.transform, new Vector3(X(10), 0f, 0f), enemyHealth, demolisher);
         actors.Actors = new List<BattleArenaActorManager.ActorStartPos>
         {
             new BattleArenaActorManager.ActorStartPos { WaypointName = "W6" },
@@ -146,11 +148,11 @@ public class ArenaJobTests : IDisposable
         return skeleton;
     }
 
-    // ---- the enemy: a gunslinger with its hub, state machine (Animator with its states on the Spine skeleton), aiming grades,
-    // movement, weapon, hitbox and health bar ----
-    static GunslingerEnemy BuildEnemy(Transform parent, Vector3 pos, int hp)
+    // ---- the enemy: a gunslinger (or a demolisher, throwing the game's dynamite) with its hub, state machine (Animator with
+    // its states on the Spine skeleton), aiming grades, movement, weapon, hitbox and health bar ----
+    static EnemyActor BuildEnemy(Transform parent, Vector3 pos, int hp, bool demolisher)
     {
-        var go = Character("Gunslinger", parent, pos, "Characters", "Enemy", hp);
+        var go = Character(demolisher ? "Demolisher" : "Gunslinger", parent, pos, "Characters", "Enemy", hp);
         go.tag = "Enemy";
         go.AddComponent<TBEnemySystemHub>();
         var skeleton = Skeleton(go.transform);
@@ -158,18 +160,22 @@ public class ArenaJobTests : IDisposable
         sd.AddAnimation("idle", 1f);
         sd.AddAnimation("death", 1f);
         foreach (var g in new[] { "-1", "0", "+1" }) sd.AddAnimation("shoot_" + g, 0.6f).AddEvent(0.2f, "gunshot");
+        foreach (var g in new[] { "-1", "0", "+1" }) sd.AddAnimation("throw_" + g, 0.6f).AddEvent(0.3f, g + "_shoot");
         sd.DefaultSkin.SetAttachment(sd.AddSlot("hitbox", "body").Index, "body", new Spine.BoundingBoxAttachment("body", -0.4f, 0f, 0.4f, 0f, 0.4f, 1.8f, -0.4f, 1.8f));
 
         var anim = new RuntimeAnimatorController { name = "Gunslinger" };
         foreach (var (name, state, clip, notifyEnd) in new[] { ("Idle", EnemyStateMachine.EnemyStates.Idle, "idle", false),
-            ("Shoot", EnemyStateMachine.EnemyStates.Shoot, "shoot_", true), ("Death", EnemyStateMachine.EnemyStates.Death, "death", false) })
+            ("Shoot", EnemyStateMachine.EnemyStates.Shoot, "shoot_", true), ("Throw", EnemyStateMachine.EnemyStates.Throwing, "throw_", true),
+            ("Death", EnemyStateMachine.EnemyStates.Death, "death", false) })
         {
             anim.AddState(name, 1f);
-            var b = name == "Shoot" ? anim.AddBehaviour<EnemyGradedState>(name) : anim.AddBehaviour<EnemyState>(name);
+            var b = name == "Shoot" || name == "Throw" ? anim.AddBehaviour<EnemyGradedState>(name) : anim.AddBehaviour<EnemyState>(name);
             b.State = state; b.StateAnimation = clip; b.Loop = name == "Idle"; b.NotifyAnimationEnd = notifyEnd;
         }
         anim.AddTransition("Idle", "Shoot").WhenTrigger("Shoot");
         anim.AddTransition("Shoot", "Idle").WhenTrigger("AnimationEnd");
+        anim.AddTransition("Idle", "Throw").WhenTrigger("Throw");
+        anim.AddTransition("Throw", "Idle").WhenTrigger("AnimationEnd");
         anim.AddAnyStateTransition("Death").WhenTrigger("Death");
         anim.AddParameter("Alive", AnimatorControllerParameterType.Bool, 1f);
         var animator = Animate(go, anim);
@@ -186,8 +192,22 @@ public class ArenaJobTests : IDisposable
         weapon.StraightAimBone = Bone("Aim", 0f, 1.3f);
         weapon.GunTipFront = weapon.GunTipBack = weapon.GunTipBottomFront = weapon.GunTipBottonBack = Bone("GunTip", -0.6f, 1.3f);
         weapon.PrimaryWeapon = Revolver();
-        var actor = go.AddComponent<GunslingerEnemy>();
-        actor.Behaviour = PlainestTree();
+        EnemyActor actor;
+        if (demolisher)
+        {
+            var dynamite = UnityEngine.Object.FindObjectOfType<UnlockableManager>().ExplosiveWeapons[0];
+            weapon.DynamiteWeapon = dynamite;
+            weapon.AreaDamager = go.AddComponent<BattleArenaAreaDamager>();
+            var thrower = go.AddComponent<DemolisherActor>();
+            thrower.Dynamite = dynamite;
+            thrower.Behaviour = DynamiteTree();
+            actor = thrower;
+        }
+        else
+        {
+            actor = go.AddComponent<GunslingerEnemy>();
+            actor.Behaviour = PlainestTree();
+        }
         actor.MovementController = move; actor.WeaponController = weapon;
         actor.Motion = new Actor.MotionCapabilities();
         actor.SkeletonObject = skeleton;
@@ -256,29 +276,53 @@ public class ArenaJobTests : IDisposable
 
     // Root -> Shoot, whose target is Sense Player's player output (0): the serialized nodes (ClassType ids, knob connections)
     // as the tree asset holds them, rebuilt by OnAfterDeserialize; the variables are the mandatory ones the actor's memory fills.
-    static BT PlainestTree()
+    static BT PlainestTree() => Tree("Gunslinger",
+        new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
+        new BT.Node_Serialized { ClassType = (int)BT.NodeType.ShootNode, FlowInput = IO(V.Void, 0, K.OutputFlow), FlowOutputs = new[] { IO() },
+            VariableInputs = new[] { IO(V.GameObject, 2, K.OutputVariable) } },
+        SensePlayer(IO(V.GameObject, 1, K.InputVariable)));
+
+    // Root -> Dynamite Targeting (target: Sense Player's player; forces 5 to 15 in 11 steps: constants) -> Then -> Throw
+    // Dynamite, whose angle is the targeting's angle output (1) and whose target is the player.
+    static BT DynamiteTree()
+    {
+        var player = IO(V.GameObject, 1, K.InputVariable);
+        player.NodeIndices.Add(new BT.Connection_Serialized(2, K.InputVariable, 1));
+        return Tree("Demolisher",
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.SingleDynamiteTargetingNode, FlowInput = IO(V.Void, 0, K.OutputFlow),
+                FlowOutputs = new[] { IO(V.Void, 2, K.InputFlow), IO() },
+                VariableInputs = new[] { IO(V.GameObject, 3, K.OutputVariable), IO(V.Float, 4, K.OutputVariable), IO(V.Float, 5, K.OutputVariable), IO(V.Int, 6, K.OutputVariable) },
+                VariableOutputs = new[] { IO(V.Float), IO(V.Float, 2, K.InputVariable) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.ThrowDynamiteActionNode, FlowInput = IO(V.Void, 1, K.OutputFlow), FlowOutputs = new[] { IO() },
+                VariableInputs = new[] { IO(V.Float, 1, K.OutputVariable, 1), IO(V.GameObject, 3, K.OutputVariable) } },
+            SensePlayer(player),
+            Constant(new EnemyActor.VarBase(5f), 1, 1), Constant(new EnemyActor.VarBase(15f), 1, 2), Constant(new EnemyActor.VarBase(11), 1, 3));
+    }
+
+    static BT Tree(string name, params BT.Node_Serialized[] nodes)
     {
         var tree = ScriptableObject.CreateInstance<BT>();
-        tree.name = tree.Name = "Gunslinger";
+        tree.name = tree.Name = name;
         tree.Variables = new[] { ("MoveSpeed", V.Int), ("Range", V.Float), ("MinRange", V.Float), ("MaxAPCount", V.Int) }
             .Select(v => new BT.TreeVariable { DefaultVariable = true, VarName = v.Item1, VariableType = v.Item2 }).ToList();
-        BT.IO_Serialized IO(V type = V.Void, int node = -1, K knob = K.None)
-        {
-            var io = new BT.IO_Serialized(new Rect(0, 0, 10, 10), type);
-            if (node >= 0) io.NodeIndices.Add(new BT.Connection_Serialized(node, knob, 0));
-            return io;
-        }
-        Set(tree, "SerializedNodes", new List<BT.Node_Serialized>
-        {
-            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
-            new BT.Node_Serialized { ClassType = (int)BT.NodeType.ShootNode, FlowInput = IO(V.Void, 0, K.OutputFlow), FlowOutputs = new[] { IO() },
-                VariableInputs = new[] { IO(V.GameObject, 2, K.OutputVariable) } },
-            new BT.Node_Serialized { ClassType = (int)BT.NodeType.SensePlayerNode, FlowInput = IO(), FlowOutputs = new[] { IO() },
-                VariableOutputs = new[] { IO(V.GameObject, 1, K.InputVariable), IO(V.Vector), IO(V.Float), IO(V.Float), IO(V.Bool), IO(V.String), IO(V.Vector) } },
-        });
+        Set(tree, "SerializedNodes", nodes.ToList());
         tree.OnAfterDeserialize();
         return tree;
     }
+
+    static BT.IO_Serialized IO(V type = V.Void, int node = -1, K knob = K.None, int index = 0)
+    {
+        var io = new BT.IO_Serialized(new Rect(0, 0, 10, 10), type);
+        if (node >= 0) io.NodeIndices.Add(new BT.Connection_Serialized(node, knob, index));
+        return io;
+    }
+
+    static BT.Node_Serialized SensePlayer(BT.IO_Serialized player) => new BT.Node_Serialized { ClassType = (int)BT.NodeType.SensePlayerNode,
+        FlowInput = IO(), FlowOutputs = new[] { IO() }, VariableOutputs = new[] { player, IO(V.Vector), IO(V.Float), IO(V.Float), IO(V.Bool), IO(V.String), IO(V.Vector) } };
+
+    static BT.Node_Serialized Constant(EnemyActor.VarBase value, int node, int input) => new BT.Node_Serialized { ClassType = (int)BT.NodeType.ConstantNode,
+        FlowInput = IO(), VariableOutputs = new[] { IO(value.Type, node, K.InputVariable, input) }, Values = value };
 
     // ---- a listener on the master hub recording the arena's events (what the HUD and other screens hear) ----
     public class Probe : MyBehaviour
@@ -460,6 +504,25 @@ public class ArenaJobTests : IDisposable
         Assert.Equal(0, enemy.GetComponent<Animator>().GetInteger("AimGrade"));   // the aim (a few degrees down) snapped to grade 0
         Assert.Equal(0, enemy.CurrentAp);
         Assert.Equal(new List<int> { 0, 1, 2 }, enemy.Behaviour.LastUsedNodes.Distinct().OrderBy(i => i).ToList());
+    }
+
+    [Fact]
+    public void TheDemolisherThrowsDynamiteTowardThePlayer()
+    {
+        Boot(demolisher: true);
+        EnterArena();
+        int errors = Engine.ExceptionCount;
+        EndTurn();
+        RunUntil(() => enemy.Instructions?.Count > 0, 300);
+        var throwing = enemy.Instructions.Single();
+        Assert.Equal(EnemyActor.ActionTypes.Throw, throwing.Type);
+        Assert.InRange(throwing.Angle, 91f, 179f);   // the targeting node's angle: up and to the left, where the player stands
+        RunUntil(() => arena.ThrownDynamites.Count == 1, 300);
+        Assert.Same(enemy, arena.ThrownDynamites[0].Owner);
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer, 1200);   // his turn ends once the stick rests
+        NoErrorsSince(errors);
+        // It rests in the arena on the player's side (thrown at angle 0 it would fly right, out of the arena).
+        Assert.True(arena.ThrownDynamites.Single().DynamiteObject.transform.position.x < Player.transform.position.x);
     }
 
     void ShootEnemy()
