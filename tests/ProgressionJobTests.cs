@@ -50,7 +50,6 @@ public class ProgressionJobTests : IDisposable
     static SkillBase Skill(string tag) => UnlockableManager.Instance.AllSkills.First(s => s.Tag == tag);
     static bool Shown(Component screen) => screen.GetComponent<CanvasGroup>().alpha > 0.5f;
     static string TextOf(Component screen, string name) => screen.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
-    static void Hover(Component target) => ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
 
     // "Chapter 1" as its scene would hold it: a LevelInfo with its entry checkpoint at (0, 0) on a floor, and the job's objects. Boots, lets
     // `profile` set up the saved profile of slot 0, then starts it from the main menu (Start game, slot 0, Start game).
@@ -132,9 +131,8 @@ public class ProgressionJobTests : IDisposable
         var tree = Find<SkillTreeScreenController>();
         Assert.True(Shown(tree));
         Assert.Equal(SkillControl.SkillPath.Good, tree.SkillPath);
-        var cards = tree.GetComponentsInChildren<SkillCardUIController>();
 
-        Hover(cards[0]); Keys("Return");
+        Keys("Return");                                    // the first card has the focus
         var piercing = Skill("PiercingShot");
         Assert.Equal(SkillBase.SkillLevel.LevelOne, piercing.CurrentLevel);
         var pair = Assert.Single(Profile.GoodLearningCurve);
@@ -145,8 +143,8 @@ public class ProgressionJobTests : IDisposable
         Assert.False(tree.transform.Find("RemainingStars").gameObject.activeSelf);
 
         // No star left: neither the same skill nor another one gains a level.
-        Hover(cards[1]); Keys("Return");
-        Hover(cards[0]); Keys("Return");
+        Keys("RightArrow"); Keys("Return");
+        Keys("LeftArrow"); Keys("Return");
         Assert.Equal(SkillBase.SkillLevel.NotLearned, Skill("RicochetShot").CurrentLevel);
         Assert.Equal(SkillBase.SkillLevel.LevelOne, piercing.CurrentLevel);
         Assert.Single(Profile.GoodLearningCurve);

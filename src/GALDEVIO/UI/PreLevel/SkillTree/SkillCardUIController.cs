@@ -107,8 +107,16 @@ namespace GALDEVIO.UI.PreLevel.SkillTree
             exit.eventID = EventTriggerType.PointerExit;
             exit.callback.AddListener((eventData) => { disableHover(); });
 
+            // Keyboard or stick focus hovers the card as the pointer does.
+            EventTrigger.Entry selectEntry = new EventTrigger.Entry() { eventID = EventTriggerType.Select };
+            selectEntry.callback.AddListener((eventData) => { hoverCard(); });
+            EventTrigger.Entry deselectEntry = new EventTrigger.Entry() { eventID = EventTriggerType.Deselect };
+            deselectEntry.callback.AddListener((eventData) => { disableHover(); });
+
             trigger.triggers.Add(enter);
             trigger.triggers.Add(exit);
+            trigger.triggers.Add(selectEntry);
+            trigger.triggers.Add(deselectEntry);
         }
         #endregion
 
