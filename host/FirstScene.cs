@@ -357,11 +357,16 @@ public static partial class FirstScene
         var bubble = Engine.CreatePrefab("SpeechBubble");
         var content = UI("Content", bubble.transform);
         Group(content);
-        Animate(content, Switch("SpeechBubble", "Hidden", "", "Shown", "", "Show", "Hide"));
+        var anim = new RuntimeAnimatorController { name = "SpeechBubble" };
+        foreach (var state in new[] { "DisabledBubble", "EnablingBubble", "BubbleEnabled", "DisablingBubble" }) anim.AddState(state, 0.2f);
+        anim.AddTransition("EnablingBubble", "BubbleEnabled").AtExitTime();
+        anim.AddTransition("DisablingBubble", "DisabledBubble").AtExitTime();
+        Animate(content, anim);
         var underlay = Img("Underlay", content.transform);
         var text = Text("Text", content.transform);
         var ctrl = bubble.AddComponent<InGameSpeechBubbleController>();
         Set(ctrl, "textDisplayingAnimCurve", Curve());
+        Set(ctrl, "fadeStep", 10f);
         Set(ctrl, "bubbleEnabledTime", 3f);
         Set(ctrl, "charactersDisplayedAtOnce", 2);
         Set(ctrl, "tempText", "");

@@ -379,6 +379,7 @@ public class DataPersistanceManager : SystemHubBase {
         var textsLoader = new LocalizationTextsLoader();
         var subtitlesResources = textsLoader.GetSubtitlesTextResources(AvailableLanguages.ENGLISH_GB, chapterID);
         this.Notify<OnChapterSubtitlesLoadedEvent>(new OnChapterSubtitlesLoadedEventContext(this, subtitlesResources));
+        FindObjectOfType<GALDEVIO.UI.SpeechBubblesManager>().CurrentChapterBubbles = textsLoader.GetSpeechBubblesModel(AvailableLanguages.ENGLISH_GB, chapterID);
     }
 
     public void LoadLocalizedDialogues(int chapter)

@@ -300,10 +300,9 @@ public class StoryJobTests : IDisposable
     // ---- 40. Subtitles, speech bubbles, objectives ----
 
     [Fact]
-    public void NarratorShowsSubtitlesBubblesAreAskedForAndAnObjectiveCompletes()
+    public void NarratorShowsSubtitlesBubblesFollowEachOtherAndAnObjectiveCompletes()
     {
-        InGameSpeechBubbleController bubble = null;
-        bool bubbleDone = false;
+        Transform speaker = null;
         EnterChapter(() =>
         {
             var sound = Area<PlaySoundOnAreaTrigger>("Narrator", 20f);               // under no hub: at the master hub, where
@@ -312,10 +311,9 @@ public class StoryJobTests : IDisposable
             sound.gameObject.AddComponent<NarratorSubtitleTrigger>().NarratorTag = "CH1-subtitles";
 
             var speech = Area<SpeechBubbleSystemHub>("Speech", 40f);
-            speech.InitialBubble = new SpeechBubbleSystemHub.SpeechInfo { SpeechBubbleTag = "CH1-bubble", Anchor = speech.transform, Duration = 2f };
-            speech.FollowUps = new SpeechBubbleSystemHub.SpeechInfo[0];
-            bubble = Bubble("A bubble over the bar.");
-            bubble.OnSpeechBubbleDisabled += b => bubbleDone = true;
+            speaker = speech.transform;
+            speech.InitialBubble = new SpeechBubbleSystemHub.SpeechInfo { SpeechBubbleTag = "CH1-bubble", Anchor = speaker, Offset = new Vector2(0f, 2f), Duration = 1f };
+            speech.FollowUps = new[] { new SpeechBubbleSystemHub.SpeechInfo { SpeechBubbleTag = "CH1-bubble-reply", Anchor = speaker, Offset = new Vector2(1f, 3f), Duration = 1f } };
 
             new GameObject("Objective").AddComponent<ObjectiveOnMementoInspect>().MementoTagToInspect = "Harmonica";
         });
@@ -327,13 +325,18 @@ public class StoryJobTests : IDisposable
         Engine.Run(180);                                                   // the line's length is 3 s
         Assert.False(Shown(subtitles));
 
-        WalkTo(40f);
+        // The chapter's bubble text shows over the speaker, then the reply follows once the first bubble has finished.
+        WalkTo(40f, 150);                                                  // the text fades in, then stays for 1 s
+        var bubble = Object.FindObjectOfType<InGameSpeechBubbleController>();
+        Assert.Equal("A speech bubble in Chapter 1.", bubble.GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal(speaker.position + new Vector3(0f, 2f), bubble.transform.position);
+        Engine.Run(50);
         Assert.Equal(1, probe.Count("CreateSpeechBubble"));
-        Assert.Equal(0, Object.FindObjectOfType<SpeechBubblesManager>().transform.childCount); // its handler is empty
-
-        Assert.True(bubbleDone);                                           // the scene's bubble showed its text and hid
-        Assert.Equal("A bubble over the bar.", bubble.GetComponentInChildren<TMP_Text>().text);
-        Assert.True(bubble.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("DisabledBubble"));
+        Engine.Run(30);                                                    // its time is up: it hides, and the reply follows
+        Assert.Equal(2, probe.Count("CreateSpeechBubble"));
+        Engine.Run(120);
+        Assert.Equal("A reply in Chapter 1.", bubble.GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal(speaker.position + new Vector3(1f, 3f), bubble.transform.position);
 
         // The memento screen reports the inspected memento (job 19); the objective completes on the return to free play.
         GameControl.Instance.Notify<OnMementoInspectedEvent>(new TagEventContext(GameControl.Instance, "Harmonica"));
@@ -344,31 +347,5 @@ public class StoryJobTests : IDisposable
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
         Assert.Equal(1, probe.Count("ObjectiveComplete"));
         NoErrors();
-    }
-
-    // A speech bubble as a scene holds one: it shows its text on start and hides after its time.
-    static InGameSpeechBubbleController Bubble(string text)
-    {
-        var go = new GameObject("SpeechBubble", typeof(RectTransform));
-        var anim = new RuntimeAnimatorController { name = "SpeechBubble" };
-        anim.AddState("DisabledBubble", 0.2f);
-        anim.AddState("EnablingBubble", 0.2f);
-        anim.AddState("BubbleEnabled", 0.2f, loop: true);
-        anim.AddState("DisablingBubble", 0.2f);
-        anim.AddTransition("EnablingBubble", "BubbleEnabled").AtExitTime();
-        anim.AddTransition("DisablingBubble", "DisabledBubble").AtExitTime();
-        Animate(go, anim);
-        Group(go);
-        var underlay = Img("Underlay", go.transform);
-        var label = Text("Text", go.transform);
-        var c = go.AddComponent<InGameSpeechBubbleController>();
-        Set(c, "textDisplayingAnimCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
-        Set(c, "fadeStep", 10f);
-        Set(c, "bubbleEnabledTime", 1f);
-        Set(c, "charactersDisplayedAtOnce", 2);
-        Set(c, "tempText", text);
-        Set(c, "underlayImg", underlay);
-        Set(c, "bubbleText", label);
-        return c;
     }
 }

@@ -72,12 +72,6 @@ namespace GALDEVIO.UI
             mainCam = Camera.main;
         }
 
-        private void Start()
-        {
-            // Shows tempText at the origin as soon as the object starts.
-            ShowSpeechBubble(Vector3.zero, tempText);
-        }
-
         private void Update()
         {
             if (IsBubbleUsed)
@@ -94,8 +88,9 @@ namespace GALDEVIO.UI
             transform.localScale = Vector3.one * normalizationValue;
         }
 
-        public void ShowSpeechBubble(Vector3 atPosition, string bubbleText)
+        public void ShowSpeechBubble(Vector3 atPosition, string bubbleText, float enabledTime)
         {
+            bubbleEnabledTime = enabledTime;
             this.bubbleText.text = bubbleText;
             // Resized before the reveal empties the text, so the layout measures the full string.
             rescaleSpeechBubble();

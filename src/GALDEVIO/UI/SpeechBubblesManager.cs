@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
+using GALDEVIO.Localization;
 
 namespace GALDEVIO.UI
 {
@@ -14,9 +15,16 @@ namespace GALDEVIO.UI
         [SerializeField]
         private GameObject speechBubblePrefabGO;
 
+        /// <summary>
+        /// The chapter's bubble texts, set where the chapter's subtitles are loaded.
+        /// </summary>
+        public SpeechBubblesModel CurrentChapterBubbles;
+
         private Transform speechBubblesParentTran;
 
         private List<InGameSpeechBubbleController> freeBubbles = new List<InGameSpeechBubbleController>();
+
+        private Dictionary<InGameSpeechBubbleController, string> bubbleTags = new Dictionary<InGameSpeechBubbleController, string>();
 
         public override void Awake()
         {
@@ -32,7 +40,10 @@ namespace GALDEVIO.UI
 
         private void OnSpeechBubbleCreate(EventContextBase context)
         {
-
+            CreateSpeechBubbleEventContext bubbleContext = context as CreateSpeechBubbleEventContext;
+            var bubble = getSpeechBubbleForUse();
+            bubbleTags[bubble] = bubbleContext.Tag;
+            bubble.ShowSpeechBubble(bubbleContext.Target.position + (Vector3)bubbleContext.Offset, CurrentChapterBubbles.GetBubbleByTag(bubbleContext.Tag).BubbleText, bubbleContext.Duration);
         }
 
         private void createSpeechBubble()
@@ -63,6 +74,7 @@ namespace GALDEVIO.UI
         private void onSpeechBubbleDisabled(InGameSpeechBubbleController bubbleController)
         {
             freeBubbles.Add(bubbleController);
+            Notify<SpeechBubbleFinishedEvent>(new SpeechBubbleEventContext(this, bubbleTags[bubbleController]));
         }
     }
 }
