@@ -194,7 +194,6 @@ public static partial class FirstScene
         Set(animation, "tableItemsAlphaStep", 8f);
         Set(animation, "bloodDropsAnim", Animate(drops, dropsAnim));
         Set(animation, "tableItemsCanvasGroups", pairs.Select(p => p.row.GetComponent<CanvasGroup>()).ToArray());
-        if (!HasTexts("TriumphScreenTextResources")) return;
         var loc = go.AddComponent<TriumphScreenLocalizationController>();
         Set(loc, "triumphText", title); Set(loc, "encounterTypeText", encounter); Set(loc, "totalScoreText", totalLabel);
         Set(loc, "bloodText", bloodLabel); Set(loc, "pistolDamageText", Label(pairs[0].row));

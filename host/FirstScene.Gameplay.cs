@@ -71,17 +71,14 @@ public static partial class FirstScene
         }
         Set(hud, "timersController", timers);
 
-        if (HasTexts("ArenaObjectivesTextResources"))
-        {
-            var objectivesGO = UI("Objectives", arena.transform);
-            Animate(objectivesGO, Switch("Objectives", "TimerDisabledAnim", "Disabled", "ObjectivesEnabledAnim", "Enabled", "Enable", "Disable"));
-            objectivesGO.AddComponent<ObjectivesLocalizationController>();
-            var objectives = objectivesGO.AddComponent<ObjectivesController>();
-            var item = Engine.CreatePrefab("ObjectiveItem");
-            Set(item.AddComponent<ObjectiveItem>(), "objectiveText", Text("Text", item.transform));
-            Set(objectives, "textItemsParentTran", UI("Items", objectivesGO.transform).transform);
-            Set(objectives, "textItem", item);
-        }
+        var objectivesGO = UI("Objectives", arena.transform);
+        Animate(objectivesGO, Switch("Objectives", "TimerDisabledAnim", "Disabled", "ObjectivesEnabledAnim", "Enabled", "Enable", "Disable"));
+        objectivesGO.AddComponent<ObjectivesLocalizationController>();
+        var objectives = objectivesGO.AddComponent<ObjectivesController>();
+        var item = Engine.CreatePrefab("ObjectiveItem");
+        Set(item.AddComponent<ObjectiveItem>(), "objectiveText", Text("Text", item.transform));
+        Set(objectives, "textItemsParentTran", UI("Items", objectivesGO.transform).transform);
+        Set(objectives, "textItem", item);
         return hud;
     }
 
@@ -190,7 +187,6 @@ public static partial class FirstScene
             ("RestartFromCheckpoint", "RESTART FROM CHECKPOINT", pause.OnRestartFromCheckpoint), ("RestartLevel", "RESTART LEVEL", pause.OnRestartLevel),
             ("ExitToMainMenu", "EXIT TO MAIN MENU", pause.OnExitToMainMenu), ("ExitToDesktop", "EXIT TO DESKTOP", pause.OnExitToDesktop));
         Set(pause, "CharacterScreenButton", b[1].GetComponent<ScreenTextButtonController>());
-        if (!HasTexts("PauseScreenTextResources")) return;
         var loc = go.AddComponent<PauseScreenLocalizationController>();
         loc.PauseText = title; loc.ResumeText = Label(b[0]); loc.CharacterScreenText = Label(b[1]); loc.CollectiblesText = Label(b[2]);
         loc.SettingsText = Label(b[3]); loc.RestartCheckpointText = Label(b[4]); loc.RestartLevelText = Label(b[5]);
@@ -199,7 +195,6 @@ public static partial class FirstScene
 
     static void BuildDefeat(Transform parent)
     {
-        if (!HasTexts("DefeatScreenTextResources")) return;
         var go = ScreenObj("DefeatScreen", parent);
         var defeat = go.AddComponent<DefeatScreenController>();
         var title = Text("Defeat", go.transform, "DEFEAT");

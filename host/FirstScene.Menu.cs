@@ -126,12 +126,9 @@ public static partial class FirstScene
         var progress = bar.AddComponent<LoadingScreenProgressbar>();
         Set(progress, "unloadingProgressFraction", 0.3f);
         Set(progress, "fillerTran", filler.transform);
-        if (HasTexts("LoadingScreenTextResources") && HasTexts("ChapterTitleTextResources"))
-        {
-            var loc = go.AddComponent<LoadingScreenLocalizationCTRL>();
-            Set(loc, "tipTitleText", tipTitle);
-            Set(loc, "tipDetailsText", tipDetails);
-        }
+        var loc = go.AddComponent<LoadingScreenLocalizationCTRL>();
+        Set(loc, "tipTitleText", tipTitle);
+        Set(loc, "tipDetailsText", tipDetails);
         return screen;
     }
 
@@ -176,7 +173,6 @@ public static partial class FirstScene
         // Cinematics and Credits have no handler in the game's code.
         var b = ButtonsPanel(go.transform, false, ("StartGame", "START GAME", screen.OnStartGameClicked), ("Settings", "SETTINGS", screen.OnSettingsClicked),
             ("Cinematics", "CINEMATICS", null), ("Credits", "CREDITS", null), ("Quit", "QUIT", hub.QuitGame));
-        if (!HasTexts("MainMenuTextResources")) return;
         var loc = go.AddComponent<MainMenuLocalizationController>();
         Set(loc, "startGameText", Label(b[0])); Set(loc, "settingsText", Label(b[1])); Set(loc, "cinematicsText", Label(b[2]));
         Set(loc, "creditsText", Label(b[3])); Set(loc, "quitText", Label(b[4]));
@@ -224,7 +220,6 @@ public static partial class FirstScene
             var b = ButtonsPanel(right.transform, false, ("StartGame", "START GAME", screen.OnContinueClicked), ("ChapterSelect", "CHAPTER SELECT", screen.OpenChapterSelect));
             start.Add(Label(b[0]));
         }
-        if (!HasTexts("StartGameTextResources")) return;
         var loc = go.AddComponent<StartGameLocalizationController>();
         Set(loc, "selectProfileText", title);
         Set(loc, "legendaryGunTexts", legendary.ToArray()); Set(loc, "startGameTexts", start.ToArray()); Set(loc, "mementosTexts", mementos.ToArray());
@@ -264,7 +259,6 @@ public static partial class FirstScene
         var ai = arenaItem.AddComponent<ChapterSelectPanelBattleArenaItem>();
         Set(ai, "battleArenaNameText", an); Set(ai, "battleArenaScoreText", score); Set(ai, "bloodDropImgs", drops);
         Set(ai, "activeBloodDropSprite", Sprite("BloodDropActive")); Set(ai, "inactiveBloodDropSprite", Sprite("BloodDropInactive"));
-        if (!HasTexts("ChapterSelectTextResources") || !HasTexts("ChapterArenaNames")) return;
         go.AddComponent<ChapterSelectLocalizationController>();
         var panel = go.AddComponent<ChapterSelectPanelController>();
         Set(panel, "chapterNameText", chapterName); Set(panel, "legendaryGunsCountText", guns); Set(panel, "mementosCountText", mementos);
@@ -347,7 +341,6 @@ public static partial class FirstScene
         // Remapping has no code in the game: only its labels.
         texts["remapControllerText"] = Text("RemapController", right, "REMAP CONTROLLER");
         texts["remapKeyboardText"] = Text("RemapKeyboard", right, "REMAP KEYBOARD");
-        if (!HasTexts("SettingsTextResources")) return;
         var loc = go.AddComponent<SettingsLocalizationController>();
         Set(loc, "settingsText", title);
         foreach (var kv in texts) Set(loc, kv.Key, kv.Value);
@@ -364,7 +357,6 @@ public static partial class FirstScene
         var question = Text("MainQuestion", go.transform, "ARE YOU SURE?");
         var sub = Text("Subquestion", go.transform);
         var b = ButtonsPanel(go.transform, true, ("Yes", "YES", screen.OnYesButtonClick), ("No", "NO", screen.OnNoButtonClick));
-        if (!HasTexts("ConfirmationMessageTextResources")) return;
         var loc = go.AddComponent<ConfirmationMessageLocalizationController>();
         Set(loc, "yesText", Label(b[0])); Set(loc, "noText", Label(b[1]));
         Set(loc, "mainQuestionText", question); Set(loc, "subquestionText", sub);

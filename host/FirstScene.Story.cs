@@ -22,7 +22,6 @@ public static partial class FirstScene
 
     static void BuildBountyBoard(Transform parent)
     {
-        if (!HasTexts("BountyBoard/BountyBoardTextResources")) return;
         var go = ScreenObj("BountyBoardScreen", parent);
         var portrait = Img("Portrait", go.transform);
         var loc = go.AddComponent<BountyBoardLocalizationController>();
@@ -40,7 +39,6 @@ public static partial class FirstScene
     // The two halves of the decision (left alive, right dead) with their backgrounds, and the radial selector between them.
     static void BuildDeadOrAlive(Transform parent)
     {
-        if (!HasTexts("DeadOrAliveTextResources")) return;
         var go = ScreenObj("DeadOrAliveScreen", parent);
         var screen = go.AddComponent<DeadOrAliveScreenController>();
         Set(screen, "BackgroundImage", Img("Background", go.transform));

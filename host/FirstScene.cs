@@ -31,9 +31,6 @@ public static partial class FirstScene
         Engine.Run(frames);
     }
 
-    // Localization controllers read their texts from Resources; a controller is put in only when its text file is there.
-    static bool HasTexts(string file) => Resources.Load<TextAsset>($"Localization/{AvailableLanguages.ENGLISH_GB}/{file}.{AvailableLanguages.ENGLISH_GB}") != null;
-
     static void Build()
     {
         var hub = Obj("MasterSystemHub", null);
@@ -73,7 +70,7 @@ public static partial class FirstScene
 
         Obj("SettingsManager", root).AddComponent<SettingsManager>();
         Obj("ChapterSubtitlesManager", root).AddComponent<ChapterSubtitlesManager>();
-        if (HasTexts("CharactersTextResources")) Obj("CharacterNamesManager", root).AddComponent<CharacterNamesManager>();
+        Obj("CharacterNamesManager", root).AddComponent<CharacterNamesManager>();
         BuildSpeechBubbles(root);
 
         BuildUI(root, video);
