@@ -40,7 +40,6 @@ public static partial class FirstScene
         var ammo = stick.AddComponent<ThrowableExplosiveAmmo>();
         ammo.ammoType = Ammo.DamageType.Explosion;
         ammo.Force = force;
-        ammo.CameraShakePresetName = "";
         var explosion = Obj("Explosion", stick.transform);
         ammo.ExplosionAnimation = explosion.AddComponent<SkeletonAnimation>();
         ammo.ExplosionAnimation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
@@ -69,9 +68,6 @@ public static partial class FirstScene
             var info = new PlayerStateBase.AnimationInfo { AnimationName = animation, AnimationName2 = "", Priority = priority, ReselectAnimation = reselect, NotifyAboutEnd = notifyEnd, AnimationType = slot };
             b.BodyAnimations = slot == PlayerAnimationHub.AnimationSlotType.Body ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
             b.StateHandsAnimations = slot == PlayerAnimationHub.AnimationSlotType.Hands ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
-            b.IntoAnimations = new PlayerStateBase.IntoAnimationInfo[0];
-            b.SlotClearings = new PlayerStateBase.AnimationSlotClearing[0];
-            b.WeaponSlotRefresh = new PlayerStateBase.WeaponAttachmentRefreshField[0];
         }
         const RuntimeAnimatorController.ConditionMode Greater = RuntimeAnimatorController.ConditionMode.Greater, Less = RuntimeAnimatorController.ConditionMode.Less;
         Add("Idle_BA", PlayerStateSystemHub.StateNames.Idle_BA, 0, "battle_idle", PlayerAnimationHub.AnimationSlotType.Body);

@@ -20,7 +20,6 @@ public static partial class FirstScene
     {
         var box = p.GetComponent<BoxCollider2D>();
         box.offset = new Vector2(0f, box.size.y / 2f);
-        p.GetComponent<Health>().HitShakePreset = "";
         var move = p.GetComponent<PlayerControllerMovement>();
         move.HighJumpHeight = 3f;
         move.LadderPullUpKeyframes = new List<EnemyActor.AnimationKeyFrame>
@@ -49,9 +48,6 @@ public static partial class FirstScene
         var weapons = p.GetComponent<WeaponController>();
         var aim = p.AddComponent<AimingControl>();
         aim.WeaponControl = weapons;
-        aim.StandingSetting = new AimingControl.AimingSetting();
-        aim.CrouchSetting = new AimingControl.AimingSetting();
-        aim.CoverSetting = new AimingControl.AimingSetting();
         aim.TargetingLine = Obj("TargetingLine", ik.GunTipTrans, typeof(LineRenderer)).GetComponent<LineRenderer>();
         aim.TargetingCircle = Obj("TargetingCircle", p.transform, typeof(LineRenderer)).GetComponent<LineRenderer>();
         aim.TargetingSprite = Obj("TargetingSprite", ik.GunTipTrans, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
@@ -65,10 +61,7 @@ public static partial class FirstScene
         // The skill assets' aiming fields as a serialized asset holds them: the gun skills aim from the revolver's tip.
         var skills = p.GetComponent<SkillControl>();
         foreach (var s in skills.GoodSkills.Concat(skills.BadSkills).Concat(skills.UglySkills))
-        {
             s.AimPointAttachmentName = "<copy_primary>";
-            s.AimSetting ??= new AimingControl.AimingSetting();
-        }
         if (weapons.ExplosiveWeapon != null)
         {
             weapons.ExplosiveWeapon.AttachmentName = "dynamite";
@@ -80,7 +73,6 @@ public static partial class FirstScene
     static void CompleteWeapon(ColtWeapon gun)
     {
         gun.AttachmentName = "six_shooter"; gun.AimAttachmentName = "six_shooter_tip";
-        gun.CameraShakePreset = ""; gun.MuzzleFlashAnimation = ""; gun.SmokeAnimationName = "";
         gun.ShotForce = 1500f;
         var shot = Engine.CreatePrefab("Bullet", typeof(Rigidbody2D), typeof(CircleCollider2D));
         shot.AddComponent<Timeline>().globalClockKey = "DynamicObjects";
@@ -165,9 +157,6 @@ public static partial class FirstScene
             s.SkeletonAnimationAsset = skeleton.skeletonDataAsset;
             s.BodyAnimations = anim.AnimationType == Slot.Body ? new[] { anim } : new PlayerStateBase.AnimationInfo[0];
             s.StateHandsAnimations = anim.AnimationType == Slot.Hands ? new[] { anim } : new PlayerStateBase.AnimationInfo[0];
-            s.IntoAnimations = new PlayerStateBase.IntoAnimationInfo[0];
-            s.SlotClearings = new PlayerStateBase.AnimationSlotClearing[0];
-            s.WeaponSlotRefresh = new PlayerStateBase.WeaponAttachmentRefreshField[0];
         }
         const RuntimeAnimatorController.ConditionMode Greater = RuntimeAnimatorController.ConditionMode.Greater,
             Less = RuntimeAnimatorController.ConditionMode.Less, Equals = RuntimeAnimatorController.ConditionMode.Equals;

@@ -2,7 +2,6 @@
 // the UI hubs and their screens, the EventSystem, and the assets they reference in their plainest form. The engine stand-in
 // wakes and starts behaviours in the order they are added, so the objects are made in the start order B3 needs.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Chronos;
 using Com.LuisPedroFonseca.ProCamera2D;
@@ -56,7 +55,6 @@ public static partial class FirstScene
         unlockables.AllSkills = skills.SelectMany(p => p).ToArray();
         unlockables.PlayerWeapons = weapons;
         unlockables.ExplosiveWeapons = new[] { dynamite };
-        unlockables.TagAudioClips = new UnlockableManager.TagAudioPair[0];
         Obj("DataPersistanceManager", root).AddComponent<DataPersistanceManager>();
         var skillManager = Obj("SkillManager", root).AddComponent<SkillManager>();
         skillManager.GoodSkills = skills[0]; skillManager.BadSkills = skills[1]; skillManager.UglySkills = skills[2];
@@ -185,7 +183,6 @@ public static partial class FirstScene
         audio.MainMusicAudioSource.loop = true;
         audio.DynamicTimescaleIndependentAudioSourcePrefab = Engine.CreatePrefab("DynamicAudioSourceUnscaled", typeof(AudioSource)).GetComponent<AudioSource>();
         audio.DynamicTimescaleDependentAudioSourcePrefab = Engine.CreatePrefab("DynamicAudioSource", typeof(AudioSource), typeof(Timeline)).GetComponent<AudioSource>();
-        audio.AudioSourcesToChannelsBinding = new List<AudioSystem.AudioSourceBinding>();
         foreach (AudioSystem.Channel ch in Enum.GetValues(typeof(AudioSystem.Channel)))
         {
             var group = audio.MainMixer.AddGroup(ch.ToString());
@@ -199,8 +196,6 @@ public static partial class FirstScene
         var score = Obj("ScoreManager", root).AddComponent<ScoreManager>();
         foreach (var f in typeof(ScoreManager).GetFields().Where(f => f.FieldType == typeof(ScoreManager.ScoreValuation)))
             f.SetValue(score, new ScoreManager.ScoreValuation { EliminationValue = 10, SurvivalValue = 10, ReachTargetValue = 10 });
-        // A serialized [Serializable] field is never null in a scene: Unity's serializer fills it with a blank instance.
-        score.CurrentScoreBalance = (ScoreManager.BattleArenaScore)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ScoreManager.BattleArenaScore));
 
         var sprites = Obj("SpriteManager", root).AddComponent<SpriteManager>();
         foreach (var f in typeof(SpriteManager).GetFields().Where(f => f.FieldType == typeof(Sprite)))
@@ -210,13 +205,8 @@ public static partial class FirstScene
         sprites.MoveIndicator = Engine.CreatePrefab("MoveIndicator", typeof(SpriteRenderer)).transform;
         sprites.TargetReachIndicator = Engine.CreatePrefab("TargetReachIndicator", typeof(SpriteRenderer)).transform;
         sprites.IconPrefab = Engine.CreatePrefab("Icon", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        sprites.GroundBloodPairs = new List<SpriteManager.SpritePair>();
-        sprites.GroundHealthPairs = new List<SpriteManager.SpritePair>();
-        sprites.HealingNotifications = new List<SpriteManager.SpritePair>();
 
-        var materials = Obj("MaterialManager", root).AddComponent<MaterialManager>();
-        materials.MaterialShotPentrations = new List<MaterialManager.PenetrationEffect>();
-        materials.MaterialShotStop = new List<MaterialManager.PenetrationEffect>();
+        Obj("MaterialManager", root).AddComponent<MaterialManager>();
 
         var notificationsGO = Obj("NotificationSpawner", root, typeof(Timeline));
         var notifications = notificationsGO.AddComponent<NotificationSpawner>();
@@ -225,11 +215,9 @@ public static partial class FirstScene
         note.speedCurve = Curve(); note.fadeCurve = Curve();
         notifications.checkpointNotificationPrefab = notifications.bloodsuckNotificationPrefab = notifications.itemPickNotificationPrefab =
             notifications.genericNotificationPrefab = notifications.scorePointsNotificationPrefab = note;
-        notifications.scoreAnimations = new NotificationSpawner.TuppleIntString[0];
         notifications.NotificationParent = notificationsGO;
 
-        var scenery = Obj("SceneryManager", root).AddComponent<SceneryManager>();
-        scenery.SceneryObjects = new List<SceneryManager.SceneryInfo>();
+        Obj("SceneryManager", root).AddComponent<SceneryManager>();
         Obj("AchievementTracker", root).AddComponent<AchievementTracker>();
         Set(Obj("ActionsController", root).AddComponent<ActionsController>(), "actions", BuildActions());
     }
@@ -245,7 +233,6 @@ public static partial class FirstScene
             s.name = tag; s.Tag = tag; s.SkillName = name; s.Order = order; s.SkillID = id;
             s.LevelOneSprite = Sprite(tag + "1"); s.LevelTwoSprite = Sprite(tag + "2");
             s.WheelActiveIcon = Sprite(tag + "Active"); s.WheelInactiveIcon = Sprite(tag + "Inactive");
-            s.Visuals = new List<SkillBase.SkillAttachement>();
             return s;
         }
         const TurnBasedControlComponent.ActionType S1 = TurnBasedControlComponent.ActionType.Skill1,
@@ -288,7 +275,6 @@ public static partial class FirstScene
             a.name = tag;
             Set(a, "actionName", name); Set(a, "tag", tag); Set(a, "actionType", type); Set(a, "actionPointsCost", ap);
             Set(a, "activeSprite", Sprite(tag + "Active")); Set(a, "inactiveSprite", Sprite(tag + "Inactive"));
-            Set(a, "buttonTips", new ButtonTips[0]);
             return a;
         }
         return new ActionBase[]
