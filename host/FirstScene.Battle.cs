@@ -1,8 +1,7 @@
 // The first scene's arena parts. Under the gameplay UI hub: the triumph (summary) screen, the battle tutorial, the battle
 // banners (the "GUNFIGHT" title whose animation brings the HUD back, turn and enemy-action banners) and the selected-action
 // button tips with the hold-to-end-turn circle; animation events stand where the scene's clips call the screens' methods.
-// On the assets the arena alone uses: the grid's jumping move/target indicators, the player prefab's arena states (battle
-// idle, knife, dynamite), his chest and body hitbox, the throwing hand, and the dynamite stick the weapon throws.
+// Also the dynamite stick the dynamite weapon throws.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -18,14 +17,12 @@ using static Assets;
 
 public static partial class FirstScene
 {
-    static partial void BuildBattleScreens(Transform parent)
+    static void BuildBattleScreens(Transform parent)
     {
         BuildTriumph(parent);
         BuildTutorial(parent);
         BuildBattleBanners(parent);
         BuildEndTurnTips(parent);
-        CompleteArenaIndicators(parent.root.GetComponentInChildren<SpriteManager>(true));
-        CompletePlayerForArena(parent.root.GetComponentInChildren<GameControl>(true).PlayerPrefab.gameObject);
     }
 
     // The thrown stick: flies and bounces by its force solver until it rests, burns for its turns, then blows up (area damage).
@@ -46,82 +43,6 @@ public static partial class FirstScene
         ammo.ExplosionSoundSource = stick.AddComponent<AudioSource>();
         stick.AddComponent<BattleArenaAreaDamager>().DamageType = Ammo.DamageType.Explosion;
         return stick;
-    }
-
-    // ---- the player's arena states: added to the player prefab's state machine (body layer 0, hands layer 1) and skeleton ----
-    // Battle idle reports the player battle-ready (the arena's movement waits for it); the gun draw tells the weapon the arena
-    // aim starts (shoot_aiming).
-    static void CompletePlayerForArena(GameObject player)
-    {
-        var states = player.GetComponentInChildren<PlayerStateSystemHub>(true);
-        var c = states.Animator.runtimeAnimatorController;
-        var asset = states.AnimationTarget.skeletonDataAsset;
-        var data = asset.GetSkeletonData(true);
-        data.AddAnimation("battle_idle", 1f).AddEvent(0.1f, "battle_ready");
-        data.FindAnimation("gun_draw")?.AddEvent(0.25f, "shoot_aiming");
-        void Add(string name, PlayerStateSystemHub.StateNames state, int layer, string animation, PlayerAnimationHub.AnimationSlotType slot, int priority = 0, bool reselect = true, bool notifyEnd = false)
-        {
-            c.AddState(name, 1f, false, null, layer);
-            var b = c.AddBehaviour<PlayerStateBase>(name, layer);
-            b.StateName = state;
-            b.SkeletonAnimationAsset = asset;
-            var info = new PlayerStateBase.AnimationInfo { AnimationName = animation, AnimationName2 = "", Priority = priority, ReselectAnimation = reselect, NotifyAboutEnd = notifyEnd, AnimationType = slot };
-            b.BodyAnimations = slot == PlayerAnimationHub.AnimationSlotType.Body ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
-            b.StateHandsAnimations = slot == PlayerAnimationHub.AnimationSlotType.Hands ? new[] { info } : new PlayerStateBase.AnimationInfo[0];
-        }
-        const RuntimeAnimatorController.ConditionMode Greater = RuntimeAnimatorController.ConditionMode.Greater, Less = RuntimeAnimatorController.ConditionMode.Less;
-        Add("Idle_BA", PlayerStateSystemHub.StateNames.Idle_BA, 0, "battle_idle", PlayerAnimationHub.AnimationSlotType.Body);
-        c.AddTransition("Idle", "Idle_BA").WhenBool("BattleEntered", true);
-        c.AddTransition("Idle_BA", "Idle").WhenBool("BattleEntered", false);
-        c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Greater, 0.1f);
-        c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Less, -0.1f);
-        // Melee: the drawn knife's idle, and the attack whose hit frame deals the damage (melee_hit).
-        data.AddAnimation("melee_idle", 1f);
-        data.AddAnimation("melee_attack", 0.6f).AddEvent(0.3f, "melee_hit");
-        Add("MeleeAttackIdle", PlayerStateSystemHub.StateNames.MeleeAttackIdle, 0, "melee_idle", PlayerAnimationHub.AnimationSlotType.Body);
-        Add("MeleeAttack", PlayerStateSystemHub.StateNames.MeleeAttack, 0, "melee_attack", PlayerAnimationHub.AnimationSlotType.Body, 1, false, true);
-        c.AddTransition("Idle_BA", "MeleeAttackIdle").WhenBool("MeleeState", true);
-        c.AddTransition("MeleeAttackIdle", "MeleeAttack").WhenTrigger("MeleeAttack");
-        c.AddTransition("MeleeAttackIdle", "Idle_BA").WhenBool("MeleeState", false);
-        c.AddTransition("MeleeAttack", "MeleeAttackIdle").WhenTrigger("AnimationEnd");
-
-        // Dynamite (thrown in the arena only): drawn, then thrown; the throw's release frame lets the stick go (dynamite_end).
-        data.AddAnimation("dynamite_idle", 1f);
-        data.AddAnimation("dynamite_action", 0.5f).AddEvent(0.3f, "dynamite_end");
-        Add("DynamiteAiming", PlayerStateSystemHub.StateNames.DynamiteAiming, 0, "dynamite_idle", PlayerAnimationHub.AnimationSlotType.Body);
-        Add("DynamiteThrow", PlayerStateSystemHub.StateNames.DynamiteThrow, 0, "dynamite_action", PlayerAnimationHub.AnimationSlotType.Body, 1, false);
-        c.AddTransition("Idle_BA", "DynamiteAiming").WhenBool("DynamiteDrawn", true);
-        c.AddTransition("DynamiteAiming", "DynamiteThrow").WhenBool("DynamiteThrow", true);
-        c.AddTransition("DynamiteAiming", "Idle_BA").WhenBool("DynamiteDrawn", false);
-        c.AddTransition("DynamiteThrow", "Idle_BA").WhenBool("DynamiteThrow", false);
-        var dynamite = player.GetComponent<WeaponController>().ExplosiveWeapon;
-        if (dynamite != null && dynamite.ProjectilePrefab == null) dynamite.ProjectilePrefab = DynamiteStick();
-        player.GetComponent<AimingControl>().AimStartPoint = new Vector2(0.3f, 1.3f);   // the throwing hand
-
-        // Arena shots aim at the chest (TargetOffset) and hit the skeleton's body bounding box (tagged BodyHead).
-        var swapper = player.GetComponent<PlayerColliderSwapper>();
-        foreach (var setting in new[] { swapper.StandingSetting, swapper.CrouchSetting, swapper.HangingSetting })
-            setting.TargetOffset = new Vector2(0f, 1.2f);
-        int slot = data.AddSlot("hitbox", "body").Index;
-        data.DefaultSkin.SetAttachment(slot, "body", new Spine.BoundingBoxAttachment("body", -0.4f, 0f, 0.4f, 0f, 0.4f, 1.8f, -0.4f, 1.8f));
-        var hitbox = Obj("Hitbox", states.AnimationTarget.transform);
-        hitbox.tag = "BodyHead";
-        hitbox.layer = LayerMask.NameToLayer("PlayerLayer");
-        var follower = hitbox.AddComponent<BoundingBoxFollower>();
-        follower.skeletonRenderer = states.AnimationTarget; follower.slotName = "hitbox";
-        hitbox.AddComponent<BodyshotReciever>().BoundingBoxName = "body";
-        hitbox.AddComponent<ColliderPenetrableByAmmo>().Blocks = Actor.Factions.Enemy;
-    }
-
-    // The arena grid's move and reach-target markers (SpriteManager's prefabs) are jumping indicators on a clock.
-    static void CompleteArenaIndicators(SpriteManager sprites)
-    {
-        foreach (var indicator in new[] { sprites.MoveIndicator, sprites.TargetReachIndicator })
-        {
-            if (indicator.GetComponent<JumpingIndicator>() != null) continue;
-            indicator.gameObject.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
-            indicator.gameObject.AddComponent<JumpingIndicator>().LocalEnd = new Vector2(0f, 0.3f);
-        }
     }
 
     // An instance of a serialized class nested (privately) in owner, with its fields set.

@@ -1,6 +1,6 @@
 // The first scene's gameplay UI hub: the HUD (main HUD with the four character HUDs, timers, objectives), the action wheel,
-// the pause screen and the defeat screen. The hub's other screens (triumph, gun shop, bounty board, dead-or-alive, pre-level,
-// memento, dialogue, tutorial) are not built here.
+// the pause screen and the defeat screen. The hub's other screens are built in their own files: the progression screens (pre-level,
+// memento, gun shop), the story screens (bounty board, dead-or-alive, dialogue) and the battle screens (triumph, tutorial, banners).
 using System.Linq;
 using GALDEVIO.Localization;
 using GALDEVIO.UI;
@@ -27,11 +27,6 @@ public static partial class FirstScene
         BuildBattleScreens(go.transform);
         return hub;
     }
-
-    // The other gameplay screens, each group in its own file.
-    static partial void BuildProgressionScreens(Transform parent);
-    static partial void BuildStoryScreens(Transform parent);
-    static partial void BuildBattleScreens(Transform parent);
 
     static HUDScreenController BuildHUD(Transform parent)
     {

@@ -1,11 +1,10 @@
-// The player prefab's parts that FirstScene.BuildPlayerPrefab leaves out, as the game's code requires them (GetComponent calls,
-// the events its components ask each other, RequireComponent): ground and ledge sensors, ladder/interact handling, aiming,
-// the state machine (PlayerStateSystemHub with its Animator controller, built in code since controller assets are data) and
-// the Spine skeleton with its animation hub, IK bones and attachments. The feet are the pivot (the ladder and ledge code
-// place the player by its feet). Also fills the asset fields the player's code reads that the host's assets leave out: the
-// revolver's shot prefab and attachment names, a knife (AttachmentController attaches the melee weapon), the skills' aim points.
+// The player prefab (an asset, outside the scene) as the game's code requires it (GetComponent calls, the events its components
+// ask each other, RequireComponent): the root with the components PlayerSystemHub and GameControl read, ground and ledge
+// sensors, ladder/interact handling, aiming and a knife (AttachmentController attaches the melee weapon), the state machine
+// (PlayerStateSystemHub with its Animator controller, built in code since controller assets are data) with the arena's states,
+// and the Spine skeleton with its animation hub, IK bones, attachments and the body hitbox arena shots hit. The feet are the
+// pivot (the ladder and ledge code place the player by its feet).
 using System.Collections.Generic;
-using System.Linq;
 using Chronos;
 using Spine;
 using Spine.Unity;
@@ -16,11 +15,24 @@ using State = PlayerStateSystemHub.StateNames;
 
 public static partial class FirstScene
 {
-    static void CompletePlayerPrefab(GameObject p)
+    static GameObject BuildPlayerPrefab(SkillBase[][] skills, ColtWeapon gun, DynamiteWeaponBasic dynamite)
     {
-        var box = p.GetComponent<BoxCollider2D>();
+        var p = Engine.CreatePrefab("Player");
+        p.tag = "Player";
+        p.layer = LayerMask.NameToLayer("PlayerLayer");
+        p.AddComponent<Timeline>().globalClockKey = "Player";
+        var box = p.AddComponent<BoxCollider2D>();
+        box.size = new Vector2(0.8f, 1.8f);
         box.offset = new Vector2(0f, box.size.y / 2f);
-        var move = p.GetComponent<PlayerControllerMovement>();
+        var body = p.AddComponent<Rigidbody2D>();
+        body.isKinematic = true;
+        var hub = p.AddComponent<PlayerSystemHub>();
+        var cc = p.AddComponent<Prime31.CharacterController2D>();
+        cc.platformMask = LayerMask.GetMask("Ground", "Obstacles");
+        p.AddComponent<ForceSolver>();
+        var move = p.AddComponent<PlayerControllerMovement>();
+        move.WalkSpeed = 4f; move.SprintSpeed = 7f; move.DefaultSpeedDampening = 10f;
+        move.AccelerationOfPushPullObject = Curve();
         move.HighJumpHeight = 3f;
         move.LadderPullUpKeyframes = new List<EnemyActor.AnimationKeyFrame>
         {
@@ -28,12 +40,37 @@ public static partial class FirstScene
             new EnemyActor.AnimationKeyFrame { Position = new Vector2(0.4f, 0.4f), Frame = 12 },
             new EnemyActor.AnimationKeyFrame { Position = new Vector2(0.6f, 0.1f), Frame = 18 },
         };
+        var actor = p.AddComponent<PlayerActor>();
+        actor.HUD = PlayerActor.HUDType.Jack;
+        actor.Affiliation = Actor.Factions.Player;
+        actor.Motion = new Actor.MotionCapabilities { Jump = true, LedgeGrab = true, LadderClimb = true };
+        actor.MeleeAttackSprite = Sprite("MeleeAttack");
+        actor.Collider = box;
+        actor.MovementController = move;
+        move.Controller = cc; move.Actor = actor;
+        var health = p.AddComponent<Health>();
+        health.maxHealth = 10; health.currentHealth = 10;
+        var blood = p.AddComponent<BloodManager>();
+        blood.MaxBlood = 6; blood.CurrentBlood = 3;
+        blood.BloodsuckAudioSource = p.AddComponent<AudioSource>();
+        var skill = p.AddComponent<SkillControl>();
+        skill.GoodSkills = skills[0]; skill.BadSkills = skills[1]; skill.UglySkills = skills[2];
+        skill.SkillSoundSource = blood.BloodsuckAudioSource;
+        var weapons = p.AddComponent<WeaponController>();
+        weapons.PrimaryWeapon = gun;
+        weapons.ExplosiveWeapon = dynamite;
+        weapons.PrimaryWeaponSoundSource = weapons.MeleeWeaponSoundSource = blood.BloodsuckAudioSource;
+        hub.PlayerCollider = box; hub.MovementController = move; hub.BloodManager = blood; hub.Actor = actor;
+        hub.SkillController = skill; hub.WeaponControls = weapons; hub.PlayerHealth = health;
         p.AddComponent<PhysicsSensors>();
         var swapper = p.AddComponent<PlayerColliderSwapper>();
         swapper.PlayerCollider = box;
         swapper.StandingSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = box.offset, Size = box.size };
         swapper.CrouchSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = new Vector2(0f, 0.6f), Size = new Vector2(box.size.x, 1.2f) };
         swapper.HangingSetting = new PlayerColliderSwapper.Collider2DSetting { Offset = box.offset, Size = box.size };
+        // Arena shots aim at the chest.
+        foreach (var setting in new[] { swapper.StandingSetting, swapper.CrouchSetting, swapper.HangingSetting })
+            setting.TargetOffset = new Vector2(0f, 1.2f);
         var ledge = p.AddComponent<LedgeGrab>();
         ledge.PlayerScript = true; ledge.WaitForTransitionAnimationToFinish = true;
         ledge.GrabTreshold = 0.6f; ledge.MinimumHeight = 1f; ledge.PullUpLength = 3.2f;
@@ -45,9 +82,9 @@ public static partial class FirstScene
         ledge.SkeletonAnim = skeleton;
         BuildPlayerStateMachine(p, skeleton);
 
-        var weapons = p.GetComponent<WeaponController>();
         var aim = p.AddComponent<AimingControl>();
         aim.WeaponControl = weapons;
+        aim.AimStartPoint = new Vector2(0.3f, 1.3f);   // the throwing hand
         aim.TargetingLine = Obj("TargetingLine", ik.GunTipTrans, typeof(LineRenderer)).GetComponent<LineRenderer>();
         aim.TargetingCircle = Obj("TargetingCircle", p.transform, typeof(LineRenderer)).GetComponent<LineRenderer>();
         aim.TargetingSprite = Obj("TargetingSprite", ik.GunTipTrans, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
@@ -57,30 +94,7 @@ public static partial class FirstScene
         knife.name = knife.Tag = "Knife"; knife.WeaponName = "Knife"; knife.AttachmentName = "knife"; knife.AimAttachmentName = "knife_tip";
         knife.MaxAmmo = -1; knife.Damage = 1; knife.Default = knife.Purchased = true;
         weapons.MeleeWeapon = knife;
-        CompleteWeapon((ColtWeapon)weapons.PrimaryWeapon);
-        // The skill assets' aiming fields as a serialized asset holds them: the gun skills aim from the revolver's tip.
-        var skills = p.GetComponent<SkillControl>();
-        foreach (var s in skills.GoodSkills.Concat(skills.BadSkills).Concat(skills.UglySkills))
-            s.AimPointAttachmentName = "<copy_primary>";
-        if (weapons.ExplosiveWeapon != null)
-        {
-            weapons.ExplosiveWeapon.AttachmentName = "dynamite";
-            weapons.ExplosiveWeapon.AimAttachmentName = "dynamite_tip";
-        }
-    }
-
-    // The revolver's shot: a bullet flying from the gun tip (a trigger on a body without gravity), and the attachment names.
-    static void CompleteWeapon(ColtWeapon gun)
-    {
-        gun.AttachmentName = "six_shooter"; gun.AimAttachmentName = "six_shooter_tip";
-        gun.ShotForce = 1500f;
-        var shot = Engine.CreatePrefab("Bullet", typeof(Rigidbody2D), typeof(CircleCollider2D));
-        shot.AddComponent<Timeline>().globalClockKey = "DynamicObjects";
-        shot.GetComponent<Rigidbody2D>().gravityScale = 0f;
-        var c = shot.GetComponent<CircleCollider2D>();
-        c.radius = 0.1f; c.isTrigger = true;
-        shot.AddComponent<Bullet>();
-        gun.ShotPrefab = shot;
+        return p;
     }
 
     // ---- Spine skeleton: animations with the events the animation hub reads, the attachment slots and the IK bones ----
@@ -96,8 +110,16 @@ public static partial class FirstScene
             data.AddAnimation(clip, seconds);
         data.AddAnimation("ledge_grab", 0.3f).AddEvent(0.3f, "grab_end");
         data.AddAnimation("pull_up", 0.7f).AddEvent(0.667f, "ledge_grab_finish");
-        data.AddAnimation("gun_draw", 0.25f).AddEvent(0.25f, "gun_draw_finish");
+        // The gun draw also tells the weapon the arena aim starts (shoot_aiming).
+        data.AddAnimation("gun_draw", 0.25f).AddEvent(0.25f, "gun_draw_finish").AddEvent(0.25f, "shoot_aiming");
         data.AddAnimation("reload", 0.5f).AddEvent(0.4f, "reloaded").AddEvent(0.5f, "reload_finish");
+        // The arena's: battle idle reports the player battle-ready (the arena's movement waits for it); the knife attack's hit
+        // frame deals the damage (melee_hit); the dynamite throw's release frame lets the stick go (dynamite_end).
+        data.AddAnimation("battle_idle", 1f).AddEvent(0.1f, "battle_ready");
+        data.AddAnimation("melee_idle", 1f);
+        data.AddAnimation("melee_attack", 0.6f).AddEvent(0.3f, "melee_hit");
+        data.AddAnimation("dynamite_idle", 1f);
+        data.AddAnimation("dynamite_action", 0.5f).AddEvent(0.3f, "dynamite_end");
         data.AddPathConstraint("aim_path").PositionMode = PositionMode.Percent;
         var skin = data.DefaultSkin;
         void SlotWith(string slot, params Attachment[] attachments)
@@ -110,6 +132,9 @@ public static partial class FirstScene
         SlotWith("gun_holstered", new PointAttachment("six_shooter_holster"));
         SlotWith("knife", new PointAttachment("knife"));
         SlotWith("guntips", new PointAttachment("six_shooter_tip", 0.6f, 0f), new PointAttachment("knife_tip", 0.3f, 0f), new PointAttachment("dynamite_tip", 0.2f, 0f));
+        // The body's bounding box, which arena shots hit (the hitbox below).
+        int hitboxSlot = data.AddSlot("hitbox", "body").Index;
+        skin.SetAttachment(hitboxSlot, "body", new BoundingBoxAttachment("body", -0.4f, 0f, 0.4f, 0f, 0.4f, 1.8f, -0.4f, 1.8f));
 
         var go = Obj("Skeleton", p.transform);
         var anim = go.AddComponent<SkeletonAnimation>();
@@ -136,10 +161,17 @@ public static partial class FirstScene
         go.AddComponent<AttachmentController>();
         var hub = go.AddComponent<PlayerAnimationHub>();
         hub.AnimationObject = anim;
+        var hitbox = Obj("Hitbox", go.transform);
+        hitbox.tag = "BodyHead";
+        hitbox.layer = LayerMask.NameToLayer("PlayerLayer");
+        var follower = hitbox.AddComponent<BoundingBoxFollower>();
+        follower.skeletonRenderer = anim; follower.slotName = "hitbox";
+        hitbox.AddComponent<BodyshotReciever>().BoundingBoxName = "body";
+        hitbox.AddComponent<ColliderPenetrableByAmmo>().Blocks = Actor.Factions.Enemy;
         return anim;
     }
 
-    // ---- the state machine: two layers (body, hands) whose states carry the animations the hub plays ----
+    // ---- the state machine: two layers (body, hands) whose states carry the animations the hub plays; the arena's states ----
 
     static PlayerStateBase.AnimationInfo Anim(string name, Slot slot, int priority = 0, bool reselect = true, bool notifyEnd = false)
         => new PlayerStateBase.AnimationInfo { AnimationName = name, AnimationName2 = "", Priority = priority, ReselectAnimation = reselect, NotifyAboutEnd = notifyEnd, AnimationType = slot };
@@ -219,6 +251,25 @@ public static partial class FirstScene
         c.AddTransition("Reloading", "Idle", 1).WhenBool("ReloadState", false).WhenBool("Aiming", false);
         c.AddTransition("Idle", "HealthPotionAction", 1).WhenTrigger("PotionTrigger");
         c.AddTransition("HealthPotionAction", "Idle", 1).WhenTrigger("AnimationEnd");
+
+        // The arena's body states: battle idle; the drawn knife's idle and its attack; the dynamite drawn, then thrown.
+        Add<PlayerStateBase>("Idle_BA", State.Idle_BA, 0, Anim("battle_idle", Slot.Body));
+        c.AddTransition("Idle", "Idle_BA").WhenBool("BattleEntered", true);
+        c.AddTransition("Idle_BA", "Idle").WhenBool("BattleEntered", false);
+        c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Greater, 0.1f);
+        c.AddTransition("Idle_BA", "Walk").WhenFloat("HorizontalAxis", Less, -0.1f);
+        Add<PlayerStateBase>("MeleeAttackIdle", State.MeleeAttackIdle, 0, Anim("melee_idle", Slot.Body));
+        Add<PlayerStateBase>("MeleeAttack", State.MeleeAttack, 0, Anim("melee_attack", Slot.Body, 1, false, true));
+        c.AddTransition("Idle_BA", "MeleeAttackIdle").WhenBool("MeleeState", true);
+        c.AddTransition("MeleeAttackIdle", "MeleeAttack").WhenTrigger("MeleeAttack");
+        c.AddTransition("MeleeAttackIdle", "Idle_BA").WhenBool("MeleeState", false);
+        c.AddTransition("MeleeAttack", "MeleeAttackIdle").WhenTrigger("AnimationEnd");
+        Add<PlayerStateBase>("DynamiteAiming", State.DynamiteAiming, 0, Anim("dynamite_idle", Slot.Body));
+        Add<PlayerStateBase>("DynamiteThrow", State.DynamiteThrow, 0, Anim("dynamite_action", Slot.Body, 1, false));
+        c.AddTransition("Idle_BA", "DynamiteAiming").WhenBool("DynamiteDrawn", true);
+        c.AddTransition("DynamiteAiming", "DynamiteThrow").WhenBool("DynamiteThrow", true);
+        c.AddTransition("DynamiteAiming", "Idle_BA").WhenBool("DynamiteDrawn", false);
+        c.AddTransition("DynamiteThrow", "Idle_BA").WhenBool("DynamiteThrow", false);
 
         // The Animator starts disabled: PlayerStateSystemHub enables it once its states are registered (StateMachineSystemHub.Start).
         var go = Obj("StateMachine", p.transform);

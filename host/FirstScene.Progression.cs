@@ -1,6 +1,6 @@
 // The first scene's progression screens under the gameplay UI hub (shared/JOBS.md A3, A6): the pre-level screen (character
-// screen, path select, skill tree, gun select), the memento screen and the gun shop, with the assets they show: the guns the
-// player can own besides the default one (added to UnlockableManager.PlayerWeapons), the path and gun sprite maps.
+// screen, path select, skill tree, gun select), the memento screen and the gun shop, with the assets they show: the path and
+// gun sprite maps.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -24,21 +24,9 @@ using static Assets;
 
 public static partial class FirstScene
 {
-    static partial void BuildProgressionScreens(Transform parent)
+    static void BuildProgressionScreens(Transform parent)
     {
-        // The shop's guns: the shotgun and the legendary Eldorado (sold once its pieces are found).
         var unlockables = parent.root.GetComponentInChildren<UnlockableManager>();
-        var shotgun = Weapon<ColtWeapon>("Shotgun", "Shotgun", 2, false);
-        shotgun.MoneyCost = 20; shotgun.DamageDealt = 3; shotgun.Accuracy = 1; shotgun.Stability = 1;
-        var eldorado = Weapon<EldoradoWeapon>("Eldorado", "Eldorado", 6, false);
-        eldorado.MoneyCost = 60; eldorado.DamageDealt = 2; eldorado.Accuracy = 3; eldorado.Stability = 3;
-        unlockables.PlayerWeapons = unlockables.PlayerWeapons.Concat(new WeaponBase[] { shotgun, eldorado }).ToArray();
-        foreach (var gun in unlockables.PlayerWeapons.OfType<ColtWeapon>())
-        {
-            gun.GunShopSpriteUnlocked = Sprite(gun.Tag + "Unlocked");
-            gun.GunShopSpriteLocked = Sprite(gun.Tag + "Locked");
-        }
-
         var paths = ScriptableObject.CreateInstance<JackPathSpritesMap>();
         paths.PathsSpritesMap = ((SkillControl.SkillPath[])Enum.GetValues(typeof(SkillControl.SkillPath))).Select(p => new JackPathSpritesMap.JackPathSpriteMap
         { PathType = p, PathSprite = Sprite(p + "PathCard"), SkillCardBackfaceSprite = Sprite(p + "Backface"), SkillCardExampleSprite = Sprite(p + "ExampleCard") }).ToArray();

@@ -12,7 +12,7 @@ using static Assets;
 
 public static partial class FirstScene
 {
-    static partial void BuildStoryScreens(Transform parent)
+    static void BuildStoryScreens(Transform parent)
     {
         BuildBountyBoard(parent);
         BuildDeadOrAlive(parent);

@@ -45,9 +45,10 @@ public static partial class FirstScene
         var video = BuildVideoCamera(root);
 
         var skills = BuildSkills();
-        var weapons = new WeaponBase[] { Weapon<ColtWeapon>("Six_Shooter", "Six Shooter", 6, true) };
+        var weapons = BuildGuns();
         var dynamite = Weapon<DynamiteWeaponBasic>("Dynamite", "Dynamite", 3, false);
         dynamite.ExplosionDamage = 3; dynamite.TurnsToDetonation = 1; dynamite.ThrowForce = 10f;
+        dynamite.AttachmentName = "dynamite"; dynamite.AimAttachmentName = "dynamite_tip"; dynamite.ProjectilePrefab = DynamiteStick();
         BuildManagers(root);
 
         // B3: UnlockableManager, DataPersistanceManager and SkillManager start before GameControl.
@@ -202,8 +203,16 @@ public static partial class FirstScene
             f.SetValue(sprites, Sprite(f.Name));
         foreach (var f in typeof(SpriteManager).GetFields().Where(f => f.FieldType == typeof(Material)))
             f.SetValue(sprites, new Material((Shader)null) { name = f.Name });
-        sprites.MoveIndicator = Engine.CreatePrefab("MoveIndicator", typeof(SpriteRenderer)).transform;
-        sprites.TargetReachIndicator = Engine.CreatePrefab("TargetReachIndicator", typeof(SpriteRenderer)).transform;
+        // The arena grid's move and reach-target markers are jumping indicators on a clock.
+        Transform Indicator(string name)
+        {
+            var go = Engine.CreatePrefab(name, typeof(SpriteRenderer), typeof(Timeline), typeof(JumpingIndicator));
+            go.GetComponent<Timeline>().globalClockKey = "DynamicObjects";
+            go.GetComponent<JumpingIndicator>().LocalEnd = new Vector2(0f, 0.3f);
+            return go.transform;
+        }
+        sprites.MoveIndicator = Indicator("MoveIndicator");
+        sprites.TargetReachIndicator = Indicator("TargetReachIndicator");
         sprites.IconPrefab = Engine.CreatePrefab("Icon", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 
         Obj("MaterialManager", root).AddComponent<MaterialManager>();
@@ -233,6 +242,7 @@ public static partial class FirstScene
             s.name = tag; s.Tag = tag; s.SkillName = name; s.Order = order; s.SkillID = id;
             s.LevelOneSprite = Sprite(tag + "1"); s.LevelTwoSprite = Sprite(tag + "2");
             s.WheelActiveIcon = Sprite(tag + "Active"); s.WheelInactiveIcon = Sprite(tag + "Inactive");
+            s.AimPointAttachmentName = "<copy_primary>";   // the gun skills aim from the revolver's tip
             return s;
         }
         const TurnBasedControlComponent.ActionType S1 = TurnBasedControlComponent.ActionType.Skill1,
@@ -263,8 +273,30 @@ public static partial class FirstScene
             colt.DryFireSounds = new SoundMasterControl.AudioClipSet { AudioSet = new[] { Clip("DryFire", 1f) } };
             colt.ReloadSounds = new SoundMasterControl.AudioClipSet { AudioSet = new[] { Clip("Reload", 1f) } };
             colt.ReloadEnabledSprite = Sprite("ReloadEnabled"); colt.ReloadDisabledSprite = Sprite("ReloadDisabled");
+            colt.GunShopSpriteUnlocked = Sprite(tag + "Unlocked"); colt.GunShopSpriteLocked = Sprite(tag + "Locked");
         }
         return w;
+    }
+
+    // The revolver the player starts with, whose shot is a bullet flying from the gun tip (a trigger on a body without gravity),
+    // and the shop's guns: the shotgun and the legendary Eldorado (sold once its pieces are found).
+    static WeaponBase[] BuildGuns()
+    {
+        var gun = Weapon<ColtWeapon>("Six_Shooter", "Six Shooter", 6, true);
+        gun.AttachmentName = "six_shooter"; gun.AimAttachmentName = "six_shooter_tip";
+        gun.ShotForce = 1500f;
+        var shot = Engine.CreatePrefab("Bullet", typeof(Rigidbody2D), typeof(CircleCollider2D));
+        shot.AddComponent<Timeline>().globalClockKey = "DynamicObjects";
+        shot.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        var c = shot.GetComponent<CircleCollider2D>();
+        c.radius = 0.1f; c.isTrigger = true;
+        shot.AddComponent<Bullet>();
+        gun.ShotPrefab = shot;
+        var shotgun = Weapon<ColtWeapon>("Shotgun", "Shotgun", 2, false);
+        shotgun.MoneyCost = 20; shotgun.DamageDealt = 3; shotgun.Accuracy = 1; shotgun.Stability = 1;
+        var eldorado = Weapon<EldoradoWeapon>("Eldorado", "Eldorado", 6, false);
+        eldorado.MoneyCost = 60; eldorado.DamageDealt = 2; eldorado.Accuracy = 3; eldorado.Stability = 3;
+        return new WeaponBase[] { gun, shotgun, eldorado };
     }
 
     static ActionBase[] BuildActions()
@@ -289,50 +321,6 @@ public static partial class FirstScene
             Action<SecondaryShootAction>("SecondaryShoot", "Fan the Hammer", TurnBasedControlComponent.ActionType.SecondaryShoot, 2),
             Action<InteractObjectAction>("Interact", "Interact", TurnBasedControlComponent.ActionType.InteractObject, 1),
         };
-    }
-
-    // The player prefab (an asset, outside the scene): the root with the components PlayerSystemHub and GameControl read.
-    static GameObject BuildPlayerPrefab(SkillBase[][] skills, ColtWeapon gun, DynamiteWeaponBasic dynamite)
-    {
-        var p = Engine.CreatePrefab("Player");
-        p.tag = "Player";
-        p.layer = LayerMask.NameToLayer("PlayerLayer");
-        p.AddComponent<Timeline>().globalClockKey = "Player";
-        var box = p.AddComponent<BoxCollider2D>();
-        box.size = new Vector2(0.8f, 1.8f);
-        var body = p.AddComponent<Rigidbody2D>();
-        body.isKinematic = true;
-        var hub = p.AddComponent<PlayerSystemHub>();
-        var cc = p.AddComponent<Prime31.CharacterController2D>();
-        cc.platformMask = LayerMask.GetMask("Ground", "Obstacles");
-        p.AddComponent<ForceSolver>();
-        var move = p.AddComponent<PlayerControllerMovement>();
-        move.WalkSpeed = 4f; move.SprintSpeed = 7f; move.DefaultSpeedDampening = 10f;
-        move.AccelerationOfPushPullObject = Curve();
-        var actor = p.AddComponent<PlayerActor>();
-        actor.HUD = PlayerActor.HUDType.Jack;
-        actor.Affiliation = Actor.Factions.Player;
-        actor.Motion = new Actor.MotionCapabilities { Jump = true, LedgeGrab = true, LadderClimb = true };
-        actor.MeleeAttackSprite = Sprite("MeleeAttack");
-        actor.Collider = box;
-        actor.MovementController = move;
-        move.Controller = cc; move.Actor = actor;
-        var health = p.AddComponent<Health>();
-        health.maxHealth = 10; health.currentHealth = 10;
-        var blood = p.AddComponent<BloodManager>();
-        blood.MaxBlood = 6; blood.CurrentBlood = 3;
-        blood.BloodsuckAudioSource = p.AddComponent<AudioSource>();
-        var skill = p.AddComponent<SkillControl>();
-        skill.GoodSkills = skills[0]; skill.BadSkills = skills[1]; skill.UglySkills = skills[2];
-        skill.SkillSoundSource = blood.BloodsuckAudioSource;
-        var weapons = p.AddComponent<WeaponController>();
-        weapons.PrimaryWeapon = gun;
-        weapons.ExplosiveWeapon = dynamite;
-        weapons.PrimaryWeaponSoundSource = weapons.MeleeWeaponSoundSource = blood.BloodsuckAudioSource;
-        hub.PlayerCollider = box; hub.MovementController = move; hub.BloodManager = blood; hub.Actor = actor;
-        hub.SkillController = skill; hub.WeaponControls = weapons; hub.PlayerHealth = health;
-        CompletePlayerPrefab(p); // host/FirstScene.Player.cs
-        return p;
     }
 
     static void BuildSpeechBubbles(Transform root)
