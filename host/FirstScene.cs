@@ -197,6 +197,7 @@ public static partial class FirstScene
         var score = Obj("ScoreManager", root).AddComponent<ScoreManager>();
         foreach (var f in typeof(ScoreManager).GetFields().Where(f => f.FieldType == typeof(ScoreManager.ScoreValuation)))
             f.SetValue(score, new ScoreManager.ScoreValuation { EliminationValue = 10, SurvivalValue = 10, ReachTargetValue = 10 });
+        score.HealthLostValue = new ScoreManager.ScoreValuation { EliminationValue = -10, SurvivalValue = -10, ReachTargetValue = -10 };   // lost health lowers the score
 
         var sprites = Obj("SpriteManager", root).AddComponent<SpriteManager>();
         foreach (var f in typeof(SpriteManager).GetFields().Where(f => f.FieldType == typeof(Sprite)))

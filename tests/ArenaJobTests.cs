@@ -478,6 +478,8 @@ public class ArenaJobTests : IDisposable
         var probe = Listen();
         int errors = Engine.ExceptionCount;
         int blood = Game.Player.BloodManager.CurrentBlood;
+        EndTurn();   // the enemy's turn: its shot costs the player 1 health
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer && State == GUI.NoActionSelected, 1200);
         ShootEnemy();
         ShootEnemy();
         Assert.False(enemy.Alive);
@@ -486,7 +488,7 @@ public class ArenaJobTests : IDisposable
         Assert.Equal(GUI.SummaryScreen, State);
         Assert.Contains("ShowSummaryScreenEvent", probe.Names);
         Engine.Run(120);   // the score table comes in, then its buttons answer
-        // Two pistol hits and one turn, each worth 10 in an elimination arena.
+        // Two pistol hits and two turns, each worth 10 in an elimination arena; the health lost takes 10 off.
         Assert.Contains("+30", FirstScene.Show());
         Assert.True(arena.Active);
 
