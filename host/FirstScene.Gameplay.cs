@@ -1,6 +1,6 @@
 // The first scene's gameplay UI hub: the HUD (main HUD with the four character HUDs, timers, objectives), the action wheel,
-// the pause screen and the defeat screen. The hub's other screens (triumph, gun shop, bounty board, dead-or-alive, pre-level,
-// memento, dialogue, tutorial) are not built here.
+// the pause screen and the defeat screen. The hub's other screens are built in their own files: the progression screens (pre-level,
+// memento, gun shop), the story screens (bounty board, dead-or-alive, dialogue) and the battle screens (triumph, tutorial, banners).
 using System.Linq;
 using GALDEVIO.Localization;
 using GALDEVIO.UI;
@@ -27,11 +27,6 @@ public static partial class FirstScene
         BuildBattleScreens(go.transform);
         return hub;
     }
-
-    // The other gameplay screens, each group in its own file.
-    static partial void BuildProgressionScreens(Transform parent);
-    static partial void BuildStoryScreens(Transform parent);
-    static partial void BuildBattleScreens(Transform parent);
 
     static HUDScreenController BuildHUD(Transform parent)
     {
@@ -71,17 +66,14 @@ public static partial class FirstScene
         }
         Set(hud, "timersController", timers);
 
-        if (HasTexts("ArenaObjectivesTextResources"))
-        {
-            var objectivesGO = UI("Objectives", arena.transform);
-            Animate(objectivesGO, Switch("Objectives", "TimerDisabledAnim", "Disabled", "ObjectivesEnabledAnim", "Enabled", "Enable", "Disable"));
-            objectivesGO.AddComponent<ObjectivesLocalizationController>();
-            var objectives = objectivesGO.AddComponent<ObjectivesController>();
-            var item = Engine.CreatePrefab("ObjectiveItem");
-            Set(item.AddComponent<ObjectiveItem>(), "objectiveText", Text("Text", item.transform));
-            Set(objectives, "textItemsParentTran", UI("Items", objectivesGO.transform).transform);
-            Set(objectives, "textItem", item);
-        }
+        var objectivesGO = UI("Objectives", arena.transform);
+        Animate(objectivesGO, Switch("Objectives", "TimerDisabledAnim", "Disabled", "ObjectivesEnabledAnim", "Enabled", "Enable", "Disable"));
+        objectivesGO.AddComponent<ObjectivesLocalizationController>();
+        var objectives = objectivesGO.AddComponent<ObjectivesController>();
+        var item = Engine.CreatePrefab("ObjectiveItem");
+        Set(item.AddComponent<ObjectiveItem>(), "objectiveText", Text("Text", item.transform));
+        Set(objectives, "textItemsParentTran", UI("Items", objectivesGO.transform).transform);
+        Set(objectives, "textItem", item);
         return hud;
     }
 
@@ -190,7 +182,6 @@ public static partial class FirstScene
             ("RestartFromCheckpoint", "RESTART FROM CHECKPOINT", pause.OnRestartFromCheckpoint), ("RestartLevel", "RESTART LEVEL", pause.OnRestartLevel),
             ("ExitToMainMenu", "EXIT TO MAIN MENU", pause.OnExitToMainMenu), ("ExitToDesktop", "EXIT TO DESKTOP", pause.OnExitToDesktop));
         Set(pause, "CharacterScreenButton", b[1].GetComponent<ScreenTextButtonController>());
-        if (!HasTexts("PauseScreenTextResources")) return;
         var loc = go.AddComponent<PauseScreenLocalizationController>();
         loc.PauseText = title; loc.ResumeText = Label(b[0]); loc.CharacterScreenText = Label(b[1]); loc.CollectiblesText = Label(b[2]);
         loc.SettingsText = Label(b[3]); loc.RestartCheckpointText = Label(b[4]); loc.RestartLevelText = Label(b[5]);
@@ -199,7 +190,6 @@ public static partial class FirstScene
 
     static void BuildDefeat(Transform parent)
     {
-        if (!HasTexts("DefeatScreenTextResources")) return;
         var go = ScreenObj("DefeatScreen", parent);
         var defeat = go.AddComponent<DefeatScreenController>();
         var title = Text("Defeat", go.transform, "DEFEAT");
