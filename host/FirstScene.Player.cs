@@ -99,7 +99,7 @@ public static partial class FirstScene
         asset.name = "Jack_SkeletonData";
         var data = asset.GetSkeletonData(true);
         foreach (var (clip, seconds) in new[] { ("idle", 1f), ("walk", 0.8f), ("sprint", 0.6f), ("jump_up", 0.4f), ("jump_fall", 0.4f),
-            ("ladder_idle", 1f), ("ladder_up", 0.667f), ("ladder_down", 0.667f), ("ladder_pull_up", 0.6f), ("death", 1f),
+            ("ladder_idle", 1f), ("ladder_up", 0.667f), ("ladder_down", 0.667f), ("ladder_pull_up", 0.6f), ("webbed", 1f), ("death", 1f),
             ("hands_idle", 1f), ("heal_action", 0.5f) })
             data.AddAnimation(clip, seconds);
         data.AddAnimation("ledge_grab", 0.3f).AddEvent(0.3f, "grab_end");
@@ -184,6 +184,7 @@ public static partial class FirstScene
         Add<PlayerStateBase>("Ladder_Up", State.Ladder_Up, 0, Anim("ladder_up", Slot.Body));
         Add<PlayerStateBase>("Ladder_Down", State.Ladder_Down, 0, Anim("ladder_down", Slot.Body));
         Add<PlayerStateBase>("Ladder_PullingUp", State.Ladder_PullingUp, 0, Anim("ladder_pull_up", Slot.Body, reselect: false));
+        Add<PlayerStateBase>("Webbed", State.Webbed, 0, Anim("webbed", Slot.Body));
         Add<PlayerStateBase>("Dead", State.Dead, 0, Anim("death", Slot.Body, reselect: false));
         c.AddTransition("Idle", "Walk").WhenFloat("HorizontalAxis", Greater, 0.1f).WhenBool("Grounded", true);
         c.AddTransition("Idle", "Walk").WhenFloat("HorizontalAxis", Less, -0.1f).WhenBool("Grounded", true);
@@ -207,6 +208,7 @@ public static partial class FirstScene
         c.AddTransition("PullingUp", "Idle").WhenTrigger("PullUpFinished");
         c.AddTransition("Ladder_Idle", "Ladder_Up").WhenInt("LadderMovement", Equals, 1);
         c.AddTransition("Ladder_Idle", "Ladder_Down").WhenInt("LadderMovement", Equals, -1);
+        c.AddTransition("Ladder_Up", "Ladder_Down").WhenInt("LadderMovement", Equals, -1);
         foreach (var climb in new[] { "Ladder_Up", "Ladder_Down" })
             c.AddTransition(climb, "Ladder_Idle").WhenInt("LadderMovement", Equals, 0);
         foreach (var climb in new[] { "Ladder_Idle", "Ladder_Up" })
@@ -214,6 +216,8 @@ public static partial class FirstScene
         foreach (var climb in new[] { "Ladder_Idle", "Ladder_Up", "Ladder_Down" })
             c.AddTransition(climb, "Idle").WhenBool("ClimbingLadder", false);
         c.AddTransition("Ladder_PullingUp", "Idle").AtExitTime(1f);
+        c.AddAnyStateTransition("Webbed").WhenTrigger("WebCaught");
+        c.AddTransition("Webbed", "Idle").WhenBool("Web", false);
         c.AddAnyStateTransition("Dead").WhenBool("Alive", false).canTransitionToSelf = false;
         c.AddTransition("Dead", "Idle").WhenBool("Alive", true);
 

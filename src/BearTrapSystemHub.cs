@@ -222,7 +222,7 @@ public class BearTrapSystemHub : SystemHubBase, ISerializeLevelObject
             float height = Mathf.Abs(nearestPlayer.transform.position.y - transform.position.y);
             if (height <= MinDist)
             {
-                this.Notify<PlayerCaughtInWebEvent>(new EventContextBase(this));
+                this.Notify<PlayerCaughtInWebEvent>(new WebCaughtEventContext(this, transform.position));
                 nearestPlayer.Damage(Damage, transform.position, Ammo.DamageType.MeleeWeapon);
                 ContextMenuCollider.gameObject.SetActive(true);
                 DamageDealt = true;

@@ -162,10 +162,11 @@ public class PlayerInteractHandler : MyBehaviour
     {
         if (InteractedObject != null)
         {
-            // Interact is called again to toggle the object out of its interaction before the
-            // reference is cleared.
-            InteractedObject.Interact();
+            // Interact is called again to toggle the object out of its interaction after the
+            // reference is cleared, so an object that answers with a refresh is not toggled again.
+            InteractObjectControl interacted = InteractedObject;
             InteractedObject = null;
+            interacted.Interact();
         }
         Log("Interacted disabled due to refresh.");
         ReactivateVisuals();

@@ -141,12 +141,14 @@ public class FreeRoamJobTests : IDisposable
         StandInInput.Release("D"); Run(10);
         StandInInput.Press("E"); Run(10);
         Assert.Equal(State.Ladder_Idle, states[0]);
+        StandInInput.Hold("W"); Run(60); StandInInput.Release("W");   // up two steps, then straight back down, and stop
+        StandInInput.Hold("S"); Run(60); StandInInput.Release("S"); Run(30);
         StandInInput.Hold("W"); Run(300); StandInInput.Release("W");
         Assert.Equal(5f, Y, 1);                // climbed and pulled up onto the cliff
         Assert.True(X > 18f);
         AssertInOrder(body, State.Idle, State.Walk, State.Sprint, State.Walk, State.Idle, State.JumpUp, State.JumpFall,
             State.Hanging, State.PullingUp, State.Idle, State.Walk, State.JumpFall, State.Idle, State.Ladder_Idle,
-            State.Ladder_Up, State.Ladder_PullingUp, State.Idle);
+            State.Ladder_Up, State.Ladder_Down, State.Ladder_Idle, State.Ladder_Up, State.Ladder_PullingUp, State.Idle);
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
@@ -285,19 +287,60 @@ public class FreeRoamJobTests : IDisposable
 
     // ---- job 25 ----
 
-    [Fact]
-    public void WalkingIntoAKillerAreaKillsThePlayerWhoRespawnsAtTheRespawnPoint()
+    // A bear trap as its scene holds it: the jaws' animations (closing raises "closed"), the trigger area that springs it,
+    // the overwatch that finds the player, and the hidden interact area that E holds to break free.
+    static BearTrapSystemHub BearTrap(float x)
     {
-        // Farther from the respawn point than the camera's DistanceTolerance (4), so the killer is still off (waiting for the
-        // camera) when the respawned player leaves its area.
-        Enter(() => Area(Obj("Spikes", 8f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f));
+        var trap = Obj("BearTrap", x, 0f).AddComponent<BearTrapSystemHub>();
+        trap.gameObject.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
+        var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        var data = asset.GetSkeletonData(true);
+        foreach (var clip in new[] { "idle", "triggered", "triggered_idle", "closed", "destroy", "sad" }) data.AddAnimation(clip, 0.3f);
+        data.AddAnimation("closing", 0.2f).AddEvent(0.1f, "closed");
+        trap.AnimationObject = Obj("Jaws", 0f, 0f, trap.transform).AddComponent<SkeletonAnimation>();
+        trap.AnimationObject.skeletonDataAsset = asset;
+        trap.RestingIdleAnim = "idle"; trap.TriggeredTransitionAnim = "triggered"; trap.TriggeredIdleAnim = "triggered_idle";
+        trap.ClosingAnim = "closing"; trap.ClosedAnim = "closed"; trap.DestroyAnim = "destroy"; trap.SadTrapAnim = "sad";
+        trap.TriggerDelay = 0.1f;
+        trap.TriggerCollider = Area(trap.transform, 0f, 0.5f, 0.5f, 1f).GetComponent<BoxCollider2D>();
+        var watch = Obj("Overwatch", 0f, 1f, trap.transform);
+        var box = watch.AddComponent<BoxCollider2D>();
+        box.isTrigger = true; box.size = new Vector2(3f, 2f);
+        trap.Overwatch = watch.AddComponent<AreaPopulationOverwatch>();
+        var menu = Area(trap.transform, 0f, 1f, 2f, 2f);
+        menu.AddComponent<InteractObjectControl>();
+        trap.ContextMenuCollider = menu.AddComponent<ContextMenu>();
+        menu.SetActive(false);
+        return trap;
+    }
+
+    [Fact]
+    public void ABearTrapHoldsThePlayerTillEFreesAndAKillerAreaKillsThePlayerWhoRespawnsAtTheRespawnPoint()
+    {
+        // The spikes lie farther from the respawn point than the camera's DistanceTolerance (4), so the killer is still off
+        // (waiting for the camera) when the respawned player leaves its area.
+        BearTrapSystemHub trap = null;
+        Enter(() =>
+        {
+            trap = BearTrap(3f);
+            Area(Obj("Spikes", 8f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f);
+        });
+        StandInInput.Hold("D"); RunUntil(() => states[0] == State.Webbed, 200); Run(60);
+        Assert.Equal(State.Webbed, states[0]);
+        Assert.Equal(8, player.PlayerHealth.currentHealth);   // the jaws' damage (2)
+        Assert.Equal(3f, X, 1);                 // held in the jaws while D is held
+        StandInInput.Release("D");
+        StandInInput.Hold("E"); Run(150); StandInInput.Release("E"); Run(10);
+        Assert.Equal(BearTrapSystemHub.BearTrapState.Destroyed, trap.State);
+        Assert.Equal(State.Idle, states[0]);
+
         StandInInput.Hold("D"); RunUntil(() => player.PlayerHealth.currentHealth == 0); StandInInput.Release("D");
         Assert.True(X > 7f);
         Run(30);
         Assert.Equal(State.Dead, states[0]);
         RunUntil(() => states[0] != State.Dead, 200);
         Assert.Equal(0f, X, 1);                 // back at the respawn point, with one hit point less (a small death)
-        Assert.Equal(9, player.PlayerHealth.currentHealth);
+        Assert.Equal(7, player.PlayerHealth.currentHealth);
         Assert.Equal(State.Idle, states[0]);
         StandInInput.Hold("D"); Run(20); StandInInput.Release("D");
         Assert.True(X > 0.5f);                  // the keys move the player again
