@@ -113,6 +113,10 @@ public class GateControlSystemHub : SystemHubBase, ISerializeLevelObject
         base.SubscribeForEvents();
 
         this.SubscribeAsChild<TripWireActivatedEvent>(OnTrip, this, false);
+        this.ForwardEvent<RegisterInteractableEvent>(this);
+        this.ForwardEvent<InteractInfoQueryEvent>(this);
+        this.ForwardEvent<UnregisterInteractableEvent>(this);
+        this.ForwardEvent<SwitchFlippedEvent>(this);
     }
 
     private void OnTrip(EventContextBase context)

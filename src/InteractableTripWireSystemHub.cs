@@ -8,9 +8,13 @@ public class InteractableTripWireSystemHub : SystemHubBase {
     {
         base.SubscribeForEvents();
         SubscribeAsChild<ButtonTriggerFiresEvent>(OnButtonTrigger, this);
+        ForwardEvent<RegisterInteractableEvent>(this);
+        ForwardEvent<InteractInfoQueryEvent>(this);
+        ForwardEvent<UnregisterInteractableEvent>(this);
     }
     void OnButtonTrigger(EventContextBase context)
     {
         Notify<TripWireActivatedEvent>(new EventContextBase(this));
+        Notify<SwitchFlippedEvent>(new EventContextBase(this));
     }
 }

@@ -220,9 +220,10 @@ public class FreeRoamJobTests : IDisposable
     // ---- job 23 ----
 
     [Fact]
-    public void EAtAFlagSwitchFlipsIt()
+    public void EAtAFlagSwitchFlipsItAndEAtALeverOpensAGateThatStaysOpen()
     {
         FlagSwitchSystemHub flag = null;
+        GateControlSystemHub gate = null;
         Enter(() =>
         {
             flag = Obj("FlagSwitch", 3f, 0f).AddComponent<FlagSwitchSystemHub>();
@@ -232,6 +233,16 @@ public class FreeRoamJobTests : IDisposable
             flag.Flag = Obj("Flag", 0f, 2f, flag.transform).AddComponent<SkeletonAnimation>();
             flag.Flag.skeletonDataAsset = asset;
             Area(flag.transform, 0f, 1f, 2f, 2f).AddComponent<InteractObjectControl>();
+            // A gate whose closed wall blocks the way at x = 10, and its lever at x = 7.
+            gate = Obj("Gate", 10f, 0f).AddComponent<GateControlSystemHub>();
+            gate.OpeningAnimationName = "opening"; gate.ClosingAnimationName = "closing";
+            gate.ClosedCollider = Block("Closed", 10f, 10.5f, 0f, 3f).GetComponent<BoxCollider2D>();
+            gate.OpenedCollider = Block("Opened", 10f, 10.5f, 3f, 3.5f).GetComponent<BoxCollider2D>();
+            gate.ClosedCollider.transform.SetParent(gate.transform, true);
+            gate.OpenedCollider.transform.SetParent(gate.transform, true);
+            gate.OpenedCollider.gameObject.SetActive(false);
+            var lever = Obj("Lever", -3f, 0f, gate.transform).AddComponent<InteractableTripWireSystemHub>();
+            Area(lever.transform, 0f, 1f, 2f, 2f).AddComponent<InteractObjectControl>();
         });
         StandInInput.Hold("D"); RunUntil(() => X > 2.5f); StandInInput.Release("D"); Run(10);
         Assert.False(flag.Taken);
@@ -241,6 +252,14 @@ public class FreeRoamJobTests : IDisposable
         Assert.Null(player.GetComponent<PlayerInteractHandler>().InteractedObject);
         Run(100);
         Assert.Equal("raised", flag.Flag.skeleton.Skin.Name);
+
+        StandInInput.Hold("D"); RunUntil(() => X > 6.5f); StandInInput.Release("D"); Run(10);
+        Assert.False(gate.Open);
+        StandInInput.Press("E"); Run(5);
+        Assert.True(gate.Open);
+        StandInInput.Hold("D"); RunUntil(() => X > 12f, 200); StandInInput.Release("D"); Run(10);
+        Assert.True(gate.Open);                 // walking away from the lever leaves the gate open
+        Assert.True(X > 12f);                   // and the player walked through it
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
