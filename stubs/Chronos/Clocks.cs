@@ -67,25 +67,10 @@ namespace Chronos
 
         void OnDestroy() { if (s_instance == this) s_instance = null; }
 
-        public IEnumerable<GlobalClock> clocks
-        {
-            get { foreach (var c in GlobalClock.All) if (c != null) yield return c; }
-        }
-
-        public bool HasClock(string key) => FindClock(key) != null;
-
         public GlobalClock Clock(string key)
         {
             GlobalClock c = FindClock(key);
             if (c == null) throw new ArgumentException("Unknown global clock '" + key + "'.");
-            return c;
-        }
-
-        public GlobalClock AddClock(string key)
-        {
-            if (HasClock(key)) throw new ArgumentException("Global clock '" + key + "' already exists.");
-            GlobalClock c = gameObject.AddComponent<GlobalClock>();
-            c.key = key;
             return c;
         }
 

@@ -20,7 +20,7 @@ namespace Colorful
 
     public class FastVignette : BaseEffect
     {
-        public enum ColorMode { Classic, Desaturate, Colored }
+        public enum ColorMode { Classic }
 
         public ColorMode Mode = ColorMode.Classic;
         public Vector2 Center = new Vector2(.5f, .5f);
@@ -30,7 +30,6 @@ namespace Colorful
 
     public class ContrastVignette : BaseEffect
     {
-        public Vector2 Center = new Vector2(.5f, .5f);
         public float Sharpness = 32f;
         public float Darkness = 28f;
         public float Contrast = 20f;

@@ -5,10 +5,22 @@ using UnityEngine;
 
 public enum JoystickAxis
 {
-    Axis1Negative, Axis1Positive, Axis2Negative, Axis2Positive, Axis3Negative, Axis3Positive,
-    Axis4Negative, Axis4Positive, Axis5Negative, Axis5Positive, Axis6Negative, Axis6Positive,
-    Axis7Negative, Axis7Positive, Axis8Negative, Axis8Positive, Axis9Negative, Axis9Positive,
-    Axis10Negative, Axis10Positive,
+    Axis1Negative,
+    Axis1Positive,
+    Axis2Negative,
+    Axis2Positive,
+    Axis3Negative,
+    Axis3Positive,
+    Axis4Negative,
+    Axis4Positive,
+    Axis5Negative,
+    Axis5Positive,
+    Axis6Negative,
+    Axis6Positive,
+    Axis7Negative,
+    Axis7Positive,
+    Axis9Positive = 17,
+    Axis10Positive = 19,
 }
 
 public enum JoystickButton
@@ -27,7 +39,6 @@ public abstract class CustomInput
 {
     internal abstract string DeviceName { get; }
     internal virtual float Value => StandInInput.GetHeld(DeviceName) ? 1f : 0f;
-    internal bool Held => Value >= 0.5f;
     internal bool Down => StandInInput.GetDown(DeviceName);
     internal bool Up => StandInInput.GetUp(DeviceName);
 
@@ -178,10 +189,7 @@ public static class InputControl
     public static bool GetButton(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Held : StandInInput.GetHeld(name);
     public static bool GetButtonDown(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Down : StandInInput.GetDown(name);
     public static bool GetButtonUp(string name) => keys.TryGetValue(name, out KeyMapping m) ? m.Up : StandInInput.GetUp(name);
-    // Key calls with no binding of that name read the keyboard key Unity names so ("-", "[+]", "o").
-    public static bool GetKey(string name) => keys.ContainsKey(name) ? GetButton(name) : StandInInput.GetHeld(Input.Key(name));
     public static bool GetKeyDown(string name) => keys.ContainsKey(name) ? GetButtonDown(name) : StandInInput.GetDown(Input.Key(name));
-    public static bool GetKeyUp(string name) => keys.ContainsKey(name) ? GetButtonUp(name) : StandInInput.GetUp(Input.Key(name));
 
     public static bool GetMouseButton(MouseButton button) => StandInInput.GetHeld(button == MouseButton.Left ? "Mouse0" : "Mouse1");
 

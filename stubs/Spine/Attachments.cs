@@ -34,7 +34,7 @@ namespace Spine
         }
     }
 
-    public enum PositionMode { Fixed, Percent }
+    public enum PositionMode { Percent = 1 }
 
     public class PathConstraintData
     {

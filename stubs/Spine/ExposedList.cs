@@ -13,8 +13,6 @@ namespace Spine
         public ExposedList() : this(4) { }
         public ExposedList(int capacity) { Items = new T[Math.Max(1, capacity)]; }
 
-        public T this[int index] { get { return Items[index]; } set { Items[index] = value; } }
-
         public void Add(T item)
         {
             EnsureCapacity(Count + 1);
@@ -39,9 +37,6 @@ namespace Spine
             Array.Clear(Items, 0, Items.Length);
             Count = 0;
         }
-
-        public int IndexOf(T item) { return Array.IndexOf(Items, item, 0, Count); }
-        public bool Contains(T item) { return IndexOf(item) >= 0; }
 
         public IEnumerator<T> GetEnumerator()
         {

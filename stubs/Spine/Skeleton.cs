@@ -44,13 +44,6 @@ namespace Spine
             return e;
         }
 
-        public BoneData AddBone(string name, string parentName = null)
-        {
-            var b = new BoneData(Bones.Count, name, FindBone(parentName));
-            Bones.Add(b);
-            return b;
-        }
-
         // Adds a slot; attachmentName is its setup attachment, looked up in the skins.
         public SlotData AddSlot(string name, string attachmentName = null, string boneName = null)
         {
@@ -103,12 +96,6 @@ namespace Spine
             return null;
         }
 
-        public SlotData FindSlot(string name)
-        {
-            int i = FindSlotIndex(name);
-            return i < 0 ? null : Slots.Items[i];
-        }
-
         public int FindSlotIndex(string name)
         {
             for (int i = 0; i < Slots.Count; i++) if (Slots.Items[i].name == name) return i;
@@ -132,13 +119,6 @@ namespace Spine
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }
-
-        public BoneData(int index, string name, BoneData parent)
-        {
-            Index = index;
-            Name = name;
-            Parent = parent;
-        }
 
         public override string ToString() { return Name; }
     }

@@ -21,8 +21,6 @@ namespace Facepunch.Steamworks
             Instance = this;
         }
 
-        public void RunCallbacks() { }
-
         public void Dispose()
         {
             IsValid = false;
@@ -33,13 +31,11 @@ namespace Facepunch.Steamworks
     public class Stats
     {
         readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         // How many times StoreStats ran (Set with store = true stores too).
         public int StoreCount { get; private set; }
 
         public int GetInt(string name) => ints.TryGetValue(name, out int v) ? v : 0;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
 
         public bool Set(string name, int value, bool store = true)
         {
@@ -47,15 +43,6 @@ namespace Facepunch.Steamworks
             if (store) StoreStats();
             return true;
         }
-
-        public bool Set(string name, float value, bool store = true)
-        {
-            floats[name] = value;
-            if (store) StoreStats();
-            return true;
-        }
-
-        public bool Add(string name, int amount = 1, bool store = true) => Set(name, GetInt(name) + amount, store);
 
         public bool StoreStats() { StoreCount++; return true; }
     }
@@ -71,8 +58,6 @@ namespace Facepunch.Steamworks
     public class Achievements
     {
         readonly Dictionary<string, Achievement> all = new Dictionary<string, Achievement>();
-
-        public IEnumerable<Achievement> All => all.Values;
 
         public Achievement Find(string identifier) => all.TryGetValue(identifier, out Achievement a) ? a : null;
 

@@ -18,8 +18,6 @@ namespace UnityEngine.UI.Extensions
 
         int currentPage;
 
-        public int CurrentPage { get { return currentPage; } }
-
         Transform Container
         {
             get

@@ -13,7 +13,6 @@ namespace UnityEngine
         public float outTangent;
 
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     [Serializable]
@@ -25,7 +24,6 @@ namespace UnityEngine
         public AnimationCurve() { }
 
         public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); Sort(); } }
-        public int length => m_Keys.Count;
 
         void Sort() => m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         public float defaultFloat;
         public int defaultInt;
         public bool defaultBool;
-        public int nameHash => Animator.StringToHash(name);
     }
 
     public struct AnimatorStateInfo
@@ -26,15 +25,7 @@ namespace UnityEngine
 
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name; }
         public bool IsTag(string tag) => Animator.StringToHash(tag) == m_Tag;
-        public int fullPathHash => m_FullPath;
-        public int nameHash => m_FullPath;
-        public int shortNameHash => m_Name;
-        public int tagHash => m_Tag;
         public float normalizedTime => m_NormalizedTime;
-        public float length => m_Length;
-        public float speed => m_Speed;
-        public float speedMultiplier => m_SpeedMultiplier;
-        public bool loop => m_Loop;
     }
 
     public class Animator : Behaviour, ISerializationCallbackReceiver
@@ -86,12 +77,6 @@ namespace UnityEngine
         public int GetInteger(int id) => GetParam(id, 0, false)?.i ?? 0;
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => GetParam(id, AnimatorControllerParameterType.Float, true).f = value;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public float GetFloat(int id) => GetParam(id, 0, false)?.f ?? 0f;
-
-        public AnimatorControllerParameter[] parameters => m_params.Values.Select(p => new AnimatorControllerParameter
-        { name = p.name, type = p.type, defaultFloat = p.f, defaultInt = p.i, defaultBool = p.b }).ToArray();
-        public int parameterCount => m_params.Count;
 
         // Value the condition reads: numbers for float/int, 1/0 for bool/trigger.
         internal float ParamValue(int hash, out bool isTrigger)
@@ -117,9 +102,6 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool applyRootMotion { get; set; }
-        public bool isInitialized => m_controller != null;
-        public bool hasBoundPlayables => m_controller != null;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -152,19 +134,6 @@ namespace UnityEngine
         }
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour => m_behaviours.OfType<T>().ToArray();
-        public StateMachineBehaviour[] GetBehaviours(int fullPathHash, int layerIndex)
-        {
-            var s = m_controller?.FindState(layerIndex, fullPathHash);
-            return s != null && m_stateBehaviours.TryGetValue(s, out var b) ? b : new StateMachineBehaviour[0];
-        }
-
-        public int layerCount => m_layers.Length;
-        public string GetLayerName(int layerIndex) => m_controller != null && layerIndex < m_controller.m_layerNames.Count ? m_controller.m_layerNames[layerIndex] : null;
-        public int GetLayerIndex(string layerName) => m_controller?.m_layerNames.IndexOf(layerName) ?? -1;
-        public float GetLayerWeight(int layerIndex) => layerIndex < m_layers.Length ? m_layers[layerIndex].weight : 0f;
-        public void SetLayerWeight(int layerIndex, float weight) { if (layerIndex < m_layers.Length) m_layers[layerIndex].weight = weight; }
-
-        public bool HasState(int layerIndex, int stateID) => m_controller?.FindState(layerIndex, stateID) != null;
 
         // ---- running state ----
         class LayerRun
@@ -205,12 +174,6 @@ namespace UnityEngine
         // Play and CrossFade take effect on the next update, as in Unity.
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Queue(stateNameHash, layer, normalizedTime, 0f);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-            => CrossFade(StringToHash(stateName), normalizedTransitionDuration, layer, normalizedTimeOffset);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-            => Queue(stateHashName, layer, normalizedTimeOffset, -normalizedTransitionDuration);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-            => Queue(StringToHash(stateName), layer, fixedTimeOffset, fixedTransitionDuration);
 
         // fade > 0: seconds; fade < 0: fraction of the current state's length.
         void Queue(int hash, int layer, float normTime, float fade)
@@ -239,7 +202,6 @@ namespace UnityEngine
             m_behaviours.Clear();
         }
 
-        public void Update(float deltaTime) => Step(deltaTime);
         internal override void EngineUpdate(float deltaTime)
         {
             // Coming back after being disabled or deactivated: start over unless asked to keep the state.

@@ -9,12 +9,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress { get; private set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else m_completed += value; }
-            remove { m_completed -= value; }
-        }
         internal void SetProgress(float p) { progress = p; }
         internal void Complete()
         {

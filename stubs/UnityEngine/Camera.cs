@@ -3,8 +3,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         float m_aspect = -1f;
@@ -19,20 +17,11 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         float FullWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -49,34 +38,19 @@ namespace UnityEngine
             get => m_aspect > 0f ? m_aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
             set => m_aspect = value;
         }
-        public void ResetAspect() => m_aspect = -1f;
 
         // Camera space: x right, y up, z forward, in world units around the camera's position (scale ignored, as Unity's view matrix).
         Vector3 ViewToWorld(Vector3 v) => transform.position + transform.rotation * v;
-        Vector3 WorldToView(Vector3 w) => Quaternion.Inverse(transform.rotation) * (w - transform.position);
 
         public Vector3 ViewportToWorldPoint(Vector3 p)
             => ViewToWorld(new Vector3((p.x * 2f - 1f) * orthographicSize * aspect, (p.y * 2f - 1f) * orthographicSize, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 w)
-        {
-            var v = WorldToView(w);
-            return new Vector3((v.x / (orthographicSize * aspect) + 1f) * 0.5f, (v.y / orthographicSize + 1f) * 0.5f, v.z);
-        }
         public Vector3 ScreenToViewportPoint(Vector3 p)
         {
             var r = pixelRect;
             return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z);
         }
-        public Vector3 ViewportToScreenPoint(Vector3 p)
-        {
-            var r = pixelRect;
-            return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z);
-        }
         public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(ScreenToViewportPoint(p));
-        public Vector3 WorldToScreenPoint(Vector3 w) => ViewportToScreenPoint(WorldToViewportPoint(w));
         public Ray ViewportPointToRay(Vector3 p) => new Ray(ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.rotation * new Vector3(0f, 0f, 1f));
         public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
-
-        public void Render() { }
     }
 }

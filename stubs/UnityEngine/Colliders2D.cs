@@ -7,10 +7,7 @@ namespace UnityEngine
 {
     public class PhysicsMaterial2D : Object
     {
-        public float friction = 0.4f;
-        public float bounciness;
         public PhysicsMaterial2D() { }
-        public PhysicsMaterial2D(string name) { this.name = name; }
     }
 
     public class Collider2D : Behaviour
@@ -83,12 +80,6 @@ namespace UnityEngine
         internal Vector2 World(Transform t, Vector2 local) => t.TransformPoint(new Vector3(local.x + m_Offset.x, local.y + m_Offset.y, 0f));
         internal static float ScaleOf(Transform t) { Vector3 s = t.lossyScale; return Math.Max(Math.Abs(s.x), Math.Abs(s.y)); }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            foreach (var p in WorldPieces()) if (Geo2D.Contains(p, point)) return true;
-            return false;
-        }
-
         // Sweeps this collider along direction; fills results nearest first and returns how many.
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results) => Cast(direction, contactFilter, results, float.PositiveInfinity, true);
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance) => Cast(direction, contactFilter, results, distance, true);
@@ -122,7 +113,6 @@ namespace UnityEngine
         Vector2 m_Size = new Vector2(1f, 1f);
         float m_EdgeRadius;
         public Vector2 size { get => m_Size; set { m_Size = value; m_Version++; } }
-        public float edgeRadius { get => m_EdgeRadius; set { m_EdgeRadius = Math.Max(0f, value); m_Version++; } }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {
@@ -164,7 +154,6 @@ namespace UnityEngine
             }
         }
         public Vector2[] points { get => m_Paths.Count > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; set => SetPath(0, value); }
-        public Vector2[] GetPath(int index) => (Vector2[])m_Paths[index].Clone();
         public void SetPath(int index, Vector2[] points)
         {
             if (index >= m_Paths.Count) pathCount = index + 1;
@@ -194,7 +183,6 @@ namespace UnityEngine
         Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
         float m_EdgeRadius;
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = value != null ? (Vector2[])value.Clone() : new Vector2[0]; m_Version++; } }
-        public float edgeRadius { get => m_EdgeRadius; set { m_EdgeRadius = Math.Max(0f, value); m_Version++; } }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {

@@ -11,43 +11,6 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_until) return true;
-                m_until = -1f;
-                return false;
-            }
-        }
-        public override void Reset() { m_until = -1f; }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal enum Wait { Frame, Seconds, EndOfFrame, Fixed, Routine, Async }
@@ -166,10 +129,6 @@ namespace UnityEngine
         {
             if (routine != null && routine.m_owner == (object)owner) Kill(routine);
         }
-        public static void Stop(MonoBehaviour owner, string method)
-        {
-            foreach (var co in s_running.ToArray()) if (co.m_owner == (object)owner && co.m_method == method) Kill(co);
-        }
         public static void StopAll(MonoBehaviour owner)
         {
             foreach (var co in s_running.ToArray()) if (co.m_owner == (object)owner) Kill(co);
@@ -183,18 +142,11 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        public static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            if (repeat == 0f) { Debug.LogError("InvokeRepeating: repeat rate must be > 0"); return; }
-            s_invokes.Add(new InvokeTimer { owner = owner, method = method, next = Time.time + time, repeat = repeat });
-        }
         public static void CancelInvoke(MonoBehaviour owner, string method)
         {
             foreach (var t in s_invokes) if (t.owner == (object)owner && (method == null || t.method == method)) t.dead = true;
             s_invokes.RemoveAll(t => t.dead);
         }
-        public static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_invokes.Any(t => !t.dead && t.owner == (object)owner && (method == null || t.method == method));
         static void RunInvokes()
         {
             foreach (var t in s_invokes.ToArray())

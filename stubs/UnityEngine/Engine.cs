@@ -99,17 +99,6 @@ namespace UnityEngine
         }
         internal static void RegisterAsset(Object o) { s_assets.Add(o); }
         internal static IEnumerable<GameObject> LiveObjects() { foreach (var g in s_objects.ToArray()) if (!g.m_destroyed) yield return g; }
-        internal static int RootSiblingIndex(Transform t)
-        {
-            int i = 0;
-            foreach (var g in s_objects)
-            {
-                if (g.m_transform.m_parent != null || g.m_scene != t.m_gameObject.m_scene) continue;
-                if (g.m_transform == t) return i;
-                i++;
-            }
-            return 0;
-        }
         internal static void MoveToScene(GameObject go, SceneData scene)
         {
             if (go.m_isAsset) return;

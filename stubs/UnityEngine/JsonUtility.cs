@@ -48,11 +48,6 @@ namespace UnityEngine
             FromJsonOverwrite(json, target, type);
             return target;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            FromJsonOverwrite(json, objectToOverwrite, objectToOverwrite.GetType());
-        }
         static void FromJsonOverwrite(string json, object target, Type type)
         {
             if (string.IsNullOrEmpty(json)) return;
@@ -113,51 +108,5 @@ namespace UnityEngine
         }
 
         // ---- writing ----
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            var ms = new MemoryStream();
-            using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-                WriteObject(w, obj, 0);
-            return Encoding.UTF8.GetString(ms.ToArray());
-        }
-        static void WriteObject(Utf8JsonWriter w, object obj, int depth)
-        {
-            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
-            w.WriteStartObject();
-            foreach (var f in Fields(obj.GetType()))
-            {
-                w.WritePropertyName(f.Name);
-                Write(w, f.GetValue(obj), f.FieldType, depth + 1);
-            }
-            w.WriteEndObject();
-        }
-        static void Write(Utf8JsonWriter w, object v, Type t, int depth)
-        {
-            if (t == typeof(string)) { w.WriteStringValue((string)v ?? ""); return; }
-            if (t == typeof(bool)) { w.WriteBooleanValue((bool)v); return; }
-            if (t.IsEnum) { w.WriteNumberValue(Convert.ToInt64(v)); return; }
-            if (t == typeof(float)) { w.WriteNumberValue((float)v); return; }
-            if (t == typeof(double)) { w.WriteNumberValue((double)v); return; }
-            if (t == typeof(char)) { w.WriteNumberValue((int)(char)v); return; }
-            if (t.IsPrimitive || t == typeof(decimal)) { w.WriteNumberValue(Convert.ToDecimal(v, CultureInfo.InvariantCulture)); return; }
-            if (typeof(Object).IsAssignableFrom(t))
-            {
-                w.WriteStartObject(); w.WriteNumber("instanceID", v is Object o && Object.IsAlive(o) ? o.GetInstanceID() : 0); w.WriteEndObject();
-                return;
-            }
-            if (t.IsArray || IsList(t))
-            {
-                var et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                w.WriteStartArray();
-                if (v != null) foreach (var item in (IEnumerable)v) Write(w, item, et, depth + 1);
-                w.WriteEndArray();
-                return;
-            }
-            if (depth > 10) { w.WriteStartObject(); w.WriteEndObject(); return; }
-            if (v == null) v = New(t);
-            WriteObject(w, v, depth);
-        }
     }
 }

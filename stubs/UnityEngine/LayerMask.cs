@@ -18,23 +18,11 @@ namespace UnityEngine
             for (int i = 0; i < game.Length; i++) Names[8 + i] = game[i];
         }
 
-        // Gives a name a layer index: the given one, or the first free index from 8 if index < 0. Returns the index.
-        public static int RegisterLayerName(string layerName, int index = -1)
-        {
-            int existing = NameToLayer(layerName);
-            if (existing >= 0 && index < 0) return existing;
-            if (index < 0) for (int i = 8; i < 32; i++) if (Names[i] == null) { index = i; break; }
-            if (index < 0 || index > 31) return -1;
-            Names[index] = layerName;
-            return index;
-        }
-
         public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? (Names[layer] ?? "") : "";
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++) if (Names[i] != null && Names[i] == layerName) return i;

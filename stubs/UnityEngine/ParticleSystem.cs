@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemCurveMode { Constant = 0, TwoConstants = 3 }
 
     public class ParticleSystem : Component
     {
@@ -15,7 +14,6 @@ namespace UnityEngine
             public float constantMin, constantMax, curveMultiplier;
             public AnimationCurve curve;
             public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curveMultiplier = 1f; curve = null; }
-            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; curveMultiplier = 1f; curve = null; }
             public float constant { get => constantMax; set { constantMax = value; constantMin = value; } }
             public float Evaluate(float time) => mode == ParticleSystemCurveMode.Constant ? constantMax
                 : mode == ParticleSystemCurveMode.TwoConstants ? (constantMin + constantMax) * 0.5f
@@ -23,21 +21,10 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
-        public struct MinMaxGradient
-        {
-            public ParticleSystemGradientMode mode;
-            public Color colorMin, colorMax;
-            public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-            public Color color { get => colorMax; set { colorMax = value; colorMin = value; } }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        }
-
         // Module values live here; the module structs are views onto them, as in Unity.
         internal float m_duration = 5f, m_simulationSpeed = 1f;
         internal bool m_loop = true, m_playOnAwake = true, m_emissionEnabled = true;
-        internal MinMaxCurve m_startLifetime = 5f, m_startSpeed = 5f, m_startSize = 1f, m_startRotation = 0f, m_gravityModifier = 0f, m_rateOverTime = 10f, m_rateOverDistance = 0f;
-        internal MinMaxGradient m_startColor = Color.white;
+        internal MinMaxCurve m_startLifetime = 5f, m_rateOverTime = 10f;
         internal int m_maxParticles = 1000;
 
         public struct MainModule
@@ -45,16 +32,7 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem p) { ps = p; }
             public float duration { get => ps.m_duration; set => ps.m_duration = value; }
-            public bool loop { get => ps.m_loop; set => ps.m_loop = value; }
-            public bool playOnAwake { get => ps.m_playOnAwake; set => ps.m_playOnAwake = value; }
-            public float simulationSpeed { get => ps.m_simulationSpeed; set => ps.m_simulationSpeed = value; }
             public MinMaxCurve startLifetime { get => ps.m_startLifetime; set => ps.m_startLifetime = value; }
-            public MinMaxCurve startSpeed { get => ps.m_startSpeed; set => ps.m_startSpeed = value; }
-            public MinMaxCurve startSize { get => ps.m_startSize; set => ps.m_startSize = value; }
-            public MinMaxCurve startRotation { get => ps.m_startRotation; set => ps.m_startRotation = value; }
-            public MinMaxCurve gravityModifier { get => ps.m_gravityModifier; set => ps.m_gravityModifier = value; }
-            public MinMaxGradient startColor { get => ps.m_startColor; set => ps.m_startColor = value; }
-            public int maxParticles { get => ps.m_maxParticles; set => ps.m_maxParticles = value; }
         }
 
         public struct EmissionModule
@@ -62,9 +40,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem p) { ps = p; }
             public bool enabled { get => ps.m_emissionEnabled; set => ps.m_emissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => ps.m_rateOverTime; set => ps.m_rateOverTime = value; }
-            public float rateOverTimeMultiplier { get => ps.m_rateOverTime.constant; set { var c = ps.m_rateOverTime; c.constant = value; ps.m_rateOverTime = c; } }
-            public MinMaxCurve rateOverDistance { get => ps.m_rateOverDistance; set => ps.m_rateOverDistance = value; }
         }
 
         public MainModule main => new MainModule(this);
@@ -74,12 +49,7 @@ namespace UnityEngine
         float m_time, m_emitCarry;
         bool m_playing, m_paused, m_emitting;
 
-        public bool isPlaying => m_playing && !m_paused;
-        public bool isPaused => m_paused;
-        public bool isEmitting => m_playing && m_emitting && !m_paused;
-        public bool isStopped => !m_playing && !m_paused && m_lives.Count == 0;
         public int particleCount => m_lives.Count;
-        public float time { get => m_time; set => m_time = Mathf.Max(0f, value); }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
@@ -93,7 +63,6 @@ namespace UnityEngine
             }
         }
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var p in Systems(withChildren))
@@ -102,14 +71,7 @@ namespace UnityEngine
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { p.m_lives.Clear(); p.m_playing = false; p.m_time = 0f; }
             }
         }
-        public void Pause(bool withChildren = true) { foreach (var p in Systems(withChildren)) if (p.m_playing) p.m_paused = true; }
-        public void Clear(bool withChildren = true) { foreach (var p in Systems(withChildren)) p.m_lives.Clear(); }
         public void Emit(int count) { for (int i = 0; i < count && m_lives.Count < m_maxParticles; i++) m_lives.Add(m_startLifetime.Evaluate(0f)); }
-        public bool IsAlive(bool withChildren = true)
-        {
-            foreach (var p in Systems(withChildren)) if (p.m_lives.Count > 0 || p.isEmitting) return true;
-            return false;
-        }
 
         internal override void EngineUpdate(float deltaTime)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public float fraction { get; set; }
         public Collider2D collider { get => m_Collider; internal set => m_Collider = value; }
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
         public Transform transform => m_Collider != null ? (m_Collider.attachedRigidbody != null ? m_Collider.attachedRigidbody.transform : m_Collider.transform) : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
     }
@@ -25,7 +24,6 @@ namespace UnityEngine
         public Vector2 pointB { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public bool isOverlapped => distance < 0f;
         public bool isValid { get; set; }
     }
 
@@ -38,10 +36,7 @@ namespace UnityEngine
         public float minDepth;
         public float maxDepth;
 
-        public static ContactFilter2D NoFilter() => new ContactFilter2D { useTriggers = true, layerMask = -1, minDepth = float.NegativeInfinity, maxDepth = float.PositiveInfinity };
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() => useLayerMask = false;
-        public void SetDepth(float minDepth, float maxDepth) { this.minDepth = minDepth; this.maxDepth = maxDepth; useDepth = true; }
 
         internal bool Accepts(Collider2D c)
         {
@@ -56,19 +51,13 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
         public Vector2 relativeVelocity { get; internal set; }
-        public bool enabled { get; internal set; } = true;
     }
 
     public static class Physics2D
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -187,28 +176,22 @@ namespace UnityEngine
         }
 
         // ---- public queries ----
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, float.PositiveInfinity);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction, distance, DefaultRaycastLayers);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) => Raycast(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity);
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth) => Raycast(origin, direction, distance, layerMask, minDepth, float.PositiveInfinity);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
         {
             var hits = RayAll(origin, direction, distance, layerMask, minDepth, maxDepth);
             return hits.Count > 0 ? hits[0] : default;
         }
 
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) => RaycastAll(origin, direction, float.PositiveInfinity);
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) => RaycastAll(origin, direction, distance, DefaultRaycastLayers);
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) =>
             RayAll(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity).ToArray();
 
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end) => Linecast(start, end, DefaultRaycastLayers);
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
         {
             var hits = RayAll(start, end - start, (end - start).magnitude, layerMask, float.NegativeInfinity, float.PositiveInfinity);
             return hits.Count > 0 ? hits[0] : default;
         }
-        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end) => LinecastAll(start, end, DefaultRaycastLayers);
         public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask) =>
             RayAll(start, end - start, (end - start).magnitude, layerMask, float.NegativeInfinity, float.PositiveInfinity).ToArray();
 
@@ -222,15 +205,11 @@ namespace UnityEngine
             var shape = new List<Piece2D> { Piece2D.Of(corners, 0f) };
             return ShapeCast(shape, origin, direction, distance, c => QueryAccepts(c, layerMask, float.NegativeInfinity, float.PositiveInfinity));
         }
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction) => BoxCast(origin, size, angle, direction, float.PositiveInfinity);
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance) => BoxCast(origin, size, angle, direction, distance, DefaultRaycastLayers);
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance, int layerMask)
         {
             var hits = BoxCastList(origin, size, angle, direction, distance, layerMask);
             return hits.Count > 0 ? hits[0] : default;
         }
-        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction) => BoxCastAll(origin, size, angle, direction, float.PositiveInfinity);
-        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance) => BoxCastAll(origin, size, angle, direction, distance, DefaultRaycastLayers);
         public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance, int layerMask) =>
             BoxCastList(origin, size, angle, direction, distance, layerMask).ToArray();
 

@@ -5,9 +5,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_pivot = new Vector2(0.5f, 0.5f), m_sizeDelta = new Vector2(100f, 100f);
 
         RectTransform() { }
@@ -53,11 +50,6 @@ namespace UnityEngine
             get { var lp = localPosition; return new Vector2(lp.x, lp.y) - AnchorReference; }
             set { var r = AnchorReference; localPosition = new Vector3(r.x + value.x, r.y + value.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
 
         // Anchors, pivot and size keep this transform's anchored position and its descendants', as in Unity.
         void Keep(System.Action change)
@@ -75,7 +67,6 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get => m_anchorMin; set => Keep(() => m_anchorMin = value); }
         public Vector2 anchorMax { get => m_anchorMax; set => Keep(() => m_anchorMax = value); }
-        public Vector2 pivot { get => m_pivot; set => Keep(() => m_pivot = value); }
         public Vector2 sizeDelta { get => m_sizeDelta; set => Keep(() => m_sizeDelta = value); }
 
         public Vector2 offsetMin
@@ -97,30 +88,6 @@ namespace UnityEngine
                 sizeDelta = m_sizeDelta + offset;
                 anchoredPosition += Mul(offset, m_pivot);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var pr = ParentRect;
-            var sd = m_sizeDelta;
-            int i = (int)axis;
-            float parentSize = i == 0 ? pr.width : pr.height;
-            sd[i] = size - parentSize * (m_anchorMax[i] - m_anchorMin[i]);
-            sizeDelta = sd;
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            var r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
     }
 }

@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-
     public class Renderer : Component
     {
         Material[] m_shared = new Material[0];
@@ -13,7 +11,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -22,7 +19,6 @@ namespace UnityEngine
             get => m_shared.Length > 0 ? m_shared[0] : null;
             set { if (m_shared.Length == 0) m_shared = new Material[1]; m_shared[0] = value; m_instanced = false; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_shared.Clone(); set { m_shared = value != null ? (Material[])value.Clone() : new Material[0]; m_instanced = false; } }
 
         // Reading material gives this renderer its own copy, as in Unity.
         public Material material
@@ -30,7 +26,6 @@ namespace UnityEngine
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; m_instanced = true; }
         }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; m_instanced = true; } }
 
         void Instance()
         {
@@ -47,8 +42,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
         public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
-        public Vector2 size { get; set; }
 
         public override Bounds bounds
         {
@@ -73,36 +66,20 @@ namespace UnityEngine
 
         public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
-        public Vector3 GetPosition(int index) => m_positions[index];
         public void SetPositions(Vector3[] positions)
         {
             if (positions == null) return;
             for (int i = 0; i < positions.Length && i < m_positions.Length; i++) m_positions[i] = positions[i];
         }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_positions.Length);
-            Array.Copy(m_positions, positions, n);
-            return n;
-        }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
     }
 
     public class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public void Clear() { }
     }
 }

@@ -22,8 +22,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public byte[] bytes => m_bytes;
-        public long dataSize => m_bytes.Length;
         public override string ToString() => text;
     }
 
@@ -89,14 +87,12 @@ namespace UnityEngine
             return o;
         }
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
         {
             foreach (var f in FindFiles(path)) { var o = LoadFile(f, systemTypeInstance ?? typeof(Object)); if (o != null) return o; }
             return null;
         }
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
@@ -106,8 +102,6 @@ namespace UnityEngine
             foreach (var f in files) { var o = LoadFile(f, systemTypeInstance ?? typeof(Object)); if (o != null) result.Add(o); }
             return result.ToArray();
         }
-        public static T GetBuiltinResource<T>(string path) where T : Object => null;
-        public static void UnloadAsset(Object assetToUnload) { if (assetToUnload != null) s_cache.Where(kv => kv.Value == (object)assetToUnload).Select(kv => kv.Key).ToList().ForEach(k => s_cache.Remove(k)); }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
 
         // Every object of the type, inactive ones and assets (prefabs, ScriptableObjects) included.

@@ -7,8 +7,7 @@ namespace UnityEngine
 {
     public enum ForceMode2D { Force = 0, Impulse = 1 }
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
-    [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
+    [Flags] public enum RigidbodyConstraints2D { FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
 
     public sealed class Rigidbody2D : Component
     {
@@ -32,15 +31,8 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public float gravityScale { get; set; } = 1f;
         public RigidbodyConstraints2D constraints { get; set; }
-        public bool freezeRotation
-        {
-            get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0;
-            set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation;
-        }
-        public RigidbodyInterpolation2D interpolation { get; set; }
 
         public Vector2 velocity { get => m_Velocity; set { m_Velocity = value; if (value != Vector2.zero) m_Sleeping = false; } }
-        public float angularVelocity { get => m_AngularVelocity; set { m_AngularVelocity = value; if (value != 0f) m_Sleeping = false; } }
 
         public Vector2 position
         {
@@ -53,9 +45,6 @@ namespace UnityEngine
             set { Vector3 e = transform.eulerAngles; transform.rotation = Quaternion.Euler(e.x, e.y, value); }
         }
 
-        public void MovePosition(Vector2 position) { m_MovePosition = position; m_HasMovePosition = true; m_Sleeping = false; }
-        public void MoveRotation(float angle) { m_MoveRotation = angle; m_HasMoveRotation = true; m_Sleeping = false; }
-
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
@@ -63,18 +52,6 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) m_Velocity += force / mass; else m_Force += force;
             m_Sleeping = false;
         }
-        public void AddTorque(float torque) => AddTorque(torque, ForceMode2D.Force);
-        public void AddTorque(float torque, ForceMode2D mode)
-        {
-            if (bodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) m_AngularVelocity += torque / mass * Mathf.Rad2Deg; else m_Torque += torque;
-            m_Sleeping = false;
-        }
-
-        public void Sleep() => m_Sleeping = true;
-        public void WakeUp() => m_Sleeping = false;
-        public bool IsSleeping() => m_Sleeping;
-        public bool IsAwake() => !m_Sleeping;
 
         internal bool InWorld => IsAlive(this) && m_gameObject != null && simulated && !m_gameObject.IsAsset && m_gameObject.activeInHierarchy;
 

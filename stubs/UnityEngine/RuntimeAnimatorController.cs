@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object
     {
-        public enum ConditionMode { If = 1, IfNot = 2, Greater = 3, Less = 4, Equals = 6, NotEqual = 7 }
+        public enum ConditionMode { If = 1, IfNot = 2, Greater = 3, Less = 4, Equals = 6 }
 
         public class Condition
         {
@@ -56,7 +56,6 @@ namespace UnityEngine
             public Transition WhenInt(string parameter, ConditionMode mode, int value) => When(parameter, mode, value, AnimatorControllerParameterType.Int);
             public Transition WhenFloat(string parameter, ConditionMode mode, float value) => When(parameter, mode, value, AnimatorControllerParameterType.Float);
             public Transition AtExitTime(float normalizedExitTime = 1f) { hasExitTime = true; exitTime = normalizedExitTime; return this; }
-            public Transition WithDuration(float seconds) { duration = seconds; hasFixedDuration = true; return this; }
         }
 
         internal readonly List<string> m_layerNames = new List<string> { "Base Layer" };
@@ -68,7 +67,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController() { name = "Controller"; }
 
-        public AnimationClip[] animationClips => m_states.Where(s => s.motion != null).Select(s => s.motion).Distinct().ToArray();
         public int layerCount => m_layerNames.Count;
 
         public int AddLayer(string layerName, float defaultWeight = 0f) { m_layerNames.Add(layerName); m_layerWeights.Add(defaultWeight); return m_layerNames.Count - 1; }
@@ -92,7 +90,6 @@ namespace UnityEngine
             s.motion = clip;
             return s;
         }
-        public void SetDefaultState(string stateName, int layer = 0) => m_default[layer] = Get(stateName, layer);
 
         public Transition AddTransition(string from, string to, int layer = 0)
         {

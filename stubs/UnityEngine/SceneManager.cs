@@ -23,20 +23,10 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData d) { m_data = d; }
         public int handle => m_data?.handle ?? 0;
         public string name { get => m_data?.name; set { if (m_data != null) m_data.name = value; } }
-        public string path => m_data?.path ?? "";
-        public int buildIndex => m_data?.buildIndex ?? -1;
         public bool isLoaded => m_data != null && m_data.isLoaded;
-        public bool isDirty => false;
-        public bool IsValid() => m_data != null;
-        public int rootCount => Roots().Count();
-        IEnumerable<GameObject> Roots() { var d = m_data; return d == null ? Enumerable.Empty<GameObject>() : Engine.LiveObjects().Where(g => g.m_scene == d && g.m_transform.m_parent == null); }
-        public GameObject[] GetRootGameObjects() => Roots().ToArray();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(Roots()); }
         public bool Equals(Scene other) => m_data == other.m_data;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;
-        public static bool operator ==(Scene a, Scene b) => a.m_data == b.m_data;
-        public static bool operator !=(Scene a, Scene b) => a.m_data != b.m_data;
         public override string ToString() => name ?? "";
     }
 
@@ -71,44 +61,12 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static SceneData TargetScene => s_building ?? s_active;
-        internal static void MoveToDontDestroy(GameObject root) => Engine.MoveToScene(root, s_dontDestroy);
 
-        public static int sceneCount => s_loaded.Count;
-        public static int sceneCountInBuildSettings => s_buildOrder.Count;
-        public static Scene GetActiveScene() => new Scene(s_active);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.m_data == null || !scene.m_data.isLoaded || !s_loaded.Contains(scene.m_data)) return false;
-            var old = s_active;
-            s_active = scene.m_data;
-            if (old != s_active) activeSceneChanged?.Invoke(new Scene(old), scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(s_loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(s_loaded.FirstOrDefault(s => s.name == name || s.path == name));
-        public static Scene GetSceneByPath(string path) => GetSceneByName(path);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_loaded.FirstOrDefault(s => s.buildIndex == buildIndex));
-        public static Scene CreateScene(string sceneName)
-        {
-            var d = new SceneData { name = sceneName, isLoaded = true };
-            s_loaded.Add(d);
-            return new Scene(d);
-        }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go != null && scene.m_data != null && go.transform.parent == null) Engine.MoveToScene(go, scene.m_data);
-        }
-
-        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_buildOrder.Count ? s_buildOrder[buildIndex] : "#" + buildIndex;
 
         // Unity loads in the next frame; so does this (at the start of the next Engine.Step).
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => s_pending.Add(new Pending { name = sceneName, mode = mode });
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
@@ -116,7 +74,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (scene.m_data == null || !scene.m_data.isLoaded) { Debug.LogError("UnloadSceneAsync: scene is not loaded"); return null; }
@@ -124,7 +81,6 @@ namespace UnityEngine.SceneManagement
             s_pending.Add(new Pending { unload = scene.m_data, op = op });
             return op;
         }
-        [Obsolete] public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.IsValid()) return false; Unload(s.m_data); return true; }
 
         internal static void ProcessPending()
         {

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.Sprite (not Unity): a named rectangle of a texture with pivot and pixels-per-unit; bounds are computed from them.
 namespace UnityEngine
 {
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { Tight = 1 }
 
     public sealed class Sprite : Object
     {
@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }          // in pixels, from the rect's bottom-left
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }         // left, bottom, right, top, in pixels

@@ -25,10 +25,6 @@ namespace UnityEngine
         public static bool GetHeld(string name) => name != null && s_held.Contains(name);
         public static bool GetUp(string name) => name != null && s_up.Contains(name);
         public static float GetAxis(string name) => name != null && s_axes.TryGetValue(name, out var v) ? v : 0f;
-        public static bool anyHeld => s_held.Count > 0;
-        public static bool anyDown => s_down.Count > 0;
-        public static IEnumerable<string> HeldNames => s_held.ToArray();
-        public static IEnumerable<string> DownNames => s_down.ToArray();
 
         internal static void EndFrame()
         {

@@ -18,7 +18,6 @@ namespace UnityEngine
         public AnimationClip() { }
         public AnimationClip(string name, float length, bool loop = false) { this.name = name; this.length = length; isLooping = loop; }
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public bool isLooping { get; set; }
         // Animation events: the Animator playing a state with this clip sends each one's function to its GameObject when the clip passes its time.
         public AnimationEvent[] events { get => m_events.ToArray(); set { m_events.Clear(); if (value != null) m_events.AddRange(value); } }

@@ -24,25 +24,12 @@ namespace UnityEngine
 
         public static float deltaTime => s_inFixedStep ? s_fixedDeltaTime : s_deltaTime;
         public static float unscaledDeltaTime => s_inFixedStep ? s_fixedDeltaTime : FrameLength;
-        public static float smoothDeltaTime => s_deltaTime;
         public static float time => s_inFixedStep ? s_fixedTime : s_time;
         public static float unscaledTime => s_unscaledTime;
-        public static float fixedTime => s_fixedTime;
-        public static float fixedUnscaledTime => s_fixedTime;
-        public static float fixedUnscaledDeltaTime => s_fixedDeltaTime;
         public static float timeSinceLevelLoad => s_time - s_levelLoadTime;
         public static float realtimeSinceStartup => s_unscaledTime;
-        public static double timeAsDouble => s_time;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
-        public static bool inFixedTimeStep => s_inFixedStep;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float fixedDeltaTime { get => s_fixedDeltaTime; set => s_fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
-        public static float timeScale
-        {
-            get => s_timeScale;
-            set { if (value < 0f) { Debug.LogError("Time.timeScale can't be negative"); return; } s_timeScale = value; }
-        }
-        public static int captureFramerate { get; set; }
     }
 }

@@ -22,12 +22,6 @@ namespace Spine.Unity
             if (stateData == null) stateData = new AnimationStateData(GetSkeletonData(true));
             return stateData;
         }
-
-        public void Clear()
-        {
-            skeletonData = null;
-            stateData = null;
-        }
     }
 
     public class SkeletonRenderer : MonoBehaviour

@@ -26,6 +26,6 @@ namespace Spine.Unity
         public enum Mode { Follow, Override }
 
         public Mode mode;
-        public bool position = true, rotation = true, scale;
+        public bool position = true;
     }
 }

@@ -29,18 +29,12 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public bool ignoreListenerPause { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying => (m_playing && !m_paused) || m_oneShotLeft > 0f;
-        public float time { get => m_time; set => m_time = Mathf.Max(0f, value); }
 
         public void Play() { m_delay = 0f; Begin(); }
-        public void PlayDelayed(float delay) { m_delay = Mathf.Max(0f, delay); Begin(); }
         // Starts at `time` (0 after Stop or the clip's end; a source that was playing or paused starts over).
         void Begin()
         {
@@ -49,16 +43,12 @@ namespace UnityEngine
             m_playing = true; m_paused = false;
         }
         public void Stop() { m_playing = false; m_paused = false; m_time = 0f; m_oneShotLeft = 0f; m_delay = 0f; }
-        public void Pause() { if (m_playing) m_paused = true; }
-        public void UnPause() { m_paused = false; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
             m_oneShotLeft = Mathf.Max(m_oneShotLeft, clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
         }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
 
         internal override void EngineUpdate(float deltaTime)
         {
@@ -79,8 +69,6 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }
 
@@ -93,27 +81,14 @@ namespace UnityEngine.Audio
         internal readonly List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
 
         public AudioMixer() { }
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
         // Stand-in: the snapshot last transitioned to (Unity has no getter for it).
         public AudioMixerSnapshot activeSnapshot { get; internal set; }
 
         public bool SetFloat(string name, float value) { m_floats[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_floats.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_floats.Remove(name);
 
         // Stand-in builders for the host/tests (mixers are assets in Unity).
         public AudioMixerSnapshot AddSnapshot(string name) { var s = new AudioMixerSnapshot(this, name); m_snapshots.Add(s); return s; }
         public AudioMixerGroup AddGroup(string name) { var g = new AudioMixerGroup(this, name); m_groups.Add(g); return g; }
-
-        public AudioMixerSnapshot FindSnapshot(string name) => m_snapshots.FirstOrDefault(s => s.name == name);
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) => m_groups.Where(g => string.IsNullOrEmpty(subPath) || g.name.Contains(subPath)).ToArray();
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            if (snapshots == null || snapshots.Length == 0) return;
-            int best = 0;
-            for (int i = 1; i < snapshots.Length && weights != null && i < weights.Length; i++) if (weights[i] > weights[best]) best = i;
-            activeSnapshot = snapshots[best];
-        }
     }
 
     public class AudioMixerGroup : Object

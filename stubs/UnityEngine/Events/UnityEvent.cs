@@ -14,23 +14,16 @@ namespace UnityEngine.Events
         private readonly List<Delegate> listeners = new List<Delegate>();
 
         protected void AddCall(Delegate call) { if (call != null) listeners.Add(call); }
-        protected void RemoveCall(Delegate call)
-        {
-            int i = listeners.FindIndex(d => d.Equals(call));
-            if (i >= 0) listeners.RemoveAt(i);
-        }
         // A copy, so listeners added or removed while invoking take effect on the next Invoke.
         protected Delegate[] Calls() { return listeners.ToArray(); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
-        internal int ListenerCount { get { return listeners.Count; } }
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
         public void Invoke() { foreach (var d in Calls()) ((UnityAction)d)(); }
     }
 
@@ -38,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
         public void Invoke(T0 arg0) { foreach (var d in Calls()) ((UnityAction<T0>)d)(arg0); }
     }
 }

@@ -22,12 +22,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         static readonly List<Selectable> s_all = new List<Selectable>();
-        public static Selectable[] allSelectablesArray => s_all.ToArray();
-        public static int allSelectableCount => s_all.Count;
 
         bool m_Interactable = true;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
-        public bool interactable { get => m_Interactable; set { m_Interactable = value; if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject) EventSystem.current.SetSelectedGameObject(null); } }
         public Graphic targetGraphic { get; set; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         protected bool isPointerInside { get; set; }
@@ -100,16 +97,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
-        }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
         public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
         public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
         public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
     }
@@ -139,7 +127,6 @@ namespace UnityEngine.UI
         bool m_IsOn;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool notify)
         {
@@ -162,16 +149,8 @@ namespace UnityEngine.UI
         float m_Value, m_Min, m_Max = 1f;
         bool m_Whole;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => m_Min; set { m_Min = value; Set(m_Value, true); } }
         public float maxValue { get => m_Max; set { m_Max = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_Whole; set { m_Whole = value; Set(m_Value, true); } }
         public float value { get => m_Whole ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_Min, m_Max) ? 0f : Mathf.InverseLerp(m_Min, m_Max, value);
-            set => this.value = Mathf.Lerp(m_Min, m_Max, value);
-        }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
