@@ -73,7 +73,7 @@ namespace UnityEngine
             var g = new GameObject(src.m_name, false, null);
             if (g.m_transform == null || g.m_transform.GetType() != src.m_transform.GetType())
                 g.AttachComponent((Component)CreateInstance(src.m_transform.GetType()));
-            g.m_activeSelf = src.m_activeSelf; g.tag = src.tag; g.layer = src.layer; g.hideFlags = src.hideFlags;
+            g.m_activeSelf = src.m_activeSelf; g.tag = src.tag; g.layer = src.layer;
             map[src] = g;
             var st = src.m_transform; var t = g.m_transform;
             map[st] = t;
@@ -97,7 +97,6 @@ namespace UnityEngine
         {
             try { (src as ISerializationCallbackReceiver)?.OnBeforeSerialize(); } catch (Exception e) { Engine.ReportException(e); }
             CopyFields(src, dst, map, 0);
-            dst.hideFlags = src.hideFlags;
             try { (dst as ISerializationCallbackReceiver)?.OnAfterDeserialize(); } catch (Exception e) { Engine.ReportException(e); }
         }
 

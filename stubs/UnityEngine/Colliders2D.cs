@@ -111,14 +111,13 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         Vector2 m_Size = new Vector2(1f, 1f);
-        float m_EdgeRadius;
         public Vector2 size { get => m_Size; set { m_Size = value; m_Version++; } }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {
             Vector2 h = m_Size * 0.5f;
             into.Add(Piece2D.Of(new[] { World(t, new Vector2(-h.x, -h.y)), World(t, new Vector2(h.x, -h.y)), World(t, new Vector2(h.x, h.y)), World(t, new Vector2(-h.x, h.y)) },
-                m_EdgeRadius * ScaleOf(t)));
+                0f));
         }
     }
 
@@ -181,14 +180,12 @@ namespace UnityEngine
     public class EdgeCollider2D : Collider2D
     {
         Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-        float m_EdgeRadius;
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = value != null ? (Vector2[])value.Clone() : new Vector2[0]; m_Version++; } }
 
         internal override void BuildPieces(Transform t, List<Piece2D> into)
         {
-            float r = m_EdgeRadius * ScaleOf(t);
             for (int i = 0; i + 1 < m_Points.Length; i++)
-                into.Add(Piece2D.Of(new[] { World(t, m_Points[i]), World(t, m_Points[i + 1]) }, r));
+                into.Add(Piece2D.Of(new[] { World(t, m_Points[i]), World(t, m_Points[i + 1]) }, 0f));
         }
     }
 }

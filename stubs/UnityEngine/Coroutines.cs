@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions (not Unity): Coroutine, WaitForSeconds & co, Invoke timers.
+// Stand-in for Unity's coroutine scheduler and yield instructions (not Unity): Coroutine, WaitForSeconds & co.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,10 +31,8 @@ namespace UnityEngine
     internal static class Coroutines
     {
         static readonly List<Coroutine> s_running = new List<Coroutine>();
-        class InvokeTimer { public MonoBehaviour owner; public string method; public float next, repeat; public bool dead; }
-        static readonly List<InvokeTimer> s_invokes = new List<InvokeTimer>();
 
-        public static void Clear() { s_running.Clear(); s_invokes.Clear(); }
+        public static void Clear() { s_running.Clear(); }
 
         public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
         {
@@ -112,7 +110,6 @@ namespace UnityEngine
             Run(co => co.m_frame < f && (co.m_wait == Coroutine.Wait.Frame
                 || (co.m_wait == Coroutine.Wait.Seconds && Time.time >= co.m_until - 1e-6f)
                 || (co.m_wait == Coroutine.Wait.Async && co.m_waitAsync.isDone)));
-            RunInvokes();
         }
         public static void RunEndOfFrame()
         {
@@ -139,27 +136,6 @@ namespace UnityEngine
             if (co.m_done) return;
             co.m_done = true;
             s_running.Remove(co);
-        }
-
-        // ---- Invoke ----
-        public static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (var t in s_invokes) if (t.owner == (object)owner && (method == null || t.method == method)) t.dead = true;
-            s_invokes.RemoveAll(t => t.dead);
-        }
-        static void RunInvokes()
-        {
-            foreach (var t in s_invokes.ToArray())
-            {
-                if (t.dead) continue;
-                if (t.owner.m_destroyed) { t.dead = true; continue; }
-                if (Time.time < t.next - 1e-6f) continue;
-                if (t.repeat > 0f) t.next += t.repeat; else t.dead = true;
-                var m = Lifecycle.Find(t.owner.GetType(), t.method);
-                if (m == null) { Debug.LogError("Trying to Invoke method: " + t.owner.GetType().Name + "." + t.method + " couldn't be called."); continue; }
-                Messages.Invoke(t.owner, m, null);
-            }
-            s_invokes.RemoveAll(t => t.dead);
         }
     }
 }

@@ -276,7 +276,6 @@ namespace UnityEngine
                 if (mb.m_awoken && active && mb.m_enabled) Lifecycle.Call(mb, Lifecycle.OnDisable);
                 if (mb.m_awoken) Lifecycle.Call(mb, Lifecycle.OnDestroy);
                 Coroutines.StopAll(mb);
-                Coroutines.CancelInvoke(mb, null);
                 s_behaviours.Remove(mb);
                 s_deferred.Remove(mb);
             }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.MonoBehaviour and ScriptableObject (not Unity): coroutines, Invoke timers, print.
+// Stand-in for Unity's UnityEngine.MonoBehaviour and ScriptableObject (not Unity): coroutines, print.
 using System;
 using System.Collections;
 using System.Reflection;

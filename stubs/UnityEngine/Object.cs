@@ -5,9 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int s_nextId;
@@ -15,7 +12,6 @@ namespace UnityEngine
         internal string m_name = "";
         internal bool m_destroyed;
         internal bool m_destroyQueued;
-        public HideFlags hideFlags { get; set; }
 
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_name;

@@ -14,11 +14,6 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> s_All = new List<Rigidbody2D>();
 
         Vector2 m_Velocity, m_Force;
-        float m_AngularVelocity, m_Torque;
-        bool m_Sleeping;
-        bool m_HasMovePosition, m_HasMoveRotation;
-        Vector2 m_MovePosition;
-        float m_MoveRotation;
 
         public Rigidbody2D() { s_All.Add(this); }
 
@@ -32,7 +27,7 @@ namespace UnityEngine
         public float gravityScale { get; set; } = 1f;
         public RigidbodyConstraints2D constraints { get; set; }
 
-        public Vector2 velocity { get => m_Velocity; set { m_Velocity = value; if (value != Vector2.zero) m_Sleeping = false; } }
+        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
 
         public Vector2 position
         {
@@ -50,34 +45,24 @@ namespace UnityEngine
         {
             if (bodyType != RigidbodyType2D.Dynamic) return;
             if (mode == ForceMode2D.Impulse) m_Velocity += force / mass; else m_Force += force;
-            m_Sleeping = false;
         }
 
         internal bool InWorld => IsAlive(this) && m_gameObject != null && simulated && !m_gameObject.IsAsset && m_gameObject.activeInHierarchy;
 
-        // One fixed step: moves requested by MovePosition, else velocity (with gravity, forces, drag for dynamic bodies).
+        // One fixed step: velocity (with gravity, forces, drag for dynamic bodies).
         internal void Step(float dt, Vector2 gravity)
         {
-            if (bodyType == RigidbodyType2D.Static) { m_Force = Vector2.zero; m_Torque = 0f; m_HasMovePosition = m_HasMoveRotation = false; return; }
-            if (bodyType == RigidbodyType2D.Dynamic && !m_Sleeping)
+            if (bodyType == RigidbodyType2D.Static) { m_Force = Vector2.zero; return; }
+            if (bodyType == RigidbodyType2D.Dynamic)
             {
                 float invMass = mass > 0f ? 1f / mass : 0f;
                 m_Velocity += dt * (gravity * gravityScale + m_Force * invMass);
                 m_Velocity *= 1f / (1f + dt * drag);
-                m_AngularVelocity += dt * invMass * m_Torque * Mathf.Rad2Deg;
-                m_AngularVelocity *= 1f / (1f + dt * angularDrag);
             }
-            m_Force = Vector2.zero; m_Torque = 0f;
+            m_Force = Vector2.zero;
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) m_Velocity.x = 0f;
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) m_Velocity.y = 0f;
-            if ((constraints & RigidbodyConstraints2D.FreezeRotation) != 0) m_AngularVelocity = 0f;
-            if (m_Sleeping && !m_HasMovePosition && !m_HasMoveRotation) return;
-
-            if (m_HasMovePosition) position = m_MovePosition;
-            else if (m_Velocity.x != 0f || m_Velocity.y != 0f) position = position + m_Velocity * dt;
-            if (m_HasMoveRotation) rotation = m_MoveRotation;
-            else if (m_AngularVelocity != 0f) rotation = rotation + m_AngularVelocity * dt;
-            m_HasMovePosition = m_HasMoveRotation = false;
+            if (m_Velocity.x != 0f || m_Velocity.y != 0f) position = position + m_Velocity * dt;
         }
 
         internal override void OnEngineDestroy() { base.OnEngineDestroy(); s_All.Remove(this); }

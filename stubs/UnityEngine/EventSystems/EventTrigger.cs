@@ -18,7 +18,7 @@ namespace UnityEngine.EventSystems
         Cancel = 16
     }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler,
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerClickHandler,
         ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, ICancelHandler
     {
         [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }

@@ -19,7 +19,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
     {
         static readonly List<Selectable> s_all = new List<Selectable>();
 
@@ -27,16 +27,12 @@ namespace UnityEngine.UI
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Graphic targetGraphic { get; set; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
-        protected bool isPointerInside { get; set; }
-        protected bool isPointerDown { get; set; }
-        protected bool hasSelection { get; set; }
 
         protected override void Awake() { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); }
         protected override void OnEnable() { base.OnEnable(); if (!s_all.Contains(this)) s_all.Add(this); }
         protected override void OnDisable()
         {
             s_all.Remove(this);
-            isPointerInside = isPointerDown = hasSelection = false;
             base.OnDisable();
         }
 
@@ -97,9 +93,8 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -146,26 +141,24 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        float m_Value, m_Min, m_Max = 1f;
-        bool m_Whole;
+        float m_Value, m_Max = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float maxValue { get => m_Max; set { m_Max = value; Set(m_Value, true); } }
-        public float value { get => m_Whole ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
+        public float value { get => m_Value; set => Set(value, true); }
 
         void Set(float input, bool notify)
         {
-            float v = Mathf.Clamp(input, Mathf.Min(m_Min, m_Max), Mathf.Max(m_Min, m_Max));
-            if (m_Whole) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, Mathf.Min(0f, m_Max), Mathf.Max(0f, m_Max));
             if (m_Value == v) return;
             m_Value = v;
             if (notify) onValueChanged.Invoke(v);
         }
 
-        // Left/right change the value by a step (1 for whole numbers, else a tenth of the range); up/down navigate.
+        // Left/right change the value by a tenth of the range; up/down navigate.
         public override void OnMove(AxisEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
-            float step = m_Whole ? 1f : (m_Max - m_Min) * 0.1f;
+            float step = m_Max * 0.1f;
             if (eventData.moveDir == MoveDirection.Left && navigation.mode != Navigation.Mode.Explicit) Set(value - step, true);
             else if (eventData.moveDir == MoveDirection.Right && navigation.mode != Navigation.Mode.Explicit) Set(value + step, true);
             else base.OnMove(eventData);
