@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions (not Unity): Coroutine, WaitForSeconds & co, Invoke timers.
+// Stand-in for Unity's coroutine scheduler and yield instructions (not Unity): Coroutine, WaitForSeconds & co.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,43 +10,6 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_until) return true;
-                m_until = -1f;
-                return false;
-            }
-        }
-        public override void Reset() { m_until = -1f; }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -68,10 +31,8 @@ namespace UnityEngine
     internal static class Coroutines
     {
         static readonly List<Coroutine> s_running = new List<Coroutine>();
-        class InvokeTimer { public MonoBehaviour owner; public string method; public float next, repeat; public bool dead; }
-        static readonly List<InvokeTimer> s_invokes = new List<InvokeTimer>();
 
-        public static void Clear() { s_running.Clear(); s_invokes.Clear(); }
+        public static void Clear() { s_running.Clear(); }
 
         public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
         {
@@ -149,7 +110,6 @@ namespace UnityEngine
             Run(co => co.m_frame < f && (co.m_wait == Coroutine.Wait.Frame
                 || (co.m_wait == Coroutine.Wait.Seconds && Time.time >= co.m_until - 1e-6f)
                 || (co.m_wait == Coroutine.Wait.Async && co.m_waitAsync.isDone)));
-            RunInvokes();
         }
         public static void RunEndOfFrame()
         {
@@ -166,10 +126,6 @@ namespace UnityEngine
         {
             if (routine != null && routine.m_owner == (object)owner) Kill(routine);
         }
-        public static void Stop(MonoBehaviour owner, string method)
-        {
-            foreach (var co in s_running.ToArray()) if (co.m_owner == (object)owner && co.m_method == method) Kill(co);
-        }
         public static void StopAll(MonoBehaviour owner)
         {
             foreach (var co in s_running.ToArray()) if (co.m_owner == (object)owner) Kill(co);
@@ -180,34 +136,6 @@ namespace UnityEngine
             if (co.m_done) return;
             co.m_done = true;
             s_running.Remove(co);
-        }
-
-        // ---- Invoke ----
-        public static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            if (repeat == 0f) { Debug.LogError("InvokeRepeating: repeat rate must be > 0"); return; }
-            s_invokes.Add(new InvokeTimer { owner = owner, method = method, next = Time.time + time, repeat = repeat });
-        }
-        public static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (var t in s_invokes) if (t.owner == (object)owner && (method == null || t.method == method)) t.dead = true;
-            s_invokes.RemoveAll(t => t.dead);
-        }
-        public static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_invokes.Any(t => !t.dead && t.owner == (object)owner && (method == null || t.method == method));
-        static void RunInvokes()
-        {
-            foreach (var t in s_invokes.ToArray())
-            {
-                if (t.dead) continue;
-                if (t.owner.m_destroyed) { t.dead = true; continue; }
-                if (Time.time < t.next - 1e-6f) continue;
-                if (t.repeat > 0f) t.next += t.repeat; else t.dead = true;
-                var m = Lifecycle.Find(t.owner.GetType(), t.method);
-                if (m == null) { Debug.LogError("Trying to Invoke method: " + t.owner.GetType().Name + "." + t.method + " couldn't be called."); continue; }
-                Messages.Invoke(t.owner, m, null);
-            }
-            s_invokes.RemoveAll(t => t.dead);
         }
     }
 }
