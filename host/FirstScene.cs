@@ -340,9 +340,7 @@ public static partial class FirstScene
         var ctrl = bubble.AddComponent<InGameSpeechBubbleController>();
         Set(ctrl, "textDisplayingAnimCurve", Curve());
         Set(ctrl, "fadeStep", 10f);
-        Set(ctrl, "bubbleEnabledTime", 3f);
         Set(ctrl, "charactersDisplayedAtOnce", 2);
-        Set(ctrl, "tempText", "");
         Set(ctrl, "underlayImg", underlay);
         Set(ctrl, "bubbleText", text);
         Set(Obj("SpeechBubblesManager", root).AddComponent<SpeechBubblesManager>(), "speechBubblePrefabGO", bubble);
