@@ -1,6 +1,7 @@
-// Jobs 8-15 (levels, loading, saving, dying): each test boots the first scene, registers the chapter scenes it loads
-// (the fewest objects a scene would hold: LevelInfo with its entry checkpoint, checkpoints with respawn points and
-// trigger areas) and drives the game from the player's input or the trigger that starts the job.
+// Jobs 9-15 (levels, saving, dying; job 8's load and job 11's restore are MenuJobTests' new game and continue): each test
+// boots the first scene, registers the chapter scenes it loads (the fewest objects a scene would hold: LevelInfo with its
+// entry checkpoint, checkpoints with respawn points and trigger areas) and drives the game from the player's input or the
+// trigger that starts the job.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +10,7 @@ using GALDEVIO.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using static Assets;
+using static TestSetup;
 
 public class LevelJobTests : IDisposable
 {
@@ -35,86 +36,30 @@ public class LevelJobTests : IDisposable
     {
         public LevelInfo Info;
         public LevelCheckpointSystemHub Entry, Mid;
-        public AudioClip Music;
     }
 
-    static readonly Vector3 EntryPos = new Vector3(5f, 2f, 0f), MidPos = new Vector3(40f, 2f, 0f);
+    static readonly Vector3 EntryPos = new Vector3(5f, 0f, 0f), MidPos = new Vector3(40f, 0f, 0f);
 
     // Registers a builder for the chapter: LevelInfo, the entry checkpoint and a second checkpoint, each with its respawn
-    // point and the respawn point's trigger area (AreaEnterExitTrigger with a trigger collider).
+    // point and the respawn point's trigger area.
     static Chapter Register(string name, Action<Chapter> extra = null)
     {
         var ch = new Chapter();
-        SceneManager.RegisterBuilder(name, () =>
+        RegisterChapter(EntryPos, info =>
         {
-            var level = new GameObject("LevelInfo");
-            ch.Info = level.AddComponent<LevelInfo>();
-            ch.Info.SceneName = name; ch.Info.SceneTag = 1;
-            ch.Info.HudEnabled = true; ch.Info.LaunchPreLevelScr = false;
-            ch.Music = ch.Info.MusicClip = Clip(name + " music");
-            ch.Info.SceneryPrefabs = new[] { new SceneryManager.SceneryInfo { Tag = "default", SceneryObject = Engine.CreatePrefab(name + " sky") } };
-            ch.Entry = ch.Info.EntryCheckPoint = Checkpoint("Entry", EntryPos);
+            ch.Info = info;
+            ch.Entry = info.EntryCheckPoint;
             ch.Mid = Checkpoint("Mid", MidPos);
-            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-            ground.transform.position = new Vector3(0f, EntryPos.y - 0.5f, 0f);
-            ground.AddComponent<BoxCollider2D>().size = new Vector2(400f, 1f);
             extra?.Invoke(ch);
-        });
+        }, name);
         return ch;
     }
 
-    static LevelCheckpointSystemHub Checkpoint(string tag, Vector3 pos)
-    {
-        var cp = new GameObject("Checkpoint " + tag);
-        cp.transform.position = pos;
-        var hub = cp.AddComponent<LevelCheckpointSystemHub>();
-        hub.CheckpointTag = tag;
-        var rp = new GameObject("RespawnPoint " + tag);
-        rp.transform.SetParent(cp.transform, false);
-        hub.ChildRespawnPoint = rp.AddComponent<RespawnPointSystemHub>();
-        hub.ChildRespawnPoint.serializationTag = "respawn " + tag;
-        Area(rp.transform);
-        return hub;
-    }
-
-    // A trigger area the player fires on entering, as the respawn point's or next-level trigger's child.
-    static AreaEnterExitTrigger Area(Transform parent)
-    {
-        var go = new GameObject("Area");
-        go.transform.SetParent(parent, false);
-        go.AddComponent<BoxCollider2D>().isTrigger = true;
-        var area = go.AddComponent<AreaEnterExitTrigger>();
-        area.triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
-        return area;
-    }
-
     // ---- driving the game ----
-    static void Press(string key, int frames = 1) { StandInInput.Press(key); Engine.Run(frames); }
-
-    static int RunUntil(Func<bool> done, int max = 1200, Action eachFrame = null)
-    {
-        for (int i = 0; i < max; i++)
-        {
-            if (done()) return i;
-            Engine.Step();
-            eachFrame?.Invoke();
-        }
-        Assert.Fail("timed out");
-        return max;
-    }
-
     static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.1f, $"expected {expected}, was {actual}");
 
     static GameControl Game => GameControl.Instance;
     static GUIControl.GameViewMode View => Game.ViewMode;
-
-    // Main menu: Start game, profile slot 0, Start game (new game on an empty slot, continue on a saved one).
-    static void StartOnSlot0()
-    {
-        Press("DownArrow"); Press("Return", 60);
-        Press("Return", 60);
-        Press("DownArrow", 5); Press("Return");
-    }
 
     // Until a chapter is loaded and played by a player other than `old` (off its parking place), then a few frames for
     // the physics to settle (the entry checkpoint is taken).
@@ -139,7 +84,7 @@ public class LevelJobTests : IDisposable
     {
         var ch = Register("Chapter 1", extra);
         FirstScene.Boot();
-        StartOnSlot0();
+        StartOnSlot();
         WaitInLevel();
         return ch;
     }
@@ -150,47 +95,11 @@ public class LevelJobTests : IDisposable
         var go = new GameObject("NextLevelTrigger");
         go.transform.position = pos;
         go.AddComponent<NextLevelTrigger>().LevelLoadCondition = NextLevelTrigger.TriggerType.AreaEnter;
-        Area(go.transform);
+        TriggerArea(go.transform);
     }
-    static readonly Vector3 ExitPos = new Vector3(80f, 2f, 0f);
+    static readonly Vector3 ExitPos = new Vector3(80f, 0f, 0f);
 
     static void Teleport(Vector3 pos, int frames = 5) { Game.Player.transform.position = pos; Engine.Run(frames); }
-
-    // ---- job 8 ----
-    [Fact]
-    public void NewGameLoadsChapterThroughLoadingScreenAndPlacesPlayerAtEntry()
-    {
-        var ch = Register("Chapter 1");
-        FirstScene.Boot();
-        StartOnSlot0();
-        var loading = UnityEngine.Object.FindObjectOfType<LoadingScreenController>().GetComponent<CanvasGroup>();
-        var fader = GameObject.Find("FaderImg").GetComponent<CanvasGroup>();
-        bool fadedOut = false, loadingShown = false;
-        RunUntil(() => SceneManager.GetSceneByName("Chapter 1").isLoaded, 1200, () =>
-        {
-            fadedOut |= fader.alpha == 1f && !loadingShown;
-            loadingShown |= View == GUIControl.GameViewMode.LoadingScreen && loading.alpha == 1f;
-        });
-
-        WaitInLevel();
-        Engine.Run(10);
-
-        Assert.True(fadedOut && loadingShown);
-        Assert.Equal(0f, loading.alpha);
-        Assert.Equal(0f, fader.alpha);
-        Assert.True(SceneManager.GetSceneByName(FirstScene.Name).isLoaded); // additive: the first scene stays
-        Assert.Equal("Chapter 1", ch.Info.gameObject.scene.name);
-        Assert.Equal(ch.Info, Game.InfoAboutCurrentLevel);
-        Near(EntryPos, Game.Player.transform.position);
-        Near(new Vector3(EntryPos.x, EntryPos.y, -20f), Camera.main.transform.position);
-        var music = GameObject.Find("LevelMusic").GetComponent<AudioSource>();
-        Assert.True(music.clip == ch.Music && music.isPlaying);
-        Assert.Equal(1f, GameObject.Find("MainHUD").GetComponent<CanvasGroup>().alpha);
-        var sky = SceneryManager.Singleton.SceneryObjects.Single().SceneryObject;
-        Assert.True(sky.activeSelf);
-        Assert.Equal(Camera.main.transform, sky.transform.parent);
-        Assert.Equal(errors, Engine.ExceptionCount);
-    }
 
     // ---- job 9 ----
     [Fact]
@@ -267,61 +176,15 @@ public class LevelJobTests : IDisposable
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 11 ----
-    [Fact]
-    public void ContinuingRestoresSavedCheckpointPlayerStateAndLevelObjects()
-    {
-        bool firstRun = true;
-        var crates = new Dictionary<string, Transform>();
-        Action<Chapter> crateBuilder = c =>
-        {
-            if (firstRun) crates["gone"] = Crate("gone", CratePos); // saved, then missing from the scene: its record is skipped
-            crates["crate"] = Crate("crate", CratePos);
-        };
-        Play(crateBuilder);
-        Game.Player.PlayerHealth.currentHealth = 6;
-        Game.Player.BloodManager.CurrentBlood = 1;
-        crates["crate"].position = CrateMoved;
-        Teleport(MidPos, 40);
-        Assert.True(ES2.Exists("Chapter 1_profile0.dbq"));
-
-        // A new run of the game: the slot now holds Chapter 1; continuing loads it with its level data.
-        Engine.Reset();
-        firstRun = false;
-        var ch = Play(crateBuilder);
-
-        Near(MidPos, Game.Player.transform.position);
-        Assert.Equal(6, Game.Player.PlayerHealth.currentHealth);
-        Assert.Equal(1, Game.Player.BloodManager.CurrentBlood);
-        Assert.True(ch.Entry.ChildRespawnPoint.AlreadyTaken);
-        Assert.True(ch.Mid.ChildRespawnPoint.AlreadyTaken);
-        Near(CrateMoved, crates["crate"].position);
-        Assert.False(DataPersistanceManager.Instance.LoadWriteBlock);
-        Assert.Equal(errors, Engine.ExceptionCount);
-    }
-
     // ---- job 12 ----
     [Fact]
-    public void SmallDeathRespawnsAtCheckpointAndFullDeathShowsDefeatScreenWhoseRetryReloads()
+    public void FullDeathShowsTheDefeatScreenWhoseRetryReloadsFromTheCheckpoint()
     {
-        Play(c =>
-        {
-            var pit = new GameObject("Pit");
-            pit.transform.position = PitPos;
-            pit.AddComponent<TouchKillerSystemHub>(); // spikes: a touch is a small death
-            Area(pit.transform);
-        });
+        Play();
         Teleport(MidPos, 40);
 
-        // Small death: the player falls into a pit; after RespawnDelay it is back at the checkpoint's respawn point.
-        Teleport(PitPos, 2);
-        Assert.True(Game.Player.PlayerHealth.currentHealth <= 0);
-        int frames = RunUntil(() => (Game.Player.transform.position - MidPos).magnitude < 0.5f, 300);
-        Assert.InRange(frames, (int)(Game.RespawnDelay * 60) - 5, (int)(Game.RespawnDelay * 60) + 5);
-        Engine.Run(30);
-        Assert.True(Game.Player.PlayerHealth.currentHealth > 0);
-
-        // Full death: the defeat screen; Retry reloads the chapter from the checkpoint with a new player.
+        // Full death (the small death is FreeRoamJobTests' job 25 test): the defeat screen; Retry reloads the chapter from
+        // the checkpoint with a new player.
         var player = Game.Player;
         Game.Player.PlayerHealth.Damage(100, Game.Player.transform.position);
         RunUntil(() => FirstScene.Show().Contains("DefeatScreenController"), 300);
@@ -332,7 +195,6 @@ public class LevelJobTests : IDisposable
         Near(MidPos, Game.Player.transform.position);
         Assert.Equal(errors, Engine.ExceptionCount);
     }
-    static readonly Vector3 PitPos = new Vector3(60f, 2f, 0f);
 
     // ---- job 13 ----
     [Fact]

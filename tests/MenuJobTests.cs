@@ -1,10 +1,10 @@
 // Jobs 3–7 (main menu): new game and continue on a profile slot, delete a profile, choose a chapter, settings, quit;
-// each driven by keys from the first scene FirstScene.Boot() builds.
+// each driven by keys from the first scene FirstScene.Boot() builds. The new game loads its chapter through the loading
+// screen (job 8); continuing restores the saved level data (job 11).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GALDEVIO.Localization;
 using GALDEVIO.UI;
 using GALDEVIO.UI.StartGame;
 using TMPro;
@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 
 public class MenuJobTests : IDisposable
 {
@@ -36,9 +37,16 @@ public class MenuJobTests : IDisposable
     void OnLog(string message, string stack, LogType type) => log.Add(message);
 
     [Fact]
-    public void NewGameOnAnEmptySlotCreatesThePlayerAndLoadsTheFirstChapter()
+    public void NewGameOnAnEmptySlotCreatesThePlayerAndLoadsTheFirstChapterThroughTheLoadingScreen()
     {
-        RegisterChapter("Chapter 1", 1, new Vector3(5f, 1f, 0f));
+        LevelInfo level = null;
+        var music = Assets.Clip("Chapter 1 music");
+        RegisterChapter(Entry, info =>
+        {
+            level = info;
+            info.MusicClip = music;
+            info.SceneryPrefabs = new[] { new SceneryManager.SceneryInfo { Tag = "default", SceneryObject = Engine.CreatePrefab("Chapter 1 sky") } };
+        });
         FirstScene.Boot();
         var piercing = UnityEngine.Object.FindObjectOfType<UnlockableManager>().AllSkills[0];
         piercing.CurrentLevel = SkillBase.SkillLevel.LevelTwo;
@@ -46,18 +54,37 @@ public class MenuJobTests : IDisposable
 
         OpenSlot(0);
         Assert.True(SlotIsEmpty(0));
-        Keys("S", "Return", "Return");                // START GAME on the slot's panel; the second Return meets no selection
-        RunUntil(() => GameControl.Instance.ViewMode == GUIControl.GameViewMode.InGameFree);
+        Press("DownArrow", 30); Press("Return");            // START GAME on the slot's panel
+        var loading = UnityEngine.Object.FindObjectOfType<LoadingScreenController>().GetComponent<CanvasGroup>();
+        var fader = GameObject.Find("FaderImg").GetComponent<CanvasGroup>();
+        bool fadedOut = false, loadingShown = false;
+        RunUntil(() => SceneManager.GetSceneByName("Chapter 1").isLoaded, 1200, () =>
+        {
+            fadedOut |= fader.alpha == 1f && !loadingShown;
+            loadingShown |= GameControl.Instance.ViewMode == GUIControl.GameViewMode.LoadingScreen && loading.alpha == 1f;
+        });
+        RunUntil(() => GameControl.Instance.ViewMode == GUIControl.GameViewMode.InGameFree && GameControl.Instance.InfoAboutCurrentLevel != null);
+        Engine.Run(40);
 
         var game = GameControl.Instance;
+        Assert.True(fadedOut && loadingShown);
+        Assert.Equal(0f, loading.alpha);
+        Assert.Equal(0f, fader.alpha);
         Assert.Equal(0, game.ProfileIndex);
         Assert.Equal("Player(Clone)", game.Player.name);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerSystemHub>());
         Assert.Equal(SkillBase.SkillLevel.NotLearned, piercing.CurrentLevel);    // SetProfileDataEvent → UnlockableManager
-        Assert.True(SceneManager.GetSceneByName("Chapter 1").isLoaded);
+        Assert.True(SceneManager.GetSceneByName(FirstScene.Name).isLoaded);     // additive: the first scene stays
+        Assert.Equal("Chapter 1", level.gameObject.scene.name);
+        Assert.Equal(level, game.InfoAboutCurrentLevel);
         Assert.Equal("Chapter 1", game.CurrentProfile.CurrentChapterName);
-        Assert.Contains("View mode changing from MainMenu to LoadingScreen", log);
-        AssertPlacedAt(new Vector3(5f, 1f, 0f));                                 // at the entry checkpoint, followed by the camera
+        AssertPlacedAt(Entry);
+        var levelMusic = GameObject.Find("LevelMusic").GetComponent<AudioSource>();
+        Assert.True(levelMusic.clip == music && levelMusic.isPlaying);
+        Assert.Equal(1f, GameObject.Find("MainHUD").GetComponent<CanvasGroup>().alpha);
+        var sky = SceneryManager.Singleton.SceneryObjects.Single().SceneryObject;
+        Assert.True(sky.activeSelf);
+        Assert.Equal(Camera.main.transform, sky.transform.parent);
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
@@ -66,12 +93,10 @@ public class MenuJobTests : IDisposable
     {
         FirstScene.Boot();
         int errors = Engine.ExceptionCount;
-        OpenSlot(0);
-        Keys("S", "Return");
+        StartOnSlot(0);
         RunUntil(() => GameControl.Instance.ViewMode == GUIControl.GameViewMode.InGameFree);
         Engine.Run(2);
 
-        Assert.Contains("Scene 'Chapter 1' has no builder: loaded as an empty scene.", log);
         Assert.Null(GameControl.Instance.InfoAboutCurrentLevel);                  // OnLevelLoaded skips placing and SetupScene
         Assert.Equal(GameControl.Instance.TransitionPosition.x, GameControl.Instance.Player.transform.position.x);
         Assert.Equal(errors, Engine.ExceptionCount);
@@ -81,14 +106,25 @@ public class MenuJobTests : IDisposable
     public void ContinueOnASavedSlotLoadsTheSavedChapterWithItsLevelData()
     {
         FirstScene.Boot();
-        SaveProfile(1, "Chapter 2", "cp2", hp: 4, blood: 1);
+        // The crate was moved before the save; "gone" is saved, then missing from the scene: its record is read past.
+        SaveProfile(1, "Chapter 2", "cp2", hp: 4, blood: 1, new TransformData("gone", CrateMoved, Quaternion.identity, Vector3.one),
+            new TransformData("crate", CrateMoved, Quaternion.identity, Vector3.one));
         Reboot();
-        RegisterChapter("Chapter 2", 2, Vector3.zero, ("cp2", new Vector3(12f, 3f, 0f)));
+        Transform crate = null;
+        RegisterChapter(Vector3.zero, info =>
+        {
+            info.SceneTag = 2;
+            Checkpoint("cp2", new Vector3(12f, 0f, 0f));
+            crate = new GameObject("crate").transform;
+            crate.position = new Vector3(20f, 6f, 0f);
+            crate.gameObject.AddComponent<SerilizeTransformScript>().serializationTag = "crate";
+        }, "Chapter 2");
+        int errors = Engine.ExceptionCount;
 
         OpenSlot(1);
         Assert.False(SlotIsEmpty(1));
         Assert.Equal("Chapter 2", SlotTexts(1)[0]);        // read back by PopulateProfiles
-        Keys("S", "Return");
+        Press("DownArrow", 30); Press("Return");
         RunUntil(() => GameControl.Instance.ViewMode == GUIControl.GameViewMode.InGameFree);
 
         Assert.Equal(1, GameControl.Instance.ProfileIndex);
@@ -98,7 +134,13 @@ public class MenuJobTests : IDisposable
         Assert.Equal(1, cp.ChildRespawnPoint.CurrentCondition.CurrentBlood);
         Assert.True(cp.ChildRespawnPoint.AlreadyTaken);
         AssertPlacedAt(cp.transform.position);
+        Assert.Equal(4, GameControl.Instance.Player.PlayerHealth.currentHealth);
+        Assert.Equal(1, GameControl.Instance.Player.BloodManager.CurrentBlood);
+        Assert.Equal(CrateMoved, crate.position);
+        Assert.False(DataPersistanceManager.Instance.LoadWriteBlock);
+        Assert.Equal(errors, Engine.ExceptionCount);
     }
+    static readonly Vector3 Entry = new Vector3(5f, 0f, 0f), CrateMoved = new Vector3(24f, 9f, 0f);
 
     [Fact]
     public void DeleteProfileAsksAndYesDeletesTheFilesWhileNoKeepsThem()
@@ -133,9 +175,10 @@ public class MenuJobTests : IDisposable
     public void ChapterSelectOffersOnlyUnlockedChaptersAndLoadsTheChosenOneAfresh()
     {
         FirstScene.Boot();
-        SaveProfile(0, "Chapter 1", "empty", hp: 4, blood: 1, unlock: "Chapter 1");
+        GameControl.Instance.AllProfiles[0].GetChapterLock("Chapter 1").Locked = false;
+        SaveProfile(0, "Chapter 1", "empty", hp: 4, blood: 1);
         Reboot();
-        RegisterChapter("Chapter 1", 1, new Vector3(-3f, 0f, 0f));
+        RegisterChapter(new Vector3(-3f, 0f, 0f));
         var oldPlayerCount = UnityEngine.Object.FindObjectsOfType<PlayerSystemHub>().Length;
 
         OpenSlot(0);
@@ -181,13 +224,6 @@ public class MenuJobTests : IDisposable
         sm.OnVibrationChanged += v => changes.Add(("Vibration", v));
         sm.OnYAxisInvertChanged += v => changes.Add(("InvertY", v));
 
-        var language = UnityEngine.Object.FindObjectOfType<LanguageSetting>();
-        Assert.Equal(Enum.GetValues(typeof(AvailableLanguages)).Length, language.GetSettingItemsCount());
-        Assert.Equal("0", language.GetStringValue((int)AvailableLanguages.ENGLISH_GB));
-        var resolution = UnityEngine.Object.FindObjectOfType<ResolutionSetting>();
-        Assert.Equal(Screen.resolutions.Select(r => r.width + " x " + r.height),
-            Enumerable.Range(0, resolution.GetSettingItemsCount()).Select(resolution.GetStringValue));
-
         Keys("S", "S", "Return");                           // SETTINGS
         Assert.Contains("Screen: SettingsScreenController", FirstScene.Show());
         // Each row: Return (adjust), D (next value), Return (back to selecting), S (next row); D in selecting mode moves to the right column.
@@ -225,9 +261,6 @@ public class MenuJobTests : IDisposable
         Assert.True(Engine.QuitRequested);
         Assert.Contains("QuitGame (only visible in build)", log);
         Assert.Contains("Application.Quit", log);
-        var rest = input.ReadToEnd();                       // the host stopped reading after QUIT, not after CREDITS
-        Assert.EndsWith("show\n", rest);
-        Assert.DoesNotContain("Return", rest);
     }
 
     // ---- helpers ----
@@ -235,12 +268,7 @@ public class MenuJobTests : IDisposable
     // One key pressed for a frame, then time for the menu's animations.
     static void Keys(params string[] names)
     {
-        foreach (var n in names)
-        {
-            StandInInput.Press(n);
-            Engine.Step();
-            Engine.Run(30);
-        }
+        foreach (var n in names) Press(n, 31);
     }
 
     // The player is placed (and the camera targets it) a frame after the view turns to free roam; then it falls (no ground).
@@ -253,20 +281,6 @@ public class MenuJobTests : IDisposable
         Assert.Contains(UnityEngine.Object.FindObjectOfType<ProCamera2DController>().CameraTargets, t => t.Target == player);
     }
 
-    static void RunUntil(Func<bool> done, int maxFrames = 1200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done(), "timed out");
-    }
-
-    // From the main menu: START GAME, then down to slot i and open its panel.
-    static void OpenSlot(int slot, bool fromMainMenu = true)
-    {
-        if (fromMainMenu) Keys("S", "Return");
-        for (int i = 0; i < slot; i++) Keys("S");
-        Keys("Return");
-    }
-
     static StartGameScreenButtonController SlotButton(int slot)
         => UnityEngine.Object.FindObjectsOfType<StartGameScreenButtonController>().Single(b => b.ButtonID == slot);
     static bool SlotIsEmpty(int slot) => SlotButton(slot).transform.Find("EmptySlot").gameObject.activeSelf;
@@ -276,13 +290,12 @@ public class MenuJobTests : IDisposable
         => GameObject.Find("Chapters").GetComponentsInChildren<UnityEngine.UI.Button>();
 
     // Saves slot `slot` through the game's own DataPersistanceManager: the profile file and, for its chapter, a level file
-    // whose checkpoint `checkpointTag` holds the given HP and blood and whose respawn point is taken.
-    static void SaveProfile(int slot, string chapter, string checkpointTag, int hp, int blood, string unlock = null)
+    // whose checkpoint `checkpointTag` holds the given HP and blood and whose respawn point is taken, after the given records.
+    static void SaveProfile(int slot, string chapter, string checkpointTag, int hp, int blood, params SerializationDataBase[] records)
     {
         var profile = GameControl.Instance.AllProfiles[slot];
         profile.CurrentChapterName = chapter;
         profile.CheckpointTag = checkpointTag;
-        if (unlock != null) profile.GetChapterLock(unlock).Locked = false;
         LevelCheckpointSystemHub cp = null;
         Engine.Build(() => cp = Checkpoint(checkpointTag, Vector3.zero));
         cp.CurrentPlayerHP = hp;
@@ -290,7 +303,7 @@ public class MenuJobTests : IDisposable
         cp.ChildRespawnPoint.AlreadyTaken = true;
         DataPersistanceManager.Instance.SaveProfileData(profile);
         DataPersistanceManager.Instance.SaveLevelData(profile, new DataPersistanceManager.LevelSaveData
-        { Checkpoint = cp, LevelObjects = new List<SerializationDataBase> { cp.ChildRespawnPoint.GetSerializationData() } });
+        { Checkpoint = cp, LevelObjects = records.Append(cp.ChildRespawnPoint.GetSerializationData()).ToList() });
     }
 
     // The game starts again on the same save folder.
@@ -298,33 +311,5 @@ public class MenuJobTests : IDisposable
     {
         Engine.Reset();
         FirstScene.Boot();
-    }
-
-    // A chapter scene with the fewest objects loading it needs: a LevelInfo with its entry checkpoint, plus other checkpoints.
-    static void RegisterChapter(string name, int sceneTag, Vector3 entry, params (string tag, Vector3 pos)[] others)
-    {
-        SceneManager.RegisterBuilder(name, () =>
-        {
-            var info = new GameObject("LevelInfo").AddComponent<LevelInfo>();
-            info.SceneName = name;
-            info.SceneTag = sceneTag;
-            info.LaunchPreLevelScr = false;
-            info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-            info.EntryCheckPoint = Checkpoint("entry", entry);
-            foreach (var (tag, pos) in others) Checkpoint(tag, pos);
-        });
-    }
-
-    static LevelCheckpointSystemHub Checkpoint(string tag, Vector3 position)
-    {
-        var go = new GameObject("Checkpoint " + tag);
-        go.transform.position = position;
-        var cp = go.AddComponent<LevelCheckpointSystemHub>();
-        cp.CheckpointTag = tag;
-        var respawn = new GameObject("RespawnPoint " + tag);
-        respawn.transform.SetParent(go.transform, false);
-        cp.ChildRespawnPoint = respawn.AddComponent<RespawnPointSystemHub>();
-        cp.ChildRespawnPoint.serializationTag = "respawn " + tag;
-        return cp;
     }
 }

@@ -1,9 +1,12 @@
-// Jobs 1-2: the host's first scene boots to the main menu, and the keys move through the menus.
+// Jobs 1-2 and 41: the host's first scene boots to the main menu, its texts in the language the game announces, and the
+// keys move through the menus.
 using System;
 using System.IO;
+using GALDEVIO.Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static TestSetup;
 
 public class StartJobTests : IDisposable
 {
@@ -18,13 +21,6 @@ public class StartJobTests : IDisposable
 
     public void Dispose() { Engine.Reset(); }
 
-    static string Press(string key, int frames)
-    {
-        StandInInput.Press(key);
-        Engine.Run(frames);
-        return FirstScene.Show();
-    }
-
     [Fact]
     public void BootShowsTheMainMenu()
     {
@@ -33,7 +29,8 @@ public class StartJobTests : IDisposable
         string shown = FirstScene.Show();
         Assert.Equal(GUIControl.GameViewMode.MainMenu, GameControl.Instance.ViewMode);
         Assert.Contains("Screen: MainMenuScreenController", shown);
-        Assert.Contains("Start game", shown);
+        Assert.Equal(AvailableLanguages.ENGLISH_GB, LanguageManager.instance.GetCurrentLanguage);
+        Assert.Contains("Start game", shown);   // the English text file's, in place of the host's "START GAME"
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
@@ -50,12 +47,14 @@ public class StartJobTests : IDisposable
         Press("UpArrow", 1);
         Assert.Same(first, EventSystem.current.currentSelectedGameObject);
 
-        string start = Press("Return", 60);
+        Press("Return", 60);
+        string start = FirstScene.Show();
         Assert.Contains("Screen: StartGameScreenController", start);
         Assert.DoesNotContain("Screen: MainMenuScreenController", start);
         Assert.Equal(3, start.Split("EMPTY SLOT").Length - 1);
 
-        string back = Press("Escape", 60);
+        Press("Escape", 60);
+        string back = FirstScene.Show();
         Assert.Contains("Screen: MainMenuScreenController", back);
         Assert.DoesNotContain("Screen: StartGameScreenController", back);
         Assert.Equal(errors, Engine.ExceptionCount);
