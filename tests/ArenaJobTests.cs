@@ -8,11 +8,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GALDEVIO.UI;
-using GALDEVIO.UI.RadialMenu;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 using static Assets;
 using AT = TurnBasedControlComponent.ActionType;
 using BT = BehaviourTreeScriptableObject;
@@ -39,7 +38,6 @@ public class ArenaJobTests : IDisposable
 
     // ---- the chapter with the arena: waypoints W0..W10 on the ground (y 0) at x = -16 .. 4; the player starts at W6, the
     // enemy at W10 ----
-    const string Chapter = "Chapter 1";
     static readonly string[] Ways = Enumerable.Range(0, 11).Select(i => "W" + i).ToArray();
     static float X(int way) => -16f + 2f * way;
 
@@ -49,10 +47,8 @@ public class ArenaJobTests : IDisposable
 
     void Boot(bool tutorial = false, int enemyHealth = 2, bool companion = false, bool demolisher = false)
     {
-        SceneManager.RegisterBuilder(Chapter, () => BuildChapter(tutorial, enemyHealth, companion, demolisher));
-        FirstScene.Register();
-        SceneManager.LoadScene(FirstScene.Name);
-        SceneManager.LoadScene(Chapter, LoadSceneMode.Additive);
+        RegisterChapter(new Vector3(-11f, 1f, 0f), info => BuildArena(tutorial, enemyHealth, companion, demolisher));
+        BootInChapter();
         RunUntil(() => GameControl.Instance != null && GameControl.Instance.Player != null && View == GUIControl.GameViewMode.InGameFree, 300);
     }
 
@@ -65,62 +61,26 @@ public class ArenaJobTests : IDisposable
         return go;
     }
 
-    void BuildChapter(bool tutorial, int enemyHealth, bool companion, bool demolisher)
+    // The arena's area spans x -7 .. 3.
+    void BuildArena(bool tutorial, int enemyHealth, bool companion, bool demolisher)
     {
-        var info = Obj("LevelInfo", null).AddComponent<LevelInfo>();
-        info.SceneName = Chapter; info.SceneTag = 1;
-        info.HudEnabled = true; info.FightingEnabled = true; info.LaunchPreLevelScr = false;
-        info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-        info.EntryCheckPoint = Go("Checkpoint", null, new Vector3(-11f, 1f, 0f)).AddComponent<LevelCheckpointSystemHub>();
-        info.EntryCheckPoint.ChildRespawnPoint = Obj("RespawnPoint", info.EntryCheckPoint.transform).AddComponent<RespawnPointSystemHub>();
-        Go("Ground", null, new Vector3(0f, -0.5f, 0f), "Ground").AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
         Go("GroundHitbox", null, new Vector3(0f, -0.5f, 0f), "HitBoxSolid").AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);   // what thrown dynamite bounces on
-
-        var go = Obj("BattleArena", null, typeof(Chronos.Timeline));
-        arena = go.AddComponent<BattleSystemHub>();
-        var grid = arena.GridController = go.AddComponent<BattleArenaGridController>();
-        var actors = arena.ActorManager = go.AddComponent<BattleArenaActorManager>();
-        var slows = arena.SlowControl = go.AddComponent<BattleArenaSlowControl>();
-        arena.Icons = go.AddComponent<BattleIconsControl>();
-        go.AddComponent<BattleArenaHintHelper>();
+        arena = Arena(null, X(0), Ways.Length, -2f, 10f);
         arena.serializationTag = "CH1_BA_1";   // the profile's encounter for this arena
         arena.BloodScore = new[] { 10, 25, 50 };
-        arena.EndType = BattleSystemHub.BattleEndEnum.Elimination;
-        arena.Reinforcements = new ReinforcementsPortalSystemHub[0];
         arena.BattleMusicClip = Clip("Battle music");
         arena.TutorialBasic = tutorial;
-        // Set by the arena's editor in the scene ([HideInInspector] fields).
-        actors.Battle = slows.BattleArena = grid.Battle = arena;
-        slows.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
-        arena.Icons.IconParent = go.transform;
 
-        // The waypoints, each linked to the next; a waypoint's left/right keys index its links.
-        var nav = arena.NavMesh = Obj("NavMesh", go.transform).AddComponent<NavigationMesh2D>();
-        for (int i = 0; i < Ways.Length; i++)
-            nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized { Name = Ways[i], Position = new Vector2(X(i), 0f), Index = i,
-                Left = i == 0 ? -1 : 0, Right = i == Ways.Length - 1 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1 });
-        for (int i = 0; i < Ways.Length - 1; i++)
-            nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(X(i) + 1f, 0f), Overstep = 1.5f, Index = i });
-        nav.OnAfterDeserialize();
-        grid.BoundsBox = new Bounds(new Vector3(-6f, 3f, 0f), new Vector3(24f, 10f, 1f));   // room above for thrown dynamite
-        grid.SpritePrefab = Engine.CreatePrefab("GridSprite", typeof(SpriteRenderer), typeof(LineRenderer));
-        grid.SpriteParent = Obj("Grid", go.transform).transform;
-
-        var area = Go("Area", go.transform, new Vector3(-2f, 1f, 0f));   // x -7 .. 3
-        var box = area.AddComponent<BoxCollider2D>();
-        box.isTrigger = true; box.size = new Vector2(10f, 3f);
-        area.AddComponent<AreaEnterExitTrigger>().triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
-
-        arena.EnemyParent = Obj("Enemies", go.transform);
+        arena.EnemyParent = Obj("Enemies", arena.transform);
         enemy = BuildEnemy(arena.EnemyParent.transform, new Vector3(X(10), 0f, 0f), enemyHealth, demolisher);
-        actors.Actors = new List<BattleArenaActorManager.ActorStartPos>
+        arena.ActorManager.Actors = new List<BattleArenaActorManager.ActorStartPos>
         {
             new BattleArenaActorManager.ActorStartPos { WaypointName = "W6" },
             new BattleArenaActorManager.ActorStartPos { Act = enemy, WaypointName = "W10" },
         };
         if (!companion) return;
-        ace = BuildAce(go.transform, new Vector3(X(3), 0f, 0f));
-        actors.Actors.Insert(1, new BattleArenaActorManager.ActorStartPos { Act = ace, WaypointName = "W3" });
+        ace = BuildAce(arena.transform, new Vector3(X(3), 0f, 0f));
+        arena.ActorManager.Actors.Insert(1, new BattleArenaActorManager.ActorStartPos { Act = ace, WaypointName = "W3" });
     }
 
     // A character's body, its feet the pivot: clock, collider, ground controller, and the collider swapper that answers the
@@ -324,48 +284,13 @@ public class ArenaJobTests : IDisposable
     static BT.Node_Serialized Constant(EnemyActor.VarBase value, int node, int input) => new BT.Node_Serialized { ClassType = (int)BT.NodeType.ConstantNode,
         FlowInput = IO(), VariableOutputs = new[] { IO(value.Type, node, K.InputVariable, input) }, Values = value };
 
-    // ---- a listener on the master hub recording the arena's events (what the HUD and other screens hear) ----
-    public class Probe : MyBehaviour
-    {
-        public readonly List<(string name, EventContextBase context)> Heard = new List<(string, EventContextBase)>();
-        void Add<T>() where T : EventBase => Subscribe<T>(c => Heard.Add((typeof(T).Name, c)));
-        protected override void SubscribeForEvents()
-        {
-            base.SubscribeForEvents();
-            Add<UpdateAPEvent>(); Add<ActionConfirmedEvent>(); Add<UpdateMovementApCostEvent>(); Add<TurnEndsEvent>(); Add<ActorChangesEvent>();
-            Add<EnemyActionInitializedEvent>(); Add<ShowSummaryScreenEvent>(); Add<BattleArenaClearedEvent>(); Add<BattleEndsEvent>();
-        }
-        public IEnumerable<string> Names => Heard.Select(h => h.name);
-        public IEnumerable<T> Of<T>(string evt) where T : EventContextBase => Heard.Where(h => h.name == evt).Select(h => h.context).OfType<T>();
-    }
-
-    static Probe Listen()
-    {
-        var probe = Obj("Probe", GameObject.FindGameObjectWithTag("MasterSystemHub").transform).AddComponent<Probe>();
-        Engine.Step();
-        return probe;
-    }
-
     // ---- driving the game ----
     static GameControl Game => GameControl.Instance;
     static GUIControl.GameViewMode View => Game.ViewMode;
     static GUI State => BattleArenaInputController.Instance.ArenaState;
     PlayerActor Player => Game.Player.Actor;
 
-    static int RunUntil(Func<bool> done, int max = 1200)
-    {
-        for (int i = 0; i < max; i++)
-        {
-            if (done()) return i;
-            Engine.Step();
-        }
-        Assert.Fail("timed out; last exception: " + Engine.LastException);
-        return max;
-    }
-
     static void NoErrorsSince(int errors) => Assert.True(errors == Engine.ExceptionCount, Engine.LastException?.ToString());
-
-    static void Press(string key, int frames = 1) { StandInInput.Press(key); Engine.Run(frames); }
 
     // Walks right into the arena's area and waits for the player's turn (the intro banner brings the HUD back).
     void EnterArena(Func<bool> ready = null)
@@ -374,20 +299,6 @@ public class ArenaJobTests : IDisposable
         RunUntil(() => arena.Active, 300);
         StandInInput.Release("D");
         RunUntil(ready ?? (() => State == GUI.NoActionSelected && arena.SubscribedToBattle), 600);
-    }
-
-    static RadialMenuItem WheelItem(AT type) => UnityEngine.Object.FindObjectsOfType<RadialMenuItem>().FirstOrDefault(i => i.GetRadialMenuItem()?.GetActionType == type);
-
-    // E opens the wheel; the mouse points from the screen centre toward the action's item; Space confirms it.
-    void Pick(AT type)
-    {
-        Press("E");
-        RunUntil(() => WheelItem(type) != null, 60);
-        Engine.Run(30);
-        var dir = (Vector2)WheelItem(type).transform.localPosition;
-        StandInInput.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f) + (Vector3)(dir.normalized * 100f);
-        Engine.Run(30);
-        Press("Space", 60);
     }
 
     [Fact]

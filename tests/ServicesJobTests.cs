@@ -1,16 +1,16 @@
 // Jobs 42-45 (services): Steam stats and achievements, audio, camera, time control. Each test boots the first scene with
 // Chapter 1 (the fewest objects a scene holds: LevelInfo, entry checkpoint, ground, and what the job needs), then drives
-// the job from the player's input or from the player stepping into the area that starts it. Job 41 is LocalizationTests.
+// the job from the player's input or from the player stepping into the area that starts it. Job 41 is StartJobTests' boot
+// test; job 45's heatmap event on respawn is FreeRoamJobTests' job 25 test.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Facepunch.Steamworks;
-using GALDEVIO.UI.RadialMenu;
-using UnityAnalyticsHeatmap;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 using static Assets;
 using Object = UnityEngine.Object;
 using AT = TurnBasedControlComponent.ActionType;
@@ -23,7 +23,6 @@ public class ServicesJobTests : IDisposable
     {
         Engine.Reset();
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
-        HeatmapEvent.Clear();
     }
 
     public void Dispose()
@@ -34,33 +33,14 @@ public class ServicesJobTests : IDisposable
     }
 
     // ---- the chapter ----
-    const string Chapter = "Chapter 1";
     static readonly Vector3 Entry = new Vector3(0f, 1f, 0f);
 
-    // A chapter scene: LevelInfo with its music and entry checkpoint (with its respawn point), the ground at y 0, and extras.
-    static void RegisterChapter(AudioClip music, Action<Transform> extra = null)
+    // Chapter 1 with its music, and what `extra` adds under the level.
+    static void RegisterChapter(AudioClip music, Action<Transform> extra = null) => TestSetup.RegisterChapter(Entry, info =>
     {
-        SceneManager.RegisterBuilder(Chapter, () =>
-        {
-            var level = Obj("Level", null);
-            var info = level.AddComponent<LevelInfo>();
-            info.SceneName = Chapter; info.SceneTag = 1; info.MusicClip = music;
-            info.HudEnabled = true; info.FightingEnabled = true; info.LaunchPreLevelScr = false;
-            info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-            var cp = Obj("Checkpoint", level.transform);
-            cp.transform.position = Entry;
-            info.EntryCheckPoint = cp.AddComponent<LevelCheckpointSystemHub>();
-            var rp = Obj("RespawnPoint", cp.transform);
-            info.EntryCheckPoint.ChildRespawnPoint = rp.AddComponent<RespawnPointSystemHub>();
-            info.EntryCheckPoint.ChildRespawnPoint.serializationTag = "entry";
-            TriggerArea(rp.transform);
-            var ground = Obj("Ground", level.transform);
-            ground.layer = LayerMask.NameToLayer("Ground");
-            ground.transform.position = new Vector3(0f, -0.5f, 0f);
-            ground.AddComponent<BoxCollider2D>().size = new Vector2(400f, 1f);
-            extra?.Invoke(level.transform);
-        });
-    }
+        info.MusicClip = music;
+        extra?.Invoke(info.transform);
+    });
 
     // An object with the component T and a child trigger area the player fires (AreaEnterExitTrigger), at x on the ground.
     static T Area<T>(Transform level, float x, bool onExit = true) where T : Component
@@ -68,56 +48,17 @@ public class ServicesJobTests : IDisposable
         var go = Obj(typeof(T).Name, level);
         go.transform.position = new Vector3(x, 1f, 0f);
         var t = go.AddComponent<T>();
-        TriggerArea(go.transform, onExit);
+        TriggerArea(go.transform).triggerOnExit = onExit;
         return t;
     }
 
-    static void TriggerArea(Transform parent, bool onExit = true)
-    {
-        var area = Obj("Area", parent);
-        area.AddComponent<BoxCollider2D>().isTrigger = true;
-        var trigger = area.AddComponent<AreaEnterExitTrigger>();
-        trigger.triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
-        trigger.triggerOnExit = onExit;
-    }
-
-    // A battle arena: the hub with its nav mesh (waypoints on the ground 2 apart, each linked to the next: the player's, then
-    // one per enemy), grid, actor list (slot 0 for the player), slow control, icons and hints, the enemies (1 HP, 2 blood,
-    // a head hitbox) and the area the player enters by.
+    // A battle arena at x: the player's waypoint, then one per enemy (1 HP, 2 blood, a head hitbox), and its music.
     static BattleSystemHub Arena(Transform level, float x, AudioClip music, int enemies = 1)
     {
-        var go = Obj("Arena", level, typeof(Chronos.Timeline));
-        go.transform.position = new Vector3(x, 0f, 0f);
-        var nav = go.AddComponent<NavigationMesh2D>();
-        var battle = go.AddComponent<BattleSystemHub>();
-        battle.NavMesh = nav; battle.BattleMusicClip = music;
-        battle.EndType = BattleSystemHub.BattleEndEnum.Elimination;
-        battle.Reinforcements = new ReinforcementsPortalSystemHub[0];
-        var grid = battle.GridController = go.AddComponent<BattleArenaGridController>();
-        grid.Battle = battle; grid.SpriteParent = go.transform;
-        grid.SpritePrefab = Engine.CreatePrefab("GridPoint", typeof(SpriteRenderer), typeof(LineRenderer));
-        grid.BoundsBox = new Bounds(go.transform.position, new Vector3(20f, 10f, 10f));
-        var actors = battle.ActorManager = go.AddComponent<BattleArenaActorManager>();
-        actors.Battle = battle;
-        battle.SlowControl = go.AddComponent<BattleArenaSlowControl>();
-        battle.SlowControl.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
-        battle.Icons = go.AddComponent<BattleIconsControl>();
-        battle.Icons.IconParent = go.transform;
-        go.AddComponent<BattleArenaHintHelper>();
+        var battle = TestSetup.Arena(level, x, enemies + 1, x, 1f);
+        battle.BattleMusicClip = music;
         for (int i = 0; i <= enemies; i++)
-        {
-            var way = new NavigationMesh2D.Waypoint("W" + i, NavigationMesh2D.WaypointType.Regular, new Vector2(x + 2f * i, 0f), i);
-            if (i > 0)
-            {
-                var prev = nav.NavMeshPoints[i - 1];
-                nav.NavigationLinks.Add(new NavigationMesh2D.WaypointLink(prev, way));
-                prev.RightKey = prev.Links.Count - 1; way.LeftKey = 0;
-            }
-            nav.NavMeshPoints.Add(way);
-            actors.Actors.Add(new BattleArenaActorManager.ActorStartPos { Act = i == 0 ? null : Enemy(go.transform, x + 2f * i), WaypointName = way.Name });
-        }
-        TriggerArea(go.transform);
-        go.transform.Find("Area").localPosition = Vector3.up;
+            battle.ActorManager.Actors.Add(new BattleArenaActorManager.ActorStartPos { Act = i == 0 ? null : Enemy(battle.transform, x + 2f * i), WaypointName = "W" + i });
         return battle;
     }
 
@@ -146,35 +87,8 @@ public class ServicesJobTests : IDisposable
     static GameControl Game => GameControl.Instance;
     static PlayerSystemHub Player => Game.Player;
 
-    static void Press(string key, int frames = 1) { StandInInput.Press(key); Engine.Run(frames); }
-
-    static void RunUntil(Func<bool> done, int max = 900)
-    {
-        for (int i = 0; i < max && !done(); i++) Engine.Step();
-        Assert.True(done(), "timed out; last exception: " + Engine.LastException);
-    }
-
     static void WaitInLevel() => RunUntil(() => Game != null && Game.Player != null && Game.InfoAboutCurrentLevel != null
         && Game.ViewMode == GUIControl.GameViewMode.InGameFree);
-
-    // The chapter is already open when the game starts (JOBS.md B4): after a second GameControl spawns the player at its
-    // entry checkpoint.
-    static void BootInChapter()
-    {
-        FirstScene.Register();
-        SceneManager.LoadScene(FirstScene.Name);
-        SceneManager.LoadScene(Chapter, LoadSceneMode.Additive);
-        Engine.Step();
-    }
-
-    // From the main menu: Start game, slot 0, Start game (a new game loads Chapter 1).
-    static void NewGameFromMenu()
-    {
-        Press("DownArrow"); Press("Return", 60);
-        Press("Return", 60);
-        Press("DownArrow", 5); Press("Return");
-        WaitInLevel();
-    }
 
     // A click on the named button of the open screen.
     static void Click(string button)
@@ -196,20 +110,6 @@ public class ServicesJobTests : IDisposable
         StepTo(arena.transform.position.x);
         RunUntil(() => arena.SubscribedToBattle && BattleArenaInputController.Instance.ArenaState == BattleArenaInputController.BattleArenaGUIState.NoActionSelected, 600);
     }
-
-    static RadialMenuItem WheelItem(AT type) => Array.Find(Object.FindObjectsOfType<RadialMenuItem>(), i => i.GetRadialMenuItem()?.GetActionType == type);
-
-    // E opens the action wheel, the mouse points from the screen's centre to the action's item, Space picks it.
-    static void Pick(AT type)
-    {
-        Press("E");
-        RunUntil(() => WheelItem(type) != null, 60);
-        Engine.Run(30);
-        StandInInput.mousePosition = ScreenCentre + (Vector3)(((Vector2)WheelItem(type).transform.localPosition).normalized * 100f);
-        Engine.Run(30);
-        Press("Space", 60);
-    }
-    static Vector3 ScreenCentre => new Vector3(Screen.width / 2f, Screen.height / 2f);
 
     // Space again confirms the picked action.
     static void PickAndConfirm(AT type) { Pick(type); Press("Space", 60); }
@@ -291,7 +191,8 @@ public class ServicesJobTests : IDisposable
         Assert.Same(sound.MainMenuMusic, sound.MainMenuMusicSource.clip);
         Assert.True(sound.MainMenuMusicSource.isPlaying);
 
-        NewGameFromMenu();
+        StartOnSlot();
+        WaitInLevel();
         int errors = Engine.ExceptionCount;
         Assert.Same(sound.LevelMusicSnapshot, sound.MusicMixer.activeSnapshot);
         Assert.Same(music, sound.LevelMusicSource.clip);
@@ -410,15 +311,14 @@ public class ServicesJobTests : IDisposable
     }
 
     // ---- job 45 ----
+    // (The respawn's heatmap event: FreeRoamJobTests' job 25 test.)
     [Fact]
-    public void TimeKeysScaleTheClocksAndRespawnSendsHeatmap()
+    public void TimeKeysScaleTheClocks()
     {
-        RegisterChapter(Clip("Chapter music"), level =>
-        {
-            Area<TouchKillerSystemHub>(level, 10f);
-        });
+        RegisterChapter(Clip("Chapter music"));
         FirstScene.Boot();
-        NewGameFromMenu();
+        StartOnSlot();
+        WaitInLevel();
         var player = Player;
         var camera = Object.FindObjectOfType<ProCamera2DController>();
         int errors = Engine.ExceptionCount;
@@ -433,16 +333,6 @@ public class ServicesJobTests : IDisposable
         Assert.Equal(0.9f, player.Timeline.timeScale, 3);
         Press("O", 2);
         Assert.Equal(1f, player.Timeline.timeScale, 3);
-
-        // Touching the killer is a small death: after the respawn delay the player is back at the respawn point and the
-        // heatmap gets a "respawn" event at the player's position there.
-        StepTo(10f, 2);
-        Assert.Equal(0, player.PlayerHealth.currentHealth);
-        RunUntil(() => HeatmapEvent.Sent.Count > 0, 300);
-        var sent = Assert.Single(HeatmapEvent.Sent);
-        Assert.Equal("respawn", sent.Name);
-        Assert.Equal(Entry.x, sent.Position.x, 2);
-        Assert.Equal(Time.timeSinceLevelLoad, sent.Time, 1);
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 }

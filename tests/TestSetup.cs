@@ -57,6 +57,16 @@ public static class TestSetup
         Press("Return");
     }
 
+    // The chapter is already open when the game starts (JOBS.md B4): after a second GameControl spawns the player at its
+    // entry checkpoint.
+    public static void BootInChapter()
+    {
+        FirstScene.Register();
+        SceneManager.LoadScene(FirstScene.Name);
+        SceneManager.LoadScene("Chapter 1", LoadSceneMode.Additive);
+        Engine.Step();
+    }
+
     // ---- a chapter scene ----
 
     // Registers the builder of the chapter scene `name` with what the scene holds: its LevelInfo (scene tag 1, so the CH1
