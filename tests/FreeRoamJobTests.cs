@@ -1,8 +1,9 @@
 // Jobs 20–25 (free roam), from the player's keys through InputManager to the result: move, sprint, jump, ledges and
 // ladders; draw, aim, shoot and reload; drink a potion; interact; pick up items, cash and collectibles; a hazard and the
-// respawn. Each test boots the first scene, starts a new game into a "Chapter 1" built with the fewest objects the job needs
-// (B5: a LevelInfo with its entry checkpoint, a floor on the "Ground" layer, ...), and plays the player made from the host's
-// player prefab. Also: the arena skill keys 1–4 reaching SkillControl.
+// respawn (job 12's small death, with job 45's heatmap event). Each test boots the first scene, starts a new game into a
+// "Chapter 1" built with the fewest objects the job needs (B5: a LevelInfo with its entry checkpoint, a floor on the
+// "Ground" layer, ...), and plays the player made from the host's player prefab. Also: the arena skill keys 1–4 reaching
+// SkillControl.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +11,9 @@ using System.Linq;
 using GALDEVIO.UI;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityAnalyticsHeatmap;
 using Xunit;
+using static TestSetup;
 using State = PlayerStateSystemHub.StateNames;
 
 public class FreeRoamJobTests : IDisposable
@@ -58,19 +60,13 @@ public class FreeRoamJobTests : IDisposable
     // New game on slot 0 loads "Chapter 1": the level's info and entry checkpoint at x = 0, the floor, and what `build` adds.
     void Enter(Action build, bool defaultPotion = true)
     {
-        SceneManager.RegisterBuilder("Chapter 1", () =>
+        RegisterChapter(Vector3.zero, info =>
         {
-            var info = Obj("LevelInfo", 0f, 0f).AddComponent<LevelInfo>();
-            info.SceneName = "Chapter 1"; info.LaunchPreLevelScr = false; info.HudEnabled = true; info.FightingEnabled = true;
-            info.DefaultPotion = defaultPotion; info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-            var checkpoint = Obj("Checkpoint", 0f, 0f).AddComponent<LevelCheckpointSystemHub>();
-            checkpoint.ChildRespawnPoint = Obj("RespawnPoint", 0f, 0f, checkpoint.transform).AddComponent<RespawnPointSystemHub>();
-            info.EntryCheckPoint = checkpoint;
-            Block("Floor", -10f, 40f, -1f, 0f);
+            info.DefaultPotion = defaultPotion;
             build();
         });
         FirstScene.Boot();
-        EventManager.Notify<NewGameClickedEvent>(new ProfileSelectedEventContext(GameControl.Instance, 0), GameControl.Instance.ParentSystemHub);
+        StartOnSlot();
         RunUntil(() => UIControll.instance.ViewMode == GUIControl.GameViewMode.InGameFree);
         player = GameControl.Instance.Player;
         states = player.GetComponentInChildren<PlayerStateSystemHub>();
@@ -287,56 +283,46 @@ public class FreeRoamJobTests : IDisposable
     // ---- job 25 ----
 
     [Fact]
-    public void WalkingIntoAKillerAreaKillsThePlayerWhoRespawnsAtTheRespawnPoint()
+    public void WalkingIntoAKillerAreaKillsThePlayerWhoRespawnsAtTheCheckpointTaken()
     {
-        // Farther from the respawn point than the camera's DistanceTolerance (4), so the killer is still off (waiting for the
-        // camera) when the respawned player leaves its area.
-        Enter(() => Area(Obj("Spikes", 8f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f));
+        // A checkpoint on the way, taken as the player walks through it. The spikes are farther from it than the camera's
+        // DistanceTolerance (4), so the killer is still off (waiting for the camera) when the respawned player leaves its area.
+        Enter(() =>
+        {
+            Checkpoint("Ahead", new Vector3(4f, 0f, 0f));
+            Area(Obj("Spikes", 10f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f);
+        });
+        int heatmaps = HeatmapEvent.Sent.Count;
         StandInInput.Hold("D"); RunUntil(() => player.PlayerHealth.currentHealth == 0); StandInInput.Release("D");
-        Assert.True(X > 7f);
+        Assert.True(X > 9f);
         Run(30);
         Assert.Equal(State.Dead, states[0]);
+        // Job 12's small death: after RespawnDelay the player is back at the respawn point of the checkpoint taken last,
+        // with one hit point less; job 45: the heatmap gets a "respawn" event at the player's position there.
+        int frames = 30;
+        for (; frames < 300 && Math.Abs(X - 4f) > 0.5f; frames++) Run(1);
+        Assert.InRange(frames, (int)(GameControl.Instance.RespawnDelay * 60) - 5, (int)(GameControl.Instance.RespawnDelay * 60) + 5);
+        var sent = Assert.Single(HeatmapEvent.Sent.Skip(heatmaps));
+        Assert.Equal("respawn", sent.Name);
+        Assert.Equal(4f, sent.Position.x, 2);
+        Assert.Equal(Time.timeSinceLevelLoad, sent.Time, 1);
         RunUntil(() => states[0] != State.Dead, 200);
-        Assert.Equal(0f, X, 1);                 // back at the respawn point, with one hit point less (a small death)
+        Assert.Equal(4f, X, 1);
         Assert.Equal(9, player.PlayerHealth.currentHealth);
         Assert.Equal(State.Idle, states[0]);
         StandInInput.Hold("D"); Run(20); StandInInput.Release("D");
-        Assert.True(X > 0.5f);                  // the keys move the player again
+        Assert.True(X > 4.5f);                  // the keys move the player again
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
     // ---- the skill keys 1–4 (arena) ----
 
-    // The fewest objects an arena needs to start when the player walks in: the hub with its actor manager, grid, slow control,
-    // icons and hints, a row of waypoints, and its area (here with the player as its only actor).
+    // An arena with the player as its only actor, at W2.
     static BattleSystemHub Arena()
     {
-        var hub = Obj("Arena", 0f, 0f).AddComponent<BattleSystemHub>();
-        hub.gameObject.AddComponent<Chronos.Timeline>();
-        var grid = hub.gameObject.AddComponent<BattleArenaGridController>();
-        var actors = hub.gameObject.AddComponent<BattleArenaActorManager>();
-        var slows = hub.gameObject.AddComponent<BattleArenaSlowControl>();
-        var icons = hub.gameObject.AddComponent<BattleIconsControl>();
-        hub.gameObject.AddComponent<BattleArenaHintHelper>();
-        hub.serializationTag = "arena"; hub.EndType = BattleSystemHub.BattleEndEnum.Elimination;
-        hub.Reinforcements = new ReinforcementsPortalSystemHub[0];
-        hub.GridController = grid; hub.ActorManager = actors; hub.SlowControl = slows; hub.Icons = icons;
-        actors.Battle = hub; slows.BattleArena = hub; grid.Battle = hub;
-        slows.DefaultSlows = new List<BattleArenaSlowControl.SlowInfoSerialized>();
-        icons.IconParent = hub.transform;
-        var nav = Obj("NavMesh", 0f, 0f, hub.transform).AddComponent<NavigationMesh2D>();
-        for (int i = 0; i < 4; i++)
-            nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized { Name = "W" + i, Type = NavigationMesh2D.WaypointType.Regular,
-                Position = new Vector2(2f * i, 0f), Index = i, Left = i == 0 ? -1 : 0, Right = i == 3 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1 });
-        for (int i = 0; i < 3; i++)
-            nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(2f * i + 1f, 0f), Overstep = 1.5f, Index = i });
-        nav.OnAfterDeserialize();
-        hub.NavMesh = nav;
-        grid.BoundsBox = new Bounds(new Vector3(3f, 0f, 0f), new Vector3(10f, 4f, 1f));
-        grid.SpritePrefab = Engine.CreatePrefab("GridSprite", typeof(SpriteRenderer), typeof(LineRenderer));
-        grid.SpriteParent = Obj("Grid", 0f, 0f, hub.transform).transform;
-        Area(hub.transform, 3f, 1f, 2f, 2f).GetComponent<AreaEnterExitTrigger>().triggeredBy = AreaEnterExitTrigger.TriggeredBy.playerOnly;
-        actors.Actors = new List<BattleArenaActorManager.ActorStartPos> { new BattleArenaActorManager.ActorStartPos { WaypointName = "W2" } };
+        var hub = TestSetup.Arena(null, 0f, 4, 3f, 2f);
+        hub.serializationTag = "arena";
+        hub.ActorManager.Actors = new List<BattleArenaActorManager.ActorStartPos> { new BattleArenaActorManager.ActorStartPos { WaypointName = "W2" } };
         return hub;
     }
 
