@@ -13,8 +13,8 @@ using GALDEVIO.UI.PreLevel.SkillTree;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 
 public class ProgressionJobTests : IDisposable
 {
@@ -34,14 +34,7 @@ public class ProgressionJobTests : IDisposable
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
     }
 
-    // Records the contexts of one event type that reach the master hub.
-    class Probe<T> : MyBehaviour where T : EventBase
-    {
-        public readonly List<EventContextBase> Seen = new List<EventContextBase>();
-        protected override void SubscribeForEvents() { base.SubscribeForEvents(); Subscribe<T>(Seen.Add); }
-    }
-
-    static void Keys(params string[] keys) { foreach (var k in keys) StandInInput.Press(k); Engine.Step(); Engine.Run(15); }
+    static void Keys(string key) => Press(key, 16);
     static PlayerProfileScript Profile => GameControl.Instance.CurrentProfile;
     static PlayerProfileScript Slot0 => GameControl.Instance.AllProfiles[0];
     static GUIControl.GameViewMode View => GameControl.Instance.ViewMode;
@@ -53,30 +46,17 @@ public class ProgressionJobTests : IDisposable
 
     // "Chapter 1" as its scene would hold it: a LevelInfo with its entry checkpoint at (0, 0) on a floor, and the job's objects. Boots, lets
     // `profile` set up the saved profile of slot 0, then starts it from the main menu (Start game, slot 0, Start game).
-    static void NewGame(bool preLevel, Action profile = null, Action<Transform> level = null)
+    static void NewGame(bool preLevel, Action profile = null, Action<LevelInfo> level = null)
     {
-        SceneManager.RegisterBuilder("Chapter 1", () =>
+        RegisterChapter(Vector3.zero, info =>
         {
-            var root = new GameObject("Level");
-            var checkpoint = new GameObject("EntryCheckpoint").AddComponent<LevelCheckpointSystemHub>();
-            checkpoint.transform.SetParent(root.transform);
-            var respawn = new GameObject("RespawnPoint");
-            respawn.transform.SetParent(checkpoint.transform);
-            checkpoint.ChildRespawnPoint = respawn.AddComponent<RespawnPointSystemHub>();
-            var info = root.AddComponent<LevelInfo>();
-            info.SceneName = "Chapter 1"; info.LaunchPreLevelScr = preLevel; info.EntryCheckPoint = checkpoint;
-            info.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-            var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
-            floor.transform.SetParent(root.transform);
-            floor.transform.position = new Vector3(0f, -0.5f, 0f);
-            floor.AddComponent<BoxCollider2D>().size = new Vector2(20f, 1f);
-            level?.Invoke(root.transform);
+            info.LaunchPreLevelScr = preLevel;
+            level?.Invoke(info);
         });
         FirstScene.Boot();
         profile?.Invoke();
-        Keys("DownArrow"); Keys("Return"); Engine.Run(45);
-        Keys("Return"); Engine.Run(45);
-        Keys("DownArrow"); Keys("Return"); Engine.Run(400);
+        StartOnSlot();
+        Engine.Run(400);
     }
 
     [Fact]
@@ -115,17 +95,16 @@ public class ProgressionJobTests : IDisposable
     [Fact]
     public void Job17_AStarRaisesTheHoveredSkill_RecordsItInTheLearningCurve_NoStarLeftAddsNothing()
     {
-        Probe<UpdateSkillDataEvent> updates = null;
         NewGame(false, () => Slot0.SelectedPath = SkillControl.SkillPath.Good, level =>
         {
             // A star at the entry checkpoint, taken as the player arrives there (the checkpoint passes AddStarsToPlayerEvent up).
             var star = new GameObject("Star");
-            star.transform.SetParent(level.Find("EntryCheckpoint"));
+            star.transform.SetParent(level.EntryCheckPoint.transform);
             star.AddComponent<AddSkillPointTrigger>();
             star.AddComponent<BoxCollider2D>().isTrigger = true;
             star.AddComponent<AreaEnterExitTrigger>();
-            updates = level.gameObject.AddComponent<Probe<UpdateSkillDataEvent>>();
         });
+        var updates = Listen();
         Assert.Equal(1, Profile.AquiredSkillPoints);
         Keys("F2"); Keys("RightArrow"); Keys("Return");   // character screen, the path tab, its skill tree
         var tree = Find<SkillTreeScreenController>();
@@ -138,7 +117,7 @@ public class ProgressionJobTests : IDisposable
         var pair = Assert.Single(Profile.GoodLearningCurve);
         Assert.Equal(("PiercingShot", 1), (pair.SkillTag, pair.Level));
         Assert.Equal(SkillControl.SkillPath.Good, Profile.SelectedPath);
-        var update = (RequestSkillsEventContext)Assert.Single(updates.Seen);
+        var update = Assert.Single(updates.Of<RequestSkillsEventContext>("UpdateSkillDataEvent"));
         Assert.Equal((1, 0), (update.AssignedStars, update.UnassignedStars));
         Assert.False(tree.transform.Find("RemainingStars").gameObject.activeSelf);
 
@@ -148,7 +127,7 @@ public class ProgressionJobTests : IDisposable
         Assert.Equal(SkillBase.SkillLevel.NotLearned, Skill("RicochetShot").CurrentLevel);
         Assert.Equal(SkillBase.SkillLevel.LevelOne, piercing.CurrentLevel);
         Assert.Single(Profile.GoodLearningCurve);
-        Assert.Single(updates.Seen);
+        Assert.Single(updates.Of<RequestSkillsEventContext>("UpdateSkillDataEvent"));
         Assert.Equal(exceptions, Engine.ExceptionCount);
     }
 
@@ -185,9 +164,8 @@ public class ProgressionJobTests : IDisposable
     [Fact]
     public void Job19_MementoScreenFromThePauseMenu_InspectingRaisesTheEvent_FShowsTheLegendaryGun()
     {
-        Probe<OnMementoInspectedEvent> inspected = null;
-        NewGame(false, () => { Slot0.AddTag("CH1-dreamcatcher"); Slot0.AddTag("EldoradoPiece000"); },
-            level => inspected = level.gameObject.AddComponent<Probe<OnMementoInspectedEvent>>());
+        NewGame(false, () => { Slot0.AddTag("CH1-dreamcatcher"); Slot0.AddTag("EldoradoPiece000"); });
+        var inspected = Listen();
         Keys("Escape");
         Keys("UpArrow"); Keys("DownArrow"); Keys("DownArrow"); Keys("Return");   // Resume, Character (disabled), Mementos
         var screen = Find<MementoScreenController>();
@@ -200,7 +178,7 @@ public class ProgressionJobTests : IDisposable
         Keys("Return");
         var details = screen.GetComponentInChildren<DetailsSubscreenController>();
         Assert.True(Shown(details) && !Shown(grid));
-        Assert.Equal("CH1-dreamcatcher", ((TagEventContext)Assert.Single(inspected.Seen)).Tags.Single());
+        Assert.Equal("CH1-dreamcatcher", Assert.Single(inspected.Of<TagEventContext>("OnMementoInspectedEvent")).Tags.Single());
         Assert.Equal("Dreamcatcher", TextOf(details, "Title"));
 
         Keys("Escape"); Keys("F");
@@ -217,11 +195,10 @@ public class ProgressionJobTests : IDisposable
     [Fact]
     public void Job35_GunShopSellsAnAffordableGun_NotOneTooDear()
     {
-        Probe<OnMoneyValueChangedEvent> money = null;
         NewGame(false, null, level =>
         {
             var shop = new GameObject("GunShop");
-            shop.transform.SetParent(level);
+            shop.transform.SetParent(level.transform);
             var hub = shop.AddComponent<GunShopEntrySystemHub>();
             hub.AvailableGuns = new[] { Gun<ColtWeapon>("Shotgun"), Gun<ColtWeapon>("Eldorado") };
             hub.PurchaseTag = "Bought_At_Smokemeister";
@@ -231,8 +208,8 @@ public class ProgressionJobTests : IDisposable
             counter.AddComponent<BoxCollider2D>().isTrigger = true;
             counter.AddComponent<AreaEnterExitTrigger>();
             counter.AddComponent<InteractObjectControl>();
-            money = level.gameObject.AddComponent<Probe<OnMoneyValueChangedEvent>>();
         });
+        var money = Listen();
         Keys("E"); Engine.Run(60);
         var screen = Find<GunShopScreenController>();
         Assert.Equal(GUIControl.GameViewMode.GunShop, View);
@@ -246,7 +223,7 @@ public class ProgressionJobTests : IDisposable
         Keys("Space");
         Assert.False(eldorado.Purchased);
         Assert.True(screen.transform.Find("NotEnoughMoney").gameObject.activeSelf);
-        Assert.Empty(money.Seen);
+        Assert.Equal(0, money.Count("OnMoneyValueChangedEvent"));
 
         Keys("A"); Keys("Space");                         // the shotgun costs 20
         var shotgun = Gun<ColtWeapon>("Shotgun");
@@ -255,7 +232,7 @@ public class ProgressionJobTests : IDisposable
         Assert.Contains("Shotgun", Profile.Tags);
         Assert.Contains("Bought_At_Smokemeister", Profile.Tags);
         Assert.Equal(5, Profile.MoneyAmount);
-        Assert.Equal(5, ((OnMoneyValueChangedEventContext)Assert.Single(money.Seen)).CurrentMoneyValue);
+        Assert.Equal(5, Assert.Single(money.Of<OnMoneyValueChangedEventContext>("OnMoneyValueChangedEvent")).CurrentMoneyValue);
         Assert.Equal("$ 5", TextOf(screen, "Money"));
         Assert.True(screen.transform.Find("Purchased").gameObject.activeSelf);
 

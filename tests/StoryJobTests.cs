@@ -9,9 +9,9 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using GALDEVIO.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using Xunit;
+using static TestSetup;
 using static Assets;
 using Object = UnityEngine.Object;
 
@@ -33,43 +33,21 @@ public class StoryJobTests : IDisposable
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
     }
 
-    // Hears, at the master hub, the events the jobs end with.
-    class Probe : MyBehaviour
-    {
-        public readonly List<string> Heard = new List<string>();
-        void On<T>() where T : EventBase => Subscribe<T>(c => Heard.Add(typeof(T).Name));
-        protected override void SubscribeForEvents()
-        {
-            On<BountyBoardCloseEvent>(); On<NoticeAcceptedEvent>(); On<DialogueEndsEvent>(); On<CutsceneEndsEvent>();
-            On<CinematicEndsEvent>(); On<SpriteCutsceneEndsEvent>(); On<CreateSpeechBubbleEvent>(); On<ObjectiveCompleteEvent>();
-        }
-        public int Count(string name) => Heard.Count(h => h == name + "Event");
-    }
-
     // ---- the chapter and the player ----
 
     // Boots to the menu, then Start game on the first slot loads "Chapter 1" holding the given objects.
     void EnterChapter(Action objects)
     {
-        SceneManager.RegisterBuilder("Chapter 1", () =>
+        RegisterChapter(Vector3.zero, info =>
         {
-            var level = new GameObject("LevelInfo").AddComponent<LevelInfo>();
-            level.SceneTag = 1; level.SceneName = "Chapter 1"; level.LaunchPreLevelScr = false;
-            level.SceneryPrefabs = new SceneryManager.SceneryInfo[0];
-            level.Sections = new GameObject("Sections");
-            level.EntryCheckPoint = new GameObject("EntryCheckpoint").AddComponent<LevelCheckpointSystemHub>();
-            level.EntryCheckPoint.ChildRespawnPoint = Obj("RespawnPoint", level.EntryCheckPoint.transform).AddComponent<RespawnPointSystemHub>();
-            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-            ground.transform.position = new Vector3(0f, -0.5f, 0f);
-            ground.AddComponent<BoxCollider2D>().size = new Vector2(200f, 1f);
-            probe = new GameObject("Probe").AddComponent<Probe>();
+            info.Sections = new GameObject("Sections");
             objects();
         });
         FirstScene.Boot();
-        Object.FindObjectOfType<StartGameScreenController>().OnContinueClicked();
-        for (int i = 0; i < 1200 && (View != GUIControl.GameViewMode.InGameFree || GameControl.Instance.InfoAboutCurrentLevel == null); i++) Engine.Step();
-        Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
+        StartOnSlot();
+        RunUntil(() => View == GUIControl.GameViewMode.InGameFree && GameControl.Instance.InfoAboutCurrentLevel != null);
         Engine.Run(15); // past the input block that follows a view change
+        probe = Listen();
         errors = Engine.ExceptionCount;
     }
 
@@ -103,12 +81,6 @@ public class StoryJobTests : IDisposable
         Engine.Run(frames);
     }
 
-    static void Press(string key, int frames = 20)
-    {
-        StandInInput.Press(key);
-        Engine.Run(frames);
-    }
-
     static bool Shown(Component screen) => screen.GetComponent<CanvasGroup>().alpha > 0.99f;
     static string TextOf(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
 
@@ -131,23 +103,23 @@ public class StoryJobTests : IDisposable
         Assert.False(Shown(screen));
 
         WalkTo(20f);
-        Press("E");
+        Press("E", 20);
         Assert.Equal(GUIControl.GameViewMode.BountyBoard, View);
         Assert.True(Shown(screen));
         Assert.Equal("The bounty on Sullivan.", TextOf(screen, "Details"));
         Assert.Equal("SullivanPoster", screen.GetComponentsInChildren<UnityEngine.UI.Image>().First(i => i.name == "Portrait").sprite.name);
 
-        Press("Escape");
+        Press("Escape", 20);
         Assert.False(Shown(screen));
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
-        Assert.Equal(1, probe.Count("BountyBoardClose"));
+        Assert.Equal(1, probe.Count("BountyBoardCloseEvent"));
         Assert.True(interact.IsActive);
 
-        Press("E");
-        Press("Return");
+        Press("E", 20);
+        Press("Return", 20);
         Assert.False(Shown(screen));
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
-        Assert.Equal(1, probe.Count("NoticeAccepted"));
+        Assert.Equal(1, probe.Count("NoticeAcceptedEvent"));
         Assert.False(interact.IsActive); // the board is used once
         NoErrors();
     }
@@ -182,7 +154,7 @@ public class StoryJobTests : IDisposable
         Assert.Equal(money + 50, Profile.MoneyAmount);
         Assert.Equal("SullivanSpared", cutscene.clip.name);
         Engine.Run(120);
-        Assert.Equal(1, probe.Count("CutsceneEnds"));
+        Assert.Equal(1, probe.Count("CutsceneEndsEvent"));
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
 
         WalkTo(0f); WalkTo(20f, 20);                               // back in: the choice again, now dead
@@ -193,7 +165,7 @@ public class StoryJobTests : IDisposable
         Assert.Contains("SullivanDead", Profile.Tags);
         Assert.Equal(money + 50, Profile.MoneyAmount);               // paid once
         Assert.Equal("SullivanShot", cutscene.clip.name);
-        Assert.Equal(2, probe.Count("CutsceneEnds"));
+        Assert.Equal(2, probe.Count("CutsceneEndsEvent"));
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
         NoErrors();
     }
@@ -225,11 +197,11 @@ public class StoryJobTests : IDisposable
         Press("Space", 2);                                          // the first press completes the line
         Assert.Equal("Jack speaks in Chapter 1.", TextOf(ui, "Content"));
         Assert.Equal("Jack", TextOf(ui, "LeftName"));
-        Assert.Equal(0, probe.Count("DialogueEnds"));
+        Assert.Equal(0, probe.Count("DialogueEndsEvent"));
 
         Press("Space", 40);                                         // the last line: the panel closes
         Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("DisabledDialoguesPanelState"));
-        Assert.Equal(1, probe.Count("DialogueEnds"));
+        Assert.Equal(1, probe.Count("DialogueEndsEvent"));
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
         NoErrors();
     }
@@ -268,7 +240,7 @@ public class StoryJobTests : IDisposable
             Assert.True(video.isPlaying);
             Engine.Run(90);
             Assert.False(video.isPlaying);
-            Assert.Equal(1, probe.Count("CutsceneEnds"));
+            Assert.Equal(1, probe.Count("CutsceneEndsEvent"));
             Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
 
             WalkTo(40f, 30);                                     // skipped: Escape twice
@@ -278,7 +250,7 @@ public class StoryJobTests : IDisposable
             Press("Escape", 5);
             Assert.False(video.isPlaying);
             Engine.Run(30);
-            Assert.Equal(2, probe.Count("CutsceneEnds"));
+            Assert.Equal(2, probe.Count("CutsceneEndsEvent"));
             Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
 
             frames.Play();                                       // a sprite cutscene pauses the game while its frames run
@@ -286,12 +258,12 @@ public class StoryJobTests : IDisposable
             Assert.True(TimeControl.Instance.GamePaused);
             Engine.Run(60);
             Assert.False(TimeControl.Instance.GamePaused);
-            Assert.Equal(1, probe.Count("SpriteCutsceneEnds"));
+            Assert.Equal(1, probe.Count("SpriteCutsceneEndsEvent"));
 
             WalkTo(60f, 45);                                     // a camera cinematic looks at its target, then ends
             Assert.Equal(80f, Camera.main.transform.position.x, 1);
             Engine.Run(60);
-            Assert.Equal(1, probe.Count("CinematicEnds"));
+            Assert.Equal(1, probe.Count("CinematicEndsEvent"));
             NoErrors();
         }
         finally { Directory.Delete(folder, true); }
@@ -331,21 +303,21 @@ public class StoryJobTests : IDisposable
         Assert.Equal("A speech bubble in Chapter 1.", bubble.GetComponentInChildren<TMP_Text>().text);
         Assert.Equal(speaker.position + new Vector3(0f, 2f), bubble.transform.position);
         Engine.Run(50);
-        Assert.Equal(1, probe.Count("CreateSpeechBubble"));
+        Assert.Equal(1, probe.Count("CreateSpeechBubbleEvent"));
         Engine.Run(30);                                                    // its time is up: it hides, and the reply follows
-        Assert.Equal(2, probe.Count("CreateSpeechBubble"));
+        Assert.Equal(2, probe.Count("CreateSpeechBubbleEvent"));
         Engine.Run(120);
         Assert.Equal("A reply in Chapter 1.", bubble.GetComponentInChildren<TMP_Text>().text);
         Assert.Equal(speaker.position + new Vector3(1f, 3f), bubble.transform.position);
 
         // The memento screen reports the inspected memento (job 19); the objective completes on the return to free play.
         GameControl.Instance.Notify<OnMementoInspectedEvent>(new TagEventContext(GameControl.Instance, "Harmonica"));
-        Press("Escape");
+        Press("Escape", 20);
         Assert.Equal(GUIControl.GameViewMode.PauseMenu, View);
-        Assert.Equal(0, probe.Count("ObjectiveComplete"));
-        Press("Escape");
+        Assert.Equal(0, probe.Count("ObjectiveCompleteEvent"));
+        Press("Escape", 20);
         Assert.Equal(GUIControl.GameViewMode.InGameFree, View);
-        Assert.Equal(1, probe.Count("ObjectiveComplete"));
+        Assert.Equal(1, probe.Count("ObjectiveCompleteEvent"));
         NoErrors();
     }
 }

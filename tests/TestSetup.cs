@@ -188,7 +188,7 @@ public static class TestSetup
         }
         public IEnumerable<string> Names => Heard.Select(h => h.name);
         public int Count(string evt) => Heard.Count(h => h.name == evt);
-        public IEnumerable<T> Of<T>(string evt) where T : EventContextBase => Heard.Where(h => h.name == evt).Select(h => h.context).OfType<T>();
+        public IEnumerable<T> Of<T>(string evt) where T : EventContextBase => Heard.Where(h => h.name == evt).Select(h => (T)h.context);
     }
 
     public static Probe Listen()
