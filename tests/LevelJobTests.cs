@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GALDEVIO.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;

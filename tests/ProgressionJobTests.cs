@@ -1,7 +1,6 @@
 // Jobs 16-19 and 35 (shared/JOBS.md A3, A6): the pre-level screen, the skill tree, the character screen, the memento screen
 // and the gun shop, driven by the player's keys through the first scene (FirstScene) and a chapter built as its scene would be.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GALDEVIO;
@@ -12,7 +11,6 @@ using GALDEVIO.UI.PreLevel.GunSelect;
 using GALDEVIO.UI.PreLevel.SkillTree;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using static TestSetup;
 

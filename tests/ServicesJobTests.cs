@@ -8,7 +8,6 @@ using System.IO;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Facepunch.Steamworks;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static TestSetup;
 using static Assets;
