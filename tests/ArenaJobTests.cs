@@ -1,5 +1,5 @@
-// Jobs 26-34 (turn-based arena): each test boots the first scene with a chapter already open (GameControl spawns the player
-// at its entry checkpoint, B4), the chapter holding the fewest objects an arena needs: a BattleSystemHub with its trigger area,
+// Jobs 26-34 (turn-based arena): each test boots the first scene and starts a new game through the menu keys; the chapter
+// it loads holds the fewest objects an arena needs: a BattleSystemHub with its trigger area,
 // grid and NavigationMesh2D waypoints (in their serialized form), and one gunslinger whose behaviour tree is Root -> Shoot <-
 // Sense Player (in the serialized node form the tree reads), or a demolisher whose tree throws dynamite. The player walks in
 // and plays from the keyboard and mouse.
@@ -48,7 +48,7 @@ public class ArenaJobTests : IDisposable
     void Boot(bool tutorial = false, int enemyHealth = 2, bool companion = false, bool demolisher = false)
     {
         RegisterChapter(new Vector3(-11f, 1f, 0f), info => BuildArena(tutorial, enemyHealth, companion, demolisher));
-        BootInChapter();
+        NewGame();
         RunUntil(() => GameControl.Instance != null && GameControl.Instance.Player != null && View == GUIControl.GameViewMode.InGameFree, 300);
     }
 
@@ -603,6 +603,7 @@ public class ArenaJobTests : IDisposable
         Boot();
         EnterArena();
         int errors = Engine.ExceptionCount;
+        int sticks = Player.AmmoInfo.DynamiteCount;
         Pick(AT.Dynamite);
         Press("Space");
         RunUntil(() => arena.ThrownDynamites.Count == 1 && !Player.PerformingAction, 300);
@@ -610,7 +611,7 @@ public class ArenaJobTests : IDisposable
         Assert.Same(Player, arena.ThrownDynamites[0].Owner);
         Assert.Equal(1, arena.ThrownDynamites[0].TurnsLeft);
         Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
-        Assert.Equal(2, Player.AmmoInfo.DynamiteCount);   // of 3
+        Assert.Equal(sticks - 1, Player.AmmoInfo.DynamiteCount);
         EndTurn();
         RunUntil(() => !enemy.Alive, 1200);   // the new round starts with the player's fuse: the blast reaches the enemy
         Assert.Empty(arena.ThrownDynamites);

@@ -65,8 +65,7 @@ public class FreeRoamJobTests : IDisposable
             info.DefaultPotion = defaultPotion;
             build();
         });
-        FirstScene.Boot();
-        StartOnSlot();
+        NewGame();
         RunUntil(() => UIControll.instance.ViewMode == GUIControl.GameViewMode.InGameFree);
         player = GameControl.Instance.Player;
         states = player.GetComponentInChildren<PlayerStateSystemHub>();

@@ -82,8 +82,7 @@ public class LevelJobTests : IDisposable
     static Chapter Play(Action<Chapter> extra = null)
     {
         var ch = Register("Chapter 1", extra);
-        FirstScene.Boot();
-        StartOnSlot();
+        NewGame();
         WaitInLevel();
         return ch;
     }

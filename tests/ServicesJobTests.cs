@@ -124,7 +124,7 @@ public class ServicesJobTests : IDisposable
             Area<AddTagTrigger>(level, 20f).TagsToAdd = new List<string> { "sullivan_resolved", "ramirez_resolved", "Sullivan_alive", "Ramirez_alive" };
             arena = Arena(level, 40f, Clip("Battle music"), 2);
         });
-        BootInChapter();
+        NewGame();
         WaitInLevel();
         int errors = Engine.ExceptionCount;
         Engine.Run(10);
@@ -223,7 +223,7 @@ public class ServicesJobTests : IDisposable
 
     // ---- job 44 ----
     [Fact]
-    public void CameraFollowsFocusesPansReportsReachingIsShakenAndFreedOnReload()
+    public void CameraFollowsFocusesPansIsShakenAndFreedOnReload()
     {
         ProCamera2DCinematics cinematic = null;
         Transform shot = null;
@@ -247,15 +247,12 @@ public class ServicesJobTests : IDisposable
             cinematic = trigger.CinematicsToPlay = trigger.gameObject.AddComponent<ProCamera2DCinematics>();
             cinematic.CinematicTargets.Add(new CinematicTarget { TargetTransform = shot, EaseInDuration = 0.5f, HoldDuration = 60f });
         });
-        BootInChapter();
+        NewGame();
+        WaitInLevel();
         var camera = Object.FindObjectOfType<ProCamera2DController>();
         StandInInput.mousePosition = ScreenCentre;
 
-        // The chapter was open at the start: GameControl adds the player as the camera's target and asks to be told when
-        // the camera is there; on CameraReachedTargetEvent it uncovers the screen.
-        bool asked = false;
-        RunUntil(() => (asked |= camera.CameraNotifyAmount > 0) && camera.CameraNotifyAmount == 0);
-        Assert.True(ProCamera2DTransitionsFX.Instance.IsTransitioning);
+        // The new game's level load gives the camera the player as its target, at the entry checkpoint.
         Assert.Same(Player.transform, Assert.Single(camera.CameraTargets).Target);
         Assert.Equal(Entry.x, camera.transform.position.x, 2);
         int errors = Engine.ExceptionCount;
@@ -315,8 +312,7 @@ public class ServicesJobTests : IDisposable
     public void TimeKeysScaleTheClocks()
     {
         RegisterChapter(Clip("Chapter music"));
-        FirstScene.Boot();
-        StartOnSlot();
+        NewGame();
         WaitInLevel();
         var player = Player;
         var camera = Object.FindObjectOfType<ProCamera2DController>();

@@ -43,8 +43,7 @@ public class StoryJobTests : IDisposable
             info.Sections = new GameObject("Sections");
             objects();
         });
-        FirstScene.Boot();
-        StartOnSlot();
+        NewGame();
         RunUntil(() => View == GUIControl.GameViewMode.InGameFree && GameControl.Instance.InfoAboutCurrentLevel != null);
         Engine.Run(15); // past the input block that follows a view change
         probe = Listen();

@@ -57,14 +57,11 @@ public static class TestSetup
         Press("Return");
     }
 
-    // The chapter is already open when the game starts (JOBS.md B4): after a second GameControl spawns the player at its
-    // entry checkpoint.
-    public static void BootInChapter()
+    // Boots the first scene and starts a new game on slot 0 through the menu keys: "Chapter 1" loads.
+    public static void NewGame()
     {
-        FirstScene.Register();
-        SceneManager.LoadScene(FirstScene.Name);
-        SceneManager.LoadScene("Chapter 1", LoadSceneMode.Additive);
-        Engine.Step();
+        FirstScene.Boot();
+        StartOnSlot();
     }
 
     // ---- a chapter scene ----
