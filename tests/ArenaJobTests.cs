@@ -5,7 +5,6 @@
 // and plays from the keyboard and mouse.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GALDEVIO.UI;
 using Spine.Unity;
@@ -19,23 +18,8 @@ using GUI = BattleArenaInputController.BattleArenaGUIState;
 using K = NodeBase.ClickedKnobType;
 using V = NodeBase.VarTypes;
 
-public class ArenaJobTests : IDisposable
+public class ArenaJobTests : JobTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "arena-jobs-" + Guid.NewGuid().ToString("N"));
-
-    public ArenaJobTests()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-        try { Directory.Delete(data, true); } catch (IOException) { }
-    }
-
     // ---- the chapter with the arena: waypoints W0..W10 on the ground (y 0) at x = -16 .. 4; the player starts at W6, the
     // enemy at W10 ----
     static readonly string[] Ways = Enumerable.Range(0, 11).Select(i => "W" + i).ToArray();

@@ -6,7 +6,6 @@
 // SkillControl.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GALDEVIO.UI;
 using Spine.Unity;
@@ -16,7 +15,7 @@ using Xunit;
 using static TestSetup;
 using State = PlayerStateSystemHub.StateNames;
 
-public class FreeRoamJobTests : IDisposable
+public class FreeRoamJobTests : JobTests
 {
     PlayerSystemHub player;
     PlayerStateSystemHub states;
@@ -25,11 +24,8 @@ public class FreeRoamJobTests : IDisposable
 
     public FreeRoamJobTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "roam-" + Guid.NewGuid().ToString("N")));
-        Engine.Reset();
         UnityEngine.Random.InitState(7);
     }
-    public void Dispose() { Engine.Reset(); }
 
     // ---- the level and the player ----
 

@@ -4,31 +4,15 @@
 // trigger that starts the job.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static TestSetup;
 
-public class LevelJobTests : IDisposable
+public class LevelJobTests : JobTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "level-jobs-" + Guid.NewGuid().ToString("N"));
-
-    readonly int errors; // the engine counts exceptions for the whole run
-    public LevelJobTests()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
-        errors = Engine.ExceptionCount;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-        try { Directory.Delete(data, true); } catch (IOException) { }
-    }
+    readonly int errors = Engine.ExceptionCount; // the engine counts exceptions for the whole run
 
     // ---- a chapter scene ----
     class Chapter

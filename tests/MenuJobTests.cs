@@ -14,24 +14,19 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static TestSetup;
 
-public class MenuJobTests : IDisposable
+public class MenuJobTests : JobTests
 {
-    readonly string dataPath = Path.Combine(Path.GetTempPath(), "menu-jobs-" + Guid.NewGuid().ToString("N"));
     readonly List<string> log = new List<string>();
 
     public MenuJobTests()
     {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         Application.logMessageReceived += OnLog;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Application.logMessageReceived -= OnLog;
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        base.Dispose();
     }
 
     void OnLog(string message, string stack, LogType type) => log.Add(message);
@@ -159,12 +154,12 @@ public class MenuJobTests : IDisposable
         Assert.True(ConfirmationShown());
         Keys("A", "Return");                                // No
         Assert.False(ConfirmationShown());
-        Assert.All(files, f => Assert.True(File.Exists(Path.Combine(dataPath, f))));
+        Assert.All(files, f => Assert.True(File.Exists(Path.Combine(DataPath, f))));
         Assert.False(SlotIsEmpty(2));
 
         Keys("Return", "Q");                                // the slot is selected again: open it and ask
         Keys("D", "Return");                                // Yes
-        Assert.All(files, f => Assert.False(File.Exists(Path.Combine(dataPath, f))));
+        Assert.All(files, f => Assert.False(File.Exists(Path.Combine(DataPath, f))));
         Assert.True(SlotIsEmpty(2));
         Assert.True(GameControl.Instance.AllProfiles[2].EmptySlot);
         Assert.Equal(2, GameControl.Instance.AllProfiles[2].ProfileID);    // its next save is Profile2.bws again
@@ -194,11 +189,11 @@ public class MenuJobTests : IDisposable
         Keys("S", "S");                                     // Chapter 1, then past the locked ones back to Chapter 0
         Assert.Equal("Chapter 0", EventSystem.current.currentSelectedGameObject.name);
         Assert.Equal(GUIControl.GameViewMode.MainMenu, GameControl.Instance.ViewMode);
-        Assert.True(File.Exists(Path.Combine(dataPath, "Chapter 1_profile0.dbq")));
+        Assert.True(File.Exists(Path.Combine(DataPath, "Chapter 1_profile0.dbq")));
 
         Keys("S", "Return");                                // Chapter 1
         RunUntil(() => GameControl.Instance.ViewMode == GUIControl.GameViewMode.InGameFree);
-        Assert.False(File.Exists(Path.Combine(dataPath, "Chapter 1_profile0.dbq")));
+        Assert.False(File.Exists(Path.Combine(DataPath, "Chapter 1_profile0.dbq")));
         Assert.True(SceneManager.GetSceneByName("Chapter 1").isLoaded);
         Assert.Equal(oldPlayerCount + 1, UnityEngine.Object.FindObjectsOfType<PlayerSystemHub>().Length);
         AssertPlacedAt(new Vector3(-3f, 0f, 0f));

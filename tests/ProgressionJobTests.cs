@@ -1,7 +1,6 @@
 // Jobs 16-19 and 35 (shared/JOBS.md A3, A6): the pre-level screen, the skill tree, the character screen, the memento screen
 // and the gun shop, driven by the player's keys through the first scene (FirstScene) and a chapter built as its scene would be.
 using System;
-using System.IO;
 using System.Linq;
 using GALDEVIO;
 using GALDEVIO.UI;
@@ -14,23 +13,9 @@ using UnityEngine;
 using Xunit;
 using static TestSetup;
 
-public class ProgressionJobTests : IDisposable
+public class ProgressionJobTests : JobTests
 {
-    readonly string dataPath = Path.Combine(Path.GetTempPath(), "progression-" + Guid.NewGuid().ToString("N"));
-    readonly int exceptions;
-
-    public ProgressionJobTests()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-        exceptions = Engine.ExceptionCount;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-    }
+    readonly int exceptions = Engine.ExceptionCount;
 
     static void Keys(string key) => Press(key, 16);
     static PlayerProfileScript Profile => GameControl.Instance.CurrentProfile;

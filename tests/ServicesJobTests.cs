@@ -4,7 +4,6 @@
 // test; job 45's heatmap event on respawn is FreeRoamJobTests' job 25 test.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Facepunch.Steamworks;
 using UnityEngine;
@@ -14,23 +13,8 @@ using static Assets;
 using Object = UnityEngine.Object;
 using AT = TurnBasedControlComponent.ActionType;
 
-public class ServicesJobTests : IDisposable
+public class ServicesJobTests : JobTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "services-jobs-" + Guid.NewGuid().ToString("N"));
-
-    public ServicesJobTests()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-        try { Directory.Delete(data, true); } catch (IOException) { }
-    }
-
     // ---- the chapter ----
     static readonly Vector3 Entry = new Vector3(0f, 1f, 0f);
 

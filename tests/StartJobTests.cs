@@ -1,25 +1,14 @@
 // Jobs 1-2 and 41: the host's first scene boots to the main menu, its texts in the language the game announces, and the
 // keys move through the menus.
-using System;
-using System.IO;
 using GALDEVIO.Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 using static TestSetup;
 
-public class StartJobTests : IDisposable
+public class StartJobTests : JobTests
 {
-    readonly int errors;
-
-    public StartJobTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid()));
-        Engine.Reset();
-        errors = Engine.ExceptionCount;
-    }
-
-    public void Dispose() { Engine.Reset(); }
+    readonly int errors = Engine.ExceptionCount;
 
     [Fact]
     public void BootShowsTheMainMenu()

@@ -15,23 +15,10 @@ using static TestSetup;
 using static Assets;
 using Object = UnityEngine.Object;
 
-public class StoryJobTests : IDisposable
+public class StoryJobTests : JobTests
 {
-    readonly string dataPath = Path.Combine(Path.GetTempPath(), "story-" + Guid.NewGuid().ToString("N"));
     Probe probe;
     int errors;
-
-    public StoryJobTests()
-    {
-        Engine.Reset();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-    }
 
     // ---- the chapter and the player ----
 

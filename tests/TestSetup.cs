@@ -2,6 +2,7 @@
 // builder makes it (LevelInfo, checkpoints, floor, battle arena), the action wheel, and a listener at the master hub.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using GALDEVIO.UI.RadialMenu;
 using UnityEngine;
@@ -12,6 +13,25 @@ using AT = TurnBasedControlComponent.ActionType;
 
 // The engine stand-in keeps one world in static state, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts on a fresh engine with its own save folder (GAME_DATA_PATH), removed after it.
+public abstract class JobTests : IDisposable
+{
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-jobs-" + Guid.NewGuid().ToString("N"));
+
+    protected JobTests()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+        if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+    }
+}
 
 public static class TestSetup
 {
