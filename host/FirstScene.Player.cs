@@ -230,6 +230,7 @@ public static partial class FirstScene
         c.AddTransition("Ladder_Idle", "Ladder_Up").WhenInt("LadderMovement", Equals, 1);
         c.AddTransition("Ladder_Idle", "Ladder_Down").WhenInt("LadderMovement", Equals, -1);
         c.AddTransition("Ladder_Up", "Ladder_Down").WhenInt("LadderMovement", Equals, -1);
+        c.AddTransition("Ladder_Down", "Ladder_Up").WhenInt("LadderMovement", Equals, 1);
         foreach (var climb in new[] { "Ladder_Up", "Ladder_Down" })
             c.AddTransition(climb, "Ladder_Idle").WhenInt("LadderMovement", Equals, 0);
         foreach (var climb in new[] { "Ladder_Idle", "Ladder_Up" })

@@ -115,7 +115,7 @@ public static partial class FirstScene
         var pro = cam.AddComponent<ProCamera2D>();
         pro.AddCameraTarget(proxy.transform);
         cam.AddComponent<ProCamera2DTransitionsFX>();
-        cam.AddComponent<ProCamera2DShake>().ShakePresets.Add(new ShakePreset { Name = "Shake" });
+        cam.AddComponent<ProCamera2DShake>().ShakePresets.AddRange(new[] { new ShakePreset { Name = "Shake" }, new ShakePreset { Name = "Dynamite" } });
         cam.AddComponent<ProCamera2DNumericBoundaries>();
         cam.AddComponent<ProCamera2DForwardFocus>();
         cam.AddComponent<Colorful.BilateralGaussianBlur>();

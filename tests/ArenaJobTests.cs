@@ -597,8 +597,9 @@ public class ArenaJobTests : JobTests
         Assert.Equal(Player.MaxAp - 1, Player.CurrentAp);
         Assert.Equal(sticks - 1, Player.AmmoInfo.DynamiteCount);
         EndTurn();
-        RunUntil(() => !enemy.Alive, 1200);   // the new round starts with the player's fuse: the blast reaches the enemy
-        Assert.Empty(arena.ThrownDynamites);
+        RunUntil(() => arena.ThrownDynamites.Count == 0, 1200);   // the new round starts with the player's fuse
+        Assert.True(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake.Instance.IsShaking);   // the blast shakes the camera (the "Dynamite" preset)
+        RunUntil(() => !enemy.Alive, 1200);   // the blast reaches the enemy
         Assert.True(Game.Player.PlayerHealth.currentHealth < Game.Player.PlayerHealth.maxHealth);   // he shot before it blew
         NoErrorsSince(errors);
     }
