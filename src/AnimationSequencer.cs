@@ -226,6 +226,7 @@ public class AnimationSequencer : MyBehaviour {
 
 		if (sequence != null)
 		{
+			CancelDelay();
 			CurrentSequence = sequence;
 			StartSequence();
 		}
@@ -238,7 +239,7 @@ public class AnimationSequencer : MyBehaviour {
 
 		Debug.Log("Sequencer recieved signal " + eventContext.Signal);
 		// Signals received while no sequence is current throw here.
-		if(Transitions[CurrentSequence.TransitionIndex].TransType == TransitionType.LoopUntilSignalSynch)
+		if(CurrentSequence.TransitionIndex >= 0 && Transitions[CurrentSequence.TransitionIndex].TransType == TransitionType.LoopUntilSignalSynch)
 		{
 			if (Transitions[CurrentSequence.TransitionIndex].TriggerSignal == eventContext.Signal)
 			{
@@ -301,11 +302,22 @@ public class AnimationSequencer : MyBehaviour {
 			// Names match without regard to case. If no name matches, nothing changes.
 			if (string.Compare(Sequences[i].Name, name, true) == 0)
 			{
+				CancelDelay();
 				CurrentSequence = Sequences[i];
 				StartSequence();
                 return;
 			}
         }
+	}
+
+	private void CancelDelay()
+	{
+		if (DelayCoroutine != null)
+		{
+			StopCoroutine(DelayCoroutine);
+			DelayCoroutine = null;
+		}
+		Redelay = false;
 	}
 
 	public void StopPlaying()
