@@ -33,8 +33,8 @@ public class AreaEnterExitTrigger : Trigger
 		
 		public override void OnTriggerEnter2D(Collider2D otherCollider)
 		{
-		// The exit filter below has no AreaTrigger tag, so area triggers can enter but are never
-		// counted out.
+		// The exit filter below uses the same tags, so area triggers are counted both in and
+		// out.
 		if (!(otherCollider.CompareTag("Outline") || otherCollider.CompareTag("Player") || otherCollider.CompareTag("EnemyCollider") 
 			|| otherCollider.CompareTag("Wagon") || otherCollider.CompareTag("Canon") || otherCollider.CompareTag("Enemy") 
 			|| otherCollider.CompareTag("AreaTrigger")))
@@ -42,13 +42,13 @@ public class AreaEnterExitTrigger : Trigger
 			
 			Log(AreaName + ": entering");
 		
-			if (triggerOnEnter && checkIfOtherObjectCanTrigger(otherCollider))
+			if (checkIfOtherObjectCanTrigger(otherCollider))
 			{
 				// Counts allowed colliders currently inside. With first-and-last filtering, only
 				// the change from 0 to 1 fires on enter.
 				collisionCount++;
 				
-				if (checkIfCollisionCountIsRight(collisionCount,true))
+				if (triggerOnEnter && checkIfCollisionCountIsRight(collisionCount,true))
 				{
 					// Zero repeats means no limit. Enter and exit both count towards the limit.
 					if (numberOfRepeats == 0 || currentRepeatNumber < numberOfRepeats)
@@ -64,19 +64,19 @@ public class AreaEnterExitTrigger : Trigger
 		public override void OnTriggerExit2D(Collider2D otherCollider)
 		{
 			if (!(otherCollider.CompareTag("Outline") || otherCollider.CompareTag("Player") || otherCollider.CompareTag("EnemyCollider") || otherCollider.CompareTag("Enemy") 
-			       || otherCollider.CompareTag("Wagon") || otherCollider.CompareTag("Canon")))
+			       || otherCollider.CompareTag("Wagon") || otherCollider.CompareTag("Canon") || otherCollider.CompareTag("AreaTrigger")))
 				return; 
 			
 			Log(AreaName + ": exiting");
 			
 			Log(otherCollider.gameObject.name + " is out.");
 			
-			if (triggerOnExit && checkIfOtherObjectCanTrigger(otherCollider))
+			if (checkIfOtherObjectCanTrigger(otherCollider))
 			{
 				// With first-and-last filtering, exit fires only when the count drops back to 0.
 				collisionCount--;
 				
-				if (checkIfCollisionCountIsRight(collisionCount,false))
+				if (triggerOnExit && checkIfCollisionCountIsRight(collisionCount,false))
 				{
 					if (numberOfRepeats == 0 || currentRepeatNumber < numberOfRepeats)
 					{
