@@ -185,9 +185,10 @@ public class ArithmeticOperationsNode : NodeBase, IVariableInput, IVariableOutpu
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 1), ConnectionInfo.zero);
         }
         // Each successor's RemoveConnection calls back into this node's output side and shortens
-        // Successors while the loop runs.
-        for (int i = 0; i < VarOutput.Successors.Count; ++i) {
-            ConnectionInfo info = VarOutput.Successors[i];
+        // Successors, so the loop walks a copy taken beforehand.
+        ConnectionInfo[] successors = VarOutput.Successors.ToArray();
+        for (int i = 0; i < successors.Length; ++i) {
+            ConnectionInfo info = successors[i];
             info.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, info.Index), ConnectionInfo.zero);
         }
     }
