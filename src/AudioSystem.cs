@@ -167,15 +167,18 @@ public class AudioSystem : SystemHub
     }
 
     /// <summary>
-    /// This destroys the GameObjects but leaves them in the list, so a later call to
-    /// DestroyDynamicAudioSource or to this method meets destroyed entries.
+    /// This destroys the GameObjects and empties the list.
     /// </summary>
     public void DestroyAllDynamicAudioSources()
     {
         foreach (AudioSource dynamicAudioSource in DynamicAudioSources)
         {
-            Destroy(dynamicAudioSource.gameObject);
+            if (dynamicAudioSource != null)
+            {
+                Destroy(dynamicAudioSource.gameObject);
+            }
         }
+        DynamicAudioSources.Clear();
     }
 
     public void ChangeAudioMixerSnapshot(AudioMixerSnapshot newSnapshot, float transitionTime = DefaultSnapshotTransitionTime)
@@ -271,8 +274,8 @@ public class AudioSystem : SystemHub
     AudioSource SelectAudioSource(Channel channel, bool timescaleIndependent, bool loop, string bundleName)
     {
         // If no binding matches the channel, this default struct is used with all-null fields.
-        // Non-loop requests then return null after logging, and the loop path throws on
-        // outputMixerGroup.name.
+        // Non-loop requests then return null after logging, and the loop path creates a source
+        // with no mixer group.
         AudioSourceBinding SelectedAudioBinding = new AudioSourceBinding();
 
         foreach (AudioSourceBinding currentBinding in AudioSourcesToChannelsBinding)
@@ -313,7 +316,7 @@ public class AudioSystem : SystemHub
     {
         Log($"({bundleName}) Instantiating new dynamic audio source, " +
             $"timescaleIndependent: {timescaleIndependent}, " +
-            $"outputMixerGroup: {outputMixerGroup.name}");
+            $"outputMixerGroup: {(outputMixerGroup != null ? outputMixerGroup.name : "none")}");
 
         AudioSource audioSourceToInstantiate = timescaleIndependent ? DynamicTimescaleIndependentAudioSourcePrefab : DynamicTimescaleDependentAudioSourcePrefab;
         AudioSource instantiatedAudioSource = Instantiate(audioSourceToInstantiate, this.transform.position, this.transform.rotation);
