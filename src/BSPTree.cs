@@ -86,9 +86,20 @@ public class BSPTree<E> where E : NavigationMesh2D.IPositionable
         // strictly greater; a query exactly on the split goes left while such points sit on the
         // right.
         SplitArray(nodes, axis, val, out leftNodes, out rightNodes);
+        if (leftNodes.Count == 0 || rightNodes.Count == 0)
+        {
+            axis = axis == SplitAxis.X ? SplitAxis.Y : SplitAxis.X;
+            val = GetAverage(nodes, axis);
+            root = new BSPNode(val, axis);
+            SplitArray(nodes, axis, val, out leftNodes, out rightNodes);
+            if (leftNodes.Count == 0 || rightNodes.Count == 0)
+            {
+                return ConstructSubTree(new E[] { nodes[0] });
+            }
+        }
 
-        // If every point shares the same coordinate on the chosen axis, all land on the right, the
-        // left gets an empty array and the right repeats the same set.
+        // If every point shares the same coordinate on the chosen axis, the other axis is tried;
+        // points that neither axis separates collapse to a single leaf.
         root.Left = ConstructSubTree(leftNodes.ToArray());
         root.Right = ConstructSubTree(rightNodes.ToArray());
         return root;
