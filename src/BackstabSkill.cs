@@ -143,7 +143,8 @@ public class BackstabSkill : SkillBase
 
         // The spot "behind" is the next waypoint further out in the dash direction: to the right
         // after a right dash, to the left after a left dash.
-        NavigationMesh2D.Waypoint behindWay = Selected > 0 ? WayTarget.LeftLink.Other(WayTarget) : WayTarget.RightLink.Other(WayTarget);
+        NavigationMesh2D.WaypointLink behindLink = Selected > 0 ? WayTarget.RightLink : WayTarget.LeftLink;
+        NavigationMesh2D.Waypoint behindWay = behindLink != null ? behindLink.Other(WayTarget) : null;
         for (int i = 0; i < LastBattle.ActorManager.Actors.Count; i++)
         {
             Actor curr = LastBattle.ActorManager[i];
@@ -206,7 +207,7 @@ public class BackstabSkill : SkillBase
         List<NavigationMesh2D.Waypoint> taken = act.BattleArena.GetTakenWaypoints(act);
         int i = Mathf.Abs(start);
         List<NavigationMesh2D.Waypoint> pool = right ? RightWays : LeftWays;
-        int pos = start < 0 ? -1 : 1;
+        int pos = right ? 1 : -1;
 
         if (rise)
         {
@@ -233,7 +234,7 @@ public class BackstabSkill : SkillBase
             // free waypoint on the opposite side, with the sign flipped.
             i = SearchTargetToSide(0, !right, act, true);
             if (i != 0)
-                return -i * pos;
+                return i;
         }
 
         return start;
