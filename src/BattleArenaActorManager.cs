@@ -169,6 +169,7 @@ public class BattleArenaActorManager : MyBehaviour {
 
 			if (Actors[CurrentActorIndex].Act.NotTargetable)
 			{
+				completedLoop = false;
 				continue;
 			}
 
