@@ -529,13 +529,13 @@ public class BattleArenaGridController : MyBehaviour
                             {
                                 if (Battle.ActorManager[i].Affiliation == Actor.Factions.Player)
                                 {
-                                    MarkNext(waypoint.Links[waypoint.RightKey], cur.MoveSpeed);
+                                    if (StepFits(waypoint.Links[waypoint.RightKey], maxDist)) MarkNext(waypoint.Links[waypoint.RightKey], cur.MoveSpeed);
                                 }
                                 else return false;
                             }
                         }
                     }
-                    else if (MarkedPath.Count <= maxDist)
+                    else if (StepFits(waypoint.Links[waypoint.RightKey], maxDist))
                     {
                         MarkNext(waypoint.Links[waypoint.RightKey], cur.MoveSpeed);
                     }
@@ -561,13 +561,13 @@ public class BattleArenaGridController : MyBehaviour
                             {
                                 if (Battle.ActorManager[i].Affiliation == Actor.Factions.Player)
                                 {
-                                    MarkNext(waypoint.Links[waypoint.LeftKey], cur.MoveSpeed);
+                                    if (StepFits(waypoint.Links[waypoint.LeftKey], maxDist)) MarkNext(waypoint.Links[waypoint.LeftKey], cur.MoveSpeed);
                                 }
                                 else return false;
                             }
                         }
                     }
-                    else if (MarkedPath.Count <= maxDist)
+                    else if (StepFits(waypoint.Links[waypoint.LeftKey], maxDist))
                     {
                         MarkNext(waypoint.Links[waypoint.LeftKey], cur.MoveSpeed);
                     }
@@ -621,13 +621,13 @@ public class BattleArenaGridController : MyBehaviour
                             {
                                 if (Battle.ActorManager[i].Affiliation == Actor.Factions.Player)
                                 {
-                                    MarkNext(waypoint.Links[waypoint.UpKey], cur.MoveSpeed);
+                                    if (StepFits(waypoint.Links[waypoint.UpKey], maxDist)) MarkNext(waypoint.Links[waypoint.UpKey], cur.MoveSpeed);
                                 }
                                 else return false;
                             }
                         }
                     }
-                    else if (MarkedPath.Count <= maxDist)
+                    else if (StepFits(waypoint.Links[waypoint.UpKey], maxDist))
                     {
                         MarkNext(waypoint.Links[waypoint.UpKey], cur.MoveSpeed);
                     }
@@ -653,13 +653,13 @@ public class BattleArenaGridController : MyBehaviour
                             {
                                 if (Battle.ActorManager[i].Affiliation == Actor.Factions.Player)
                                 {
-                                    MarkNext(waypoint.Links[waypoint.DownKey], cur.MoveSpeed);
+                                    if (StepFits(waypoint.Links[waypoint.DownKey], maxDist)) MarkNext(waypoint.Links[waypoint.DownKey], cur.MoveSpeed);
                                 }
                                 else return false;
                             }
                         }
                     }
-                    else if (MarkedPath.Count <= maxDist)
+                    else if (StepFits(waypoint.Links[waypoint.DownKey], maxDist))
                     {
                         MarkNext(waypoint.Links[waypoint.DownKey], cur.MoveSpeed);
                     }
@@ -1343,6 +1343,14 @@ public class BattleArenaGridController : MyBehaviour
                 PathLength += info.SlowAmount;
             }
         }
+    }
+
+    // True when taking link after the current path stays within maxDist, counting active slows.
+    private bool StepFits(NavigationMesh2D.WaypointLink link, int maxDist)
+    {
+        BattleArenaSlowControl.SlowInfo info;
+        int cost = Battle.SlowControl.ActiveSlows.TryGetValue(link, out info) ? info.SlowAmount : 1;
+        return PathLength + cost <= maxDist;
     }
 
     public void SetJumpingIndicator(NavigationMesh2D.Waypoint way)
