@@ -332,7 +332,8 @@ public class BattleArenaHUDComponent : UIComponentBase
         }
 
 
-        // TurnCount is whatever the last battle left until OnEntryTextDisappear resets it to 0.
+        // A new battle starts counting turns from 0.
+        TurnCount = 0;
         int turns = CurrentBattle.GetNextReinforcements(TurnCount);
         if (turns >= 0)
         {
