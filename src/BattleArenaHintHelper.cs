@@ -82,6 +82,7 @@ public class BattleArenaHintHelper : MyBehaviour
 					// Covers that do not block the current actor stay hidden, and so does the
 					// cover whose center waypoint the actor stands on. CurrentActor must be set
 					// before this runs.
+					CoverHints[i].Renderer.enabled = false;
 					if (!CoverHints[i].Cover.BlocksActor (CurrentActor))
 						{
 						continue;
