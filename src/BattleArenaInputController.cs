@@ -416,7 +416,7 @@ public class BattleArenaInputController : SystemHubBase
 	{
 		// The wheel cannot open during entry text, the enemy turn, ticking or later states, or
 		// while an animation blocks input.
-		if (ArenaState == BattleArenaGUIState.EntryText || ArenaState == BattleArenaGUIState.EnemyTurn || ArenaState >= BattleArenaGUIState.DynamiteTicking || AnimationInputBlock)
+		if (CurrentBattleArena == null || ArenaState == BattleArenaGUIState.EntryText || ArenaState == BattleArenaGUIState.EnemyTurn || ArenaState >= BattleArenaGUIState.DynamiteTicking || AnimationInputBlock)
 			return;        
         if (ArenaState != BattleArenaGUIState.RadialMenuOpen)
         {			
