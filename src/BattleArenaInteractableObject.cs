@@ -116,9 +116,9 @@ public class BattleArenaInteractableObject : SystemHubBase
         }
         else
         {
-            // Any exit event releases the current user, even if a different object is the one
-            // exiting.
-            if (CurrentlyInteracting != null)
+            // An exit event releases the current user only when that user is the one exiting.
+            PlayerActor Actor = eventContext.ObjectSystemHub.GetComponent<PlayerActor>();
+            if (CurrentlyInteracting != null && CurrentlyInteracting == Actor)
             {
                 CurrentlyInteracting.ArenaInteractableObject = null;
                 CurrentlyInteracting = null;
