@@ -81,9 +81,9 @@ public class BattleArenaRant : MyBehaviour
 		{
 		HealthChangesContext casted = context as HealthChangesContext;
 
-		// This returns on negative changes, so only zero or positive health changes can play an
+		// This returns on zero or positive changes, so only negative health changes can play an
 		// on-hit sound.
-		if (casted.HealthChange < 0)
+		if (casted.HealthChange >= 0)
 			{
 			return;
 			}
