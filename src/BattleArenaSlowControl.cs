@@ -184,9 +184,8 @@ public class BattleArenaSlowControl : MyBehaviour
 		obj.transform.parent = BattleArena.GridController.SpriteParent;
 		Vector2 position = (info.TargetLink.FirstPoint.Position + info.TargetLink.SecondPoint.Position) / 2;
 		obj.transform.position = position;
-		// Vector2.Angle is unsigned and lies in 0..180, so a downward-sloping link rotates the
-		// same way as an upward one.
-		obj.transform.rotation = Quaternion.Euler (0f, 0f, Vector2.Angle (Vector2.right, npcDirection));
+		// The angle is signed, so a downward-sloping link rotates the opposite way to an upward one.
+		obj.transform.rotation = Quaternion.Euler (0f, 0f, Mathf.Atan2 (npcDirection.y, npcDirection.x) * Mathf.Rad2Deg);
 
 		info.SlowVisuals = obj.GetComponent<SpriteRenderer>();
 		info.SlowVisuals.sortingOrder = 60;
