@@ -509,6 +509,10 @@ public class BattleSystemHub : SystemHub, ISerializeLevelObject
             DisableOldAction();
         }
 
+        if (NextActorCoroutine != null)
+            StopCoroutine(NextActorCoroutine);
+        NextActorCoroutine = null;
+
         ActorManager.RecordActor();
         CycleNextActor();
     }
@@ -964,6 +968,7 @@ public class BattleSystemHub : SystemHub, ISerializeLevelObject
             }
 
             ThrownDynamites.Clear();
+            Skystrikes.Clear();
             BleedingBodies.Clear();
 
             SlowControl.ClearAllSlows();
