@@ -155,6 +155,13 @@ public class BearTrapSystemHub : SystemHubBase, ISerializeLevelObject
         DamageDealt = false;
         AnimationObject.AnimationState.SetAnimation(0, RestingIdleAnim, true);
         TriggerCollider.gameObject.SetActive(true);
+        if (HoldCoroutine != null)
+        {
+            StopCoroutine(HoldCoroutine);
+            HoldCoroutine = null;
+        }
+        ContextMenuCollider.Hide();
+        ContextMenuCollider.gameObject.SetActive(false);
     }
 
     private void OnInteractUp(EventContextBase context)
