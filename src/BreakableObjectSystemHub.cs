@@ -50,7 +50,7 @@ public class BreakableObjectSystemHub : SystemHub
         spriteRenderer = GetComponent<SpriteRenderer>();
         contextMenu = transform.GetComponentInChildren<ContextMenu>();
         
-        OriginalLayerId = gameObject.layer;
+        OriginalLayerId = NonBattleCollider != null ? NonBattleCollider.gameObject.layer : gameObject.layer;
     }
 
     protected override void SubscribeForEvents()
