@@ -104,7 +104,10 @@ public class BreakablePlatformSystemHub : SystemHub
             {
                 // Stops a pending layer change; it only exists once the breakdown animation has
                 // finished.
-                StopCoroutine(LayerChangeCoroutine);
+                if (LayerChangeCoroutine != null)
+                {
+                    StopCoroutine(LayerChangeCoroutine);
+                }
                 broken.gameObject.layer = OriginalLayerId;
             }
             
