@@ -154,6 +154,7 @@ public class CanonSystemHub:BattleArenaInteractableObject {
       // angle was found.
       float angle = 800;
       float force = MinForce;
+      float angleForce = MinForce;
       while(force < MaxForce)
       {
         float[] angles = CalculateAngles(force);
@@ -164,12 +165,13 @@ public class CanonSystemHub:BattleArenaInteractableObject {
             if(angles[i] < MaxAngle && angles[i] > MinAngle)
             {
               angle = angles[i];
+              angleForce = force;
               break;
             }
           }
         }
-        // The loop keeps going after a match, so later forces overwrite earlier ones. At exit,
-        // force is at least MaxForce rather than the force that produced the angle.
+        // The loop keeps going after a match, so later forces overwrite earlier ones. angleForce
+        // keeps the force that produced the angle, since force ends at least at MaxForce.
         force += ForceStep;
       }
       //Breaks and reports no proper shooting spot found.
@@ -183,7 +185,7 @@ public class CanonSystemHub:BattleArenaInteractableObject {
       if(bodyZRotation - angle < 0.5f)
       {
         //Assign target angle
-        TargetForce = force;
+        TargetForce = angleForce;
         TargetAngle = angle;
         break;
       }
