@@ -24,7 +24,10 @@ public class ChaseAdvanceSystemHub : SystemHubBase
 
     private void OnPlayerEnter(EventContextBase context)
     {
-        // Fires on both entering and leaving the area, so the same goal is requested twice.
-        this.Notify<AdvanceChaseEvent>(new SetGoalEventContext(this, GoalIndexToTrigger));
+        // Fires on both entering and leaving the area, so only the entry requests the goal.
+        if ((context as AreaEventContext).IsEntering)
+        {
+            this.Notify<AdvanceChaseEvent>(new SetGoalEventContext(this, GoalIndexToTrigger));
+        }
     }
 }
