@@ -293,9 +293,13 @@ public class ComparisonNode : NodeBase, IVariableInput, IVariableOutput, IFlowIn
 		{
 			RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 0, null), VariableInput1.Ancestor);
 		}
+		if (VariableInput2.Ancestor.Node != null)
+		{
+			RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 1, null), VariableInput2.Ancestor);
+		}
 		if(FlowOutputThen.Successors.Count > 0)
 		{
-			for (int i = 0; i < FlowOutputThen.Successors.Count; i++)
+			for (int i = FlowOutputThen.Successors.Count - 1; i >= 0; i--)
 			{
 				ConnectionInfo lInfo = FlowOutputThen.Successors[i];
 				// Each successor is asked to drop its input link to this node. It then calls back
@@ -305,7 +309,7 @@ public class ComparisonNode : NodeBase, IVariableInput, IVariableOutput, IFlowIn
 		}
 		if (FlowOutputElse.Successors.Count > 0)
 		{
-			for (int i = 0; i < FlowOutputElse.Successors.Count; i++)
+			for (int i = FlowOutputElse.Successors.Count - 1; i >= 0; i--)
 			{
 				ConnectionInfo lInfo = FlowOutputElse.Successors[i];
 				lInfo.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, lInfo.Index, this), lInfo);
@@ -313,7 +317,7 @@ public class ComparisonNode : NodeBase, IVariableInput, IVariableOutput, IFlowIn
 		}
 		if (VariableOutput.Successors.Count > 0)
 		{
-			for (int i = 0; i < VariableOutput.Successors.Count; i++)
+			for (int i = VariableOutput.Successors.Count - 1; i >= 0; i--)
 			{
 				ConnectionInfo lInfo = VariableOutput.Successors[i];
 				lInfo.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, lInfo.Index, this), lInfo);
@@ -482,14 +486,20 @@ public class ComparisonNode : NodeBase, IVariableInput, IVariableOutput, IFlowIn
 			case ComparisonType.IsEqualOrLesser:
 				return EqualOrLesserTest(actor);
 			case ComparisonType.IsGreater:
-				// Greater and lesser are built as negations of the inclusive tests. For example, 3
-				// > 2 is !(3 <= 2), which is true. Because the helpers return false when input
-				// types differ, the negated forms return true in that case.
-				return !EqualOrLesserTest(actor);
+				// Greater and lesser are built from the inclusive tests. For example, 3 > 2 is
+				// (3 >= 2) && !(3 <= 2), which is true. Because the helpers return false when input
+				// types differ, the combined forms return false in that case.
+				return EqualOrGreaterTest(actor) && !EqualOrLesserTest(actor);
 			case ComparisonType.IsLesser:
-				return !EqualOrGreaterTest(actor);
+				return EqualOrLesserTest(actor) && !EqualOrGreaterTest(actor);
 			case ComparisonType.IsNull:
-				return (VariableInput1.Ancestor.Node as IVariableOutput).GetObject(VariableInput1.Ancestor.Index, actor) == null;
+				{
+					if (VariableInput1.Ancestor.Node != null)
+					{
+						return (VariableInput1.Ancestor.Node as IVariableOutput).GetObject(VariableInput1.Ancestor.Index, actor) == null;
+					}
+				}
+				break;
 		}
 		return false;
 	}
