@@ -186,7 +186,7 @@ public class ConstantNode : NodeBase, IVariableOutput, IFlowInput
     {
         if (FlowInput.Ancestor.Node != null)
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, 0, null),ConnectionInfo.zero);
-        for (int i = 0; i < Output.Successors.Count; i++)
+        for (int i = Output.Successors.Count - 1; i >= 0; i--)
         {
             var successor = Output.Successors[i];
             successor.Node.RemoveConnection(successor,ConnectionInfo.zero);

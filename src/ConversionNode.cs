@@ -182,7 +182,7 @@ public class ConversionNode : NodeBase, IVariableInput, IVariableOutput
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 0, null), ConnectionInfo.zero);
         if(Output.Successors.Count>0)
         {
-            for (int i = 0; i < Output.Successors.Count; i++)
+            for (int i = Output.Successors.Count - 1; i >= 0; i--)
             {
                 var successor = Output.Successors[i];
                 // Each successor is asked to drop its input, which calls back into this node's

@@ -121,7 +121,7 @@ public class CurrentActorVariableNode : NodeBase,IVariableOutput
         for (int i = 0; i < VariableOutputs.Length; i++)
         {
             if(VariableOutputs[i].Successors.Count>0)
-                for(int j =0;j<VariableOutputs[i].Successors.Count;j++)
+                for(int j = VariableOutputs[i].Successors.Count - 1; j >= 0; j--)
                 {
                     var successor = VariableOutputs[i].Successors[j];
                     successor.Node.RemoveConnection(

@@ -89,7 +89,7 @@ public class RootNode: NodeBase, IFlowOutput
     {
         if (Output.Successors.Count>0)
         {
-            for (int i = 0; i < Output.Successors.Count; i++)
+            for (int i = Output.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo inf = Output.Successors[i];
                 // The stored link itself is passed, which holds the successor's input index and

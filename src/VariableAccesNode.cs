@@ -244,7 +244,7 @@ public class VariableAccesNode : NodeBase, IVariableOutput, IFlowInput
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int j = 0; j < VariableOutputs[i].Successors.Count; j++)
+                for (int j = VariableOutputs[i].Successors.Count - 1; j >= 0; j--)
                 {
                     ConnectionInfo info = VariableOutputs[i].Successors[j];
                     info.Node.RemoveConnection(info, ConnectionInfo.zero);
