@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 public class CutscenePlayer : MyBehaviour
 {
+    [SerializeField]
     MovieTexture Cutscene;
     RawImage ThisRawImage;
     public float DelayBeforeSkippable = 2f;
