@@ -18,6 +18,10 @@ public class CutsceneTriggerSystemHub : SystemHub
     {
         // The hard cast throws if the context is not an AreaEventContext.
         AreaEventContext areaEventContext = (AreaEventContext)context;
+        if (!areaEventContext.IsEntering)
+        {
+            return;
+        }
         // With no clip or the skip flag set, the cutscene end is reported straight away so waiting
         // logic still proceeds.
         if (SkipCutsceneInEditMode || CutsceneToPlay == null)
