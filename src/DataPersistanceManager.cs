@@ -324,6 +324,8 @@ public class DataPersistanceManager : SystemHubBase {
         }
 
         ES2Reader reader = ES2Reader.Create(fileName);
+        try
+        {
 
         int version = reader.Read<int>();
 
@@ -365,6 +367,12 @@ public class DataPersistanceManager : SystemHubBase {
                 // are abandoned rather than read as garbage.
                 break;
             }
+        }
+
+        }
+        catch (System.Exception ex)
+        {
+            Debug.Log("Level data could not be read. " + ex.ToString());
         }
 
         reader.Dispose();
