@@ -92,6 +92,10 @@ public class DialogueSystemHub : SystemHub
             return;
         }
 
+        // Falls back to the child InteractControl when none is assigned.
+        if (InteractControl == null)
+            InteractControl = GetComponentInChildren<InteractObjectControl>();
+
         if (DialogueEnabled)
         {
             Trigger.gameObject.SetActive(true);
@@ -104,10 +108,6 @@ public class DialogueSystemHub : SystemHub
         {
             Trigger.gameObject.SetActive(false);
         }
-
-        // Replaces any assigned InteractControl with the child one, after it was already used
-        // above.
-        InteractControl = GetComponentInChildren<InteractObjectControl>();
     }
 
     public void DisableDialogue()
