@@ -263,7 +263,7 @@ public class DistanceNode : NodeBase, IVariableInput, IVariableOutput, IFlowInpu
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, 0, null), ConnectionInfo.zero);
 
         if (VarOutput.Successors.Count > 0) {
-            for (int i = 0; i < VarOutput.Successors.Count; i++) {
+            for (int i = VarOutput.Successors.Count - 1; i >= 0; i--) {
                 ConnectionInfo info = VarOutput.Successors[i];
                 info.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, info.Index, this), ConnectionInfo.zero);
             }
@@ -447,6 +447,19 @@ public class DistanceNode : NodeBase, IVariableInput, IVariableOutput, IFlowInpu
         return (input1 - input2).magnitude;
     }
 
+    private Vector2 GetInputPoint(InputVariableKnob input, EnemyActor actor) {
+        IVariableOutput source = input.Ancestor.Node as IVariableOutput;
+        switch (input.Type) {
+            case VarTypes.Vector:
+                return source.GetVector(input.Ancestor.Index, actor);
+            case VarTypes.GameObject:
+                return source.GetObject(input.Ancestor.Index, actor).transform.position;
+            case VarTypes.String:
+                return actor.BattleArena.NavMesh.GetWaypointByName(source.GetString(input.Ancestor.Index, actor)).Position;
+        }
+        return Vector2.zero;
+    }
+
     public override void FixVariableTypes() {
         base.FixVariableTypes();
         VarOutput.Type = VarTypes.Float;
@@ -513,9 +526,9 @@ public class DistanceNode : NodeBase, IVariableInput, IVariableOutput, IFlowInpu
     }
 
     /// <summary>
-    /// When a vector is pushed into input 0 or 1, the other point is pulled from its ancestor with
-    /// GetVector. The recomputed distance is then forwarded to all successors. Pushes of other
-    /// types are ignored.
+    /// When a vector is pushed into input 0 or 1, the other point is pulled from its ancestor
+    /// according to that input's type, or the distance is -1 if it is not connected. The
+    /// recomputed distance is then forwarded to all successors. Pushes of other types are ignored.
     /// </summary>
     public void SetInput(int ind, Vector2 inp, EnemyActor act) {
         ParentTree.LastUsedNodes.Add(SerializationIndex);
@@ -523,9 +536,9 @@ public class DistanceNode : NodeBase, IVariableInput, IVariableOutput, IFlowInpu
 
         float dif = 0;
         if (ind == 0) {
-            dif = GetDistance(inp, (VarInput2.Ancestor.Node as IVariableOutput).GetVector(VarInput2.Ancestor.Index, act));
+            dif = VarInput2.Ancestor.Node == null ? -1 : GetDistance(inp, GetInputPoint(VarInput2, act));
         } else if (ind == 1) {
-            dif = GetDistance((VarInput1.Ancestor.Node as IVariableOutput).GetVector(VarInput1.Ancestor.Index, act), inp);
+            dif = VarInput1.Ancestor.Node == null ? -1 : GetDistance(GetInputPoint(VarInput1, act), inp);
         }
 
         for (int oI = 0; oI < VarOutput.Successors.Count; oI++) {
