@@ -35,14 +35,14 @@ public class ElevatorButton : SystemHubBase
         {
             // When a one-shot transition animation ends, the button settles into its looping state
             // animation.
-            Animator.AnimationState.End += AnimationEnd;
+            Animator.AnimationState.Complete += AnimationEnd;
         }
     }
 
 
     private void AnimationEnd(TrackEntry trackEntry)
     {
-        if (Transitioning)
+        if (Transitioning && !trackEntry.Loop)
         {
             if (ButtonStuck)
             {
