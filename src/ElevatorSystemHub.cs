@@ -47,6 +47,7 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
     public float DeltaYPos = 0f;
     public bool OutOfService = false;
     private Coroutine StuckCoroutine;
+    private int RespawnCount;
 
     //Serializable
     public string serializationTag;
@@ -106,6 +107,7 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
     /// </summary>
     void OnRespawn(EventContextBase context)
     {
+        RespawnCount++;
         CurrentlyAt = RevertPosition;
 
         BoxCollider2D target = TargetFloors[CurrentlyAt];
@@ -321,6 +323,7 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
 
     public IEnumerator MoveElevator(int targetInd)
     {        
+        int respawnAtStart = RespawnCount;
         // Calls are unsubscribed during travel, so presses cannot start a second concurrent move.
         // Presses arriving during travel are dropped.
         UnsubscribeAsChild<ButtonTriggerFiresEvent>(OnButtonTriggerFiresEvent, this);
@@ -353,7 +356,7 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
         {
             // The check compares against the next step's position so the loop stops before
             // overshooting. Any remainder is closed by the snap below.
-            while (this.CabinGroundCollider.bounds.max.y + delta < targetY)
+            while (respawnAtStart == RespawnCount && this.CabinGroundCollider.bounds.max.y + delta < targetY)
             {
                 float targetDist = Mathf.Abs(target.bounds.max.y - CabinGroundCollider.bounds.max.y);
                 float startDist = Mathf.Abs(start.bounds.max.y - CabinGroundCollider.bounds.max.y);
@@ -404,7 +407,7 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
         }
         else
         {
-            while (this.CabinGroundCollider.bounds.max.y - delta > targetY)
+            while (respawnAtStart == RespawnCount && this.CabinGroundCollider.bounds.max.y - delta > targetY)
             {
                 float test1 = this.CabinGroundCollider.bounds.max.y;
                 float targetDist = Mathf.Abs(target.bounds.max.y - test1);
@@ -452,12 +455,15 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
         ElevatorMoveSound.Stop();
         
         //THis is to ensure it always lands at right y position 
-        delta = target.bounds.max.y - CabinGroundCollider.bounds.max.y;
+        if (respawnAtStart == RespawnCount)
+        {
+            delta = target.bounds.max.y - CabinGroundCollider.bounds.max.y;
 
 
-        CabinObject.transform.position = new Vector2(startPos.x, CabinObject.transform.position.y + delta);
+            CabinObject.transform.position = new Vector2(startPos.x, CabinObject.transform.position.y + delta);
 
-        CurrentlyAt = targetInd;        
+            CurrentlyAt = targetInd;
+        }
         //Position is set            
         SubscribeAsChild<ButtonTriggerFiresEvent>(OnButtonTriggerFiresEvent, this);
         //Elevator buttons
