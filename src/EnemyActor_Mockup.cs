@@ -28,6 +28,7 @@ public class EnemyActor_Mockup : Actor_Mockup
     PlayerActor_Mockup[] PlayerActors;
     bool ActionInProgress;
     TemporalPath CurrentPath;
+    int RemainingAP = int.MaxValue;
 
     public override void Start()
     {
@@ -92,14 +93,14 @@ public class EnemyActor_Mockup : Actor_Mockup
             if (PreferableTarget == null)
             {
                 PreferableTarget = new PossibleTarget(PlayerActors[i], points, vecToObject.magnitude);
-                PreferableTarget.CanSee = !hit;
+                PreferableTarget.CanSee = !hit || (hit.distance > vecToObject.magnitude);
             }
             else
             {
                 if (PreferableTarget.Points < points)
                 {
                     PreferableTarget = new PossibleTarget(PlayerActors[i], points, vecToObject.magnitude);
-                    PreferableTarget.CanSee = !hit;
+                    PreferableTarget.CanSee = !hit || (hit.distance > vecToObject.magnitude);
                 }
             }
         }
@@ -190,6 +191,9 @@ public class EnemyActor_Mockup : Actor_Mockup
                 // Action points for the path; e.g. 6 links at Speed 5 needs 2.
                 int movesNeeded = Mathf.CeilToInt((Temp.Path.Count + 1) / ((float)Speed));
 
+                if (movesNeeded > RemainingAP)
+                    continue;
+
                 UncheckedPaths.Push(new TemporalPath(Temp.Path, Temp.LastWaypoint.Links[i], way, points, movesNeeded));
 
                 CheckedWaypoints.Add(way);
@@ -208,6 +212,7 @@ public class EnemyActor_Mockup : Actor_Mockup
         {
             Sense();
 
+            RemainingAP = MaxAPCount - i;
             var action = Think();
 
             switch (action)
@@ -239,6 +244,8 @@ public class EnemyActor_Mockup : Actor_Mockup
                     break;
             }
         }
+
+        RemainingAP = int.MaxValue;
 
         // Must be set before the turn ends or this call throws.
         EndTurn();
