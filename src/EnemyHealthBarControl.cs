@@ -39,6 +39,7 @@ public class EnemyHealthBarControl : MyBehaviour {
 
     private int CurrentHealth;
     private Coroutine ShowCoroutine;
+    private Coroutine[] DeclineCoroutines;
     private bool ForceShown;
     /// <summary>
     /// Alpha of the bar when forcing began, restored when forcing ends while a timed show is still
@@ -58,6 +59,7 @@ public class EnemyHealthBarControl : MyBehaviour {
         base.Start();
 
         Colors = new List<ColorPlaceHolder>();
+        DeclineCoroutines = new Coroutine[HealthPoints.Length];
         for(int i = 0; i < HealthPoints.Length; i++) {
             Color tmp = HealthPoints[i].color;
             Colors.Add(new ColorPlaceHolder() { R = tmp.r, G = tmp.g, B = tmp.b });
@@ -89,7 +91,7 @@ public class EnemyHealthBarControl : MyBehaviour {
 
         bool shouldShow = false;
 
-        if(CoverStatusIcon != null && tmp.Covered == false) {
+        if(CoverStatusIcon != null && tmp.Covered == false && CoverDisperseCoroutine == null) {
             CoverDisperseCoroutine = StartCoroutine(DisperseIcon(CoverStatusIcon));
             shouldShow = true;
         } else if(CoverStatusIcon == null && tmp.Covered == true) {
@@ -103,10 +105,11 @@ public class EnemyHealthBarControl : MyBehaviour {
             CoverStatusIcon.Renderer.color = Color.white;
             CoverStatusIcon.Renderer.transform.localScale = Vector3.one * StatusIconsScale;
             StopCoroutine(CoverDisperseCoroutine);
+            CoverDisperseCoroutine = null;
             shouldShow = true;
         }
 
-        if(BountyStatusIcon != null && tmp.Bounty == false) {
+        if(BountyStatusIcon != null && tmp.Bounty == false && BountyDisperseCoroutine == null) {
             BountyDisperseCoroutine = StartCoroutine(DisperseIcon(BountyStatusIcon));
             shouldShow = true;
         } else if(BountyStatusIcon == null && tmp.Bounty == true) {
@@ -120,10 +123,11 @@ public class EnemyHealthBarControl : MyBehaviour {
             BountyStatusIcon.Renderer.color = Color.white;
             BountyStatusIcon.Renderer.transform.localScale = Vector3.one * StatusIconsScale;
             StopCoroutine(BountyDisperseCoroutine);
+            BountyDisperseCoroutine = null;
             shouldShow = true;
         }
 
-        if(PoisonStatusIcon != null && tmp.Poisoned == false) {
+        if(PoisonStatusIcon != null && tmp.Poisoned == false && PoisonDisperseCoroutine == null) {
             PoisonDisperseCoroutine = StartCoroutine(DisperseIcon(PoisonStatusIcon));
             shouldShow = true;
         } else if(PoisonStatusIcon == null && tmp.Poisoned == true) {
@@ -137,10 +141,11 @@ public class EnemyHealthBarControl : MyBehaviour {
             PoisonStatusIcon.Renderer.color = Color.white;
             PoisonStatusIcon.Renderer.transform.localScale = Vector3.one * StatusIconsScale;
             StopCoroutine(PoisonDisperseCoroutine);
+            PoisonDisperseCoroutine = null;
             shouldShow = true;
         }
 
-        if(StunStatusIcon != null && tmp.Stunned == false) {
+        if(StunStatusIcon != null && tmp.Stunned == false && StunDisperseCoroutine == null) {
             StunDisperseCoroutine = StartCoroutine(DisperseIcon(StunStatusIcon));
             shouldShow = true;
         } else if(StunStatusIcon == null && tmp.Stunned == true) {
@@ -154,6 +159,7 @@ public class EnemyHealthBarControl : MyBehaviour {
             StunStatusIcon.Renderer.color = Color.white;
             StunStatusIcon.Renderer.transform.localScale = Vector3.one * StatusIconsScale;
             StopCoroutine(StunDisperseCoroutine);
+            StunDisperseCoroutine = null;
             shouldShow = true;
         }
 
@@ -189,6 +195,7 @@ public class EnemyHealthBarControl : MyBehaviour {
     private void OnRespawn(EventContextBase context) {
         // Stops pip and icon fades first so none of them writes into the reset state.
         StopAllCoroutines();
+        ShowCoroutine = null;
 
         for(int i = 0; i < HealthPoints.Length; i++) {
             HealthPoints[i].transform.localScale = new Vector3(HealthScale, HealthScale, HealthScale);
@@ -227,12 +234,17 @@ public class EnemyHealthBarControl : MyBehaviour {
 
                 int decliningNum = Math.Abs(tmp.HealthChange);
                 for(int i = 0; i < decliningNum; i++) {
-                    StartCoroutine(DeclineHealth(tmp.CurrentHealth + i));
+                    DeclineCoroutines[tmp.CurrentHealth + i] = StartCoroutine(DeclineHealth(tmp.CurrentHealth + i));
                 }
             }
         } else {
-            // Gains only reset pip scale; their colour is set on the next visibility change.
+            // Gains stop any running pip fade and reset pip scale; their colour is set on the next
+            // visibility change.
             for(int i = 0; i < tmp.CurrentHealth; i++) {
+                if(DeclineCoroutines[i] != null) {
+                    StopCoroutine(DeclineCoroutines[i]);
+                    DeclineCoroutines[i] = null;
+                }
                 HealthPoints[i].transform.localScale = Vector3.one * HealthScale;
             }
         }
@@ -300,8 +312,8 @@ public class EnemyHealthBarControl : MyBehaviour {
     }
 
     /// <summary>
-    /// Destroys the icon sharing the given slot and moves icons in lower slots one step right;
-    /// their Position values stay unchanged.
+    /// Destroys the icon sharing the given slot and moves icons in higher slots one step right,
+    /// lowering their Position values by one.
     /// </summary>
     public void RemoveIcon(StatusIcon icon) {
         if(CoverStatusIcon != null) {
@@ -309,6 +321,9 @@ public class EnemyHealthBarControl : MyBehaviour {
                 Destroy(CoverStatusIcon.Renderer.gameObject);
                 CoverStatusIcon = null;
                 CoverDisperseCoroutine = null;
+            } else if(CoverStatusIcon.Position > icon.Position) {
+                CoverStatusIcon.Renderer.transform.localPosition += new Vector3(0.29f, 0f);
+                CoverStatusIcon.Position -= 1;
             }
         }
         if(StunStatusIcon != null) {
@@ -316,8 +331,9 @@ public class EnemyHealthBarControl : MyBehaviour {
                 Destroy(StunStatusIcon.Renderer.gameObject);
                 StunStatusIcon = null;
                 StunDisperseCoroutine = null;
-            } else if(StunStatusIcon.Position < icon.Position) {
+            } else if(StunStatusIcon.Position > icon.Position) {
                 StunStatusIcon.Renderer.transform.localPosition += new Vector3(0.29f, 0f);
+                StunStatusIcon.Position -= 1;
             }
         }
         if(PoisonStatusIcon != null) {
@@ -325,8 +341,9 @@ public class EnemyHealthBarControl : MyBehaviour {
                 Destroy(PoisonStatusIcon.Renderer.gameObject);
                 PoisonStatusIcon = null;
                 PoisonDisperseCoroutine = null;
-            } else if(PoisonStatusIcon.Position < icon.Position) {
+            } else if(PoisonStatusIcon.Position > icon.Position) {
                 PoisonStatusIcon.Renderer.transform.localPosition += new Vector3(0.29f, 0f);
+                PoisonStatusIcon.Position -= 1;
             }
         }
         if(BountyStatusIcon != null) {
@@ -334,8 +351,9 @@ public class EnemyHealthBarControl : MyBehaviour {
                 Destroy(BountyStatusIcon.Renderer.gameObject);
                 BountyStatusIcon = null;
                 BountyDisperseCoroutine = null;
-            } else if(BountyStatusIcon.Position < icon.Position) {
+            } else if(BountyStatusIcon.Position > icon.Position) {
                 BountyStatusIcon.Renderer.transform.localPosition += new Vector3(0.29f, 0f);
+                BountyStatusIcon.Position -= 1;
             }
         }
     }
