@@ -662,6 +662,10 @@ public class EnemyMovementController : MyBehaviour
     public void StopMovement ()
     {
         StopAllCoroutines();
+        PullUpCoroutine = null;
+        LedgePullUpCoroutine = null;
+        ClimbCoroutine = null;
+        CurrentLadder = null;
         Velocity = Vector2.zero;
         WaitBeforeNextInstruct = false;
         JumpEventRecieved = false;
