@@ -242,7 +242,7 @@ public class EvaluatePathNode : NodeBase, IVariableInput, IVariableOutput
         {
             if (VariableInputs[i].Ancestor.Node != null)
             {
-                RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, VariableInputs[i].Ancestor.Index, VariableInputs[i].Ancestor.Node), ConnectionInfo.zero);
+                RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, i, this), ConnectionInfo.zero);
             }
         }
 
@@ -250,9 +250,10 @@ public class EvaluatePathNode : NodeBase, IVariableInput, IVariableOutput
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int k = 0; k < VariableOutputs[i].Successors.Count; k++)
+                List<ConnectionInfo> successors = new List<ConnectionInfo>(VariableOutputs[i].Successors);
+                for (int k = 0; k < successors.Count; k++)
                 {
-                    ConnectionInfo temp = VariableOutputs[i].Successors[k];
+                    ConnectionInfo temp = successors[k];
                     temp.Node.RemoveConnection(temp, ConnectionInfo.zero);
                 }
             }
