@@ -253,9 +253,10 @@ public partial class ExtractActorInfoNode : NodeBase, IFlowInput, IVariableInput
         {
             if (VariableOutputs[j].Successors.Count > 0)
             {
-                for (int k = 0; k < VariableOutputs[j].Successors.Count; k++)
+                List<ConnectionInfo> successors = VariableOutputs[j].Successors.ToList();
+                for (int k = 0; k < successors.Count; k++)
                 {
-                    ConnectionInfo next = VariableOutputs[j].Successors[k];
+                    ConnectionInfo next = successors[k];
                     // Each successor removes its own input link and, through RemoveConnection,
                     // asks this node to drop the matching successor entry.
                     next.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, next.Index), ConnectionInfo.zero);
