@@ -31,6 +31,7 @@ public class FallingRocksSystemHub : SystemHubBase, ISerializeLevelObject
     private List<Vector2> OriginalPositions;
 
     private Coroutine DisappearCoroutine;
+    private Coroutine OpenCoroutine;
     private bool ShouldRespawn;
 
     public override void Start()
@@ -91,8 +92,12 @@ public class FallingRocksSystemHub : SystemHubBase, ISerializeLevelObject
         // Notify child systems
         this.NotifyChildren<RespawnStartsEvent>(context, false);
 
-        // Stops a pending fade so it cannot hide the rocks that were just restored; the lid
-        // coroutine itself is not stopped.
+        // Stops a pending lid swing and fade so neither can hide the rocks that were just restored.
+        if (OpenCoroutine != null)
+        {
+            StopCoroutine(OpenCoroutine);
+        }
+
         if (DisappearCoroutine != null)
         {
             StopCoroutine(DisappearCoroutine);
@@ -118,7 +123,7 @@ public class FallingRocksSystemHub : SystemHubBase, ISerializeLevelObject
         if (!Triggered)
         {
             Triggered = true;
-            StartCoroutine(OpenSingleDoor());
+            OpenCoroutine = StartCoroutine(OpenSingleDoor());
         }
     }
 
