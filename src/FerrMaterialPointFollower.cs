@@ -9,7 +9,7 @@ public class FerrMaterialPointFollower : MyBehaviour {
 
     public override void Update()
     {
-        if (FerrPath == null)
+        if (FerrPath == null || MountPoint1 == null || MountPoint2 == null)
             return;
         var pos = transform.position;
         // The path is forced to exactly two vertices, stored relative to this object's position.
