@@ -173,7 +173,7 @@ public class FlowUnifiyNode : NodeBase, IFlowInput, IFlowOutput
 
         if (Output.Successors.Count > 0)
         {
-            for (int k = 0; k < Output.Successors.Count; k++)
+            for (int k = Output.Successors.Count - 1; k >= 0; k--)
             {
                 ConnectionInfo next = Output.Successors[k];
                 // The successor gets its own stored link, whose type is InputFlow and whose index
