@@ -289,7 +289,7 @@ public class FlyerSearchNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
         {
             // Each successor removes its own input link, which calls back here and takes entries
             // out of Successors during the loop. Check the iteration before changing this.
-            for (int i = 0; i < FlowOutput.Successors.Count; i++)
+            for (int i = FlowOutput.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo missing = FlowOutput.Successors[i];
                 missing.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, missing.Index), ConnectionInfo.zero);
@@ -300,7 +300,7 @@ public class FlyerSearchNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int j = 0; j < VariableOutputs[i].Successors.Count; j++)
+                for (int j = VariableOutputs[i].Successors.Count - 1; j >= 0; j--)
                 {
                     ConnectionInfo missing = VariableOutputs[i].Successors[j];
                     missing.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, missing.Index), ConnectionInfo.zero);
@@ -513,8 +513,8 @@ public class FlyerSearchNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
                     {
                         // The chosen point is further than maxAp allows, so the agent is sent to
                         // the last waypoint it can reach. With MoveSpeed 3 and maxAp 2, maxSteps
-                        // is 6 and Road[5] is the sixth waypoint on the road.
-                        WaypointResult = potentialPositions[index].Road[maxSteps - 1].Name;
+                        // is 6 and Road[6] is the waypoint six steps from the start.
+                        WaypointResult = potentialPositions[index].Road[maxSteps].Name;
                         APNeededResult = maxAp;
                     }
                     return;
@@ -529,7 +529,7 @@ public class FlyerSearchNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
                     }
                     else
                     {
-                        WaypointResult = potentialPositions2[index].Road[maxSteps - 1].Name;
+                        WaypointResult = potentialPositions2[index].Road[maxSteps].Name;
                         APNeededResult = maxAp;
                     }
                     return;
