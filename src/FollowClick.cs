@@ -109,6 +109,7 @@ public class FollowClick : MyBehaviour
                     break;
                 }
                 inst = MovementInstructions[Progress];
+                bezierParam = 0.0f;
                 CurrentDirection = inst.TargetLink.SecondPoint.Position - inst.TargetLink.FirstPoint.Position;
                 CurrentDirection.Normalize();
                 CurrentDirection *= inst.Direction;
