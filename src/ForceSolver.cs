@@ -543,16 +543,16 @@ public class ForceSolver : MyBehaviour
             // are already summed. With both defaults equal the choice has no effect.
             if (Velocity.y > 0f) // Using actual velocity. Concepts resembles terminal velocity of rigidbodies
             {
-                GravityForce.Direction = Gravity;
+                GravityForce.Direction = Mass * Gravity;
             }
             else
             {
-                GravityForce.Direction = SecondaryGravity;
+                GravityForce.Direction = Mass * SecondaryGravity;
             }
         }
         else
         {
-            GravityForce.Direction = Gravity;
+            GravityForce.Direction = Mass * Gravity;
         }
     }
 
@@ -925,7 +925,7 @@ public class ForceSolver : MyBehaviour
 
             var deltaV = direction + (Impulse / mass);
 
-            var tangentialVelocity = deltaV - hit.normal * Vector2.Dot(relativeVelocity, hit.normal);
+            var tangentialVelocity = deltaV - hit.normal * Vector2.Dot(deltaV, hit.normal);
             tangentialVelocity.Normalize();
 
             var fImpulse = -Vector2.Dot(relativeVelocity, tangentialVelocity);
