@@ -181,6 +181,8 @@ namespace GALDEVIO.UI
                     {
                         // Passing Length starts the backward search at the final index.
                         var previousID = getPreviousUnlockedID(screenButtons.Length);
+                        if (previousID == -1 && isLockedArray.Length > 0 && !isLockedArray[0])
+                            previousID = 0;
                         if (previousID != -1)
                         {
                             EventSystem.current.SetSelectedGameObject(screenButtons[previousID].gameObject);
