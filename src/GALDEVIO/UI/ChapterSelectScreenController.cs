@@ -45,13 +45,13 @@ namespace GALDEVIO.UI
 
 
         /// <summary>
-        /// Disabled only once the animator reaches a state tagged DisabledPanelState.
+        /// Disabled only once the animator reaches the state named DisabledPanelState.
         /// </summary>
         bool IScreenControllable.IsScreenDisabled
         {
             get
             {
-                return anim.GetCurrentAnimatorStateInfo(0).IsTag("DisabledPanelState");
+                return anim.GetCurrentAnimatorStateInfo(0).IsName("DisabledPanelState");
             }
         }
 
@@ -98,7 +98,8 @@ namespace GALDEVIO.UI
                     var chapterID = resources.ChapterNames[cursor].ChapterID;
 
                     buttonTextPairs[cursor].button.enabled = true;
-                    // Listeners accumulate; they are removed in clearButtonEvents on disable.
+                    // Earlier listeners are removed first so each opening leaves exactly one.
+                    buttonTextPairs[cursor].button.onClick.RemoveAllListeners();
                     buttonTextPairs[cursor].button.onClick.AddListener(() => {
                         Notify<OnChapterSelectedEvent>(new OnChapterSelectedEventContext(this, currentProfileID, chapterID));
                     });

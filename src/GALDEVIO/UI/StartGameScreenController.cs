@@ -35,7 +35,7 @@ namespace GALDEVIO.UI
         {
             get
             {
-                return panelContentAnim.GetCurrentAnimatorStateInfo(0).IsTag("DisabledPanelState");
+                return panelContentAnim.GetCurrentAnimatorStateInfo(0).IsName("DisabledPanelState");
             }
         }
 
@@ -228,7 +228,6 @@ namespace GALDEVIO.UI
 
         private IEnumerator waitForDisabled(Action onScreenDisabled)
         {
-            // Waits for the exact state name, not the tag used by IsScreenDisabled.
             while (!panelContentAnim.GetCurrentAnimatorStateInfo(0).IsName("DisabledPanelState"))
             {
                 yield return null;
