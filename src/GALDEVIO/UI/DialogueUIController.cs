@@ -94,10 +94,10 @@ namespace GALDEVIO.UI
 
                     if (replicasAudioEnumerator != null)
                     {
-                        // If there are fewer clips than lines, MoveNext fails and the last Current
+                        // If there are fewer clips than lines, MoveNext fails and the last clip
                         // is passed on.
-                        replicasAudioEnumerator.MoveNext();
-                        playAudioClip(replicasAudioEnumerator.Current);
+                        playAudioClip(replicasAudioEnumerator.MoveNext() ? replicasAudioEnumerator.Current
+                            : currentDialogueObject.GetLinesAudios[currentDialogueObject.GetLinesAudios.Length - 1]);
                     }
                         
                 }
