@@ -220,6 +220,11 @@ namespace GALDEVIO.UI
                     yield return new WaitForEndOfFrame();
                 }
             }
+            else if (currentEnabledCharacterAnim != null)
+            {
+                currentEnabledCharacterAnim.SetTrigger("Deactivate");
+                currentEnabledCharacterAnim = null;
+            }
 
 
             // Set the sprite via content animator
