@@ -93,8 +93,11 @@ namespace GALDEVIO.UI
             var ctx = (context as OnMoneyValueChangedEventContext);
 
             setCurrentMoneyValue(ctx.CurrentMoneyValue);
-            // The tab depends on money, so it is re-evaluated whenever the balance changes.
-            setTabsAccordingToCurrentWeapon(CurrentColtWeapon);
+            // The tab depends on money, so it is re-evaluated whenever the balance changes once a gun is selected.
+            if(CurrentColtWeapon != null)
+            {
+                setTabsAccordingToCurrentWeapon(CurrentColtWeapon);
+            }
         }
 
         private void onGunshopEntered(EventContextBase context)
