@@ -53,6 +53,7 @@ namespace GALDEVIO.UI.Memento.Details
             collectibleTitleText.text = textResource.MementoTitleText;
             collectibleSubtitleText.text = textResource.MementoSubtitleText;
             collectibleDescriptionText.text = textResource.MementoDescriptionText;
+            slider.value = 0.0f;
 
             // Scroll range is measured a frame later, because the text just assigned has not been
             // laid out yet.
