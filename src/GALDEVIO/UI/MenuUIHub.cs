@@ -130,14 +130,18 @@ namespace GALDEVIO.UI
             startForwardingEventsToChildren();
             videoCamera.gameObject.SetActive(true);
 
-            // A new handler is added on every call and never removed, so calling this again runs
-            // the older handlers too.
-            videoPlayer.prepareCompleted += (VideoPlayer player) => {
-                videoPlayer.Play();
-                Notify<OnMenuScreenEnableEvent>(new OnMenuScreenEnableEventContext(this, typeof(MainMenuScreenController), ScreensManager.PreviousScreenAction.SCREEN_DISABLE, null, -1));
-                currentCanvasGroup.Enable();
-            };
+            // The handler is removed before it is added, so calling this again keeps a single
+            // handler.
+            videoPlayer.prepareCompleted -= onVideoPrepared;
+            videoPlayer.prepareCompleted += onVideoPrepared;
             videoPlayer.Prepare();
+        }
+
+        private void onVideoPrepared(VideoPlayer player)
+        {
+            videoPlayer.Play();
+            Notify<OnMenuScreenEnableEvent>(new OnMenuScreenEnableEventContext(this, typeof(MainMenuScreenController), ScreensManager.PreviousScreenAction.SCREEN_DISABLE, null, -1));
+            currentCanvasGroup.Enable();
         }
 
         public void DisableWholeMenu()
