@@ -182,7 +182,8 @@ namespace GALDEVIO.UI.PreLevel.GunSelect
 
             // After a row change the old column may hold a gun that isn't focusable, so it moves
             // on to the next focusable gun in the new row. If the new row is shorter than the old
-            // column index, this indexing throws.
+            // column index, the column is first clamped to the row's last gun.
+            currentGunID.x = Mathf.Min(currentGunID.x, gunsRows[currentGunID.y].RowSelectableGuns.Length - 1);
             currentGunID.x = gunsRows[currentGunID.y].RowSelectableGuns[currentGunID.x].IsFocusable ? currentGunID.x : gunsRows[currentGunID.y].GetNextSelectableID(currentGunID.x);
 
             if (changed)
