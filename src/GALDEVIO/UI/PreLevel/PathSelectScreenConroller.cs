@@ -55,9 +55,9 @@ namespace GALDEVIO.UI.PreLevel
         {
             if (currentSelectedCard == null || currentSelectedCard.GetPath != pathCard.GetPath)
             {
-                // This stores the card at the keyboard index, not the pathCard argument. The two
-                // only agree when the index and the selected card are the same.
-                currentSelectedCard = pathCards[currentSelectedCardID];
+                // Store the selected card and keep the keyboard index in step with it.
+                currentSelectedCard = pathCard;
+                currentSelectedCardID = System.Array.IndexOf(pathCards, pathCard);
 
                 foreach (PathCardController card in pathCards)
                 {
