@@ -105,9 +105,11 @@ namespace GALDEVIO.UI.PreLevel
         #region Setup
         public void EnableSubscreen(bool isTemporaryPath, SkillControl.SkillPath path)
         {
-            // Calling this again while a delay is still pending starts a second coroutine and
-            // keeps only the newest handle; the isSubscribed guard still stops a double
+            // Calling this again while a delay is still pending stops the earlier coroutine
+            // before starting a new one; the isSubscribed guard still stops a double
             // subscription.
+            if (DelaySubsCoroutine != null)
+            { StopCoroutine(DelaySubsCoroutine); }
             DelaySubsCoroutine = StartCoroutine(DelaySubscription());
             this.isTemporaryPath = isTemporaryPath;
             // Set before OnScreenEnabled so listeners read the new path.
