@@ -166,6 +166,8 @@ namespace GALDEVIO.UI
 
             if(skillsContext.CurrentPath == SkillControl.SkillPath.Unselected)
             {
+                Subscribe<UpdateSkillDataEvent>(OnSkillDataUpdate);
+
                 pathSelectScreenConroller.EnableSubscreen();
                 enabledScreens.Push(pathSelectScreenConroller);
             }
