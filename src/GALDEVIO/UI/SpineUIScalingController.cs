@@ -11,11 +11,11 @@ namespace GALDEVIO.UI
         private SkeletonGraphic skeletonGraphic;
 
         /// <summary>
-        /// The scale axes are swapped here: Height uses x scale and Width uses y scale. With
+        /// Height uses y scale and Width uses x scale. With
         /// preserveAspect on, the two scales are equal.
         /// </summary>
-        public float Height { get => skeletonGraphic.SkeletonData.Height * transform.localScale.x; }
-        public float Width { get => skeletonGraphic.SkeletonData.Width * transform.localScale.y; }
+        public float Height { get => skeletonGraphic.SkeletonData.Height * transform.localScale.y; }
+        public float Width { get => skeletonGraphic.SkeletonData.Width * transform.localScale.x; }
 
         private void Awake()
         {
