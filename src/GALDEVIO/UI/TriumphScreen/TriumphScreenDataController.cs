@@ -81,11 +81,11 @@ namespace GALDEVIO.UI.TriumphScreen
 
             // explosive
             explosiveDamageTextPair.CountText.text = ScoreManager.Instance.CurrentScoreBalance.ExplosiveDamage.ToString();
-            explosiveDamageTextPair.ScoreText.text = string.Format(ScoreManager.Instance.SkillDamageValue.GetValue(ScoreManager.Instance.CurrentScoreBalance.ArenaType) >= 0 ? "+{0}" : "{0}", ScoreManager.Instance.ExplosiveDamageScore);
+            explosiveDamageTextPair.ScoreText.text = string.Format(ScoreManager.Instance.ExplosiveDamageValue.GetValue(ScoreManager.Instance.CurrentScoreBalance.ArenaType) >= 0 ? "+{0}" : "{0}", ScoreManager.Instance.ExplosiveDamageScore);
 
             // skill damage
             skillDamageTextPair.CountText.text = ScoreManager.Instance.CurrentScoreBalance.SkillDamage.ToString();
-            skillDamageTextPair.ScoreText.text = string.Format(ScoreManager.Instance.PotionsUsedValue.GetValue(ScoreManager.Instance.CurrentScoreBalance.ArenaType) >= 0 ? "+{0}" : "{0}", ScoreManager.Instance.SkillDamageScore);
+            skillDamageTextPair.ScoreText.text = string.Format(ScoreManager.Instance.SkillDamageValue.GetValue(ScoreManager.Instance.CurrentScoreBalance.ArenaType) >= 0 ? "+{0}" : "{0}", ScoreManager.Instance.SkillDamageScore);
 
             // blood gained
             bloodGainedTextPair.CountText.text = ScoreManager.Instance.CurrentScoreBalance.BloodGained.ToString();
