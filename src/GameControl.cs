@@ -411,6 +411,7 @@ public class GameControl : SystemHub
                 Notify<CameraAddTargetEvent>(new CameraTargetEventContext(this, NewPlayer.transform, ProCamera2DController.CameraMode.FocusFixed, 1.0f, false));
             }
 
+            UpdateCurrentProfile(CurrentCheckpoint);
             PlayerProfileScript.UnlockPair LockInfo = CurrentProfile.GetChapterLock(Chapter);
             // Mark the chapter as unlocked
             if (LockInfo != null)
@@ -422,7 +423,6 @@ public class GameControl : SystemHub
 
             // Save happens before the unload starts, while the old level's info and checkpoint are
             // still valid.
-            UpdateCurrentProfile(CurrentCheckpoint);
             DataPersistanceManager.Instance.SaveProfileData(CurrentProfile);
             // Start first, then set the context. See the note in UnloadStackedScenes.
             StartCoroutine(UnloadStackedScenes(true));
