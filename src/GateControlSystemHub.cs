@@ -190,13 +190,22 @@ public class GateControlSystemHub : SystemHubBase, ISerializeLevelObject
     }
 
     /// <summary>
-    /// Only the flag is restored here; colliders and idle animation follow when Spine setup runs on
-    /// enable.
+    /// Restores the flag and colliders; the idle animation is applied now if Spine is ready, otherwise
+    /// when Spine setup runs on enable.
     /// </summary>
     public void SetSerializedData(SerializationDataBase data)
     {
         var dat = data as TrapBasicData;
         Open = dat.Triggered;
+
+        CheckAnimationEnd = false;
+        ClosedCollider.gameObject.SetActive(!Open);
+        OpenedCollider.gameObject.SetActive(Open);
+
+        if (SpineEventsHooked)
+        {
+            SetAnimation(Open ? OpenedIdleAnimationName : ClosedIdleAnimationName, true);
+        }
     }
 
     public void LoadSerializedData(ES2Reader reader)
