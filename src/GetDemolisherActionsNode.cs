@@ -455,11 +455,11 @@ public class GetDemolisherActionsNode : NodeBase, IFlowInput, IVariableInput, IV
 		{
 			if (OutputFlow[j].Successors.Count > 0)
 			{
-				for (int i = 0; i < OutputFlow[j].Successors.Count; i++)
+				for (int i = OutputFlow[j].Successors.Count - 1; i >= 0; i--)
 				{
 					ConnectionInfo am = OutputFlow[j].Successors[i];
-					// Every successor is told to drop its link to this node. This node's own
-					// successor lists are not cleared here.
+					// Every successor is told to drop its link to this node; it calls back and removes
+					// its entry from this list, so the list is walked backwards.
 					am.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, am.Index), ConnectionInfo.zero);
 				}
 			}
@@ -468,7 +468,7 @@ public class GetDemolisherActionsNode : NodeBase, IFlowInput, IVariableInput, IV
 		{
 			if (VariableOutputs[i].Successors.Count > 0)
 			{
-				for (int j = 0; j < VariableOutputs[i].Successors.Count; j++)
+				for (int j = VariableOutputs[i].Successors.Count - 1; j >= 0; j--)
 				{
 					ConnectionInfo am = VariableOutputs[i].Successors[j];
 					am.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, am.Index), ConnectionInfo.zero);
