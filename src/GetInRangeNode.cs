@@ -206,7 +206,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 1, null), ConnectionInfo.zero);
         if (FlowOutput.Successors.Count > 0)
         {
-            for (int i = 0; i < FlowOutput.Successors.Count; i++)
+            for (int i = FlowOutput.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo succ = FlowOutput.Successors[i];
                 succ.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, succ.Index, null), ConnectionInfo.zero);
@@ -216,7 +216,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         {
             if (VariableOutputs[o].Successors.Count > 0)
             {
-                for (int i = 0; i < VariableOutputs[o].Successors.Count; i++)
+                for (int i = VariableOutputs[o].Successors.Count - 1; i >= 0; i--)
                 {
                     ConnectionInfo succ = VariableOutputs[o].Successors[i];
                     succ.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, succ.Index, null), ConnectionInfo.zero);
@@ -399,7 +399,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
                 if (shortestDistance < 0f || shortestDistance > inRangeWaypoints[i].Distance)
                 {
                     WaypointName = inRangeWaypoints[i].Current.Name;
-                    APCount = Mathf.CeilToInt(path.Count / act.MoveSpeed);
+                    APCount = Mathf.CeilToInt((float)path.Count / act.MoveSpeed);
                     FloatOutput = inRangeWaypoints[i].Distance;
                     break;
                 }
@@ -420,7 +420,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
                     if (j <= maxAPCount && dist.magnitude < act.ShootRange && dist.magnitude > act.MinShootRange && dist.magnitude <= maxDist)
                     {
                         WaypointName = path[j].Name;
-                        APCount = Mathf.CeilToInt(j / act.MoveSpeed);
+                        APCount = Mathf.CeilToInt((float)j / act.MoveSpeed);
                         shortestDistance = dist.magnitude;
                         FloatOutput = shortestDistance;
                         break;
@@ -529,7 +529,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         for (int i = 0; i < act.BattleArena.NavMesh.NavMeshPoints.Count; i++)
         {
             Vector2 origin = act.BattleArena.NavMesh.NavMeshPoints[i].Position + rayOffset;
-            Vector2 v = origin - target;
+            Vector2 v = target - origin;
             float dist = v.magnitude;
             float angle = Vector2.Angle(v, v.x > 0f ? Vector2.right : Vector2.left) * Mathf.Sign(v.y);
             if (dist <= act.ShootRange && dist >= act.MinShootRange
@@ -580,6 +580,8 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         if (reachableInRangeWaypoints.Count > 0)
         {
             WaypointName = reachableInRangeWaypoints[randIndex].Name;
+            List<NavigationMesh2D.Waypoint> chosenPath = act.BattleArena.NavMesh.AStar(act.CurrentWaypoint.Position, reachableInRangeWaypoints[randIndex].Position, act.Motion, blockedWaypoints, act.BattleArena.GetBlockingWaypoints(act), NavigationMesh2D.WaypointType.Regular);
+            APCount = (chosenPath == null || chosenPath.Count == 0) ? 0 : Mathf.CeilToInt((float)act.BattleArena.NavMesh.CalculatePriceForPath(act.CurrentWaypoint, chosenPath, act.BattleArena.SlowControl.ActiveSlows) / act.MoveSpeed);
             Vector2 v = target - (reachableInRangeWaypoints[randIndex].Position + rayOffset);
             FloatOutput = Vector2.Angle(v, v.x > 0f ? Vector2.right : Vector2.left);
         }
@@ -587,6 +589,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         {
             WaypointName = string.Empty;
             FloatOutput = 0;
+            APCount = 0;
         }
     }
 
@@ -628,6 +631,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
                 allInRangeWaypoints.Add(new WaypointDistance(dist, act.BattleArena.NavMesh.NavMeshPoints[i]));
         }
         allInRangeWaypoints.Sort();
+        allInRangeWaypoints.Reverse();
         List<NavigationMesh2D.Waypoint> takenWaypoints = act.BattleArena.GetTakenWaypoints(act);
         List<NavigationMesh2D.Waypoint> blockingWaypoints = act.BattleArena.GetBlockingWaypoints(act);
         float rayDist = act.ShootRange + 5f;
@@ -635,7 +639,7 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         {
             Vector2 origin = allInRangeWaypoints[i].Way.Position + rayOffset;
             Vector2 direction = target - origin;
-            RaycastHit2D hit = Physics2D.Raycast(origin, direction, rayDist, (int)MasksHolder.Instance.ArenaVisionBlockingMask);
+            RaycastHit2D hit = Physics2D.Raycast(origin, direction, direction.magnitude, (int)MasksHolder.Instance.ArenaVisionBlockingMask);
             if (!hit)
             {
                 List<NavigationMesh2D.Waypoint> path = act.BattleArena.NavMesh.AStar(act.CurrentWaypoint.Position, allInRangeWaypoints[i].Way.Position, act.Motion, takenWaypoints, blockingWaypoints, NavigationMesh2D.WaypointType.Regular);
@@ -643,12 +647,13 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
                 {
                     WaypointName = string.Empty;
                     FloatOutput = 0;
-                    return;
+                    continue;
                 }
                 if (checkForAPCount)
                 {
                     if (path.Count > maxAPCount)
                         continue;
+                    APCount = Mathf.FloorToInt(path.Count / act.MoveSpeed);
                 }
                 else
                     APCount = Mathf.FloorToInt(path.Count / act.MoveSpeed);
