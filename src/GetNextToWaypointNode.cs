@@ -264,18 +264,18 @@ public class GetNextToWaypointNode : NodeBase, IVariableInput, IVariableOutput, 
 		{
 			if (OutputFlow[i].Successors.Count > 0)
 			{
-				for (int j = 0; j < OutputFlow[i].Successors.Count; j++)
+				for (int j = OutputFlow[i].Successors.Count - 1; j >= 0; j--)
 				{
 					ConnectionInfo other = OutputFlow[i].Successors[j];
-					// Each successor is asked to remove its own input link. Only the other side
-					// changes here; this node's Successors lists are not touched.
+					// Each successor is asked to remove its own input link; it calls back and removes
+					// its entry from this list, so the list is walked backwards.
 					other.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, other.Index, null), ConnectionInfo.zero);
 				}
 			}
 		}
 		if (WaypointNameOutput.Successors.Count > 0)
 		{
-			for (int j = 0; j < WaypointNameOutput.Successors.Count; j++)
+			for (int j = WaypointNameOutput.Successors.Count - 1; j >= 0; j--)
 			{
 				ConnectionInfo other = WaypointNameOutput.Successors[j];
 				other.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, other.Index, null), ConnectionInfo.zero);
