@@ -89,7 +89,7 @@ public class Health : MyBehaviour
         PoisonStatusEffectEventContext newContext = context as PoisonStatusEffectEventContext;
 
         currentHealth -= newContext.Damage;
-        Notify<RecordDamageEvent>(new ScoreRecordEventContext(this, newContext.Damage, Ammo.DamageType.SkillMelee));
+        Notify<RecordDamageEvent>(new ScoreRecordEventContext(this, -newContext.Damage, Ammo.DamageType.SkillMelee));
 
         // Passes the negative change on, the same sign Damage uses.
         InformAboutCurrentHealth(-newContext.Damage, transform.position, Vector2.zero);
