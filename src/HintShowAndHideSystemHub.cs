@@ -113,6 +113,7 @@ public class HintShowAndHideSystemHub : SystemHub
         {
             PlayerAlreadyEnteredHintArea = false;
             PlayerAlreadyExitedHintArea = false;
+            HintDurationRanOut = false;
             this.NotifyChildren<RespawnStartsEvent>(context);
         }
     }
