@@ -86,6 +86,8 @@ public class InteractObjectControl : MyBehaviour, IComparable<InteractObjectCont
         if (areaContext.Source.gameObject != gameObject)
             return;
 
+        ObjectInside = areaContext.IsEntering;
+
         // While inactive only the inside state is tracked, so EnableInteract can register later if
         // the object is still in the area.
         if (!IsActive)
