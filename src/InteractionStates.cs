@@ -102,7 +102,11 @@ public class InteractionStates : MyBehaviour, ITriggerReceiver
             // Increment our number of passes
             passes++;
             // Check if we have reached our limited number of passes
-            if (noOfLoopingPasses > 0 && passes >= noOfLoopingPasses) return;
+            if (noOfLoopingPasses > 0 && passes >= noOfLoopingPasses)
+            {
+                currentState -= stateChangeDirection;
+                return;
+            }
 
             // Based on what we have set the looping mode to, behave differently now
             switch (loopingMode)
@@ -120,8 +124,9 @@ public class InteractionStates : MyBehaviour, ITriggerReceiver
                     // Ping-pong example with 5 states: stepping past 4 gives 5, direction flips to
                     // -1 and 5 + 2 * -1 = 3, so the end state is not repeated.
                     stateChangeDirection *= -1;
-                    // With a single state this lands on -1 or 1, both out of range for the list.
+                    // With a single state this would land on -1 or 1, so it is clamped to the list.
                     currentState += 2 * stateChangeDirection;
+                    currentState = Mathf.Clamp(currentState, 0, parentStates.Count - 1);
                     break;
                 // Loop back to start by default
                 default:
