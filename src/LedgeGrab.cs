@@ -326,12 +326,12 @@ public class LedgeGrab : MyBehaviour
         float XRight = transform.position.x + TopRightOffset.x;
 
         Vector2 FoundClosestPoint = FindClosestPointOfCollider(RaycastPos, PlatformCollider);
-        if ((XLeft < FoundClosestPoint.x) && (XRight > FoundClosestPoint.x))
+        if ((FoundClosestPoint.x >= transform.position.x) && (XRight > FoundClosestPoint.x))
         {
             float XOffset = XRight - FoundClosestPoint.x;
             transform.position = new Vector3(transform.position.x - XOffset, transform.position.y, 0);
         }
-        else if ((XLeft < FoundClosestPoint.x) && (XRight > FoundClosestPoint.x))
+        else if ((XLeft < FoundClosestPoint.x) && (FoundClosestPoint.x < transform.position.x))
         {
             float XOffset = FoundClosestPoint.x - XLeft;
             transform.position = new Vector3(transform.position.x + XOffset, transform.position.y, 0);
@@ -362,17 +362,17 @@ public class LedgeGrab : MyBehaviour
         }
 
         CharacterObject.position = PosToMove;
-        if (WaitForTransitionAnimationToFinish)
-            GrabTransitionEnd = false;
         if (PlayerScript)
             Subscribe<InputVerticalEvent>(OnVerticalInput);
         Log(PosToMove);
         Notify<LedgeGrabEvent>(new LedgeGrabEventContext(this, PosToMove, grabingPoint));
         Grabbed = true;
         // This also ends the ledge-scan coroutine that called Grab, so one fall yields one grab.
-        // It also cancels any running grab-block timer. Nothing is started after this line in
-        // Grab.
+        // It also cancels any running grab-block timer. Only the transition fallback timer is
+        // started after this line in Grab.
         StopAllCoroutines();
+        if (WaitForTransitionAnimationToFinish)
+            GrabTransitionEnd = false;
     }
 
 
@@ -391,6 +391,11 @@ public class LedgeGrab : MyBehaviour
         if (collider is PolygonCollider2D)
         {
             points = (collider as PolygonCollider2D).points;
+
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i] = collider.transform.TransformPoint(points[i] + collider.offset);
+            }
         }
 
         //Get the points if its an edge collider
