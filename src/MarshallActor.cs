@@ -34,8 +34,8 @@ public class MarshallActor : EnemyActor
 	public override void OnHealthChange(EventContextBase context)
 	{
 		base.OnHealthChange(context);
-		// The stage check makes this a one-way, one-time switch; later health changes are ignored.
-		if (BattleStage > 0)
+		// The stage and ChangingStage checks make this a one-way, one-time switch; later health changes are ignored.
+		if (BattleStage > 0 || ChangingStage)
 		{
 			return;
 		}
