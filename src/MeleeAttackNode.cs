@@ -285,9 +285,8 @@ public class MeleeAttackNode : NodeBase, IVariableInput, IFlowInput, IFlowOutput
 		//All output flow knobs
 		if (this.FlowOutput.Successors.Count > 0)
 		{
-			for (int k = 0; k < this.FlowOutput.Successors.Count; k++)
+			foreach (ConnectionInfo info in new List<ConnectionInfo>(this.FlowOutput.Successors))
 			{
-				ConnectionInfo info = this.FlowOutput.Successors[k];
 				info.Node.RemoveConnection(info, ConnectionInfo.zero);
 			}
 		}
