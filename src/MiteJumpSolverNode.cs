@@ -382,7 +382,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 		{
 			if (this.OutputFlow[i].Successors.Count > 0)
 			{
-				for (int j = 0; j < this.OutputFlow[i].Successors.Count; j++)
+				for (int j = this.OutputFlow[i].Successors.Count - 1; j >= 0; j--)
 				{
 					NodeBase.ConnectionInfo info = this.OutputFlow[i].Successors[j];
 					info.Node.RemoveConnection(new NodeBase.ConnectionInfo(NodeBase.ClickedKnobType.InputFlow, info.Index, null), NodeBase.ConnectionInfo.zero);
@@ -393,7 +393,7 @@ public class MiteJumpSolverNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
 		{
 			if (this.VariableOutputs[k].Successors.Count > 0)
 			{
-				for (int l = 0; l < this.VariableOutputs[k].Successors.Count; l++)
+				for (int l = this.VariableOutputs[k].Successors.Count - 1; l >= 0; l--)
 				{
 					NodeBase.ConnectionInfo info2 = this.VariableOutputs[k].Successors[l];
 					info2.Node.RemoveConnection(new NodeBase.ConnectionInfo(NodeBase.ClickedKnobType.InputVariable, info2.Index, null), NodeBase.ConnectionInfo.zero);
