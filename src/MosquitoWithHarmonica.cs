@@ -51,8 +51,7 @@ public class MosquitoWithHarmonica : SkillBase
         for (int j = 0; j < targetCount; j++)
         {
             Targets[j] = targets[j];
-            // Actors that drop out of the selection keep their indicator, because only the current
-            // Targets are cleared later.
+            // Actors that drop out of the selection have their indicator removed after this loop.
             if (!IndicatorSprites.ContainsKey(Targets[j]))
             {
                 GameObject icon = Instantiate(SpritePrefab, Targets[j].transform.position + Offset, Quaternion.identity, MasksHolder.Instance.DynamicObjectsParent.transform);
@@ -63,6 +62,19 @@ public class MosquitoWithHarmonica : SkillBase
                 }
                 IndicatorSprites.Add(Targets[j], icon.transform);
             }
+        }
+        List<Actor> stale = new List<Actor>();
+        foreach (KeyValuePair<Actor, Transform> pair in IndicatorSprites)
+        {
+            if (Array.IndexOf(Targets, pair.Key) < 0)
+            {
+                stale.Add(pair.Key);
+            }
+        }
+        for (int k = 0; k < stale.Count; k++)
+        {
+            Destroy(IndicatorSprites[stale[k]].gameObject);
+            IndicatorSprites.Remove(stale[k]);
         }
         return Targets;
     }
