@@ -245,9 +245,10 @@ public class MoveNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
         }
         if (FlowOutput.Successors.Count > 0)
         {
-            for (int i = 0; i < FlowOutput.Successors.Count; i++)
+            List<ConnectionInfo> successors = new List<ConnectionInfo>(FlowOutput.Successors);
+            for (int i = 0; i < successors.Count; i++)
             {
-                ConnectionInfo removing = FlowOutput.Successors[i];
+                ConnectionInfo removing = successors[i];
                 removing.Node.RemoveConnection(removing, ConnectionInfo.zero);
             }
         }
