@@ -369,10 +369,9 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
             if (Mathf.Abs(res) > 0.5f)
                 return false;
 
-            // The parameter is measured along x only, so a vertical link with length.x of zero
-            // gives an infinite or NaN value and is never matched. The 0.05 margin accepts points
-            // slightly past either end.
-            float param = (point.x - FirstPoint.Position.x) / length.x;
+            // The parameter is the projection onto the link, so vertical links are measured too.
+            // The 0.05 margin accepts points slightly past either end.
+            float param = Vector2.Dot(point - FirstPoint.Position, length) / length.sqrMagnitude;
             float overstep = 0.05f;
             if (param < 0 - overstep || param > 1 + overstep)
                 return false;
@@ -414,9 +413,8 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
 
             float param = t > 1 ? 1 : (t < 0 ? 0 : t);
 
-            // direction is normalized, so t moves up to one world unit from FirstPoint, not across
-            // the whole link.
-            return FirstPoint.Position + param * direction;
+            // t runs across the whole link, from FirstPoint at 0 to SecondPoint at 1.
+            return FirstPoint.Position + param * length;
         }
 
         public Vector2 Direction(Waypoint startPoint)
@@ -464,8 +462,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
             if (!EquationCreated)
                 CreateEquation();
 
-            // The result is signed, so the closest-link search picks the most negative value, not
-            // the smallest absolute distance.
+            // The result is signed; the closest-link search compares its absolute value.
             return normal.x * point.x + normal.y * point.y + c;
         }
 
@@ -593,10 +590,10 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
             Vector2 dir1 = (x.Position - ReferencePoint).normalized;
             Vector2 dir2 = (y.Position - ReferencePoint).normalized;
 
-            // The angle is taken against ReferencePoint itself, not DirectionVector; Acos returns
-            // NaN when the dot product falls outside -1..1.
-            float angle1 = Vector2.Dot(dir1, ReferencePoint);
-            float angle2 = Vector2.Dot(dir2, ReferencePoint);
+            // The angle is taken against DirectionVector; Acos returns NaN when the dot product
+            // falls outside -1..1.
+            float angle1 = Vector2.Dot(dir1, DirectionVector);
+            float angle2 = Vector2.Dot(dir2, DirectionVector);
             
             float radians1 = Mathf.Acos(angle1);
             float radians2 = Mathf.Acos(angle2);
@@ -694,7 +691,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
         float minDist = 1000000;
         for (int i = 0; i < NavigationLinks.Count; i++)
         {
-            float dist = NavigationLinks[i].GetDistanceFromPoint(input);
+            float dist = Mathf.Abs(NavigationLinks[i].GetDistanceFromPoint(input));
             if (dist < minDist)
             {
                 minDist = dist;
@@ -771,12 +768,25 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
 
     public void RemoveLink(WaypointLink link)
     {
-        link.FirstPoint.Links.Remove(link);
-        link.SecondPoint.Links.Remove(link);
+        RemoveLinkFromWaypoint(link.FirstPoint, link);
+        RemoveLinkFromWaypoint(link.SecondPoint, link);
         if (NavigationLinks.Contains(link))
             NavigationLinks.Remove(link);
         else if (AerialLinks.Contains(link))
             AerialLinks.Remove(link);
+    }
+
+    private static void RemoveLinkFromWaypoint(Waypoint way, WaypointLink link)
+    {
+        int idx = way.Links.IndexOf(link);
+        if (idx < 0)
+            return;
+
+        way.Links.RemoveAt(idx);
+        way.UpKey = way.UpKey == idx ? -1 : (way.UpKey > idx ? way.UpKey - 1 : way.UpKey);
+        way.DownKey = way.DownKey == idx ? -1 : (way.DownKey > idx ? way.DownKey - 1 : way.DownKey);
+        way.LeftKey = way.LeftKey == idx ? -1 : (way.LeftKey > idx ? way.LeftKey - 1 : way.LeftKey);
+        way.RightKey = way.RightKey == idx ? -1 : (way.RightKey > idx ? way.RightKey - 1 : way.RightKey);
     }
 
     public void RemoveWaypoint(Waypoint way)
@@ -785,7 +795,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
         {
             // The link is removed from the neighbor and from whichever mesh list holds it before
             // this point's own list is cleared.
-            way.Links[i].Other(way).Links.Remove(way.Links[i]);
+            RemoveLinkFromWaypoint(way.Links[i].Other(way), way.Links[i]);
             if (NavigationLinks.Contains(way.Links[i]))
                 NavigationLinks.Remove(way.Links[i]);
             else if (AerialLinks.Contains(way.Links[i]))
@@ -856,7 +866,8 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
                 }
             }
 
-            if (current == destWay)
+            if (current == destWay || (destWay == null && destLink != null &&
+                (current == destLink.FirstPoint || current == destLink.SecondPoint)))
             {
                 if (occupied != null && occupied.Contains(current))
                 {
@@ -988,10 +999,17 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
                 return;
             }
 
-            // Only the aerial grid falls back to the nearest point. Its first link stands in as
-            // the start link, so that point needs at least one link, and the lookup searches the
-            // regular list because no grid type is passed.
-            startWay = GetClosestWaypoint(startPos);
+            // Only the aerial grid falls back to the nearest point of that grid. Its first link
+            // stands in as the start link; with no such point or link the start is off the mesh.
+            startWay = GetClosestWaypoint(startPos, gridType);
+            if (startWay == null || startWay.Links.Count == 0)
+            {
+                startLink = null;
+                destLink = null;
+                startWay = null;
+                destWay = null;
+                return;
+            }
             startLink = startWay.Links[0];
         }
         else
@@ -1000,10 +1018,10 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
         }
 
         destLink = GetLinkContainingLinear(destPos, false, false, gridType);
-        // A destination off every link snaps to the nearest regular point within 1000 units, or to
-        // null if none is that close.
+        // A destination off every link snaps to the nearest point of the grid within 1000 units,
+        // or to null if none is that close.
         if (destLink == null)
-            destWay = GetClosestWaypoint(destPos);
+            destWay = GetClosestWaypoint(destPos, gridType);
         else
         {
             // Within 0.5 of an endpoint the destination counts as that waypoint; otherwise it lies
@@ -1104,7 +1122,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
         // is skipped when the offset is 0.2 or less.
         if(road.Count < 1)
         {
-            var link = GetLinkContainingLinear(start, true, false);
+            var link = GetLinkContainingLinear(start, true, false) ?? GetLinkContainingLinear(start, false, true, WaypointType.Aerial);
             Vector2 dir = link.SecondPoint.Position - link.FirstPoint.Position;
             Vector2 dest = destination - start;
             if(dest.magnitude > 0.2f)
@@ -1303,8 +1321,8 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
         for (int i = 0; i < NavigationLinks.Count; i++)
         {
             WaypointLink link = NavigationLinks[i];
-            // Settings are saved by reference, so their ParentLink still points at the old link
-            // object after a load.
+            // Settings are saved by reference; the loader points their ParentLink at the rebuilt
+            // link.
             link.Index = i;
 
             Link_Serialized ls = new Link_Serialized()
@@ -1412,6 +1430,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
                 nvml.LinkSettings.Clear();
                 for (int j = 0; j < SerializedLinks[i].Settings.Length; j++)
                 {
+                    SerializedLinks[i].Settings[j].ParentLink = nvml;
                     nvml.LinkSettings.Add(SerializedLinks[i].Settings[j]);
                 }
             }
@@ -1443,6 +1462,7 @@ public class NavigationMesh2D : MyBehaviour, ISerializationCallbackReceiver
                 nvml.LinkSettings.Clear();
                 for (int j = 0; j < SerializedAerialLinks[i].Settings.Length; j++)
                 {
+                    SerializedAerialLinks[i].Settings[j].ParentLink = nvml;
                     nvml.LinkSettings.Add(SerializedAerialLinks[i].Settings[j]);
                 }
             }
