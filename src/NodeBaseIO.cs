@@ -380,9 +380,10 @@ public class NodeBaseIO : NodeBase, IFlowInput, IFlowOutput, IVariableInput, IVa
             {
                 // Each successor's input is cleared, and that input calls back into this node and
                 // removes entries from the same Successors list.
-                for (int j = 0; j < OutputFlow[i].Successors.Count; ++j)
+                ConnectionInfo[] successors = OutputFlow[i].Successors.ToArray();
+                for (int j = 0; j < successors.Length; ++j)
                 {
-                    ConnectionInfo ci = OutputFlow[i].Successors[j];
+                    ConnectionInfo ci = successors[j];
                     ci.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, ci.Index, null), ConnectionInfo.zero);
                 }
             }
@@ -393,9 +394,10 @@ public class NodeBaseIO : NodeBase, IFlowInput, IFlowOutput, IVariableInput, IVa
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int j = 0; j < VariableOutputs[i].Successors.Count; ++j)
+                ConnectionInfo[] successors = VariableOutputs[i].Successors.ToArray();
+                for (int j = 0; j < successors.Length; ++j)
                 {
-                    ConnectionInfo ci = VariableOutputs[i].Successors[j];
+                    ConnectionInfo ci = successors[j];
                     ci.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, ci.Index, null), ConnectionInfo.zero);
                 }
             }
