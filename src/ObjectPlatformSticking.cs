@@ -50,9 +50,9 @@ public class ObjectPlatformSticking : MyBehaviour
 			else
 			{
 				// Objects without a solver are always snapped to the surface and offset from the
-				// collider centre, where solver objects use the transform position.
+				// platform transform position, as solver objects are.
 				float heightOffset = this.GroundStickingCollider.bounds.max.y - loadedObjects[i].Collider.bounds.min.y;
-				loadedObjects[i].Collider.transform.position = new Vector3((!this.StickHorizontal) ? loadedObjects[i].Collider.transform.position.x : (this.GroundStickingCollider.bounds.center.x + loadedObjects[i].LastRelativeX), loadedObjects[i].Collider.transform.position.y + heightOffset);
+				loadedObjects[i].Collider.transform.position = new Vector3((!this.StickHorizontal) ? loadedObjects[i].Collider.transform.position.x : (this.GroundStickingCollider.transform.position.x + loadedObjects[i].LastRelativeX), loadedObjects[i].Collider.transform.position.y + heightOffset);
 			}
 		}
 	}
