@@ -39,8 +39,8 @@ public class OnTheHouseSkill : SkillBase
         return act.CurrentBlood >= BloodCost;
     }
     /// <summary>
-    /// Targets is appended to without being cleared here, so it relies on OnSkillSelect's
-    /// ClearAllData having run first.
+    /// Targets is cleared and rebuilt on each call, so repeated calls while aiming do not
+    /// accumulate entries.
     /// </summary>
     public override Actor[] TargetSelect(PlayerActor actor, float delta)
     {
@@ -51,6 +51,7 @@ public class OnTheHouseSkill : SkillBase
         NavigationMesh2D.WaypointLink right = actor.CurrentWaypoint.RightLink;
         bool rightExist = right != null && right.Setting.Type == NavigationMesh2D.LinkType.Normal;
         
+        Targets.Clear();
         Targets.Add(actor);
         CenterPointer = MarkActor(actor, CenterPointer);
         if (leftExist)
