@@ -115,9 +115,8 @@ public class PCWeaponController : MyBehaviour
         // Refill ammo
         RespawnEventContext respawnContext = context as RespawnEventContext;
 
-        // Passes the current count as the amount to add, so the magazine is doubled up to MaxAmmo
-        // rather than always filled: 2 of 6 becomes 4, 4 of 6 becomes 6.
-        ReloadWeapon(PrimaryWeaponState.CurrentAmmo);
+        // Passes the missing count as the amount to add, so the magazine is always filled to MaxAmmo.
+        ReloadWeapon(PrimaryWeapon.MaxAmmo - PrimaryWeaponState.CurrentAmmo);
     }
 
     /// <summary>
