@@ -157,8 +157,12 @@ public class Parallax : MyBehaviour
             foreach (Transform child in parallaxPlane.ParallaxPlaneObject.transform)
             {
                 parallaxPlane.ChildrenTransformsAndRespawnPositions.Add(child, child.position);
-                // A child with no Renderer adds null, which then throws in SetParallaxOnChange.
-                parallaxPlane.ChildrenRenderers.Add(child.GetComponent<Renderer>());
+                // A child with no Renderer gets no renderer entry, so it does not move in delta mode.
+                var childRenderer = child.GetComponent<Renderer>();
+                if (childRenderer != null)
+                {
+                    parallaxPlane.ChildrenRenderers.Add(childRenderer);
+                }
                 parallaxPlane.ParallaxItems.Add(child.gameObject.AddComponent<ParallaxItem>());
             }
         }
