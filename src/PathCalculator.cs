@@ -13,9 +13,9 @@ public class PathCalculator : MonoBehaviour {
 	public float Position;
 
 	public void Start () {
-		// Items[0] is read without checking the count, so a skeleton with no path constraints
-		// fails here.
-		Path = source.Skeleton.PathConstraints.Items[0];
+		// Items[0] is read only when a path constraint exists, so a skeleton with no path constraints
+		// reaches the message below.
+		Path = (source != null && source.Skeleton.PathConstraints.Count > 0) ? source.Skeleton.PathConstraints.Items[0] : null;
 		if (Path == null) {
 			Debug.Log ("No Path Found");
 			return;
@@ -27,7 +27,7 @@ public class PathCalculator : MonoBehaviour {
 	void Update () {
 		if (Path != null) {
 			Path.Position = Position;
-		} else if(source != null) {
+		} else if(source != null && source.Skeleton.PathConstraints.Count > 0) {
 			Path = source.Skeleton.PathConstraints.Items [0];
 			Path.Data.PositionMode = PositionMode.Percent;
 			Path.TranslateMix = 1;
