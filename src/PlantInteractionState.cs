@@ -90,11 +90,12 @@ public class PlantInteractionState : InteractionStates, ISerializeLevelObject
     private void OnPlucked(EventContextBase context)
     {
         var tagContext = context as TagEventContext;
-        // A context that is not a TagEventContext resets every plant; otherwise only the one whose
-        // tag matches, case-insensitively, and only the first tag is checked.
+        // A context that is not a TagEventContext (a completed save) marks every plant picked; a
+        // tagged one (a respawn roll-back) restores only the plant whose tag matches,
+        // case-insensitively, and only the first tag is checked.
         if (tagContext == null || string.Compare(tagContext.Tags[0], SerializationTag, true) == 0)
         {
-            currentState = 0;
+            currentState = tagContext == null ? 1 : 0;
             SetState(currentState);
         }
     }
