@@ -63,7 +63,7 @@ public class PlayerActor : Actor
 		}
 	}
 
-	public override int MoveSpeed { get { return base.MoveSpeed + QuickAndDirtySkill.GetValI("move_speed"); } }
+	public override int MoveSpeed { get { return base.MoveSpeed + (QuickAndDirtySkill != null ? QuickAndDirtySkill.GetValI("move_speed") : 0); } }
 
 	private SkeletonBonesIK iKBones;
 	public SkeletonBonesIK IKBones
@@ -411,7 +411,7 @@ public class PlayerActor : Actor
 	}
 	/// <summary>
 	/// Poison is applied only when Quick and Dirty has been learned. The melee_damage bonus is
-	/// added regardless and read through QuickAndDirtySkill without a null check.
+	/// added whenever QuickAndDirtySkill is found, and counts as zero otherwise.
 	/// </summary>
 	private void OnMeleeAttack(EventContextBase context)
 	{
@@ -421,7 +421,7 @@ public class PlayerActor : Actor
 			MeleeTarget.AddPoison(QuickAndDirtySkill.GetValI("poison_damage"), QuickAndDirtySkill.GetValI("poison_duration"));
 		}
 		Notify<WeaponInfoRequestEvent>(realContext);
-		int damage = (realContext.Melee.Weapon as MeleeWeaponBasic).Damage + QuickAndDirtySkill.GetValI("melee_damage");
+		int damage = (realContext.Melee.Weapon as MeleeWeaponBasic).Damage + (QuickAndDirtySkill != null ? QuickAndDirtySkill.GetValI("melee_damage") : 0);
 		damage = MeleeTarget.DealDamage(damage, transform.position, Ammo.DamageType.MeleeWeapon, BattleSystemHub.CurrentDamager.Player);
 		AchievementTracker.Instance.RegisterMeleeDamage(damage);
 	}
@@ -950,7 +950,7 @@ public class PlayerActor : Actor
 		WeaponInfoRequestEventContext context = new WeaponInfoRequestEventContext(this);
 		Notify<WeaponInfoRequestEvent>(context);
 
-		if ((context.Melee.Weapon as MeleeWeaponBasic).Damage + QuickAndDirtySkill.GetValI("melee_damage") >= act.CurrentHealth)
+		if ((context.Melee.Weapon as MeleeWeaponBasic).Damage + (QuickAndDirtySkill != null ? QuickAndDirtySkill.GetValI("melee_damage") : 0) >= act.CurrentHealth)
 			return act.CanBeBloodsucked;
 
 		return false;

@@ -133,7 +133,7 @@ public class QueenActor : PlayerActor
         // Damage is the base damage of the melee weapon plus the "melee_damage" skill value. For
         // example, 10 base plus a skill value of 3 deals 13. The cast assumes the melee weapon is
         // a MeleeWeaponBasic.
-        MeleeTarget.DealDamage((wirec.Melee.Weapon as MeleeWeaponBasic).Damage + QuickAndDirtySkill.GetValI("melee_damage"), transform.position, Ammo.DamageType.MeleeWeapon, BattleSystemHub.CurrentDamager.Player);
+        MeleeTarget.DealDamage((wirec.Melee.Weapon as MeleeWeaponBasic).Damage + (QuickAndDirtySkill != null ? QuickAndDirtySkill.GetValI("melee_damage") : 0), transform.position, Ammo.DamageType.MeleeWeapon, BattleSystemHub.CurrentDamager.Player);
     }
 
     void OnHealthChange(EventContextBase context)
