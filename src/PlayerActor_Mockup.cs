@@ -35,7 +35,7 @@ public class PlayerActor_Mockup : Actor_Mockup {
     public override TrainingShot Shoot() {
         base.Shoot();
         Quaternion ammunitionRotation = 
-            Quaternion.Euler(0.0f, 0.0f, AimingAngle + TippingAngle);
+            Quaternion.Euler(0.0f, 0.0f, FacingRight ? AimingAngle + TippingAngle : 180.0f - (AimingAngle + TippingAngle));
         GameObject ammunition = Instantiate(ShotPrefab, GunTip.transform.position, ammunitionRotation);
         Rigidbody2D rigidAmmunition = ammunition.GetComponent<Rigidbody2D>();
         rigidAmmunition.AddForce(ammunition.transform.right * Force);
