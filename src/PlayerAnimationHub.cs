@@ -525,19 +525,19 @@ public class PlayerAnimationHub : MyBehaviour
     /// Depending on the picking procedure, AnimationIndex of each state is or isn't updated.</returns>
     public int[] ProvideSelection(bool entering, bool handsSelection = false)
     {
-        // With entering false, both PlayerStates entries are dereferenced without a null check, so
-        // both layers must hold a state. Sequence mode returns AnimationIndex + 1 with no wrap, so
-        // the caller relies on the index staying within the array.
+        // With entering false, a layer without a state keeps selection 0. Sequence mode returns
+        // AnimationIndex + 1 wrapped by the number of body animations.
         int[] bodySelection = new int[2];
         if (!entering)
         {
             for (int i = 0; i < 2; i++)
             {
+                if (PlayerStates[i] == null) continue;
                 if (handsSelection)
                 {
                     // Hands reuse the index the body already chose, so matching body and hands
-                    // animations stay paired at the same position.
-                    bodySelection[i] = PlayerStates[i].AnimationIndex;
+                    // animations stay paired at the same position; a shorter hands list wraps it.
+                    bodySelection[i] = PlayerStates[i].StateHandsAnimations.Length > 0 ? PlayerStates[i].AnimationIndex % PlayerStates[i].StateHandsAnimations.Length : 0;
                 }
                 else
                 {
@@ -547,8 +547,9 @@ public class PlayerAnimationHub : MyBehaviour
                     }
                     else
                     {
-                        bodySelection[i] = PlayerStates[i].AnimationIndex+1;
+                        bodySelection[i] = PlayerStates[i].BodyAnimations.Length > 0 ? (PlayerStates[i].AnimationIndex + 1) % PlayerStates[i].BodyAnimations.Length : 0;
                     }
+                    PlayerStates[i].AnimationIndex = bodySelection[i];
                 }
             }
         }
@@ -556,7 +557,7 @@ public class PlayerAnimationHub : MyBehaviour
         {
             for(int i = 0; i < 2; i++)
             {
-                if(PlayerStates[i] != null) bodySelection[i] = PlayerStates[i].AnimationIndex;
+                if(PlayerStates[i] != null) bodySelection[i] = handsSelection && PlayerStates[i].StateHandsAnimations.Length > 0 ? PlayerStates[i].AnimationIndex % PlayerStates[i].StateHandsAnimations.Length : PlayerStates[i].AnimationIndex;
             }
         }
         return bodySelection;
@@ -593,9 +594,8 @@ public class PlayerAnimationHub : MyBehaviour
                 break;
             case PlayerStateBase.AnimationPicking.Sequence:
                 // The index wraps by the number of candidates for this particular previous state.
-                // If that count is smaller than a stored index from another transition, start can
-                // point past the list.
-                start = state.IntoAnimationIndex;
+                // A stored index from another transition is wrapped to this list before use.
+                start = state.IntoAnimationIndex % possibleInfo.Count;
                 state.IntoAnimationIndex++;
                 state.IntoAnimationIndex %= possibleInfo.Count;
                 end = start + 1;
