@@ -168,6 +168,10 @@ public class PlayerColliderSwapper : MyBehaviour
     public void SetPlayerSetting()
     {
         Vector2 offsetVariable;
+        if (CharacterController == null)
+        {
+            CharacterController = this.GetComponent<Prime31.CharacterController2D>();
+        }
         bool settingChanges = false;
         switch (PlayerState[0])
         {
@@ -240,6 +244,10 @@ public class PlayerColliderSwapper : MyBehaviour
     public void SetEnemySetting()
     {
         Vector2 offsetVariable;
+        if (CharacterController == null)
+        {
+            CharacterController = this.GetComponent<Prime31.CharacterController2D>();
+        }
         //determine if the enemy is visually facing right
         bool facingRight = (FacingRight && !DefaultRight) || (!FacingRight && DefaultRight);
         bool settingChanges = false;
