@@ -859,10 +859,11 @@ public class PlayerControllerMovement : MyBehaviour
 
 	public void AddInstructions(List<NavigationMesh2D.NavigationInstruction> instructions)
 	{
+		bool Idle = InstructionList.Count == 0;
 		InstructionList.AddRange(instructions);
 
 		// Only an idle navigator starts the list; appending during a run just extends the queue.
-		if (CurrentInstruction == 0)
+		if (Idle)
 		{
 			SetInstruction();
 		}
@@ -2091,8 +2092,8 @@ public class PlayerControllerMovement : MyBehaviour
 		}
 
 		if (RealTimeInput)
-			if (CurrentLadder != null)
-				CurrentLadder.OnTopReached();
+			if (ladder != null)
+				ladder.OnTopReached();
 
 		ClimbState = 0 ;
 		LadderPullUpCoroutine = null ;
