@@ -44,9 +44,8 @@ public class PlayerForceSolver : MyBehaviour
         for (int i = 0; i < Forces.Count; i++)
         {
 
-            // Every force first adds its time-scaled direction, then its full direction again
-            // below. For example, a (0,10) impulse at dt 0.02 adds (0,0.2) plus (0,10).
-            ResultingMotion += Forces[i].Direction * Timeline.deltaTime;
+            // Impulses add their full direction once; constant forces add their time-scaled
+            // direction each step.
             switch(Forces[i].ForceType)
             {
                 case ForceTypes.Impulse:
@@ -57,7 +56,7 @@ public class PlayerForceSolver : MyBehaviour
                     i--;
                     break;
                 case ForceTypes.Constant:
-                    ResultingMotion += Forces[i].Direction;
+                    ResultingMotion += Forces[i].Direction * Timeline.deltaTime;
                     break;
             }
         }
@@ -158,7 +157,7 @@ public class PlayerForceSolver : MyBehaviour
         }
         frictionDirection *= frictionModifier;
         //if changes velcoity by overshooting then just eqaul to 0
-        ResultingMotion += frictionDirection * Timeline.fixedDeltaTime;
+        ResultingMotion -= frictionDirection * Timeline.fixedDeltaTime;
         // Friction may slow the motion to zero but never reverse its horizontal direction.
         if((positive && ResultingMotion.x < 0) || (!positive && ResultingMotion.x > 0))
         {
