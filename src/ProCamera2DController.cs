@@ -377,7 +377,7 @@ public class ProCamera2DController : MyBehaviour
                 break;
             }
         }
-        if (newTarget == null)
+        if (newTarget != null)
             CameraTargets.Add(new CameraTarget(newTarget, 1f));
         else
             CameraTargets.Add(new FakeCameraTarget(oldTarget.position, 1f));
@@ -399,7 +399,7 @@ public class ProCamera2DController : MyBehaviour
                 break;
             }
         }
-        if (newTarget == null)
+        if (newTarget != null)
             CameraTargets.Add(new CameraTarget(newTarget, 1f));
         else
             CameraTargets.Add(new FakeCameraTarget(oldTarget.position, 1f));
