@@ -348,9 +348,10 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
         {
             if (OutputFlow[i].Successors.Count>0)
             {
-                for (int j = 0; j < OutputFlow[i].Successors.Count; j++)
+                List<ConnectionInfo> succ = new List<ConnectionInfo>(OutputFlow[i].Successors);
+                for (int j = 0; j < succ.Count; j++)
                 {
-                    ConnectionInfo inf = OutputFlow[i].Successors[j];
+                    ConnectionInfo inf = succ[j];
                     inf.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, inf.Index, null),ConnectionInfo.zero);
                 }
             }
@@ -359,9 +360,10 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int j = 0; j < VariableOutputs[i].Successors.Count; j++)
+                List<ConnectionInfo> succ = new List<ConnectionInfo>(VariableOutputs[i].Successors);
+                for (int j = 0; j < succ.Count; j++)
                 {
-                    ConnectionInfo inf = VariableOutputs[i].Successors[j];
+                    ConnectionInfo inf = succ[j];
                     inf.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, inf.Index, null), ConnectionInfo.zero);
                 }
             }
@@ -498,12 +500,12 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
         // The start is marked visited so no path leads back to it.
         awp.Add(act.CurrentWaypoint);
         nws.Add(new NavigationWay(act.CurrentWaypoint));
-        // Depth-first search: the newest path is taken from the end of the list. A waypoint is
+        // Breadth-first search: the oldest path is taken from the front of the list. A waypoint is
         // marked visited only when popped, so it can be collected more than once, making the pick
         // uneven.
         while (nws.Count>0)
         {
-            NavigationWay nw = nws[nws.Count-1];
+            NavigationWay nw = nws[0];
             nws.Remove(nw);
             resultados.Add(nw.LastWay);
             NavigationMesh2D.Waypoint lastWp = nw.LastWay.way;
