@@ -85,6 +85,7 @@ public class RicochetBullet : Ammo
                 this.Notify<SpawnPenetrationEffectEvent>(
                             new PenetrationEffectEventContext(this, otherCollider, transform.position, transform.rotation, PenetrationEffectEventContext.EffectType.Entry));
                 Destroy(gameObject);
+                return;
             }
         }
         // When no Health or receiver is found, it bounces if bounces remain, otherwise it ends the
