@@ -23,9 +23,8 @@ public class PiercingShot : SkillBase
     public override int GetDamage(PlayerActor act)
     {
         int totalDMG = act.GetGunDamage();
-        // totalDMG is computed here but the base result is what gets returned.
         totalDMG += CurrentLevel == SkillLevel.LevelOne ? BonusDamage[0] : CurrentLevel == SkillLevel.LevelTwo ? BonusDamage[1] : 0;
-        return base.GetDamage(act);
+        return totalDMG;
     }
 
     public override void OnSkillSelect()

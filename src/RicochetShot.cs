@@ -33,7 +33,7 @@ public class RicochetShot : SkillBase
     {
         int totalDMG = act.GetGunDamage();
         totalDMG += CurrentLevel == SkillLevel.LevelOne ? DamageBonus[0] : CurrentLevel == SkillLevel.LevelTwo ? DamageBonus[1] : 0;
-        return base.GetDamage(act);
+        return totalDMG;
     }
     public override Vector3[] TargetingLine(Vector2 startPos, Vector2 direction, float rotationAngle
         , Actor actor)
