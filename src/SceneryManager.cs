@@ -138,7 +138,7 @@ public class SceneryManager : SystemHubBase
         if (tag == "default")
         {
             if (ActiveScenery >= 0)
-                SceneryObjects[ActiveScenery].SceneryObject.SetActive(false);
+                DeactivateScenery();
 
             ActiveScenery = 0;
             SceneryObjects[ActiveScenery].SceneryObject.SetActive(true);
