@@ -52,6 +52,8 @@ public class ScoreReward : MyBehaviour {
             return;
 
         EnemyEventContext dieEventContext = eventContext as EnemyEventContext;
+        if (dieEventContext.Actor.gameObject != this.gameObject)
+            return;
 
         // Only bullet and melee kills score; any other damage source falls through and still sets
         // awarded, so that death never scores.
