@@ -218,9 +218,10 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
         {
             if (OutputFlow[i].Successors.Count > 0)
             {
-                for (int j = 0; j < OutputFlow[i].Successors.Count; j++)
+                List<ConnectionInfo> succs = new List<ConnectionInfo>(OutputFlow[i].Successors);
+                for (int j = 0; j < succs.Count; j++)
                 {
-                    ConnectionInfo succ = OutputFlow[i].Successors[j];
+                    ConnectionInfo succ = succs[j];
                     ConnectionInfo cInfo = new ConnectionInfo(ClickedKnobType.InputFlow, succ.Index, null);
                     succ.Node.RemoveConnection(cInfo, ConnectionInfo.zero);
                 }
@@ -230,9 +231,10 @@ public class SearchForMeleeTargetNode : NodeBase, IFlowInput, IFlowOutput, IVari
         {
             if (VariableOutputs[i].Successors.Count > 0)
             {
-                for (int j = 0; j < VariableOutputs[i].Successors.Count; j++)
+                List<ConnectionInfo> succs = new List<ConnectionInfo>(VariableOutputs[i].Successors);
+                for (int j = 0; j < succs.Count; j++)
                 {
-                    ConnectionInfo succ = VariableOutputs[i].Successors[j];
+                    ConnectionInfo succ = succs[j];
                     ConnectionInfo cInfo = new ConnectionInfo(ClickedKnobType.InputVariable, succ.Index, null);
                     succ.Node.RemoveConnection(cInfo, ConnectionInfo.zero);
                 }
