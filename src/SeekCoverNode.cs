@@ -302,7 +302,7 @@ public class SeekCoverNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutput,
         }
 
         if (FlowThenOutput.Successors.Count > 0) {
-            for (int i = 0; i < FlowThenOutput.Successors.Count; i++) {
+            for (int i = FlowThenOutput.Successors.Count - 1; i >= 0; i--) {
                 ConnectionInfo inf = FlowThenOutput.Successors[i];
                 inf.Node.RemoveConnection(inf, ConnectionInfo.zero);
             }
@@ -313,21 +313,21 @@ public class SeekCoverNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutput,
         }
 
         if (FlowElseOutput.Successors.Count > 0) {
-            for (int i = 0; i < FlowElseOutput.Successors.Count; i++) {
+            for (int i = FlowElseOutput.Successors.Count - 1; i >= 0; i--) {
                 ConnectionInfo inf = FlowElseOutput.Successors[i];
                 inf.Node.RemoveConnection(inf, ConnectionInfo.zero);
             }
         }
 
         if (CoverOutput.Successors.Count > 0) {
-            for (int i = 0; i < CoverOutput.Successors.Count; i++) {
+            for (int i = CoverOutput.Successors.Count - 1; i >= 0; i--) {
                 ConnectionInfo inf = CoverOutput.Successors[i];
                 inf.Node.RemoveConnection(inf, ConnectionInfo.zero);
             }
         }
 
         if (PositionOutput.Successors.Count > 0) {
-            for (int i = 0; i < PositionOutput.Successors.Count; i++) {
+            for (int i = PositionOutput.Successors.Count - 1; i >= 0; i--) {
                 ConnectionInfo inf = PositionOutput.Successors[i];
                 inf.Node.RemoveConnection(inf, ConnectionInfo.zero);
             }
@@ -480,7 +480,7 @@ public class SeekCoverNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutput,
         FindCover(actor, target, false);
 
         for (int i = 0; i < CoverOutput.Successors.Count; i++) {
-            (CoverOutput.Successors[i].Node as IVariableInput).SetInput(CoverOutput.Successors[i].Index, ((bool)FoundCover), actor);
+            (CoverOutput.Successors[i].Node as IVariableInput).SetInput(CoverOutput.Successors[i].Index, ((FoundCover != null) ? FoundCover.gameObject : null), actor);
         }
 
         // Consumers receive zero when no cover was found, because FindCover resets
@@ -881,7 +881,7 @@ public class SeekCoverNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutput,
             // Since maxAngle starts at 0, a cover whose angle is exactly 0 (a level shot) is never
             // picked.
             if ((Mathf.Abs(angle) > maxAngle) && ((angle > act.WeaponController.MinAimAngle) && (angle < act.WeaponController.MaxAimAngle))) {
-                maxAngle = angle;
+                maxAngle = Mathf.Abs(angle);
                 FoundCover = covers[i];
                 RightWay = !isLeftWay;
                 // WaypointPosition is the cover's own side waypoint even when nextWay is true.
