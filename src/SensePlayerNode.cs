@@ -188,7 +188,7 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
         }
         if (FlowOutput.Successors.Count > 0)
         {
-            for (int i = 0; i < FlowOutput.Successors.Count; i++)
+            for (int i = FlowOutput.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo target = FlowOutput.Successors[i];
                 target.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, target.Index, null), ConnectionInfo.zero);
@@ -198,7 +198,7 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
         {
             if (VariableOutputs[ind].Successors.Count > 0)
             {
-                for (int i = 0; i < VariableOutputs[ind].Successors.Count; i++)
+                for (int i = VariableOutputs[ind].Successors.Count - 1; i >= 0; i--)
                 {
                     ConnectionInfo target = VariableOutputs[ind].Successors[i];
                     target.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, target.Index, null), ConnectionInfo.zero);
@@ -311,6 +311,7 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
         float range = actor.ShootRange;
         float bestValue = -10;
         Actor bestTarget = null;
+        LoS = false;
         // The mask is 15 minus the actor's own affiliation bit. With affiliation bits inside 0..15
         // this selects every other affiliation, for example own value 2 gives mask 13. That
         // excludes the actor's own side.
@@ -364,16 +365,16 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
                 bestTarget = target; LoS = ownLoS; bestArcVec = virtualArcVec; bestValue = localVal;
             }
         }
-        // If no actor passes the mask and alive checks, bestTarget stays null. The dereference
-        // here then throws, so callers need at least one valid target present.
-        PlayerObject = bestTarget.gameObject;
+        // If no actor passes the mask and alive checks, bestTarget stays null. The outputs are
+        // then a null player object with no cover and zero vectors.
+        PlayerObject = bestTarget != null ? bestTarget.gameObject : null;
         DistanceVal = bestArcVec.magnitude;
         AimVector = bestArcVec;
         // This gives the angle above or below the horizontal toward whichever side the target lies
         // on, so it stays within 0..90. A target straight up or down (x == 0) is measured against
         // left.
         AimAngleVal = bestArcVec.x > 0 ? Vector2.Angle(bestArcVec, Vector2.right) : Vector2.Angle(bestArcVec, Vector2.left);
-        if (bestTarget.ActiveCover != null)
+        if (bestTarget != null && bestTarget.ActiveCover != null)
         {
             Vector2 coverVec = (Vector2)(bestTarget.ActiveCover.transform.position - bestTarget.transform.position);
             // The side of the target that its cover object lies on, reduced to a unit left or
@@ -381,7 +382,7 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
             CoverDirectionVec = coverVec.x > 0 ? Vector2.right : Vector2.left;
             TBCoverSystemHub targetHub = bestTarget.ActiveCover;
             // This is reset before the checks so that a stale name from an earlier target is not
-            // passed on. It is left untouched when the target has no cover, though.
+            // passed on. It is also cleared when the target has no cover.
             OtherCoverWaypoint = string.Empty;
             // The free slot on the opposite side of the target's cover hub is offered only when
             // that side has a waypoint and nobody occupies it. Otherwise the output is the empty
@@ -400,6 +401,7 @@ public class SensePlayerNode : NodeBase, IFlowInput, IFlowOutput, IVariableOutpu
         else
         {
             CoverDirectionVec = Vector2.zero;
+            OtherCoverWaypoint = string.Empty;
         }
         SetVariables(actor);
     }
