@@ -165,6 +165,11 @@ public class SequencerMobility : MyBehaviour // : SystemHubBase
             // stored in the inspector is replaced.
             CurrentTransition.NavMeshData = NavMesh.FindPath(this.Target.position, target.Position, Motion, null, false, null, null);
         }
+        if (MoveCoroutine != null)
+        {
+            StopCoroutine(MoveCoroutine);
+            MoveCoroutine = null;
+        }
         StartMovement();
     }
 
@@ -198,10 +203,10 @@ public class SequencerMobility : MyBehaviour // : SystemHubBase
                 MoveCoroutine = StartCoroutine(MoveVectorCoroutine());
                 break;
             case InputDataType.NavMeshData:
-                if (CurrentTransition.ModifyFacing)
+                if (CurrentTransition.ModifyFacing && CurrentTransition.NavMeshData != null && CurrentTransition.NavMeshData.Count > 0)
                 {
-                    // This reads NavMeshData[0] before the null check below, so a missing path
-                    // with ModifyFacing set fails here rather than logging.
+                    // Facing is only set when a path with at least one instruction exists; a
+                    // missing path is logged below.
                     Vector2 facingDirection = CurrentTransition.NavMeshData[0].TargetLink.Direction(CurrentTransition.NavMeshData[0].Direction > 0 ? CurrentTransition.NavMeshData[0].TargetLink.FirstPoint : CurrentTransition.NavMeshData[0].TargetLink.SecondPoint);
                     float facingRight = Mathf.Sign(facingDirection.x) * (Sequencer.DefaultFacingRight ? 1 : -1);
                     if (facingRight > 0)
@@ -236,9 +241,9 @@ public class SequencerMobility : MyBehaviour // : SystemHubBase
     {
         Vector2 dir = CurrentTransition.VectorData[MoveIndex + 1] - CurrentTransition.VectorData[MoveIndex];
 
-        // Progress along the segment is measured on a single axis, so a segment with zero length
-        // on that axis divides by zero.
-        float percent = dir.x > dir.y ? ((Target.position.x - CurrentTransition.VectorData[MoveIndex].x) / dir.x) : ((Target.position.y - CurrentTransition.VectorData[MoveIndex].y) / dir.y);
+        // Progress along the segment is measured on the axis with the larger component, so only a
+        // segment with zero length divides by zero.
+        float percent = Mathf.Abs(dir.x) > Mathf.Abs(dir.y) ? ((Target.position.x - CurrentTransition.VectorData[MoveIndex].x) / dir.x) : ((Target.position.y - CurrentTransition.VectorData[MoveIndex].y) / dir.y);
 
 
         if (percent > 1)
