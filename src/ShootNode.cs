@@ -228,7 +228,7 @@ public class ShootNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput
 
         if(FlowOutput.Successors.Count > 0)
         {
-            for(int i = 0; i < FlowOutput.Successors.Count; i++)
+            for(int i = FlowOutput.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo info = FlowOutput.Successors[i];
 
