@@ -41,10 +41,12 @@ public class ShootableTriggerSystemHub : SystemHubBase, ISerializeLevelObject
             ShouldRespawn = !ShotDown;
     }
     /// <summary>
-    /// Respawn always restores the idle state, whatever ShouldRespawn holds.
+    /// Respawn restores the idle state only while ShouldRespawn holds.
     /// </summary>
     void OnRespawn(EventContextBase context)
     {
+        if (!ShouldRespawn)
+            return;
         ShotDown = false;
         SetAnimation(IdleAnimationName, true);
     }
