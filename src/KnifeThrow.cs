@@ -85,13 +85,11 @@ public class KnifeThrow : SkillBase
         component.Stun = 1;
         component.ThrowKnife(0, go.transform.right * ThrowForce, Actor.Factions.Player);
         Actor act = control.GetActor();
-        // The null check covers only the ignore list. PredictTarget on the next line dereferences
-        // act regardless.
         if (act != null) // trigger colliders from causing hits on itself
         {
             component.IgnoreColliders.AddRange(act.GetShotColliderIgnore());
+            component.PredictTarget(act.BattleArena);
         }
-        component.PredictTarget(act.BattleArena);
         go.transform.parent = MasksHolder.Instance.DynamicObjectsParent.transform;
         control.AddCameraTargets(new Transform[] { component.transform });
         control.ObjectExists(component);
@@ -128,8 +126,8 @@ public class KnifeThrow : SkillBase
         if (act != null) // trigger colliders from causing hits on itself
         {
             component.IgnoreColliders.AddRange(act.GetShotColliderIgnore());
+            component.PredictTarget(act.BattleArena);
         }
-        component.PredictTarget(act.BattleArena);
         go.transform.parent = MasksHolder.Instance.DynamicObjectsParent.transform;
         control.AddCameraTargets(new Transform[] { component.transform });
         control.ObjectExists(component);

@@ -175,9 +175,10 @@ public class RicochetShot : SkillBase
         bullet.SetupBullet(counter, dmg, instance.transform.right * ShootForce, Actor.Factions.Player);
         Actor actor = control.GetActor();
         if (actor != null)
+        {
             bullet.IgnoreColliders.AddRange(actor.GetShotColliderIgnore());
-        // actor is null-checked for the ignore list but used here without a check.
-        bullet.PredictTarget(actor.BattleArena);
+            bullet.PredictTarget(actor.BattleArena);
+        }
         instance.transform.parent = MasksHolder.Instance.DynamicObjectsParent.transform;
 
         GameObject muzzleFlash = Instantiate(MuzzleFlashPrefab);

@@ -65,8 +65,10 @@ public class ShotgunShot : SkillBase
             ammosTrans[i] = bullet.transform;
             Actor actor = control.GetActor();
             if (actor)
+            {
                 ammos[i].IgnoreColliders.AddRange(actor.GetShotColliderIgnore());
-            bullet.PredictTarget(actor.BattleArena);
+                bullet.PredictTarget(actor.BattleArena);
+            }
         }
 
         Quaternion rotation2 = Quaternion.Euler(0, 0, direction.x > 0 ? angle : 180 + angle);
