@@ -223,7 +223,7 @@ public class GetDemolisherActionsNode : NodeBase, IFlowInput, IVariableInput, IV
 				sol.ImpulseForce = impulseForce;
 				// Calculate where the tangent vector, I do not know why computers can tell where a left or right perpendicular vector is, but cannot tell where an up or down perpendicular one is
 				// This would be the equivalent to finding Intersection Points in Limits and Derivatives in a day to day life
-				Vector2 tangent = (direction + impulseForce / mass) - ray.normal * Vector2.Dot(d, ray.normal);
+				Vector2 tangent = (direction + impulseForce / mass) - ray.normal * Vector2.Dot(direction + impulseForce / mass, ray.normal);
 				// Normalize it as we are only going to use the vector for direction purposes
 				tangent.Normalize();
 				// Friction Amount, we basically divide the Normal Force from the Tangent Force to get the Friction Amount

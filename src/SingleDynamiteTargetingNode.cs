@@ -380,7 +380,7 @@ public class SingleDynamiteTargetingNode : NodeBaseIO
                 sol.ImpulseForce = Impulse;
 
                 Vector2 aD = (direction + (Impulse / mass));
-                Vector2 t = aD - rayH.normal * Vector2.Dot(ogDir, rayH.normal);
+                Vector2 t = aD - rayH.normal * Vector2.Dot(aD, rayH.normal);
                 t.Normalize();
 
                 float frictMod = -Vector2.Dot(ogDir, t);
