@@ -21,7 +21,11 @@ public class SkillLearnTrigger : SystemHubBase
 	}
 
 	private void OnAreaEnter( EventContextBase context ) {
-		// Taken is never checked, so every area event reapplies the levels.
+		// Taken is checked, so the levels are applied only once.
+		if( Taken ) {
+			return;
+		}
+		Taken = true;
 		for( int i = 0; i < SkillsToLearn.Length; i++ ) {
 			SkillsToLearn [i].Skill.CurrentLevel = SkillsToLearn [i].Level;
 		}
