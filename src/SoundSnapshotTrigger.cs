@@ -31,12 +31,12 @@ public class SoundSnapshotTrigger : MyBehaviour {
 		if (cont.IsEntering)
 		{
 			// A null info skips the transition for that direction only.
-			if (EnteringSnapshot!=null)
+			if (EnteringSnapshot!=null && EnteringSnapshot.Snapshot!=null)
 				EnteringSnapshot.Snapshot.TransitionTo(EnteringSnapshot.TransitionTime);
 		}
 		else
 		{
-			if (ExitingSnapshot!=null)
+			if (ExitingSnapshot!=null && ExitingSnapshot.Snapshot!=null)
 				ExitingSnapshot.Snapshot.TransitionTo(ExitingSnapshot.TransitionTime);
 		}
 	}
