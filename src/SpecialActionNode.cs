@@ -203,11 +203,12 @@ public class SpecialActionNode : NodeBase, IFlowInput, IFlowOutput, IVariableInp
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, 0, null), ConnectionInfo.zero);
         if(FlowOutput.Successors.Count > 0)
         {
-            // The successors are asked to drop their link to this node; the loop reads Count on
-            // every pass, so it sees any change the callee makes to this list.
-            for (int i = 0; i < FlowOutput.Successors.Count; i++)
+            // The successors are asked to drop their link to this node; the loop walks a copy,
+            // since each callee removes its entry from this list.
+            List<ConnectionInfo> successors = new List<ConnectionInfo>(FlowOutput.Successors);
+            for (int i = 0; i < successors.Count; i++)
             {
-                ConnectionInfo inf = FlowOutput.Successors[i];
+                ConnectionInfo inf = successors[i];
                 inf.Node.RemoveConnection(inf, ConnectionInfo.zero);
             }
         }
