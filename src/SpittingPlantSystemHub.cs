@@ -39,8 +39,8 @@ public class SpittingPlantSystemHub : SystemHubBase
         base.Start();
         PlantState = PlantStates.Resting;
         CurrentEntry = 0;
-        // AnimationState can still be null on the first frame. OnEnable tries the subscription
-        // again, and EventsListener keeps it from being added twice.
+        // AnimationState can still be null on the first frame. FollowTimeTable waits for it and
+        // subscribes then, and EventsListener keeps it from being added twice.
         if (AnimationObject.AnimationState != null && !EventsListener)
         {
             AnimationObject.AnimationState.Complete += AnimationCompleteCallback;
@@ -170,6 +170,13 @@ public class SpittingPlantSystemHub : SystemHubBase
     /// </summary>
     public IEnumerator FollowTimeTable()
     {
+        while (AnimationObject.AnimationState == null)
+            yield return null;
+        if (!EventsListener)
+        {
+            AnimationObject.AnimationState.Complete += AnimationCompleteCallback;
+            EventsListener = true;
+        }
         while (BehaviourEnabled)
         {
             RotatingPlatformSystemHub.TimeEntry entry = TimeTable[CurrentEntry];
