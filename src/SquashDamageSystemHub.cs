@@ -116,7 +116,7 @@ public class SquashDamageSystemHub : SystemHubBase
         Gizmos.color = temp;
     }
     /// <summary>
-    /// Both bounds must cross their thresholds. The collider needs a Health component.
+    /// Both bounds must cross their thresholds. Only a collider with a Health component is damaged.
     /// </summary>
     public bool DealDamage(Collider2D collider)
     {
@@ -127,7 +127,8 @@ public class SquashDamageSystemHub : SystemHubBase
             if (collider.bounds.min.y <= BotYTreshold)
             {
                 Health h = collider.GetComponent<Health>();
-                h.Damage(Damage, transform.position, Ammo.DamageType.Enviromental);
+                if (h != null)
+                    h.Damage(Damage, transform.position, Ammo.DamageType.Enviromental);
                 return true;
             }
         }
