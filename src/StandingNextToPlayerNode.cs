@@ -220,17 +220,17 @@ public class StandingNextToPlayerNode : NodeBase, IVariableOutput, IFlowInput, I
             RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, 0, null), FlowInput.Ancestor);
         if(PlayerFoundKnob.Successors.Count > 0)
         {
-            for (int i = 0; i < PlayerFoundKnob.Successors.Count; i++)
+            for (int i = PlayerFoundKnob.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo inf = PlayerFoundKnob.Successors[i];
-                // Each successor is told to drop its input link from this node; the loop reads
-                // Count on every pass, so it sees any change the callee makes to this list.
+                // Each successor is told to drop its input link from this node; the loop runs from
+                // the end, so entries the callee removes from this list do not skip any others.
                 inf.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, inf.Index, this), inf);
             }
         }
         if (NoPlayerKnob.Successors.Count > 0)
         {
-            for (int i = 0; i < NoPlayerKnob.Successors.Count; i++)
+            for (int i = NoPlayerKnob.Successors.Count - 1; i >= 0; i--)
             {
                 ConnectionInfo inf = NoPlayerKnob.Successors[i];
                 inf.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputFlow, inf.Index, this), inf);
@@ -241,7 +241,7 @@ public class StandingNextToPlayerNode : NodeBase, IVariableOutput, IFlowInput, I
         {
             if (VariableOutputs[k].Successors.Count > 0)
             {
-                for (int i = 0; i < VariableOutputs[k].Successors.Count; i++)
+                for (int i = VariableOutputs[k].Successors.Count - 1; i >= 0; i--)
                 {
                     ConnectionInfo inf = VariableOutputs[k].Successors[i];
                     inf.Node.RemoveConnection(new ConnectionInfo(ClickedKnobType.InputVariable, inf.Index, this), inf);
