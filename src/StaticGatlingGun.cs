@@ -101,6 +101,8 @@ public class StaticGatlingGun : BattleArenaInteractableObject
         StateMachine.Animator.ResetTrigger("ActionConfirmed");
         StateMachine.SetBool("Armed", false);
         StateMachine.SetBool("Overheated", false);
+        Overheated = 0;
+        LastActor = null;
         StateMachine.SetTrigger("Reset");
         
     }
