@@ -284,6 +284,10 @@ public class TBCoverSystemHub : SystemHubBase, ISerializeLevelObject
         // -1 marks a cover with no Health component, and loading skips it.
         CoverData result = new CoverData(serializationTag);
         Health h = GetComponent<Health>();
+        if (h == null)
+        {
+            h = GetComponentInChildren<Health>();
+        }
         if (h != null)
         {
             result.Health = h.currentHealth;
