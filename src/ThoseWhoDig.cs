@@ -22,7 +22,7 @@ public class ThoseWhoDig : SkillBase
     {
         int totalDMG = act.GetMeleeDamage();
         totalDMG += CurrentLevel == SkillLevel.LevelOne ? DamageBonus[0] : CurrentLevel == SkillLevel.LevelTwo ? DamageBonus[1] : 0;
-        return base.GetDamage(act);
+        return totalDMG;
     }
 
     public override void OnSkillSelect()
@@ -75,6 +75,10 @@ public class ThoseWhoDig : SkillBase
         else if (left.Count > 0)
         {
             Targets = left.ToArray();
+        }
+        else if (right.Count > 0)
+        {
+            Targets = right.ToArray();
         }
         // MarkTargets reads Targets.Length, so Targets is null only if an earlier ClearAllData ran
         // and neither side found anyone.
@@ -186,8 +190,7 @@ public class ThoseWhoDig : SkillBase
     }
 
     /// <summary>
-    /// Only indicators for the current Targets are removed; markers for actors that dropped out of
-    /// Targets stay in the dictionary.
+    /// Removes the indicators of all marked actors, including those that dropped out of Targets.
     /// </summary>
     public void ClearAllData()
     {
@@ -206,5 +209,8 @@ public class ThoseWhoDig : SkillBase
             }
             Targets = null;
         }
+        foreach (Transform sprite in IndicatorSprites.Values)
+            Destroy(sprite.gameObject);
+        IndicatorSprites.Clear();
     }
 }
