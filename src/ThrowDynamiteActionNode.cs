@@ -249,7 +249,7 @@ public class ThrowDynamiteActionNode : NodeBase, IFlowInput, IFlowOutput, IVaria
 		{
 			if ( this.OutputFlow[j].Successors.Count > 0 )
 			{
-				for ( int i = 0; i < this.OutputFlow[j].Successors.Count; i++ )
+				for ( int i = this.OutputFlow[j].Successors.Count - 1; i >= 0; i-- )
 				{
 					ConnectionInfo ci = this.OutputFlow[j].Successors[i];
 					// Each successor is asked to cut its own input, which calls back to remove the
