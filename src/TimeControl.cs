@@ -18,6 +18,7 @@ public class TimeControl : MyBehaviour {
 
     [Tooltip("Determines whether the game is currently paused or not.")]
     private bool paused;
+    private bool pausedByEvent;
     private float CurrentClockTimeScale = 1f;
     private float PreviousClockTimescale = 1f;
 
@@ -57,7 +58,7 @@ public class TimeControl : MyBehaviour {
     public override void Update()
     {
         // Check if the clock timescale previously changed, and apply your stuff accordingly
-        if (!Mathf.Approximately(PreviousClockTimescale, CurrentClockTimeScale))
+        if (!pausedByEvent && !Mathf.Approximately(PreviousClockTimescale, CurrentClockTimeScale))
         {
             SetSceneClocksTimescale(CurrentClockTimeScale);
             PreviousClockTimescale = CurrentClockTimeScale;
@@ -164,12 +165,14 @@ public class TimeControl : MyBehaviour {
             ClockTimescaleBeforePause = CurrentClockTimeScale;
             SetSceneClocksTimescale(0f);
             paused = true;
+            pausedByEvent = true;
         }
         else if (!pause && GamePaused)
         {
             SetSceneClocksTimescale(ClockTimescaleBeforePause);
             Notify<GameUnpausesEvent>(new GameUnpausesContext(this));
             paused = false;
+            pausedByEvent = false;
         }
     }
 
