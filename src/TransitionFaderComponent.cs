@@ -76,6 +76,11 @@ public class TransitionFaderComponent : UIComponentBase
     {
         FadingEventContext fadeContext = context as FadingEventContext;
 
+        if (fadeContext.FadeInFinishAction != null)
+        {
+            FadeInFinishAction = fadeContext.FadeInFinishAction;
+        }
+
         if (fadeContext.TransitionDuration > 0f)
         {
             TransitionEnterDuration = fadeContext.TransitionDuration;
