@@ -25,7 +25,7 @@ public class TransportObjectTrigger : SystemHubBase, ISerializeLevelObject {
 		public Vector3 TargetPosition;
 
 		/// <summary>
-		/// Also decides in Start whether OriginalPosition is recorded.
+		/// Together with ReturnOnCheckRespawn, also decides in Start whether OriginalPosition is recorded.
 		/// </summary>
 		public bool ReturnOnRespawn=true;
 		public bool ReturnOnCheckRespawn=true;
@@ -77,7 +77,7 @@ public class TransportObjectTrigger : SystemHubBase, ISerializeLevelObject {
 		// Original positions are captured once, before anything can move them.
 		for (int i=0;i<Loadout.Count;i++)
 		{
-			if (Loadout[i].ReturnOnRespawn)
+			if (Loadout[i].ReturnOnRespawn || Loadout[i].ReturnOnCheckRespawn)
 				Loadout[i].OriginalPosition=Loadout[i].Object.position;
 		}
 	}
