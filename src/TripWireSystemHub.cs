@@ -41,6 +41,8 @@ public class TripWireSystemHub : SystemHubBase , ISerializeLevelObject
     }
     void OnRespawn(EventContextBase context)
     {
+        if (!ShouldRespawn)
+            return;
         Tripped = false;
         WireAnimation.AnimationState.SetAnimation(0, IdleAnimationName, true);
     }
