@@ -148,8 +148,8 @@ public class TurnBasedControlComponent : UIComponentBase
                 this.Notify<ActionAimEvent>(new EventContextBase(this), false);
 
                 ActionType prev = ActiveAction;
-                // Uses the wheel's current selection as the new action, whatever that icon is.
-                ActiveAction = ActionIcons[SelectedInList].Action;
+                // Drawing the weapon always makes shooting the new action.
+                ActiveAction = ActionType.Shoot;
                 this.Notify<ActionChangedEvent>(new ActionChangedEventContext(this, ActiveAction, prev, null), false);
             }
         }
@@ -554,6 +554,8 @@ public class TurnBasedControlComponent : UIComponentBase
     {
         float time = 0f;
         BloodStain.rectTransform.localScale = Vector3.one;
+        foreach (WheelMenuOptions icon in ActionIcons)
+            icon.Background.rectTransform.localScale = Vector3.one;
         PositionBloodStain();
 
         while (time < 1f)
