@@ -239,8 +239,13 @@ public class TurnCounter_Mockup: MonoBehaviour
                     break;
                 case ActionTypes.Heal:
                     Actors[CurrentActor].CurrentAPCount -= 1;
+                    EnableAction(CurrentAction, false);
                     break;
                 case ActionTypes.Move:
+                    if (SelectedPath.Count == 0)
+                    {
+                        break;
+                    }
                     // Input stays blocked until the MoveActor coroutine finishes and sets
                     // ActionFinished back to true.
                     ActionFinished      = false;
