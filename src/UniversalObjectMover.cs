@@ -109,6 +109,11 @@ public class UniversalObjectMover : MyBehaviour
 	{
 		base.Start();
 		CreateInstructions();
+		//OnEnable already started the movement on first activation
+		if (MoveCoroutine != null)
+		{
+			return;
+		}
 		//Depending on where we are in the Graph, start the movement
 		if (AType == ActivationType.OnStartPingPong)
 		{
@@ -133,9 +138,9 @@ public class UniversalObjectMover : MyBehaviour
 			MoveCoroutine = null;
 		}
 
-		// Snaps back to the first point so the next enable starts at the path start, matching
-		// CurrentInstruction if it is zero.
+		// Snaps back to the first point and segment so the next enable starts at the path start.
 		transform.position = Points[0].Position;
+		CurrentInstruction = 0;
     }
 
 	public override void OnEnable()
@@ -169,12 +174,13 @@ public class UniversalObjectMover : MyBehaviour
 	//Subscription functions
 	void OnMoverStart(EventContextBase context)
 	{
-		if (AType == ActivationType.OnEventLoop || AType == ActivationType.OnEventNoLoop)
+		if (AType == ActivationType.OnEventLoop || AType == ActivationType.OnEventNoLoop || AType == ActivationType.OnEventPingPong)
 		{
 			if (MoveCoroutine != null)
 			{
 				StopCoroutine(MoveCoroutine);
 			}
+			StartMovement();
 		}
 	}
 
@@ -365,6 +371,11 @@ public class UniversalObjectMover : MyBehaviour
 
 	public IEnumerator MoveNoLoop()
 	{
+		if (CurrentInstruction >= Instructions.Count)
+		{
+			CurrentInstruction = 0;
+			transform.position = Points[0].Position;
+		}
 		Running = true;
 		while (Running)
 		{
