@@ -191,7 +191,7 @@ public static class Utilities
         float fOp2 = Mathf.Abs(snd);
         int result = 0;
 
-        while (fOp1 > fOp2)
+        while (fOp1 >= fOp2)
         {
             fOp1 = fOp1 - fOp2;
             result++;
