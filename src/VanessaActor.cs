@@ -86,10 +86,12 @@ public class VanessaActor : FlyerActor
 
         // Breadth-first search outward from the target waypoint, stopping once five boss-table
         // waypoints are collected. A waypoint can be queued more than once before it is dequeued,
-        // so it may be visited and added to found twice.
+        // so repeats are skipped when dequeued.
         while(toSearch.Count > 0 && found.Count < 5)
         {
             var current = toSearch.Dequeue();
+            if (discovered.Contains(current))
+                continue;
             discovered.Add(current);
 
             if (BossTableWaypoints.Contains(current))
