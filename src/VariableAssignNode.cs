@@ -216,7 +216,8 @@ public class VariableAssignNode : NodeBase, IVariableInput
     }
     /// <summary>
     /// Each overload writes only when the selected variable has the matching type, and also sets
-    /// the memory entry's Type; ind is not used, so partial inputs overwrite the whole value.
+    /// the memory entry's Type; ind is used only by the float overload, where partial inputs 1 and 2
+    /// set a vector variable's x and y.
     /// </summary>
     public void SetInput(int ind, bool inp, EnemyActor act)
     {
@@ -245,6 +246,16 @@ public class VariableAssignNode : NodeBase, IVariableInput
         {
             act.Memory[ParentTree.Variables[Selected].VarName].Float = inp;
             act.Memory[ParentTree.Variables[Selected].VarName].Type = VarTypes.Float;
+        }
+        else if (ParentTree.Variables.Count > 0 && ParentTree.Variables[Selected].VariableType == VarTypes.Vector && (ind == 1 || ind == 2))
+        {
+            Vector2 vec = act.Memory[ParentTree.Variables[Selected].VarName].Vector;
+            if (ind == 1)
+                vec.x = inp;
+            else
+                vec.y = inp;
+            act.Memory[ParentTree.Variables[Selected].VarName].Vector = vec;
+            act.Memory[ParentTree.Variables[Selected].VarName].Type = VarTypes.Vector;
         }
     }
 
