@@ -655,6 +655,7 @@ public class WeaponController : MyBehaviour
 			)
 		{
 			StopCoroutine(HipShotHolsterCoroutine);
+			IKBones.WeaponSlotBone.mode = Spine.Unity.SkeletonUtilityBone.Mode.Follow;
 			Notify<HolsterWeaponEvent>(new EventContextBase(this));
 			Notify<DisableAttachmentSlotEvent>(new SpineAttachmentEventContext(this, "weapon_drawn"));
 			WeaponInfo[PrimaryWeapon].GunUnholstered = false;
