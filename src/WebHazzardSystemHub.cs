@@ -191,6 +191,13 @@ public class WebHazzardSystemHub : SystemHubBase
 			Animation.AnimationState.SetAnimation(0, CurrentState.AnimationName, true);
 			WebTrigger.gameObject.SetActive(true);
 			ClickCount = 0;
+			if (ButtonMashInstance != null)
+			{
+				StopAllCoroutines();
+				Destroy(ButtonMashInstance.gameObject);
+				ButtonMashInstance = null;
+				Unsubscribe<InputBreakFreeEvent>(OnInteractClick);
+			}
 		}
 	}
 
