@@ -22,9 +22,9 @@ public class lightScript : MonoBehaviour
     {
         if (Impact)
         {
-            // The drop per frame is Sqr * 0.0001 / deltaTime, so it grows as frames get shorter;
+            // The drop per frame is Sqr * 0.0001 * 60 * 60 * deltaTime, so it is the same per second at any frame rate;
             // at 60 fps it is 49 * 0.0001 * 60 ≈ 0.29 per frame.
-            gameObject.GetComponent<Light>().intensity -= (((1 / Time.deltaTime) * Sqr) * 0.0001f);
+            gameObject.GetComponent<Light>().intensity -= (((Time.deltaTime * 60f * 60f) * Sqr) * 0.0001f);
             if (gameObject.GetComponent<Light>().intensity <= 0)
             {
                 Destroy(gameObject);
