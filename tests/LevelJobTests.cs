@@ -97,6 +97,7 @@ public class LevelJobTests : JobTests
         Assert.False(Game.CurrentProfile.GetChapterLock("DriftwoodTown").Locked);
         var profile = ES2Reader.Create("Profile0.bws");
         Assert.False(profile.Read<bool>("DriftwoodTown"));
+        Assert.Equal("DriftwoodTown", profile.Read<string>("chapter"));    // continuing starts the new chapter
         Near(EntryPos, Game.Player.transform.position);
 
         // A table whose last entry leads to "<main_menu>": finishing it exits to the menu.

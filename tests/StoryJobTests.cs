@@ -242,8 +242,11 @@ public class StoryJobTests : JobTests
             frames.Play();                                       // a sprite cutscene pauses the game while its frames run
             Engine.Run(2);
             Assert.True(TimeControl.Instance.GamePaused);
+            Press("Equals", 2);                                  // a time key meanwhile keeps the game paused
+            Assert.True(TimeControl.Instance.GamePaused);
             Engine.Run(60);
             Assert.False(TimeControl.Instance.GamePaused);
+            Assert.Equal(1.1f, GameControl.Instance.Player.Timeline.timeScale, 3);    // and speeds it up once it runs again
             Assert.Equal(1, probe.Count("SpriteCutsceneEndsEvent"));
 
             WalkTo(60f, 45);                                     // a camera cinematic looks at its target, then ends
