@@ -1,4 +1,4 @@
-// The first scene's progression screens under the gameplay UI hub (shared/JOBS.md A3, A6): the pre-level screen (character
+// The first scene's progression screens under the gameplay UI hub: the pre-level screen (character
 // screen, path select, skill tree, gun select), the memento screen and the gun shop, with the assets they show: the path and
 // gun sprite maps.
 using System;

@@ -1,6 +1,6 @@
-// The first (persistent) scene as the game's own scene holds it (shared/JOBS.md B2): the master hub, the managers, the camera,
+// The first (persistent) scene as the game's own scene holds it: the master hub, the managers, the camera,
 // the UI hubs and their screens, the EventSystem, and the assets they reference in their plainest form. The engine stand-in
-// wakes and starts behaviours in the order they are added, so the objects are made in the start order B3 needs.
+// wakes and starts behaviours in the order they are added, so the objects are made in the order the game's start needs.
 using System;
 using System.Linq;
 using Chronos;
@@ -51,7 +51,7 @@ public static partial class FirstScene
         dynamite.AttachmentName = "dynamite"; dynamite.AimAttachmentName = "dynamite_tip"; dynamite.ProjectilePrefab = DynamiteStick();
         BuildManagers(root);
 
-        // B3: UnlockableManager, DataPersistanceManager and SkillManager start before GameControl.
+        // UnlockableManager, DataPersistanceManager and SkillManager start before GameControl.
         var unlockables = Obj("UnlockableManager", root).AddComponent<UnlockableManager>();
         unlockables.AllSkills = skills.SelectMany(p => p).ToArray();
         unlockables.PlayerWeapons = weapons;
@@ -74,7 +74,7 @@ public static partial class FirstScene
 
         BuildUI(root, video);
 
-        // B3: LanguageManager last, so its one LanguageChangedEvent reaches every subscriber.
+        // LanguageManager last, so its one LanguageChangedEvent reaches every subscriber.
         Obj("LanguageManager", root).AddComponent<LanguageManager>();
     }
 
