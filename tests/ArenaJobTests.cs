@@ -1,4 +1,4 @@
-// Jobs 26-34 (turn-based arena): each test boots the first scene and starts a new game through the menu keys; the chapter
+// The turn-based arena: each test boots the first scene and starts a new game through the menu keys; the chapter
 // it loads holds the fewest objects an arena needs: a BattleSystemHub with its trigger area,
 // grid and NavigationMesh2D waypoints (in their serialized form), and one gunslinger whose behaviour tree is Root -> Shoot <-
 // Sense Player (in the serialized node form the tree reads), or a demolisher whose tree throws dynamite. The player walks in

@@ -1,7 +1,7 @@
-// Jobs 20–25 (free roam), from the player's keys through InputManager to the result: move, sprint, jump, ledges and
+// Free roam, from the player's keys through InputManager to the result: move, sprint, jump, ledges and
 // ladders; draw, aim, shoot and reload; drink a potion; interact; pick up items, cash and collectibles; a hazard and the
-// respawn (job 12's small death, with job 45's heatmap event). Each test boots the first scene, starts a new game into a
-// "Chapter 1" built with the fewest objects the job needs (B5: a LevelInfo with its entry checkpoint, a floor on the
+// respawn after a small death, with its heatmap event. Each test boots the first scene, starts a new game into a
+// "Chapter 1" built with the fewest objects the job needs (a LevelInfo with its entry checkpoint, a floor on the
 // "Ground" layer, ...), and plays the player made from the host's player prefab. Also: the arena skill keys 1–4 reaching
 // SkillControl.
 using System;
@@ -91,7 +91,7 @@ public class FreeRoamJobTests : JobTests
         Assert.True(at == expected.Length, "states seen: " + string.Join(", ", seen));
     }
 
-    // ---- job 20 ----
+    // ---- moving, ledges and ladders ----
 
     [Fact]
     public void KeysWalkSprintJumpGrabALedgePullUpAndClimbALadder()
@@ -143,7 +143,7 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 21 ----
+    // ---- the gun ----
 
     [Fact]
     public void RightMouseDrawsAimsAndLeftMouseShootsATargetDownThenRReloads()
@@ -186,7 +186,7 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 22 ----
+    // ---- the potion ----
 
     [Fact]
     public void HoldingFDrinksThePotionAndHealsButNotWithoutOne()
@@ -209,7 +209,7 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 23 ----
+    // ---- interacting ----
 
     [Fact]
     public void EAtAFlagSwitchFlipsItAndEAtALeverOpensAGateThatStaysOpen()
@@ -255,7 +255,7 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 24 ----
+    // ---- pickups ----
 
     [Fact]
     public void WalkingOverPickupsAddsThePotionAndCashAndECollectsAMementoThatIsSaved()
@@ -296,7 +296,7 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 25 ----
+    // ---- hazards and the small death ----
 
     // A bear trap as its scene holds it: the jaws' animations (closing raises "closed"), the trigger area that springs it,
     // the overwatch that finds the player, and the hidden interact area that E holds to break free.
@@ -352,8 +352,8 @@ public class FreeRoamJobTests : JobTests
         Assert.True(X > 11f);
         Run(30);
         Assert.Equal(State.Dead, states[0]);
-        // Job 12's small death: after RespawnDelay the player is back at the respawn point of the checkpoint taken last,
-        // with one hit point less; job 45: the heatmap gets a "respawn" event at the player's position there.
+        // The small death: after RespawnDelay the player is back at the respawn point of the checkpoint taken last,
+        // with one hit point less; the heatmap gets a "respawn" event at the player's position there.
         int frames = 30;
         for (; frames < 300 && Math.Abs(X - 6f) > 0.5f; frames++) Run(1);
         Assert.InRange(frames, (int)(GameControl.Instance.RespawnDelay * 60) - 5, (int)(GameControl.Instance.RespawnDelay * 60) + 5);

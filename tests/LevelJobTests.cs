@@ -1,4 +1,4 @@
-// Jobs 9-15 (levels, saving, dying; job 8's load and job 11's restore are MenuJobTests' new game and continue): each test
+// Levels, saving and dying (the first load and the restore on continue are MenuJobTests' new game and continue): each test
 // boots the first scene, registers the chapter scenes it loads (the fewest objects a scene would hold: LevelInfo with its
 // entry checkpoint, checkpoints with respawn points and trigger areas) and drives the game from the player's input or the
 // trigger that starts the job.
@@ -83,7 +83,7 @@ public class LevelJobTests : JobTests
 
     static void Teleport(Vector3 pos, int frames = 5) { Game.Player.transform.position = pos; Engine.Run(frames); }
 
-    // ---- job 9 ----
+    // ---- the next level ----
     [Fact]
     public void NextLevelTriggerUnlocksSavesAndLoadsSuccessorAndLastChapterGoesToMenu()
     {
@@ -121,7 +121,7 @@ public class LevelJobTests : JobTests
     }
     static readonly Vector3 CratePos = new Vector3(20f, 6f, 0f), CrateMoved = new Vector3(24f, 9f, 0f);
 
-    // ---- job 10 ----
+    // ---- checkpoints ----
     [Fact]
     public void EnteringRespawnPointTakesCheckpointAndWritesProfileAndLevelFiles()
     {
@@ -159,14 +159,14 @@ public class LevelJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 12 ----
+    // ---- the full death ----
     [Fact]
     public void FullDeathShowsTheDefeatScreenWhoseRetryReloadsFromTheCheckpoint()
     {
         Play();
         Teleport(MidPos, 40);
 
-        // Full death (the small death is FreeRoamJobTests' job 25 test): the defeat screen; Retry reloads the chapter from
+        // Full death (the small death is FreeRoamJobTests' bear-trap test): the defeat screen; Retry reloads the chapter from
         // the checkpoint with a new player.
         var player = Game.Player;
         Game.Player.PlayerHealth.Damage(100, Game.Player.transform.position);
@@ -179,7 +179,7 @@ public class LevelJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 13 ----
+    // ---- the pause menu ----
     [Fact]
     public void EscapeOpensPauseMenuAndEscapeAgainResumes()
     {
@@ -196,7 +196,7 @@ public class LevelJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 14 ----
+    // ---- restarting ----
     [Fact]
     public void RestartFromCheckpointKeepsLevelDataAndRestartLevelDeletesIt()
     {
@@ -222,7 +222,7 @@ public class LevelJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 15 ----
+    // ---- exiting to the menu ----
     [Fact]
     public void ExitToMainMenuUnloadsChapterDestroysPlayerAndShowsMenu()
     {
@@ -243,7 +243,7 @@ public class LevelJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- the rule job 11 rests on: a record whose object is gone is read past by its type ----
+    // ---- the rule continuing rests on: a record whose object is gone is read past by its type ----
     [Fact]
     public void LevelDataReadsPastRecordsOfEveryTypeWithNoObject()
     {

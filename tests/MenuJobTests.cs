@@ -1,6 +1,6 @@
-// Jobs 3–7 (main menu): new game and continue on a profile slot, delete a profile, choose a chapter, settings, quit;
+// The main menu: new game and continue on a profile slot, delete a profile, choose a chapter, settings, quit;
 // each driven by keys from the first scene FirstScene.Boot() builds. The new game loads its chapter through the loading
-// screen (job 8); continuing restores the saved level data (job 11).
+// screen; continuing restores the saved level data.
 using System;
 using System.Collections.Generic;
 using System.IO;

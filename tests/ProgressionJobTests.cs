@@ -1,4 +1,4 @@
-// Jobs 16-19 and 35 (shared/JOBS.md A3, A6): the pre-level screen, the skill tree, the character screen, the memento screen
+// Progression: the pre-level screen, the skill tree, the character screen, the memento screen
 // and the gun shop, driven by the player's keys through the first scene (FirstScene) and a chapter built as its scene would be.
 using System;
 using System.Linq;
@@ -43,7 +43,7 @@ public class ProgressionJobTests : JobTests
     }
 
     [Fact]
-    public void Job16_PreLevelScreenOpensOnTheLevel_GunSelectEquipsAnOwnedGun_PathSelectOpensTheSkillTree()
+    public void PreLevelScreenOpensOnTheLevel_GunSelectEquipsAnOwnedGun_PathSelectOpensTheSkillTree()
     {
         NewGame(true, () => { Slot0.WeaponsOwned["Shotgun"] = true; Slot0.AquiredSkillPoints = 1; });
         var character = Find<CharacterScreenController>();
@@ -76,7 +76,7 @@ public class ProgressionJobTests : JobTests
     }
 
     [Fact]
-    public void Job17_AStarRaisesTheHoveredSkill_RecordsItInTheLearningCurve_NoStarLeftAddsNothing()
+    public void AStarRaisesTheHoveredSkill_RecordsItInTheLearningCurve_NoStarLeftAddsNothing()
     {
         NewGame(false, () => Slot0.SelectedPath = SkillControl.SkillPath.Good, level =>
         {
@@ -115,7 +115,7 @@ public class ProgressionJobTests : JobTests
     }
 
     [Fact]
-    public void Job18_PauseMenusCharacterButtonShowsTheSkillsAndTheGun()
+    public void PauseMenusCharacterButtonShowsTheSkillsAndTheGun()
     {
         NewGame(false, () =>
         {
@@ -145,7 +145,7 @@ public class ProgressionJobTests : JobTests
     }
 
     [Fact]
-    public void Job19_MementoScreenFromThePauseMenu_InspectingRaisesTheEvent_FShowsTheLegendaryGun()
+    public void MementoScreenFromThePauseMenu_InspectingRaisesTheEvent_FShowsTheLegendaryGun()
     {
         NewGame(false, () => { Slot0.AddTag("CH1-dreamcatcher"); Slot0.AddTag("EldoradoPiece000"); });
         var inspected = Listen();
@@ -176,7 +176,7 @@ public class ProgressionJobTests : JobTests
     }
 
     [Fact]
-    public void Job35_GunShopSellsAnAffordableGun_NotOneTooDear()
+    public void GunShopSellsAnAffordableGun_NotOneTooDear()
     {
         NewGame(false, null, level =>
         {

@@ -1,7 +1,7 @@
-// Jobs 42-45 (services): Steam stats and achievements, audio, camera, time control. Each test boots the first scene with
+// Services: Steam stats and achievements, audio, camera, time control. Each test boots the first scene with
 // Chapter 1 (the fewest objects a scene holds: LevelInfo, entry checkpoint, ground, and what the job needs), then drives
-// the job from the player's input or from the player stepping into the area that starts it. Job 41 is StartJobTests' boot
-// test; job 45's heatmap event on respawn is FreeRoamJobTests' job 25 test.
+// the job from the player's input or from the player stepping into the area that starts it. The language at boot is
+// StartJobTests' boot test; the heatmap event on respawn is FreeRoamJobTests' bear-trap test.
 using System;
 using System.Collections.Generic;
 using Com.LuisPedroFonseca.ProCamera2D;
@@ -97,7 +97,7 @@ public class ServicesJobTests : JobTests
     // Space again confirms the picked action.
     static void PickAndConfirm(AT type) { Pick(type); Press("Space", 60); }
 
-    // ---- job 42 ----
+    // ---- Steam ----
     [Fact]
     public void SteamStatsAndAchievementsFollowThePlay()
     {
@@ -156,7 +156,7 @@ public class ServicesJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 43 ----
+    // ---- audio ----
     [Fact]
     public void MusicFollowsMenuLevelBattleAndCutscene()
     {
@@ -205,7 +205,7 @@ public class ServicesJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 44 ----
+    // ---- the camera ----
     [Fact]
     public void CameraFollowsFocusesPansIsShakenAndFreedOnReload()
     {
@@ -290,8 +290,7 @@ public class ServicesJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
-    // ---- job 45 ----
-    // (The respawn's heatmap event: FreeRoamJobTests' job 25 test.)
+    // ---- time control ----
     [Fact]
     public void TimeKeysScaleTheClocks()
     {

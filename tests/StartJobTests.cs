@@ -1,4 +1,4 @@
-// Jobs 1-2 and 41: the host's first scene boots to the main menu, its texts in the language the game announces, and the
+// The start: the host's first scene boots to the main menu, its texts in the language the game announces, and the
 // keys move through the menus.
 using GALDEVIO.Localization;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 36–40 (story): bounty board, dead-or-alive decision, dialogue, cutscenes, subtitles/speech bubbles/objectives.
+// The story: bounty board, dead-or-alive decision, dialogue, cutscenes, subtitles/speech bubbles/objectives.
 // Each test boots the first scene, starts a new game into "Chapter 1", whose builder holds a LevelInfo (scene tag 1, so
 // the CH1 localization files), its entry checkpoint and the job's objects, then walks the player into the job's trigger.
 using System;
@@ -60,7 +60,7 @@ public class StoryJobTests : JobTests
         return go.AddComponent<AreaEnterExitTrigger>();
     }
 
-    // The player arrives at x (moved there; walking with the keys is job 20's).
+    // The player arrives at x (moved there; walking with the keys is FreeRoamJobTests').
     static void WalkTo(float x, int frames = 10)
     {
         GameControl.Instance.Player.transform.position = new Vector3(x, 0f, 0f);
@@ -70,7 +70,7 @@ public class StoryJobTests : JobTests
     static bool Shown(Component screen) => screen.GetComponent<CanvasGroup>().alpha > 0.99f;
     static string TextOf(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
 
-    // ---- 36. Bounty board ----
+    // ---- the bounty board ----
 
     [Fact]
     public void BountyBoardOpensOnInteractClosesOnEscapeAndAcceptsOnReturn()
@@ -110,7 +110,7 @@ public class StoryJobTests : JobTests
         NoErrors();
     }
 
-    // ---- 37. Dead or alive ----
+    // ---- dead or alive ----
 
     [Fact]
     public void DeadOrAliveChoiceAddsItsTagPlaysItsCutsceneAndPaysOnce()
@@ -156,7 +156,7 @@ public class StoryJobTests : JobTests
         NoErrors();
     }
 
-    // ---- 38. Dialogue ----
+    // ---- dialogue ----
 
     [Fact]
     public void DialogueStartsOnEntryTakesItsLineFromTheChapterFileAndSpaceEndsIt()
@@ -192,7 +192,7 @@ public class StoryJobTests : JobTests
         NoErrors();
     }
 
-    // ---- 39. Cutscenes ----
+    // ---- cutscenes ----
 
     [Fact]
     public void CutscenesEndAtTheClipsEndOrOnSkipAndSpriteCutscenesAndCinematicsEndToo()
@@ -258,7 +258,7 @@ public class StoryJobTests : JobTests
         finally { Directory.Delete(folder, true); }
     }
 
-    // ---- 40. Subtitles, speech bubbles, objectives ----
+    // ---- subtitles, speech bubbles, objectives ----
 
     [Fact]
     public void NarratorShowsSubtitlesBubblesFollowEachOtherAndAnObjectiveCompletes()
@@ -299,7 +299,7 @@ public class StoryJobTests : JobTests
         Assert.Equal("A reply in Chapter 1.", bubble.GetComponentInChildren<TMP_Text>().text);
         Assert.Equal(speaker.position + new Vector3(1f, 3f), bubble.transform.position);
 
-        // The memento screen reports the inspected memento (job 19); the objective completes on the return to free play.
+        // The memento screen reports the inspected memento; the objective completes on the return to free play.
         GameControl.Instance.Notify<OnMementoInspectedEvent>(new TagEventContext(GameControl.Instance, "Harmonica"));
         Press("Escape", 20);
         Assert.Equal(GUIControl.GameViewMode.PauseMenu, View);
