@@ -563,7 +563,7 @@ public class GameControl : SystemHub
     private void OnPlayerDies(EventContextBase context)
     {
         PlayerDiesEventContext Context = context as PlayerDiesEventContext;
-        StartCoroutine(RespawnAtCurrentlyActiveRespawnPoint(Context.LastHP, Context.SmallDeath));
+        StartCoroutine(RespawnAtCurrentlyActiveRespawnPoint(Context.HealthChange, Context.SmallDeath));
     }
 
     private void OnAllGuiWindowClose(EventContextBase context)
@@ -924,14 +924,15 @@ public class GameControl : SystemHub
         Notify<LevelLoadingCompleteEvent>(context);
     }
 
-    private IEnumerator RespawnAtCurrentlyActiveRespawnPoint(int lastHp, bool smallDeath)
+    private IEnumerator RespawnAtCurrentlyActiveRespawnPoint(int healthChange, bool smallDeath)
     {
         if (smallDeath)
         {
-            // Small death: store -(lastHp+1) as the respawn HP, so any lastHp of zero or more
-            // gives a value at or below zero and forces the checkpoint branch below. For example
-            // lastHp 3 gives -4.
-            CurrentRespawnPoint.CurrentCondition.CurrentHP = -lastHp - 1;
+            // Small death: store -(healthChange+1) as the respawn HP. The change that killed the
+            // player is negative, so a kill that takes the last 3 hit points (-3) gives 2; a
+            // change of zero or more gives a value at or below zero and forces the checkpoint
+            // branch below.
+            CurrentRespawnPoint.CurrentCondition.CurrentHP = -healthChange - 1;
         }
         // Fall back to the checkpoint on a full death, on a non-positive stored HP, or when a
         // checkpoint respawn was already requested. The point's HP is reset from the checkpoint's

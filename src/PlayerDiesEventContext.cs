@@ -1,12 +1,12 @@
 public class PlayerDiesEventContext : EventContextBase {
     /// <summary>
-    /// Records the last HP value alongside the SmallDeath flag.
+    /// Records the health change that killed the player alongside the SmallDeath flag.
     /// </summary>
-    public PlayerDiesEventContext(MyBehaviour source, int lastHP, bool smallDeath) : base(source) {
+    public PlayerDiesEventContext(MyBehaviour source, int healthChange, bool smallDeath) : base(source) {
         SmallDeath = smallDeath;
-        LastHP = lastHP;
+        HealthChange = healthChange;
     }
 
     public bool SmallDeath;
-    public int LastHP;
+    public int HealthChange;
 }
