@@ -634,7 +634,6 @@ public class GetInRangeNode : NodeBase, IFlowInput, IFlowOutput, IVariableInput,
         allInRangeWaypoints.Reverse();
         List<NavigationMesh2D.Waypoint> takenWaypoints = act.BattleArena.GetTakenWaypoints(act);
         List<NavigationMesh2D.Waypoint> blockingWaypoints = act.BattleArena.GetBlockingWaypoints(act);
-        float rayDist = act.ShootRange + 5f;
         for (int i = 0; i < allInRangeWaypoints.Count; i++)
         {
             Vector2 origin = allInRangeWaypoints[i].Way.Position + rayOffset;
