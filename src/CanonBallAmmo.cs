@@ -35,8 +35,8 @@ public class CanonBallAmmo : ThrowableExplosiveAmmo {
     }
 
     public override void Explode(BattleSystemHub battle = null) {
-        Damager.BattleArena = Arena;
         if (Damager != null) {
+            Damager.BattleArena = Arena;
             Damager.Damage = this.Damage;
             Damager.DealDamage();
         }
