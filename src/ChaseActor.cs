@@ -90,16 +90,13 @@ public class ChaseActor : EnemyActor
         // from where this one ends.
         CurrentWaypoint = navMesh.GetClosestWaypoint(i[i.Count - 1].Destination);
         MovementController.AddInstrctions(i);
-        // Instructions are appended to the running movement, and only one Move coroutine is
-        // started.
+        // Instructions are appended to the running movement, and only one Move coroutine and one
+        // poll are started, so requests made while moving end with a single TargetReached call.
         if (MoveCoroutine == null)
         {
             MoveCoroutine = MovementController.StartCoroutine(MovementController.Move(forceFace));
+            StartCoroutine(ReachedTargetPositionQuery());
         }
-
-        // A new poll is started on every call, so each navigation request ends with its own
-        // TargetReached call.
-        StartCoroutine(ReachedTargetPositionQuery());
         this.Notify<ActorMovesEvent>(new EventContextBase(this));
     }
 
