@@ -132,8 +132,16 @@ public class ElevatorSystemHub : SystemHub,ISerializeLevelObject
     {
         CallElevatorEventContext newcontext = context as CallElevatorEventContext;
 
+        // Out of service, a call button only wobbles the elevator, as the cabin button does.
+        if (OutOfService)
+        {
+            if (StuckCoroutine == null)
+                StuckCoroutine = StartCoroutine(StuckElevator());
+            // The pressed button stopped listening, so it is re-armed as at the end of a move.
+            NotifyChildren<ChangeActiveInteractStateEvent>(new ToggleEventContext(this, true, 0, false, 0f, null));
+        }
         // A negative floor means "next stop" in the current swing direction.
-        if(newcontext.DestinationFloor<0)
+        else if(newcontext.DestinationFloor<0)
         {
             //Continue
             MoveElevatorToNextStop();
