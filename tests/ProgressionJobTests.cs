@@ -67,6 +67,7 @@ public class ProgressionJobTests : JobTests
         Keys("F2");
         var paths = Find<PathSelectScreenConroller>();
         Assert.True(Shown(paths));
+        Assert.Equal("Signature skill", TextOf(paths, "signatureSkillText"));
         Keys("RightArrow"); Keys("Return");
         var tree = Find<SkillTreeScreenController>();
         Assert.True(Shown(tree) && !Shown(paths));
@@ -131,6 +132,7 @@ public class ProgressionJobTests : JobTests
 
         // RequestSkillsEvent: the Ugly path, 2 stars assigned (Honey Bomb at level two), 1 left; WeaponInfoRequestEvent: the Colt.
         Assert.Equal("The Ugly", TextOf(character, "PathName"));
+        Assert.Equal("Jack follows the ugly path.", TextOf(character, "Description"));
         Assert.Equal("2", TextOf(character, "SkillLevelNumber"));
         Assert.Equal("1", TextOf(character, "Count"));
         var honeyBomb = character.transform.Find("PathTab/SkillCard1");

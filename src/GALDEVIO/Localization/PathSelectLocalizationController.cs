@@ -54,6 +54,7 @@ namespace GALDEVIO.Localization
 		{
 			PathSelectTextResources pathSelectResources = new LocalizationTextsLoader().GetPathSelectResources(newLanguage);
 			choosePathTitleText.text = pathSelectResources.ChoosePathText;
+			signatureSkillText.text = pathSelectResources.SignatureSkillText;
 
 			// Every select and inspect label gets the same text.
 			for (int i = 0; i < selectTexts.Length; i++)

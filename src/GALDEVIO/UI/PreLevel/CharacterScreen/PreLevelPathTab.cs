@@ -60,8 +60,7 @@ namespace GALDEVIO.UI.PreLevel.CharacterScreen
 
             pathNameText.text = resources.ClassNameText;
             subheadingText.text = resources.ClassSubheadingText;
-            // The description field is filled with the subheading text.
-            descriptionText.text = resources.ClassSubheadingText;
+            descriptionText.text = resources.ClassDescriptionText;
         }
 
         private void initUnassignedStars(int unassignedStarsCount)
