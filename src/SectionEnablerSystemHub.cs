@@ -18,6 +18,9 @@ public class SectionEnablerSystemHub : SystemHub
     {
         // The cast assumes an AreaEventContext; any other context makes ctx null.
         var ctx = context as AreaEventContext;
+        // Only the player toggles the sections; other objects entering or leaving are ignored.
+        if (!(ctx.ObjectSystemHub is PlayerSystemHub))
+            return;
 
         if (ctx.IsEntering)
         {
