@@ -39,6 +39,8 @@ public class SniperMechanicSystemHub : SystemHub
     {
         base.SubscribeForEvents();
         this.SubscribeAsChild<ObjectEntersOrExitsAreaEvent>(OnAreaEnterExit, this);
+        Subscribe<PlayerDiesEvent>(OnParentDies);
+        Subscribe<RespawnStartsEvent>(OnRespawn);
     }
 
     private void OnRespawn(EventContextBase context)
