@@ -59,16 +59,15 @@ namespace GALDEVIO
 
             private void onButtonHoverDisabled(ScreenButtonControllerBase unhoveredButton)
             {
-                // Clears selection only when the button losing hover is the current one, so a
-                // switch between buttons keeps the new selection.
+                // Clears selection and reports no hover only when the button losing hover is the
+                // current one, so a switch between buttons keeps the new selection.
                 if (screenButtons[currentHoveredButtonID].Equals(unhoveredButton))
                 {
                     EventSystem.current.SetSelectedGameObject(null);
-                }
 
-                // Raised on every unhover, including those caused by switching buttons.
-                if (OnNoButtonHovered != null)
-                    OnNoButtonHovered();
+                    if (OnNoButtonHovered != null)
+                        OnNoButtonHovered();
+                }
             }
             #endregion
 

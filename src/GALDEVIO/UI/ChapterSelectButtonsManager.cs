@@ -139,11 +139,12 @@ namespace GALDEVIO.UI
         private void onButtonHoverDisabled(ScreenButtonControllerBase unhoveredButton)
         {
             // Clearing the selection only when the current button is left lets the next input pick
-            // a button again through onInput.
+            // a button again through onInput; only then is no button hovered.
             if(screenButtons[currentHoveredButtonID].Equals(unhoveredButton))
+            {
                 EventSystem.current.SetSelectedGameObject(null);
-
-            OnNoButtonHovered?.Invoke();
+                OnNoButtonHovered?.Invoke();
+            }
         }
 
         private void subscribeForEvents()
