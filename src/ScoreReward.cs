@@ -138,7 +138,7 @@ public class ScoreReward : MyBehaviour {
 
     /// <summary>
     /// Returns the first matching condition, so duplicates after it are ignored; a missing type
-    /// yields -1, which would subtract one point.
+    /// yields 0, which awards nothing and leaves the reward armed.
     /// </summary>
     public int GetConditionValue(ScoringTypes scoringType)
     {
@@ -147,7 +147,7 @@ public class ScoreReward : MyBehaviour {
             if (scoreConditions[i].type == scoringType)
                 return scoreConditions[i].score;
         }
-        return -1;
+        return 0;
     } 
 
     public void ParseScoreConditions()
