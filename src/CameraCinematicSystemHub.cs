@@ -27,6 +27,9 @@ public class CameraCinematicSystemHub:SystemHub {
 
   private void OnPlayerEnters(EventContextBase context)
   {
+    // Leaving the area plays nothing.
+    if(!(context as AreaEventContext).IsEntering)
+      return;
     Log("Player enters cinematic trigger");
     if(CinematicsToPlay != null)
     {

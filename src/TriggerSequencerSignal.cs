@@ -19,9 +19,8 @@ public class TriggerSequencerSignal : MyBehaviour
     private void OnObjectEnters(EventContextBase context)
     {
         AreaEventContext eventContext = context as AreaEventContext;
-        // Only positive signals are sent; any area enter or exit event this component receives
-        // sends the signal.
-        if (SignalToSend > 0)
+        // Only positive signals are sent, and only when an object enters the area.
+        if (SignalToSend > 0 && eventContext.IsEntering)
         {
             Notify<SequencerSignalEvent>(new SequencerSignalEventContext(this, SignalToSend));
         }
