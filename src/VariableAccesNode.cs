@@ -336,21 +336,20 @@ public class VariableAccesNode : NodeBase, IVariableOutput, IFlowInput
         }
 
         Selected = data.SelectedPopup;
-        // Selected is used without a range check, so a saved index past the end of the current
-        // variable list would throw.
-        if (ParentTree.Variables.Count > 0 && ParentTree.Variables[Selected].VariableType == VarTypes.Vector)
+        // A saved index of -1 or past the end of the current variable list selects no vector.
+        if (Selected >= 0 && Selected < ParentTree.Variables.Count && ParentTree.Variables[Selected].VariableType == VarTypes.Vector)
         {
             WindowSize.height = 130f;
         }
     }
 
     /// <summary>
-    /// Values are pushed down the whole-variable output before the base instructions run, and only
-    /// when something is connected and the tree has variables.
+    /// Values are pushed down the outputs before the base instructions run, and only when something
+    /// is connected and the tree has variables.
     /// </summary>
     public override List<EnemyActor.AIInstruction> GetInstructions(EnemyActor actor)
     {
-        if (Output.Successors.Count > 0 && ParentTree.Variables.Count > 0)
+        if ((Output.Successors.Count > 0 || PartialOutput1.Successors.Count > 0 || PartialOutput2.Successors.Count > 0) && ParentTree.Variables.Count > 0)
         {
             ForceEvaluation(actor);
         }
@@ -399,6 +398,14 @@ public class VariableAccesNode : NodeBase, IVariableOutput, IFlowInput
                 {
                     (Output.Successors[i].Node as IVariableInput).SetInput(Output.Successors[i].Index, GetVector(0, actor), actor);
                 }
+                // The partial outputs 1 and 2 carry the vector's x and y.
+                for (int k = 1; k < VariableOutputs.Length; k++)
+                {
+                    for (int i = 0; i < VariableOutputs[k].Successors.Count; i++)
+                    {
+                        (VariableOutputs[k].Successors[i].Node as IVariableInput).SetInput(VariableOutputs[k].Successors[i].Index, GetFloat(k, actor), actor);
+                    }
+                }
                 break;
         }
     }
@@ -413,7 +420,7 @@ public class VariableAccesNode : NodeBase, IVariableOutput, IFlowInput
 
     /// <summary>
     /// Each getter records this node in LastUsedNodes and reads actor memory by the selected
-    /// variable's name; index is not used, and a missing name makes the lookup throw.
+    /// variable's name; only GetFloat uses index, and a missing name makes the lookup throw.
     /// </summary>
     public bool GetBool(int index, EnemyActor actor)
     {
@@ -433,6 +440,9 @@ public class VariableAccesNode : NodeBase, IVariableOutput, IFlowInput
     {
         ParentTree.LastUsedNodes.Add(SerializationIndex);
         string name = ParentTree.Variables[Selected].VarName;
+        // The partial outputs 1 and 2 of a vector variable give its x and y.
+        if (index > 0)
+            return index == 1 ? actor.Memory[name].Vector.x : actor.Memory[name].Vector.y;
         return actor.Memory[name].Float;
     }
 
