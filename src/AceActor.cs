@@ -163,6 +163,12 @@ public class AceActor : PlayerActor
     {
         var instructions = navMesh.FindPath(this.transform.position,
             dest.Position, this.Motion, BattleArena.SlowControl.ActiveSlows, dropToGround, BattleArena.GetTakenWaypoints(this), BattleArena.GetBlockingWaypoints(this));
+        // With no road the actor stays where it is and the action ends.
+        if (instructions == null)
+        {
+            Debug.Log("No path found for " + gameObject.name + " to " + dest.Name);
+            return;
+        }
         MoveController.AddInstructions(instructions);
         if (MoveController.Instructions.Count > 0)
             Notify<ActorMovesEvent>(new EventContextBase(this));

@@ -193,6 +193,12 @@ public class QueenActor : PlayerActor
     public override void NavigateToWaypoint(NavigationMesh2D navMesh, NavigationMesh2D.Waypoint dest, bool dropToGround = false, EnemyMovementController.FacingMode forceFace = EnemyMovementController.FacingMode.NoFlip)
     {
         List<NavigationMesh2D.NavigationInstruction> instructs = navMesh.FindPath(transform.position, dest.Position, Motion, BattleArena.SlowControl.ActiveSlows, dropToGround, BattleArena.GetTakenWaypoints(this), BattleArena.GetBlockingWaypoints(this));
+        // With no road the actor stays where it is and the action ends.
+        if (instructs == null)
+        {
+            Debug.Log("No path found for " + gameObject.name + " to " + dest.Name);
+            return;
+        }
         MoveController.AddInstructions(instructs);
 
         if (MoveController.Instructions.Count > 0)
