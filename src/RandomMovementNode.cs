@@ -510,8 +510,8 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
             resultados.Add(nw.LastWay);
             NavigationMesh2D.Waypoint lastWp = nw.LastWay.way;
             awp.Add(lastWp);
-            // Dist is path length counting the start as 1, so paths stop growing once they reach
-            // the range.
+            // Dist counts the steps from the start, so paths stop growing once they reach the
+            // range.
             if (nw.LastWay.Dist<distance)
             {
                 for (int i = 0; i < lastWp.Links.Count; i++)
@@ -537,7 +537,7 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
             NavigationNode elegido = resultados[index];
             ResultWaypointName = elegido.way.Name;
             // Rounded up so a partial step still costs a full point, e.g. Dist 5 at MoveSpeed 2
-            // gives 3 AP.
+            // gives 3 AP; staying on the start costs nothing.
             APNeeded = Mathf.CeilToInt((float)elegido.Dist/(float)act.MoveSpeed);
         }
     }
@@ -567,7 +567,7 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
     }
 
     /// <summary>
-    /// One waypoint on a search path, with Dist being its 1-based position along that path.
+    /// One waypoint on a search path, with Dist being the steps from the path's start to it.
     /// </summary>
     public class NavigationNode
     {
@@ -586,7 +586,7 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
         public NavigationWay (NavigationMesh2D.Waypoint way)
         {
             Road = new List<NavigationNode>();
-            Road.Add(new NavigationNode(way, 1));
+            Road.Add(new NavigationNode(way, 0));
         }
         /// <summary>
         /// Copies the parent path and appends one waypoint, so sibling branches never share a list.
@@ -595,7 +595,7 @@ public class RandomMovementNode : NodeBase, IVariableOutput, IFlowInput, IFlowOu
         {
             Road = new List<NavigationNode>();
             Road.AddRange(node.Road);
-            Road.Add(new NavigationNode(way, Road.Count + 1));
+            Road.Add(new NavigationNode(way, Road.Count));
         }
 
         public NavigationNode LastWay
