@@ -62,13 +62,13 @@ public class TargetFollower : MyBehaviour {
     private void FollowTarget() {
         if (CurrentlyFollowing && Target != null) {
             Vector2 newPosition = Target.position;
-            // Disabled axes keep the current coordinate; the offset is still added to both, e.g.
-            // Offset (0,1) with FollowY off moves it up by 1 each frame.
+            // Disabled axes keep the current coordinate, so the offset added below is taken off
+            // them first.
             if (!FollowX) {
-                newPosition.x = transform.position.x;
+                newPosition.x = transform.position.x - Offset.x;
             }
             if (!FollowY) {
-                newPosition.y = transform.position.y;
+                newPosition.y = transform.position.y - Offset.y;
             }
             transform.position = newPosition + Offset;
         }
