@@ -31,8 +31,13 @@ public class StartJobTests : JobTests
         Press("DownArrow", 1);
         var first = EventSystem.current.currentSelectedGameObject;
         Assert.NotNull(first);
+        // Moving the focus on leaves a button hovered: the panel shows the second button's focus, not none.
+        var panel = Object.FindObjectOfType<GALDEVIO.UI.MainMenuScreenController>().GetComponent<Animator>();
+        panel.ResetTrigger("DisableFocus");
         Press("DownArrow", 1);
         Assert.NotSame(first, EventSystem.current.currentSelectedGameObject);
+        Assert.True(panel.GetBool("SecondFocus"));
+        Assert.False(panel.GetBool("DisableFocus"));
         Press("UpArrow", 1);
         Assert.Same(first, EventSystem.current.currentSelectedGameObject);
 
