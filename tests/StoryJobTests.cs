@@ -212,7 +212,7 @@ public class StoryJobTests : JobTests
                 var player = go.AddComponent<SpriteCutscenePlayer>();
                 player.imagesFolderName = Path.GetFileName(folder); player.picturesPerSecond = 12f;
                 frames = go.AddComponent<SpriteCutscenePlayerSystemHub>();
-                var cinematic = Area<CameraCinematicSystemHub>("Cinematic", 60f, true);
+                var cinematic = Area<CameraCinematicSystemHub>("Cinematic", 60f);
                 lookAt = new GameObject("LookAt").transform;
                 lookAt.position = new Vector3(80f, 10f, 0f);
                 cinematic.CinematicsToPlay = cinematic.gameObject.AddComponent<ProCamera2DCinematics>();
@@ -252,6 +252,8 @@ public class StoryJobTests : JobTests
             WalkTo(60f, 45);                                     // a camera cinematic looks at its target, then ends
             Assert.Equal(80f, Camera.main.transform.position.x, 1);
             Engine.Run(60);
+            Assert.Equal(1, probe.Count("CinematicEndsEvent"));
+            WalkTo(100f, 120);                                   // leaving its area plays it no more
             Assert.Equal(1, probe.Count("CinematicEndsEvent"));
             NoErrors();
         }
