@@ -332,11 +332,19 @@ public class FreeRoamJobTests : JobTests
         // the camera's DistanceTolerance (4), so the killer is still off (waiting for the camera) when the respawned player
         // leaves its area.
         BearTrapSystemHub trap = null;
+        Transform scope = null;
         Enter(() =>
         {
             trap = BearTrap(3f);
             Checkpoint("Ahead", new Vector3(6f, 0f, 0f));
             Area(Obj("Spikes", 12f, 0f).AddComponent<TouchKillerSystemHub>().transform, 0f, 0.5f, 1f, 1f);
+            // A sniper whose area holds the spikes: its scope, far up, closes in on the player while the player is inside.
+            var sniper = Obj("Sniper", 10f, 0f).AddComponent<SniperMechanicSystemHub>();
+            sniper.gameObject.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
+            scope = Obj("Scope", 0f, 80f, sniper.transform).transform;
+            sniper.ScopePosition = scope;
+            sniper.SniperScopeSprite = scope.gameObject.AddComponent<SpriteRenderer>();
+            Area(sniper.transform, 0f, 0.5f, 6f, 1f);
         });
         StandInInput.Hold("D"); RunUntil(() => states[0] == State.Webbed, 200); Run(60);
         Assert.Equal(State.Webbed, states[0]);
@@ -352,10 +360,12 @@ public class FreeRoamJobTests : JobTests
         Assert.True(X > 11f);
         Run(30);
         Assert.Equal(State.Dead, states[0]);
+        var scopeAtDeath = scope.position;
         // The small death: after RespawnDelay the player is back at the respawn point of the checkpoint taken last,
         // with one hit point less; the heatmap gets a "respawn" event at the player's position there.
         int frames = 30;
         for (; frames < 300 && Math.Abs(X - 6f) > 0.5f; frames++) Run(1);
+        Assert.Equal(scopeAtDeath, scope.position);   // the player's death stopped the sniper's scope
         Assert.InRange(frames, (int)(GameControl.Instance.RespawnDelay * 60) - 5, (int)(GameControl.Instance.RespawnDelay * 60) + 5);
         var sent = Assert.Single(HeatmapEvent.Sent.Skip(heatmaps));
         Assert.Equal("respawn", sent.Name);
