@@ -486,6 +486,12 @@ public class PlayerActor : Actor
 	{
 		base.NavigateToWaypoint(navMesh, dest, dropToGround, EnemyMovementController.FacingMode.NoFlip);
 		List<NavigationMesh2D.NavigationInstruction> instr = navMesh.FindPath(transform.position, dest.Position, Motion, BattleArena.SlowControl.ActiveSlows, dropToGround, BattleArena.GetTakenWaypoints(this), BattleArena.GetBlockingWaypoints(this));
+		// With no road the actor stays where it is and the action ends.
+		if (instr == null)
+		{
+			Debug.Log("No path found for " + gameObject.name + " to " + dest.Name);
+			return;
+		}
 		Debug.Log("Navigation consists of " + instr.Count + " instructions.");
 		MovementController.MoveType = PlayerControllerMovement.MovementType.Standard;
 		MovementController.AddInstructions(instr);
