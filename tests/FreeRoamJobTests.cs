@@ -255,6 +255,42 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
+    [Fact]
+    public void EAtAnOutOfServiceElevatorsCallButtonOnlyWobblesItAndBackInServiceCallsIt()
+    {
+        ElevatorSystemHub lift = null;
+        Enter(() =>
+        {
+            // An out-of-service elevator at x = 8, its cabin at floor 0 (top y = 0) below floor 1 (top y = 5), and a
+            // call button for floor 1 at x = 3. Its own clock, no easing (so no speed curve), no wheels, one sound for all.
+            lift = Obj("Elevator", 8f, 0f).AddComponent<ElevatorSystemHub>();
+            lift.gameObject.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
+            lift.OutOfService = true;
+            lift.TargetFloors = new List<BoxCollider2D> { Obj("Floor 0", 0f, -0.5f, lift.transform).AddComponent<BoxCollider2D>(),
+                                                          Obj("Floor 1", 0f, 4.5f, lift.transform).AddComponent<BoxCollider2D>() };
+            lift.CabinObject = Obj("Cabin", 0f, 0f, lift.transform);
+            lift.CabinGroundCollider = Obj("Cabin ground", 0f, -0.5f, lift.CabinObject.transform).AddComponent<BoxCollider2D>();
+            lift.RestrictionCollidersObject = Obj("Restriction", 0f, 0f, lift.transform);
+            lift.AccelerationLength = 0f; lift.Wheels = new ElevatorSystemHub.WheelVisual[0];
+            lift.ElevatorStartSound = lift.ElevatorMoveSound = lift.ElevatorStopSound = lift.gameObject.AddComponent<AudioSource>();
+            lift.PopulationOverwatch = lift.gameObject.AddComponent<AreaPopulationOverwatch>();
+            var button = Obj("Call button", -5f, 0f, lift.transform).AddComponent<ElevatorButton>();
+            button.FloorNumber = 1;
+            Area(button.transform, 0f, 1f, 2f, 2f).AddComponent<InteractObjectControl>();
+        });
+        float cabinY = lift.CabinObject.transform.position.y;
+        StandInInput.Hold("D"); RunUntil(() => X > 2.5f); StandInInput.Release("D"); Run(10);
+        StandInInput.Press("E"); Run(150);
+        Assert.Equal(0, lift.CurrentlyAt);      // out of service, the call only wobbled the elevator: the cabin stayed
+        Assert.Equal(cabinY, lift.CabinObject.transform.position.y);
+
+        lift.OutOfService = false;              // back in service, the same button (re-armed) calls the cabin up
+        StandInInput.Press("E"); Run(150);
+        Assert.Equal(1, lift.CurrentlyAt);
+        Assert.Equal(cabinY + 5f, lift.CabinObject.transform.position.y, 2);
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
     // ---- pickups ----
 
     [Fact]
