@@ -424,6 +424,45 @@ public class ArenaJobTests : JobTests
         Assert.True(arena.ThrownDynamites.Single().DynamiteObject.transform.position.x < Player.transform.position.x);
     }
 
+    // Gives the enemy a tree whose variables are the mandatory four and then the extra ones, its memory filled from their
+    // defaults.
+    void Think(BT.TreeVariable[] extra, params BT.Node_Serialized[] nodes)
+    {
+        var tree = Tree("Thinker");
+        tree.Variables.AddRange(extra);
+        Set(tree, "SerializedNodes", nodes.ToList());
+        tree.OnAfterDeserialize();
+        enemy.Behaviour = tree;
+        enemy.InitializeMemory();
+    }
+
+    // A Variable Assign node: what its input is given goes into the tree's variable at that index.
+    static BT.Node_Serialized Assign(int variable, BT.IO_Serialized input) => new BT.Node_Serialized {
+        ClassType = (int)BT.NodeType.VariableAssignNode, VariableInputs = new[] { input }, SelectedPopup = variable };
+
+    [Fact]
+    public void ARandomMoveCostsTheStepsFromWhereTheEnemyStands()
+    {
+        Boot();
+        EnterArena();
+        int errors = Engine.ExceptionCount;
+        // Root -> Random Movement with 1 AP to use; the waypoint it picks goes to Goal (4) and its AP cost to Cost (5).
+        Think(new[] { new BT.TreeVariable { VarName = "Goal", VariableType = V.String }, new BT.TreeVariable { VarName = "Cost", VariableType = V.Int } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RandomMovementNode, FlowInput = IO(V.Void, 0, K.OutputFlow), FlowOutputs = new[] { IO() },
+                VariableInputs = new[] { IO(V.Int, 2, K.OutputVariable) },
+                VariableOutputs = new[] { IO(V.String, 3, K.InputVariable), IO(V.Int, 4, K.InputVariable) } },
+            Constant(new EnemyActor.VarBase(1), 1, 0),
+            Assign(4, IO(V.String, 1, K.OutputVariable)), Assign(5, IO(V.Int, 1, K.OutputVariable, 1)));
+        enemy.MoveSpeedBase = 1;   // 1 AP walks one step: from W10 to W9, or he stays
+        UnityEngine.Random.InitState(3);   // he may stay on W10 or step to W9: a draw that picks W9
+        EndTurn();
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer, 1200);   // with no instructions his turn ends
+        NoErrorsSince(errors);
+        Assert.Equal("W9", enemy.Memory["Goal"].Str);   // the neighbour is in range
+        Assert.Equal(1, enemy.Memory["Cost"].Int);      // one step, one AP
+    }
+
     void ShootEnemy()
     {
         int before = enemy.CurrentHealth;
