@@ -463,6 +463,25 @@ public class ArenaJobTests : JobTests
         Assert.Equal(1, enemy.Memory["Cost"].Int);      // one step, one AP
     }
 
+    [Fact]
+    public void AVectorVariablesXAndYReachTheNodesOnItsPartialOutputs()
+    {
+        Boot();
+        EnterArena();
+        int errors = Engine.ExceptionCount;
+        // Root -> the vector variable Spot (4), (8, 3), its whole output unconnected: its x output feeds Range (1), its y MinRange (2).
+        Think(new[] { new BT.TreeVariable { VarName = "Spot", VariableType = V.Vector, DefaultVector = new Vector2(8f, 3f) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.RootNode, FlowOutputs = new[] { IO(V.Void, 1, K.InputFlow) } },
+            new BT.Node_Serialized { ClassType = (int)BT.NodeType.VariableAccesNode, FlowInput = IO(V.Void, 0, K.OutputFlow), SelectedPopup = 4,
+                VariableOutputs = new[] { IO(V.Vector), IO(V.Float, 2, K.InputVariable), IO(V.Float, 3, K.InputVariable) } },
+            Assign(1, IO(V.Float, 1, K.OutputVariable, 1)), Assign(2, IO(V.Float, 1, K.OutputVariable, 2)));
+        EndTurn();
+        RunUntil(() => arena.ActorManager.CurrentIsPlayer, 1200);
+        NoErrorsSince(errors);
+        Assert.Equal(8f, enemy.Memory["Range"].Float);      // they held the gunslinger's shooting ranges, 10 and 5
+        Assert.Equal(3f, enemy.Memory["MinRange"].Float);
+    }
+
     void ShootEnemy()
     {
         int before = enemy.CurrentHealth;
