@@ -416,6 +416,56 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
+    // Under a chase hub: counts the countdowns that ran out (the hub tells its children TimerRunOutEvent).
+    class Countdowns : Probe
+    {
+        protected override void SubscribeForEvents() { base.SubscribeForEvents(); Subscribe<TimerRunOutEvent>(c => Heard.Add((nameof(TimerRunOutEvent), c))); }
+    }
+
+    [Fact]
+    public void AChaseGoalRequestedWhileTheChaserMovesEndsWithOneCountdown()
+    {
+        // A chase whose chaser waits at C0 of its NavigationMesh2D (C0..C3 on the ground 2 apart from x 20); goal 0 is C2
+        // and goal 1 is C3, each asked for by an advance trigger the player walks through, at x 2 and x 3.
+        ChaseSystemHub chase = null;
+        Enter(() =>
+        {
+            chase = Obj("Chase", 0f, 0f).AddComponent<ChaseSystemHub>();
+            chase.gameObject.AddComponent<Chronos.Timeline>();
+            var nav = chase.NavMesh = Obj("NavMesh", 0f, 0f, chase.transform).AddComponent<NavigationMesh2D>();
+            for (int i = 0; i < 4; i++)
+                nav.SerializedNodes.Add(new NavigationMesh2D.Waypoint_Serialized { Name = "C" + i, Position = new Vector2(20f + 2f * i, 0f), Index = i,
+                    Left = i == 0 ? -1 : 0, Right = i == 3 ? -1 : (i == 0 ? 0 : 1), Up = -1, Down = -1 });
+            for (int i = 0; i < 3; i++)
+                nav.SerializedLinks.Add(new NavigationMesh2D.Link_Serialized { FirstPoint = i, SecondPoint = i + 1, ControlPoint = new Vector2(21f + 2f * i, 0f), Overstep = 1.5f, Index = i });
+            nav.OnAfterDeserialize();
+            chase.OriginWaypointName = "C0";
+            chase.ChasePath = new List<ChaseSystemHub.ChaseGoal> { new ChaseSystemHub.ChaseGoal { WaypointName = "C2", TimeToWait = 0.2f },
+                new ChaseSystemHub.ChaseGoal { WaypointName = "C3", TimeToWait = 0.2f } };
+            var chaser = Obj("Chaser", 20f, 0.05f, chase.transform);
+            chaser.AddComponent<Chronos.Timeline>();
+            var box = chaser.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(0.8f, 1.8f); box.offset = new Vector2(0f, 0.9f);
+            var actor = chase.Actor = chaser.AddComponent<ChaseActor>();
+            actor.Motion = new Actor.MotionCapabilities();
+            var move = actor.MovementController = chaser.AddComponent<EnemyMovementController>();
+            move.Actor = actor; move.Controller = chaser.AddComponent<Prime31.CharacterController2D>();
+            for (int goal = 0; goal < 2; goal++)
+            {
+                var advance = Obj("Advance " + goal, 2f + goal, 0f, chase.transform).AddComponent<ChaseAdvanceSystemHub>();
+                advance.GoalIndexToTrigger = goal;
+                Area(advance.transform, 0f, 1f, 0.5f, 2f);
+            }
+        });
+        var countdowns = Obj("Countdowns", 0f, 0f, chase.transform).AddComponent<Countdowns>();
+        StandInInput.Hold("D"); RunUntil(() => chase.CurrentGoal == 1); StandInInput.Release("D");
+        Assert.True(chase.Actor.IsMoving);      // goal 1 was asked for before the chaser reached goal 0
+        RunUntil(() => !chase.Actor.IsMoving); Run(60);
+        Assert.Equal(26f, chase.Actor.transform.position.x, 1);   // the chaser went on to goal 1 (C3)
+        Assert.Equal(1, countdowns.Count(nameof(TimerRunOutEvent)));   // one countdown for the goal reached, not one per request
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
     // ---- the skill keys 1–4 (arena) ----
 
     // An arena with the player as its only actor, at W2.
