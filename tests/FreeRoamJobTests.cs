@@ -466,6 +466,47 @@ public class FreeRoamJobTests : JobTests
         Assert.Equal(errors, Engine.ExceptionCount);
     }
 
+    [Fact]
+    public void ACannonBallWithoutADamagerExplodesAtItsTargetZoneAndIsDestroyedAfterTheExplosion()
+    {
+        // A target zone (a trigger tagged "CanonTarget") at x 8 to 9; a cannon ball as the cannon's weapon fires it
+        // (flying by its force solver, under the dynamic objects) but with no BattleArenaAreaDamager.
+        Enter(() =>
+        {
+            var zone = Obj("TargetZone", 8.5f, 2f);
+            zone.tag = "CanonTarget";
+            var box = zone.AddComponent<BoxCollider2D>();
+            box.isTrigger = true; box.size = new Vector2(1f, 4f);
+        });
+        var ball = Obj("CanonBall", 5f, 3f);
+        ball.AddComponent<Chronos.Timeline>().globalClockKey = "DynamicObjects";
+        ball.AddComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.3f);
+        ball.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        ball.AddComponent<MoveForceSolvedObject>();
+        var ammo = ball.AddComponent<CanonBallAmmo>();
+        ammo.Force = ball.AddComponent<ForceSolver>();
+        ammo.TargetZoneTag = "CanonTarget";
+        ammo.ProjectileRenderer = ball.AddComponent<SpriteRenderer>();
+        ammo.ExplosionSoundSource = ball.AddComponent<AudioSource>();
+        var explosion = Obj("Explosion", 0f, 0f, ball.transform);
+        explosion.AddComponent<MeshRenderer>().enabled = false;
+        ammo.ExplosionAnimation = explosion.AddComponent<SkeletonAnimation>();
+        ammo.ExplosionAnimation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        ammo.ExplosionAnimation.skeletonDataAsset.GetSkeletonData(true).AddAnimation("animation", 0.5f);
+        ammo.Force.AddAcceleration(new Vector2(8f, 0f), ForceSolver.ForceTypes.Instant);
+        ball.transform.parent = MasksHolder.Instance.DynamicObjectsParent.transform;
+
+        RunUntil(() => !ammo.ProjectileRenderer.enabled, 120);
+        Assert.Equal(errors, Engine.ExceptionCount);   // reaching the zone threw nothing
+        Assert.InRange(ball.transform.position.x, 7.5f, 8.5f);   // the ball stopped at the zone and its explosion shows
+        Assert.True(explosion.GetComponent<MeshRenderer>().enabled);
+        Run(15);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<CanonBallAmmo>());   // still there while the explosion plays (0.5 s)
+        Run(30);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<CanonBallAmmo>());      // then destroyed
+        Assert.Equal(errors, Engine.ExceptionCount);
+    }
+
     // ---- the skill keys 1–4 (arena) ----
 
     // An arena with the player as its only actor, at W2.
