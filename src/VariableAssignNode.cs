@@ -195,8 +195,9 @@ public class VariableAssignNode : NodeBase, IVariableInput
             }
         }
         Selected = data.SelectedPopup;
-        // This restores a height of 130, while a new vector node starts at 115.
-        if (ParentTree.Variables.Count > 0 && ParentTree.Variables[Selected].VariableType == VarTypes.Vector)
+        // This restores a height of 130, while a new vector node starts at 115. A saved index of -1
+        // or past the end of the current variable list selects no vector.
+        if (Selected >= 0 && Selected < ParentTree.Variables.Count && ParentTree.Variables[Selected].VariableType == VarTypes.Vector)
         {
             WindowSize.height = 130f;
         }

@@ -399,9 +399,9 @@ public class ArenaJobTests : JobTests
         Assert.Equal(0, enemy.GetComponent<Animator>().GetInteger("AimGrade"));   // the aim (a few degrees down) snapped to grade 0
         Assert.Equal(0, enemy.CurrentAp);
 
-        // A tree loads when a variable node's saved choice is past its variables (the fifth of four, since removed).
+        // A tree loads when its variable nodes' saved choice is past its variables (the fifth of four, since removed).
         Tree("Gunslinger", new BT.Node_Serialized { ClassType = (int)BT.NodeType.VariableAccesNode, FlowInput = IO(),
-            VariableOutputs = new[] { IO(), IO(), IO() }, SelectedPopup = 4 });
+            VariableOutputs = new[] { IO(), IO(), IO() }, SelectedPopup = 4 }, Assign(4, IO()));
         Assert.Equal(new List<int> { 0, 1, 2 }, enemy.Behaviour.LastUsedNodes.Distinct().OrderBy(i => i).ToList());
     }
 
