@@ -398,11 +398,11 @@ public class ArenaJobTests : JobTests
         Assert.Equal(health.maxHealth - 1, health.currentHealth);
         Assert.Equal(0, enemy.GetComponent<Animator>().GetInteger("AimGrade"));   // the aim (a few degrees down) snapped to grade 0
         Assert.Equal(0, enemy.CurrentAp);
+        Assert.Equal(new List<int> { 0, 1, 2 }, enemy.Behaviour.LastUsedNodes.Distinct().OrderBy(i => i).ToList());
 
         // A tree loads when its variable nodes' saved choice is past its variables (the fifth of four, since removed).
         Tree("Gunslinger", new BT.Node_Serialized { ClassType = (int)BT.NodeType.VariableAccesNode, FlowInput = IO(),
             VariableOutputs = new[] { IO(), IO(), IO() }, SelectedPopup = 4 }, Assign(4, IO()));
-        Assert.Equal(new List<int> { 0, 1, 2 }, enemy.Behaviour.LastUsedNodes.Distinct().OrderBy(i => i).ToList());
     }
 
     [Fact]
